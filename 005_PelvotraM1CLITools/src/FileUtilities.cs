@@ -4,6 +4,8 @@ using System.Configuration;
 
 namespace Pelvotra.M1.CLITools
 {
+    using Configuration = System.Configuration.Configuration;
+
     class FileUtilities
     {
 		static private string GetProgramFilesx86()

@@ -907,8 +907,8 @@ namespace Pelvotra.M1.CLITools
                 _dbUtilities.ExecuteSqlCommand(updateQuery);
             }
 
-            DateTime? oldestReportDate = _dbUtilities.GetReportDate(dbName, tableName, oldest: true);
-            DateTime? newestReportDate = _dbUtilities.GetReportDate(dbName, tableName, oldest: false);
+            DateTime? oldestReportDate = _dbUtilities.GetReportDate(dbName, tableName, isOldest: true);
+            DateTime? newestReportDate = _dbUtilities.GetReportDate(dbName, tableName, isOldest: false);
 
             // A database with no reports stores NULL dates. Otherwise the date is written as a
             // quoted yyyy-MM-dd HH:mm:ss literal.
@@ -940,8 +940,8 @@ namespace Pelvotra.M1.CLITools
             foreach (string dbName in dbs)
             {
 
-                DateTime? oldestReportDate = _dbUtilities.GetReportDate(dbName, tableName, oldest: true);
-                DateTime? newestReportDate = _dbUtilities.GetReportDate(dbName, tableName, oldest: false);
+                DateTime? oldestReportDate = _dbUtilities.GetReportDate(dbName, tableName, isOldest: true);
+                DateTime? newestReportDate = _dbUtilities.GetReportDate(dbName, tableName, isOldest: false);
 
                 string oldestResultDateTimeString = (oldestReportDate == null) ? "NULL" : "'" + ((DateTime)oldestReportDate).ToString("yyyy-MM-dd HH:mm:ss") + "'";
                 string newestResultDateTimeString = (newestReportDate == null) ? "NULL" : "'" + ((DateTime)newestReportDate).ToString("yyyy-MM-dd HH:mm:ss") + "'";
@@ -1081,7 +1081,7 @@ namespace Pelvotra.M1.CLITools
         public static string GenerateDbPasswordHash(Options options)
         {
             string password = options.DbPassword;
-            string encStr = Utility.EncryptRij(password, "<passphrase>", "<salt>", "SHA1", 2, "<init-vector>", 256);
+            string encStr = Utility.EncryptRij(password, Pelvotra.M1.Configuration.Constants.RijPassPhrase, Pelvotra.M1.Configuration.Constants.RijSaltPhrase, Pelvotra.M1.Configuration.Constants.RijAlgo, 2, Pelvotra.M1.Configuration.Constants.RijInitVector, 256);
 
 
             return encStr;
@@ -1532,7 +1532,7 @@ namespace Pelvotra.M1.CLITools
                     _dbUtilities.SQLServerName = config.AppSettings.Settings["dbservername"].Value.ToString();
                     _dbUtilities.UserName = config.AppSettings.Settings["dbusername"].Value.ToString();
                     string dbpw = config.AppSettings.Settings["dbpassword"].Value.ToString();
-                    _dbUtilities.DbPassword = Pelvotra.M1.Security.Utility.DecryptRij(dbpw, "<passphrase>", "<salt>", "SHA1", 2, "<init-vector>", 256);
+                    _dbUtilities.DbPassword = Pelvotra.M1.Security.Utility.DecryptRij(dbpw, Pelvotra.M1.Configuration.Constants.RijPassPhrase, Pelvotra.M1.Configuration.Constants.RijSaltPhrase, Pelvotra.M1.Configuration.Constants.RijAlgo, 2, Pelvotra.M1.Configuration.Constants.RijInitVector, 256);
 
                     if (_dbUtilities.TestDatabaseConnection())
                     {

@@ -232,13 +232,7 @@ namespace Pelvotra.M1.Gateway.GPRSServer
                 }
                     objBuilder.ConnectTimeout = 0;
                     objBuilder.UserID = tmServConfig.DBConnectionSettings.Username;
-                    objBuilder.Password = Utility.DecryptRij(tmServConfig.DBConnectionSettings.Password, 
-                        "PASSPHRASE_PLACEHOLDER",
-                        "SALT_PLACEHOLDER",
-                        "SHA1",
-                        2,
-                        "IV_PLACEHOLDER16",
-                        256);
+                    objBuilder.Password = Utility.DecryptRij(tmServConfig.DBConnectionSettings.Password, Pelvotra.M1.Configuration.Constants.RijPassPhrase, Pelvotra.M1.Configuration.Constants.RijSaltPhrase, Pelvotra.M1.Configuration.Constants.RijAlgo, 2, Pelvotra.M1.Configuration.Constants.RijInitVector, 256);
                 objBuilder.MultipleActiveResultSets = true;
 
 

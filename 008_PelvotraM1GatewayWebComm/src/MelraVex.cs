@@ -128,7 +128,7 @@ namespace Pelvotra.M1.Gateway.WebComm
                     sqlConnection.IntegratedSecurity = dbConnector.UseIntegratedSecurity;
                 }
                 sqlConnection.UserID = dbConnector.Username;
-                sqlConnection.Password = Pelvotra.M1.Security.Utility.DecryptRij(dbConnector.Password, "PASS_PHRASE_PLACEHOLDER", "SALT_PLACEHOLDER", "SHA1", 2, "IV_PLACEHOLDER16", 256);
+                sqlConnection.Password = Pelvotra.M1.Security.Utility.DecryptRij(dbConnector.Password, Pelvotra.M1.Configuration.Constants.RijPassPhrase, Pelvotra.M1.Configuration.Constants.RijSaltPhrase, Pelvotra.M1.Configuration.Constants.RijAlgo, 2, Pelvotra.M1.Configuration.Constants.RijInitVector, 256);
 
                 _objBusinessDataAccess = new LINQ_SQL_BusinessDataContext(sqlConnection.ConnectionString);
             }

@@ -104,7 +104,7 @@ namespace Pelvotra.M1.Gateway.WebComm
             }
 
             esb.UserID = tmConnString.Username;
-            esb.Password = Utility.DecryptRij(tmConnString.Password, "PASSPHRASE_PLACEHOLDER", "SALT_PLACEHOLDER", "SHA1", 2, "IV_PLACEHOLDER16", 256);
+            esb.Password = Utility.DecryptRij(tmConnString.Password, Pelvotra.M1.Configuration.Constants.RijPassPhrase, Pelvotra.M1.Configuration.Constants.RijSaltPhrase, Pelvotra.M1.Configuration.Constants.RijAlgo, 2, Pelvotra.M1.Configuration.Constants.RijInitVector, 256);
 
             esb.ConnectTimeout = 1800;
 

@@ -43,7 +43,7 @@ namespace Pelvotra.M1.Gateway.WebComm
                 sqlTMBuilder.IntegratedSecurity = tmConnString.UseIntegratedSecurity;
             }
             sqlTMBuilder.UserID = tmConnString.Username;
-            sqlTMBuilder.Password = Utility.DecryptRij(tmConnString.Password, "<passphrase>", "<salt>", "SHA1", 2, "<init-vector>", 256);
+            sqlTMBuilder.Password = Utility.DecryptRij(tmConnString.Password, Pelvotra.M1.Configuration.Constants.RijPassPhrase, Pelvotra.M1.Configuration.Constants.RijSaltPhrase, Pelvotra.M1.Configuration.Constants.RijAlgo, 2, Pelvotra.M1.Configuration.Constants.RijInitVector, 256);
 
 
             DataTable dtTable = new DataTable("ActualData");
@@ -97,7 +97,7 @@ namespace Pelvotra.M1.Gateway.WebComm
                 sqlTMBuilder.IntegratedSecurity = tmConnString.UseIntegratedSecurity;
             }
             sqlTMBuilder.UserID = tmConnString.Username;
-            sqlTMBuilder.Password = Utility.DecryptRij(tmConnString.Password, "<passphrase>", "<salt>", "SHA1", 2, "<init-vector>", 256);
+            sqlTMBuilder.Password = Utility.DecryptRij(tmConnString.Password, Pelvotra.M1.Configuration.Constants.RijPassPhrase, Pelvotra.M1.Configuration.Constants.RijSaltPhrase, Pelvotra.M1.Configuration.Constants.RijAlgo, 2, Pelvotra.M1.Configuration.Constants.RijInitVector, 256);
 
 
             SqlConnection objConn = new SqlConnection(sqlTMBuilder.ConnectionString);

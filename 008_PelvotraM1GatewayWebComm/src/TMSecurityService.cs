@@ -576,7 +576,7 @@ namespace Pelvotra.M1.Gateway.WebComm
                     sqlConnectionStringBuilder.IntegratedSecurity = settings.UseIntegratedSecurity;
 
                 sqlConnectionStringBuilder.UserID = settings.Username;
-                sqlConnectionStringBuilder.Password = Utility.DecryptRij(settings.Password, "<PASSPHRASE>", "<SALT>", "SHA1", 2, "<INIT_VECTOR>", 256);
+                sqlConnectionStringBuilder.Password = Utility.DecryptRij(settings.Password, Pelvotra.M1.Configuration.Constants.RijPassPhrase, Pelvotra.M1.Configuration.Constants.RijSaltPhrase, Pelvotra.M1.Configuration.Constants.RijAlgo, 2, Pelvotra.M1.Configuration.Constants.RijInitVector, 256);
 
                 _objLinkSecurityAccess = new LINQ_SQL_SecurityDataContext(sqlConnectionStringBuilder.ConnectionString);
                 _objLinkCoreAccess = new Pelvotra.M1.Core.LINQ_SQL_CoreDataContext(sqlConnectionStringBuilder.ConnectionString);

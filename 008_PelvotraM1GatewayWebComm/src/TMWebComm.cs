@@ -142,7 +142,7 @@ namespace Pelvotra.M1.Gateway.WebComm
             fLog.ArchiveFileName = Path.Combine(tmServConfig.LogDirectory, "comm_archive_{#######}.log");
 
             //update the rules
-            if (tmServConfig.ArchiveSettings.ArchiveMethod == EArchiveLogType.BySize)
+            if (tmServConfig.ArchiveSettings.ArchiveMethod == EArchiveLogType.Size)
             {
                 // Roll-over on size
                 fLog.ArchiveEvery = NLog.Targets.FileArchivePeriod.None;
@@ -375,8 +375,7 @@ namespace Pelvotra.M1.Gateway.WebComm
                     else
                     {
                         conStrBuilder.UserID = objDBSettings.Username;
-                        conStrBuilder.Password = Pelvotra.M1.Security.Utility.DecryptRij(objDBSettings.Password, "PASSPHRASE_PLACEHOLDER",
-                                      "SALT_PLACEHOLDER", "SHA1", 2, "IV_PLACEHOLDER16", 256);
+                        conStrBuilder.Password = Pelvotra.M1.Security.Utility.DecryptRij(objDBSettings.Password, Pelvotra.M1.Configuration.Constants.RijPassPhrase, Pelvotra.M1.Configuration.Constants.RijSaltPhrase, Pelvotra.M1.Configuration.Constants.RijAlgo, 2, Pelvotra.M1.Configuration.Constants.RijInitVector, 256);
                     }
 
                     this._objLnkDataAccess = new LINQ_SQL_CoreDataContext(conStrBuilder.ConnectionString);

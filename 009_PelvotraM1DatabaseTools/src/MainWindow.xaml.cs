@@ -85,7 +85,7 @@ namespace Pelvotra.M1.DatabaseTools
 			fileTarget.ArchiveFileName = System.IO.Path.Combine(tmServConfig.LogDirectory, "dbtools_archive_{#######}.log");
 
 			TMArchiveSettings settings = tmServConfig.ArchiveSettings;
-			if (settings.ArchiveMethod == EArchiveLogType.ByFileSize) {
+			if (settings.ArchiveMethod == EArchiveLogType.Size) {
 				fileTarget.ArchiveEvery = NLog.Targets.FileArchivePeriod.None;
 				fileTarget.ArchiveAboveSize = tmServConfig.ArchiveSettings.ArchiveMaxSize * 1024;
 			}

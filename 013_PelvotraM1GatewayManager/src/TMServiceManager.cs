@@ -818,9 +818,9 @@ namespace Pelvotra.M1.Gateway.Manager
 
             InvokeSetText(txtArchiveLog, tmServConfig.ArchiveSettings.ArchiveLogDirectory);
 
-            // MaxSize shows the size value; any other method counts as periodic archiving and
+            // Size shows the size value; any other method counts as periodic archiving and
             // selects the combo entry for the saved period.
-            if (tmServConfig.ArchiveSettings.ArchiveMethod == EArchiveLogType.MaxSize)
+            if (tmServConfig.ArchiveSettings.ArchiveMethod == EArchiveLogType.Size)
             {
                 InvokeChecked(rdbArhiveMaxSize, true);
                 InvokeValue(nudArchiveMaxSize, (decimal)tmServConfig.ArchiveSettings.ArchiveMaxSize);
@@ -902,7 +902,7 @@ namespace Pelvotra.M1.Gateway.Manager
             // an empty value leaves the box blank.
             if (tmServConfig.DBConnectionSettings.Password.Length > 0)
             {
-                InvokeSetText(txtPassword, Utility.DecryptRij(tmServConfig.DBConnectionSettings.Password, TMConstants.PelvotraSuperKey, TMConstants.PelvotraSuperSalt, "SHA1", 2, TMConstants.PelvotraSuperVector, 256));
+                InvokeSetText(txtPassword, Utility.DecryptRij(tmServConfig.DBConnectionSettings.Password, Pelvotra.M1.Configuration.Constants.RijPassPhrase, Pelvotra.M1.Configuration.Constants.RijSaltPhrase, Pelvotra.M1.Configuration.Constants.RijAlgo, 2, Pelvotra.M1.Configuration.Constants.RijInitVector, 256));
             }
 
             //Notification
@@ -961,7 +961,7 @@ namespace Pelvotra.M1.Gateway.Manager
             // one is stored.
             if (tmServConfig.NotificationSettings.SmtpPassword.Length > 0)
             {
-                InvokeSetText(txtSmtpPwd, Utility.DecryptRij(tmServConfig.NotificationSettings.SmtpPassword, TMConstants.PelvotraSuperKey, TMConstants.PelvotraSuperSalt, "SHA1", 2, TMConstants.PelvotraSuperVector, 256));
+                InvokeSetText(txtSmtpPwd, Utility.DecryptRij(tmServConfig.NotificationSettings.SmtpPassword, Pelvotra.M1.Configuration.Constants.RijPassPhrase, Pelvotra.M1.Configuration.Constants.RijSaltPhrase, Pelvotra.M1.Configuration.Constants.RijAlgo, 2, Pelvotra.M1.Configuration.Constants.RijInitVector, 256));
             }
         }
 
@@ -1321,7 +1321,7 @@ namespace Pelvotra.M1.Gateway.Manager
                 scsbConnectionString.UserID = tmServConfig.DBConnectionSettings.Username;
                 // Saved passwords are stored encrypted, so they are decrypted before going into
                 // the connection string.
-                scsbConnectionString.Password = Utility.DecryptRij(tmServConfig.DBConnectionSettings.Password, TMConstants.PelvotraSuperKey, TMConstants.PelvotraSuperSalt, "SHA1", 2, TMConstants.PelvotraSuperVector, 256);
+                scsbConnectionString.Password = Utility.DecryptRij(tmServConfig.DBConnectionSettings.Password, Pelvotra.M1.Configuration.Constants.RijPassPhrase, Pelvotra.M1.Configuration.Constants.RijSaltPhrase, Pelvotra.M1.Configuration.Constants.RijAlgo, 2, Pelvotra.M1.Configuration.Constants.RijInitVector, 256);
             }
             SqlConnection sqlConn = new SqlConnection(scsbConnectionString.ConnectionString);
             try
@@ -1466,7 +1466,7 @@ namespace Pelvotra.M1.Gateway.Manager
         private void PlotSmsCount(Series chartSeries, DateTime dtBefore)
         {
             // Connection string from the saved settings with the password decrypted.
-            SqlConnection scnx = new SqlConnection(tmServConfig.DBConnectionSettings.GetConnString(Utility.DecryptRij(tmServConfig.DBConnectionSettings.Password, TMConstants.PelvotraSuperKey, TMConstants.PelvotraSuperSalt, "SHA1", 2, TMConstants.PelvotraSuperVector, 256)));
+            SqlConnection scnx = new SqlConnection(tmServConfig.DBConnectionSettings.GetConnString(Utility.DecryptRij(tmServConfig.DBConnectionSettings.Password, Pelvotra.M1.Configuration.Constants.RijPassPhrase, Pelvotra.M1.Configuration.Constants.RijSaltPhrase, Pelvotra.M1.Configuration.Constants.RijAlgo, 2, Pelvotra.M1.Configuration.Constants.RijInitVector, 256)));
             string sSql = "SELECT  COUNT(*) as mxtotal,datepart(minute,DateTimeReceived) as mxsec FROM inboundsms  where receipient = @receipient and DateTimeReceived between @dtBefore and getdate()  group by datepart(minute,DateTimeReceived) order by mxsec desc";
             DataTable dtbl = new DataTable();
             try
@@ -1524,7 +1524,7 @@ namespace Pelvotra.M1.Gateway.Manager
 
         private void button1_Click(object sender, EventArgs e)
         {
-            LINQ_SQL_CommunicationDataContext cmddc = new LINQ_SQL_CommunicationDataContext(tmServConfig.DBConnectionSettings.GetConnString(Utility.DecryptRij(tmServConfig.DBConnectionSettings.Password, TMConstants.PelvotraSuperKey, TMConstants.PelvotraSuperSalt, "SHA1", 2, TMConstants.PelvotraSuperVector, 256)));
+            LINQ_SQL_CommunicationDataContext cmddc = new LINQ_SQL_CommunicationDataContext(tmServConfig.DBConnectionSettings.GetConnString(Utility.DecryptRij(tmServConfig.DBConnectionSettings.Password, Pelvotra.M1.Configuration.Constants.RijPassPhrase, Pelvotra.M1.Configuration.Constants.RijSaltPhrase, Pelvotra.M1.Configuration.Constants.RijAlgo, 2, Pelvotra.M1.Configuration.Constants.RijInitVector, 256)));
             OutboundSMS obSms = new OutboundSMS();
             obSms.Destination = "+15550100123";
             obSms.MessageText = "test";
@@ -1559,7 +1559,7 @@ namespace Pelvotra.M1.Gateway.Manager
                 dbSettings.UseIntegratedSecurity = (cboAuthentication.SelectedIndex == 0);
                 dbSettings.Username = txtUsername.Text;
                 // The password is encrypted before storing, even when the box is empty.
-                dbSettings.Password = Utility.EncryptRij(txtPassword.Text, TMConstants.PelvotraSuperKey, TMConstants.PelvotraSuperSalt, "SHA1", 2, TMConstants.PelvotraSuperVector, 256);
+                dbSettings.Password = Utility.EncryptRij(txtPassword.Text, Pelvotra.M1.Configuration.Constants.RijPassPhrase, Pelvotra.M1.Configuration.Constants.RijSaltPhrase, Pelvotra.M1.Configuration.Constants.RijAlgo, 2, Pelvotra.M1.Configuration.Constants.RijInitVector, 256);
 
                 tmServConfig.DBConnectionSettings = dbSettings;
 
@@ -1570,11 +1570,11 @@ namespace Pelvotra.M1.Gateway.Manager
                 archSettings.ArchiveMaxSize = int.Parse(nudArchiveMaxSize.Value.ToString());
                 if (rdbArchiveEvery.Checked)
                 {
-                    archSettings.ArchiveMethod = EArchiveLogType.Period;
+                    archSettings.ArchiveMethod = EArchiveLogType.Time;
                 }
                 else
                 {
-                    archSettings.ArchiveMethod = EArchiveLogType.MaxSize;
+                    archSettings.ArchiveMethod = EArchiveLogType.Size;
                 }
                 // Indexes follow the order filled in LoadComboItems; with no selection (-1) the
                 // default case leaves ArchivePeriod unset by this method.
@@ -1621,7 +1621,7 @@ namespace Pelvotra.M1.Gateway.Manager
                 // port makes int.Parse throw here and the save stops with the failure message.
                 notifSettings.SmtpPort = int.Parse(txtSmtpPort.Text);
                 notifSettings.UseSSL = chkUseSSL.Checked;
-                notifSettings.SmtpPassword = Utility.EncryptRij(txtSmtpPwd.Text, TMConstants.PelvotraSuperKey, TMConstants.PelvotraSuperSalt, "SHA1", 2, TMConstants.PelvotraSuperVector, 256);
+                notifSettings.SmtpPassword = Utility.EncryptRij(txtSmtpPwd.Text, Pelvotra.M1.Configuration.Constants.RijPassPhrase, Pelvotra.M1.Configuration.Constants.RijSaltPhrase, Pelvotra.M1.Configuration.Constants.RijAlgo, 2, Pelvotra.M1.Configuration.Constants.RijInitVector, 256);
                 notifSettings.EnableMobileNotification = chkNotifyMobile.Checked;
                 notifSettings.EnableEmailNotification = chkNotifyEmail.Checked;
                 notifSettings.EmailSubjectPrefix = txtEmailSubjectPrefix.Text;

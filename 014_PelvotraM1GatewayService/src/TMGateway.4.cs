@@ -645,7 +645,7 @@ namespace Pelvotra.M1.Gateway.Service
                                             else
                                             {
                                                 conBuilder.UserID = tmServConfig.DBConnectionSettings.Username;
-                                                conBuilder.Password = Utility.DecryptRij(tmServConfig.DBConnectionSettings.Password, "PASSPHRASE_PLACEHOLDER", "SALT_PLACEHOLDER", "SHA1", 2, "IV_PLACEHOLDER00", 256);
+                                                conBuilder.Password = Utility.DecryptRij(tmServConfig.DBConnectionSettings.Password, Pelvotra.M1.Configuration.Constants.RijPassPhrase, Pelvotra.M1.Configuration.Constants.RijSaltPhrase, Pelvotra.M1.Configuration.Constants.RijAlgo, 2, Pelvotra.M1.Configuration.Constants.RijInitVector, 256);
                                             }
 
 

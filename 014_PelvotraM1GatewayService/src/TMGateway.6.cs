@@ -79,7 +79,7 @@ namespace Pelvotra.M1.Gateway.Service
 							}
 							catch(System.Exception ex)
 							{
-								LogAndNotify(ENotificationEvent.ERROR, FormatCustomMessage(3004, m_rmMainResxManager.GetString("SetMessageMem") + m_rmMainResxManager.GetString("Failed")), m_rmMainResxManager.GetString("Error"));
+								LogAndNotify(ENotificationEvent.Error, FormatCustomMessage(3004, m_rmMainResxManager.GetString("SetMessageMem") + m_rmMainResxManager.GetString("Failed")), m_rmMainResxManager.GetString("Error"));
 								CreateSysLog(3004, string.Empty);
 								//Logging in English only
 								SwitchCultureInfo(true);
@@ -143,7 +143,7 @@ namespace Pelvotra.M1.Gateway.Service
 
                 if (e.ErrorCode >= 4001L)
                 {
-                    LogAndNotifyEmail(ENotificationEvent.ERROR, FormatMessage(3020, "UnableToSendSMS") + "(" + objOutBound.MessageText + ")" + e.ErrorDescription.Replace("\r\n", string.Empty), "UnableToSendSMS");
+                    LogAndNotifyEmail(ENotificationEvent.Error, FormatMessage(3020, "UnableToSendSMS") + "(" + objOutBound.MessageText + ")" + e.ErrorDescription.Replace("\r\n", string.Empty), "UnableToSendSMS");
                     CreateSysLog(3020, e.ErrorDescription.Replace("\r\n", string.Empty));
                     NLog.Common.InternalLogger.Info(string.Format("Unable to send outbound sms. {0}", e.ErrorCode));
                 }
@@ -177,8 +177,7 @@ namespace Pelvotra.M1.Gateway.Service
                 else
                 {
                     objConnStrBuilder.UserID = tmServConfig.DBConnectionSettings.Username;
-                    objConnStrBuilder.Password = Pelvotra.M1.Security.Utility.DecryptRij(tmServConfig.DBConnectionSettings.Password,
-                                                                                         "<PASS_PHRASE>", "<SALT_VALUE>", "SHA1", 2, "<INIT_VECTOR>", 256);
+                    objConnStrBuilder.Password = Pelvotra.M1.Security.Utility.DecryptRij(tmServConfig.DBConnectionSettings.Password, Pelvotra.M1.Configuration.Constants.RijPassPhrase, Pelvotra.M1.Configuration.Constants.RijSaltPhrase, Pelvotra.M1.Configuration.Constants.RijAlgo, 2, Pelvotra.M1.Configuration.Constants.RijInitVector, 256);
                 }
                 objConnStrBuilder.ConnectTimeout = 0;
                 objConnStrBuilder.MultipleActiveResultSets = true;

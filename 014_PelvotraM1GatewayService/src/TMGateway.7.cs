@@ -191,7 +191,7 @@ namespace Pelvotra.M1.Gateway.Service
                         }
                         catch (Exception)
                         {
-                            LogAndNotify(ENotificationEvent.Warning, "Cannot process listening ip config", "Third Party Comm Error");
+                            LogAndNotify(ENotificationEvent.Warn, "Cannot process listening ip config", "Third Party Comm Error");
                         }
                     }
                 }

@@ -39,7 +39,7 @@ namespace Pelvotra.M1.Gateway.Service
                     else
                     {
                         stringBuilder.UserID = dbConnSetting.Username;
-                        stringBuilder.Password = Utility.DecryptRij(dbConnSetting.Password, "PASSPHRASE_PLACEHOLDER", "SALT_PLACEHOLDER", "SHA1", 2, "IV_PLACEHOLDER00", 256);
+                        stringBuilder.Password = Utility.DecryptRij(dbConnSetting.Password, Pelvotra.M1.Configuration.Constants.RijPassPhrase, Pelvotra.M1.Configuration.Constants.RijSaltPhrase, Pelvotra.M1.Configuration.Constants.RijAlgo, 2, Pelvotra.M1.Configuration.Constants.RijInitVector, 256);
                     }
                     _objLnkSecDataAccess = new LINQ_SQL_SecurityDataContext(stringBuilder.ConnectionString);
                 }
@@ -289,7 +289,7 @@ namespace Pelvotra.M1.Gateway.Service
                 else
                 {
                     stringBuilder.UserID = tmServConfig.DBConnectionSettings.Username;
-                    stringBuilder.Password = Utility.DecryptRij(tmServConfig.DBConnectionSettings.Password, "PASSPHRASE_PLACEHOLDER", "SALT_PLACEHOLDER", "SHA1", 2, "IV_PLACEHOLDER00", 256);
+                    stringBuilder.Password = Utility.DecryptRij(tmServConfig.DBConnectionSettings.Password, Pelvotra.M1.Configuration.Constants.RijPassPhrase, Pelvotra.M1.Configuration.Constants.RijSaltPhrase, Pelvotra.M1.Configuration.Constants.RijAlgo, 2, Pelvotra.M1.Configuration.Constants.RijInitVector, 256);
                 }
 
                 stringBuilder.ConnectTimeout = 0;

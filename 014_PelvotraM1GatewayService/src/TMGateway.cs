@@ -123,7 +123,7 @@ namespace Pelvotra.M1.Gateway.Service
             fLog.FileName = Path.Combine(tmServConfig.LogDirectory, "gatewayservice.log");
             fLog.ArchiveFileName = Path.Combine(tmServConfig.ArchiveSettings.ArchiveLogDirectory, "gatewayservice_archive_{#######}.log");
             
-            if (tmServConfig.ArchiveSettings.ArchiveMethod != EArchiveLogType.BySize)
+            if (tmServConfig.ArchiveSettings.ArchiveMethod != EArchiveLogType.Size)
             {
                 fLog.ArchiveEvery = tmServConfig.ArchiveSettings.ArchivePeriod;
             }
@@ -157,7 +157,7 @@ namespace Pelvotra.M1.Gateway.Service
             FileTarget fSMS = new FileTarget();
             fSMS.FileName = Path.Combine(tmServConfig.LogDirectory, "smsdump.log");
             fSMS.ArchiveFileName = Path.Combine(tmServConfig.ArchiveSettings.ArchiveLogDirectory, "smsdump_archive_{#######}.log");
-            if (tmServConfig.ArchiveSettings.ArchiveMethod != EArchiveLogType.BySize)
+            if (tmServConfig.ArchiveSettings.ArchiveMethod != EArchiveLogType.Size)
             {
                 fSMS.ArchiveEvery = tmServConfig.ArchiveSettings.ArchivePeriod;
             }

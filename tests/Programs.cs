@@ -1,0 +1,51 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+
+namespace Pelvotra.M1.Tests
+{
+    /// <summary>
+    /// Runs the built programs under mono as their users do, from their own build folders.
+    /// </summary>
+    public static class Programs
+    {
+        public static readonly string Root = FindRoot();
+
+        public static string Cli { get { return Path.Combine(Root, "005_PelvotraM1CLITools", "bin", "Debug", "Pelvotra.M1.CLITools.exe"); } }
+
+        public static string Watchdog { get { return Path.Combine(Root, "007_PelvotraM1GatewayGprsServerWatch", "bin", "Debug", "Pelvotra.M1.Gateway.GprsServerWatchdog.exe"); } }
+
+        /// <summary>Runs exe with args; returns the exit code, stdout and stderr together.</summary>
+        public static int Run(string exe, string args, out string output, params string[] environment)
+        {
+            var info = new ProcessStartInfo("mono", "\"" + exe + "\" " + args)
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true,
+                WorkingDirectory = Path.GetDirectoryName(exe)
+            };
+            for (int i = 0; i + 1 < environment.Length; i += 2)
+            {
+                info.EnvironmentVariables[environment[i]] = environment[i + 1];
+            }
+            using (var process = Process.Start(info))
+            {
+                var error = process.StandardError.ReadToEndAsync();
+                output = process.StandardOutput.ReadToEnd() + error.Result;
+                process.WaitForExit();
+                return process.ExitCode;
+            }
+        }
+
+        private static string FindRoot()
+        {
+            var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
+            while (!File.Exists(Path.Combine(dir.FullName, "Pelvotra.M1.slnx")))
+            {
+                dir = dir.Parent;
+            }
+            return dir.FullName;
+        }
+    }
+}
