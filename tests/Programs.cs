@@ -1,6 +1,10 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using Xunit;
+
+// The tests share the SQL Server stand-in and the database names the programs fix (M1FleetV3).
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace Pelvotra.M1.Tests
 {
@@ -14,6 +18,11 @@ namespace Pelvotra.M1.Tests
         public static string Cli { get { return Path.Combine(Root, "005_PelvotraM1CLITools", "bin", "Debug", "Pelvotra.M1.CLITools.exe"); } }
 
         public static string Watchdog { get { return Path.Combine(Root, "007_PelvotraM1GatewayGprsServerWatch", "bin", "Debug", "Pelvotra.M1.Gateway.GprsServerWatchdog.exe"); } }
+
+        /// <summary>The SQL Server stand-in that .ci/test starts.</summary>
+        public static readonly string SaPassword = Environment.GetEnvironmentVariable("M1_SA_PASSWORD") ?? "M1-stand-in#1";
+
+        public static string DbArgs { get { return "-h 127.0.0.1 -u sa -p \"" + SaPassword + "\" "; } }
 
         /// <summary>Runs exe with args; returns the exit code, stdout and stderr together.</summary>
         public static int Run(string exe, string args, out string output, params string[] environment)
