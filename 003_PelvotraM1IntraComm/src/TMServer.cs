@@ -88,15 +88,17 @@ namespace Pelvotra.M1.IntraComm
                 IPEndPoint client = new IPEndPoint(IPAddress.Any, 0);
                 EndPoint eClient = (EndPoint)client;
                 
+                //End the receive
+                int nReceived = _socket.EndReceiveFrom(ar, ref eClient);
 
                 if (DataReceived != null)
                 {
-                    TMIntraDataEventArgs eda = new TMIntraDataEventArgs(byteData);
+                    byte[] byteReceived = new byte[nReceived];
+                    Array.Copy(byteData, byteReceived, nReceived);
+                    TMIntraDataEventArgs eda = new TMIntraDataEventArgs(byteReceived);
                     //Call back the data received function
                     DataReceived(this, eda);
                 }
-                //End the receive
-                _socket.EndReceiveFrom(ar, ref eClient);
 
                 //Restore a empty buffer
                 byteData = new byte[1024];

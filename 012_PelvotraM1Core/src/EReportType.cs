@@ -45,6 +45,11 @@ namespace Pelvotra.M1.Core
         ScheduledDrivingAlarmOff = 2003,
         OdometerAlarm  = 2004,
 
+        // Reports the GPRS server acts on that the report parser does not produce: a driver's
+        // reply (e.g. to "listplaces") and a device's cloud ID announcement.
+        Driver = 3000,
+        CloudID = 3001,
+
         LTFRBMessage = 100000,
     }
 }
