@@ -191,7 +191,7 @@ namespace Pelvotra.M1.Win.Client
         {
             string executablePath = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
             string executable = System.IO.Path.GetFileName(Assembly.GetExecutingAssembly().Location);
-            Configuration config = ConfigurationManager.OpenExeConfiguration(executable);
+            System.Configuration.Configuration config = ConfigurationManager.OpenExeConfiguration(executable);
 
             config.AppSettings.Settings.Remove("percentMaxVerifiedChange");
             config.AppSettings.Settings.Add("percentMaxVerifiedChange", _percentMaxVerifiedChange.ToString());

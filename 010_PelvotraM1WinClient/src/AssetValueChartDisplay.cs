@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Pelvotra.M1.Core;
-using Pelvotra.M1.Core.Compare;
 
 namespace Pelvotra.M1.Win.Client
 {

@@ -6,7 +6,6 @@ using System.ServiceModel;
 using MiveRio = Pelvotra.M1.Win.Client.MiveRio;
 using MelraVex = Pelvotra.M1.Win.Client.MelraVex;
 using Pelvotra.M1.Business;
-using Pelvotra.M1.Win.Client.Properties;
 using System.Text;
 
 namespace Pelvotra.M1.Win.Client

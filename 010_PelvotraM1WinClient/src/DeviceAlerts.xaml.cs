@@ -59,8 +59,8 @@ namespace Pelvotra.M1.Win.Client
 
             this.imgCustomAlarmOn.Source = Utilities.GetImageReport((int)EReportType.CustomAlarmOn);
             this.imgCustomAlarmOff.Source = Utilities.GetImageReport((int)EReportType.CustomAlarmOff);
-            this.imgScheduledDrivingOn.Source = Utilities.GetImageReport((int)EReportType.ScheduledDrivingVioOn);
-            this.imgScheduledDrivingOff.Source = Utilities.GetImageReport((int)EReportType.ScheduledDrivingVioOff);
+            this.imgScheduledDrivingOn.Source = Utilities.GetImageReport((int)EReportType.ScheduledDrivingAlarmOn);
+            this.imgScheduledDrivingOff.Source = Utilities.GetImageReport((int)EReportType.ScheduledDrivingAlarmOff);
 
             this.imgInputOn.Source = Utilities.GetImageReport((int)EReportType.InputOn);
             this.imgInputOff.Source = Utilities.GetImageReport((int)EReportType.InputOff);
@@ -102,11 +102,11 @@ namespace Pelvotra.M1.Win.Client
             }
             if (chkMovingAlert.IsChecked == true)
             {
-                sb.Append(((int)EReportType.MovingStart).ToString()); sb.Append("|");
+                sb.Append(((int)EReportType.Moving).ToString()); sb.Append("|");
             }
             if (chkParkedAlert.IsChecked == true)
             {
-                sb.Append(((int)EReportType.MovingStop).ToString()); sb.Append("|");
+                sb.Append(((int)EReportType.Parked).ToString()); sb.Append("|");
             }
             if (chkPowerAlert.IsChecked == true)
             {
@@ -119,10 +119,10 @@ namespace Pelvotra.M1.Win.Client
             }
             if (chkSpeedAlert.IsChecked == true)
             {
-                sb.Append(((int)EReportType.Speeding).ToString()); sb.Append("|");
-                sb.Append(((int)EReportType.SpeedingOffStreetStart).ToString()); sb.Append("|");
-                sb.Append(((int)EReportType.SpeedingOffStreetStop).ToString()); sb.Append("|");
-                sb.Append(((int)EReportType.SpeedingStreetStop).ToString()); sb.Append("|");
+                sb.Append(((int)EReportType.Speed).ToString()); sb.Append("|");
+                sb.Append(((int)EReportType.SpeedStart).ToString()); sb.Append("|");
+                sb.Append(((int)EReportType.SpeedEnd).ToString()); sb.Append("|");
+                sb.Append(((int)EReportType.SpeedEnd).ToString()); sb.Append("|");
             }
             if (chkStoppedAlert.IsChecked == true)
             {
@@ -130,7 +130,7 @@ namespace Pelvotra.M1.Win.Client
             }
             if (chkTripAlert.IsChecked == true)
             {
-                sb.Append(((int)EReportType.TripStop).ToString()); sb.Append("|");
+                sb.Append(((int)EReportType.Trip).ToString()); sb.Append("|");
             }
             if (chkTripStartAlert.IsChecked == true)
             {
@@ -147,17 +147,17 @@ namespace Pelvotra.M1.Win.Client
             if (chkIdleAlarm.IsChecked == true)
             {
                 sb.Append(((int)EReportType.IdleAlarm).ToString()); sb.Append("|");
-                sb.Append(((int)EReportType.IdleAlarmGood).ToString()); sb.Append("|");
-                sb.Append(((int)EReportType.IdleAlarmBad).ToString()); sb.Append("|");
-                sb.Append(((int)EReportType.ResetIdleAlarm).ToString()); sb.Append("|");
+                sb.Append(((int)EReportType.IdleEnd).ToString()); sb.Append("|");
+                sb.Append(((int)EReportType.IdleStart).ToString()); sb.Append("|");
+                sb.Append(((int)EReportType.IdlePeriodic).ToString()); sb.Append("|");
             }
             if (chkAccel.IsChecked == true)
             {
-                sb.Append(((int)EReportType.AccelBad).ToString()); sb.Append("|");
+                sb.Append(((int)EReportType.Accel).ToString()); sb.Append("|");
             }
             if (chkDecel.IsChecked == true)
             {
-                sb.Append(((int)EReportType.DecelBad).ToString()); sb.Append("|");
+                sb.Append(((int)EReportType.Decel).ToString()); sb.Append("|");
             }
             if (chkCustomAlarmOff.IsChecked == true)
             {
@@ -177,11 +177,11 @@ namespace Pelvotra.M1.Win.Client
             }
             if (chkScheduledDrivingOn.IsChecked == true)
             {
-                sb.Append(((int)EReportType.ScheduledDrivingVioOn).ToString()); sb.Append("|");
+                sb.Append(((int)EReportType.ScheduledDrivingAlarmOn).ToString()); sb.Append("|");
             }
             if (chkScheduledDrivingOff.IsChecked == true)
             {
-                sb.Append(((int)EReportType.ScheduledDrivingVioOff).ToString()); sb.Append("|");
+                sb.Append(((int)EReportType.ScheduledDrivingAlarmOff).ToString()); sb.Append("|");
             }
 
             if (txtEmail.Text.Length > 0)
@@ -215,8 +215,8 @@ namespace Pelvotra.M1.Win.Client
                                 chkInfoAlert.IsChecked = true;
                                 break;
 
-                            case EReportType.IgnitionOr1On:
-                            case EReportType.IgnitionOr1Off:
+                            case EReportType.IgnitionOn:
+                            case EReportType.IgnitionOff:
                                 chkIgnitionAlert.IsChecked = true;
                                 break;
 
@@ -224,11 +224,11 @@ namespace Pelvotra.M1.Win.Client
                                 chkMotionAlarmAlert.IsChecked = true;
                                 break;
 
-                            case EReportType.MovingStart:
+                            case EReportType.Moving:
                                 chkMovingAlert.IsChecked = true;
                                 break;
 
-                            case EReportType.MovingStop:
+                            case EReportType.Parked:
                                 chkParkedAlert.IsChecked = true;
                                 break;
 
@@ -245,7 +245,7 @@ namespace Pelvotra.M1.Win.Client
                                 chkSOSAlert.IsChecked = true;
                                 break;
 
-                            case EReportType.Speeding:
+                            case EReportType.Speed:
                                 chkSpeedAlert.IsChecked = true;
                                 break;
 
@@ -253,7 +253,7 @@ namespace Pelvotra.M1.Win.Client
                                 chkStoppedAlert.IsChecked = true;
                                 break;
 
-                            case EReportType.TripStop:
+                            case EReportType.Trip:
                                 chkTripAlert.IsChecked = true;
                                 break;
 
@@ -273,11 +273,11 @@ namespace Pelvotra.M1.Win.Client
                                 chkIdleAlarm.IsChecked = true;
                                 break;
 
-                            case EReportType.AccelBad:
+                            case EReportType.Accel:
                                 chkAccel.IsChecked = true;
                                 break;
 
-                            case EReportType.DecelBad:
+                            case EReportType.Decel:
                                 chkDecel.IsChecked = true;
 
                                 break;
@@ -293,10 +293,10 @@ namespace Pelvotra.M1.Win.Client
                             case EReportType.InputOff:
                                 chkInputOff.IsChecked = true;
                                 break;
-                            case EReportType.ScheduledDrivingVioOn:
+                            case EReportType.ScheduledDrivingAlarmOn:
                                 chkScheduledDrivingOn.IsChecked = true;
                                 break;
-                            case EReportType.ScheduledDrivingVioOff:
+                            case EReportType.ScheduledDrivingAlarmOff:
                                 chkScheduledDrivingOff.IsChecked = true;
                                 break;
                         }

@@ -244,13 +244,13 @@ namespace Pelvotra.M1.Win.Client
         private void FillZoneType()
         {
             Hashtable hshListZones = new Hashtable();
-            hshListZones.Add((int)EZoneTypeReport.ZoneIn, FindResource("ZoneIn"));
-            hshListZones.Add((int)EZoneTypeReport.ZoneOut, FindResource("ZoneOut"));
-            hshListZones.Add((int)EZoneTypeReport.ZoneInOut, FindResource("ZoneInOut"));
+            hshListZones.Add((int)EZoneTypeReport.In, FindResource("ZoneIn"));
+            hshListZones.Add((int)EZoneTypeReport.Out, FindResource("ZoneOut"));
+            hshListZones.Add((int)EZoneTypeReport.Both, FindResource("ZoneInOut"));
             cboZone.ItemsSource = hshListZones;
             cboZone.DisplayMemberPath = "Value";
             cboZone.SelectedValuePath = "Key";
-            cboZone.SelectedValue=(int)EZoneTypeReport.ZoneInOut ;
+            cboZone.SelectedValue=(int)EZoneTypeReport.Both ;
         }
 
         private void h_chkSelectAll_Check(object sender, RoutedEventArgs e)

@@ -15,10 +15,8 @@ using System.Windows.Shapes;
 using System.Windows.Data;
 using Pelvotra.M1.Configuration;
 using Pelvotra.M1.Core;
-using Pelvotra.M1.Communication.WCF.Message.Response;
 using GMap.NET;
 using GMap.NET.WindowsPresentation;
-using Pelvotra.M1.Communication.MessageTypeLists;
 using NLog;
 using System.Windows.Controls.Primitives;
 

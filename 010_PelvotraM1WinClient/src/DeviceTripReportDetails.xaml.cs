@@ -18,9 +18,7 @@ using GMap.NET.MapProviders;
 using GMap.NET.WindowsPresentation;
 
 using GMap.NET.CacheProviders;
-using Pelvotra.M1.Business.Manager;
 using Pelvotra.M1.Core;
-using Pelvotra.M1.Win.Client.Controls;
 using System.Windows.Threading;
 
 using NLog;

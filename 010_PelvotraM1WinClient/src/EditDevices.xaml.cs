@@ -18,7 +18,6 @@ using System.Collections.Generic;
 using System;
 using System.Windows.Controls;
 using System.ServiceModel;
-using Pelvotra.M1.Core.ExceptionLogging;
 using System.Windows.Documents;
 
 namespace Pelvotra.M1.Win.Client

@@ -2,7 +2,6 @@ using System;
 using System.Windows.Controls;
 using System.Windows.Input;
 using Pelvotra.M1.Business;
-using Pelvotra.M1.Core.Resources;
 using Pelvotra.M1.Win.Client.MelraVex;
 
 namespace Pelvotra.M1.Win.Client

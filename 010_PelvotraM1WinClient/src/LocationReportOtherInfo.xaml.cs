@@ -108,7 +108,7 @@ namespace Pelvotra.M1.Win.Client
         private static Pelvotra.M1.Security.User[] _users;
         private void h_Window_Loaded(object sender, RoutedEventArgs e)
         {
-            this.objMainLogging = Pelvotra.M1.Configuration.TMClientSettings.Logger;
+            this.objMainLogging = TMClientSettings.Logger;
 
             if (this.lrToEdit != null)
             {

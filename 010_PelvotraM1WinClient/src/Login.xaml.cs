@@ -16,7 +16,6 @@ using System.Linq;
 
 namespace Pelvotra.M1.Win.Client
 {
-    public delegate void OnLogon(bool Success);
     /// <summary>
     /// Interaction logic for Login.xaml
     /// </summary>

@@ -21,32 +21,15 @@ using System.Collections;
 using Pelvotra.M1.Core;
 using Pelvotra.M1.Win.Client.MiveRio;
 using Pelvotra.M1.Win.Client.TMSecurityService;
-using Pelvotra.M1.BO;
-using Pelvotra.M1.Business.DisplayObject;
-using Pelvotra.M1.Win.Client.Reports;
-using Pelvotra.M1.Win.Client.TMReportingService;
-using Pelvotra.M1.Win.Client.Classes;
 using System.Timers;
 using Pelvotra.M1.Win.Client.MelraVex;
 using GMap.NET.MapProviders;
 using GMap.NET.WindowsPresentation;
 using GMap.NET;
-using Pelvotra.M1.Win.Client.Classes.ClassModels.Common;
 using System.IO.Ports;
 using Xceed.Wpf.DataGrid;
-using GuiControls;
-using Pelvotra.M1.Win.Client.Classes.ClassModels.Configure;
-using UserControls;
-using Pelvotra.M1.Business.Utilities;
 using NLog;
-using Pelvotra.M1.Win.Client.CusClass;
-using Pelvotra.M1.Win.Client.GuiControls;
-using Pelvotra.M1.Win.Client.Classes.ClassModels.Maintenance;
-using Pelvotra.M1.Win.Client.Pages.Assets.AssetSearch;
-using Pelvotra.M1.Win.Client.CusFRM;
 using Xceed.Wpf.DataGrid.Markers;
-using Pelvotra.M1.Win.Client.OpenWindows;
-using Pelvotra.M1.Win.Client.Reports.Guis;
 using _BusinessServices = Pelvotra.M1.Win.Client.MelraVex;
 using Xceed.Wpf.DataGrid.Views;
 using Newtonsoft.Json;
@@ -91,8 +74,8 @@ namespace Pelvotra.M1.Win.Client
                 this.devUnassignedDisplayList = new List<DeviceDisplay>();               
                 this.devAssignedDisplayList = new List<DeviceDisplay>();
 
-                EndpointAddress epaCore = new EndpointAddress(Pelvotra.M1.Win.Client.Classes.StaticFields.ServiceCoreHostAddress);
-                EndpointAddress epaBusiness = new EndpointAddress(Pelvotra.M1.Win.Client.Classes.StaticFields.ServiceBusinessHostAddress);
+                EndpointAddress epaCore = new EndpointAddress(StaticFields.ServiceCoreHostAddress);
+                EndpointAddress epaBusiness = new EndpointAddress(StaticFields.ServiceBusinessHostAddress);
 
                 BasicHttpBinding binding = new BasicHttpBinding();
                 binding.MessageEncoding = WSMessageEncoding.Mtom;
@@ -332,8 +315,8 @@ namespace Pelvotra.M1.Win.Client
         {
             #region Code
             objMainLogging.Info("At MainWindows.FillAssets");
-            EndpointAddress epaCore = new EndpointAddress(Pelvotra.M1.Win.Client.Classes.StaticFields.ServiceCoreHostAddress);
-            EndpointAddress epaBusiness = new EndpointAddress(Pelvotra.M1.Win.Client.Classes.StaticFields.ServiceBusinessHostAddress);
+            EndpointAddress epaCore = new EndpointAddress(StaticFields.ServiceCoreHostAddress);
+            EndpointAddress epaBusiness = new EndpointAddress(StaticFields.ServiceBusinessHostAddress);
 
             BasicHttpBinding binding = new BasicHttpBinding();
             binding.MessageEncoding = WSMessageEncoding.Mtom;
@@ -348,8 +331,8 @@ namespace Pelvotra.M1.Win.Client
             MelraVex.AssetServiceClient clAsset = new Pelvotra.M1.Win.Client.MelraVex.AssetServiceClient(binding, epaBusiness);
             SystemServiceClient clSystemCore = new SystemServiceClient(binding, epaCore);
             DataObjectRetrievalDisplay data = new DataObjectRetrievalDisplay();
-            data.BusinessServiceHostAddress = Pelvotra.M1.Win.Client.Classes.StaticFields.ServiceBusinessHostAddress;
-            data.CoreServiceHostAddress = Pelvotra.M1.Win.Client.Classes.StaticFields.ServiceCoreHostAddress;
+            data.BusinessServiceHostAddress = StaticFields.ServiceBusinessHostAddress;
+            data.CoreServiceHostAddress = StaticFields.ServiceCoreHostAddress;
             data.UserId = this.m_nUserId;
 
 

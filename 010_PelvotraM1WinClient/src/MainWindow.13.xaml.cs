@@ -29,9 +29,6 @@ using Pelvotra.M1.Business;
 using Pelvotra.M1.Configuration;
 using Pelvotra.M1.Security;
 using Pelvotra.M1.Core;
-using Pelvotra.M1.Win.Client.ClientService;
-using Pelvotra.M1.Communication.VO;
-using Pelvotra.M1.Core.VO;
 using System.Windows.Controls.DataVisualization.Charting.Primitives;
 
 namespace Pelvotra.M1.Win.Client

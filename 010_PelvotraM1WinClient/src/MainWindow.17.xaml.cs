@@ -27,7 +27,6 @@ using GMap.NET;
 using GMap.NET.MapProviders;
 using System.Threading;
 using System.Windows.Controls.Primitives;
-using ClosedXML.Excel;
 using System.Reflection.Emit;
 using System.Deployment.Internal;
 

@@ -12,7 +12,6 @@ using System.Globalization;
 using System.Diagnostics;
 
 using Pelvotra.M1.Core;
-using Pelvotra.M1.Win.Core;
 using Pelvotra.M1.Communication;
 using NLog;
 using System.Collections.Generic;

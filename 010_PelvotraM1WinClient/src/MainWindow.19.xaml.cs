@@ -12,14 +12,9 @@ using Xceed.Wpf.Toolkit;
 using System.IO.Packaging;
 using System.Diagnostics;
 using System.ServiceModel;
-using ClosedXML.Excel;
-using DocumentFormat.OpenXml.Packaging;
 
-using Pelvotra.M1.BusinessLogic;
 using Pelvotra.M1.Core;
 using Pelvotra.M1.Win.Client.MiveRio;
-using PelvotraOpenXmlWord;
-using Xceed.Word.NET;
 
 using System.Data.Linq;
 using System.ComponentModel;

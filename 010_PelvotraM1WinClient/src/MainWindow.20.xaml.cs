@@ -28,7 +28,6 @@ using NLog;
 using System.Data.Linq;
 using Pelvotra.M1.Win.Client.MiveRio;
 using Pelvotra.M1.Win.Client.TMReportService;
-using Pelvotra.M1.Win.Client.AssemblyInformation;
 using Newtonsoft.Json;
 
 

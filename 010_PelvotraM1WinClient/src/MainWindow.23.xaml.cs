@@ -8,7 +8,6 @@ namespace Pelvotra.M1.Win.Client
     using Pelvotra.M1.Core;
     using Pelvotra.M1.Security;
     using Pelvotra.M1.Win.Client;
-    using Pelvotra.Win.Library;
     using System.IO;
     using System.Diagnostics;
     using System.Windows.Threading;
@@ -23,7 +22,6 @@ namespace Pelvotra.M1.Win.Client
     using Pelvotra.M1.Win.Client.MiveRio;
     using System.Xml.Serialization;
     using System.Windows.Controls.DataVisualization.Charting;
-    using Pelvotra.M1.Core.Enum;
     using OfficeOpenXml;
     using OfficeOpenXml.Drawing;
     using OfficeOpenXml.Drawing.Chart;
@@ -43,8 +41,6 @@ namespace Pelvotra.M1.Win.Client
     using System.Data.SqlClient;
     using GMap.NET;
     using GMap.NET.WindowsPresentation;
-    using M1.Win.Client.General;
-    using M1.Win.Client.Distributor;
 
     /// <summary>
     /// Main window class for BraviRa

@@ -16,9 +16,7 @@ using System.ServiceModel;
 
 // Pelvotra M1
 using Pelvotra.M1.Win.Client.MiveRio;
-using Pelvotra.M1.Business.Common;
 using Pelvotra.M1.Core;
-using Pelvotra.M1.Core.Common;
 using Pelvotra.M1.Security;
 
 //WPF Controls

@@ -30,39 +30,24 @@ using NLog;
 
 using System.Resources;
 
-using Pelvotra.M1.Business.Logic;
 using Pelvotra.M1.Core;
-using Pelvotra.M1.Core.Enums;
-using Pelvotra.M1.Business.Criteria;
-using Pelvotra.M1.Configuration.Core;
 
-using Pelvotra.M1.Security.BusinessComponents;
-using Pelvotra.M1.Security.Cryptography;
 using Pelvotra.M1.Security;
 
-using Pelvotra.M1.Security.Core.BusinessDomainObjects;
-using Pelvotra.M1.Security.ClientTier.WCFExtensions;
-using Pelvotra.M1.Security.ClientTier.Visitors;
-using Pelvotra.M1.Security.ClientTier.WindowsFormsDemo.WCFClientSide.RandomServiceReference;
 
 
 
-using Pelvotra.M1.Naboo.LocationRecognition.GoogleMapsApi;
-using Pelvotra.M1.Naboo.WRITERS;
 
 using GMap.NET;
 using GMap.NET.WindowsPresentation;
 
-using Microsoft.Expression.Interactivity.Core;
 using Pelvotra.M1.Win.Client.TMReportService;
 
-using ClosedXML.Excel;
 using NPOI.HSSF.UserModel;
 using NPOI.HSSF.Util;
 using NPOI.HSSF.Record;
 using NPOI.HSSF;
 using Newtonsoft.Json;
-using Pelvotra.M1.Core.Helpers;
 using System.Timers;
 namespace Pelvotra.M1.Win.Client
 {

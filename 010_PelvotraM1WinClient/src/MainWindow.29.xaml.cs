@@ -12,7 +12,6 @@ using WPF.MDI;
 using System.ServiceModel;
 using Pelvotra.M1.Win.Client.MiveRio;
 using Pelvotra.M1.Core;
-using Pelvotra.M1.Win.Client.Utils;
 using OfficeOpenXml;
 using OfficeOpenXml.Drawing.Chart;
 using OfficeOpenXml.Style;

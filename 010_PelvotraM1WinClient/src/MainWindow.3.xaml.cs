@@ -10,16 +10,13 @@ using GMap.NET;
 using GMap.NET.WindowsPresentation;
 using System.Windows.Media.Animation; 
 using System.Collections.Generic;
-using Pelvotra.M1.Win.Client.Reports.Objects;
 using System.Diagnostics;
 using System.Windows.Threading;
 using Microsoft.Win32;
 
 using Pelvotra.M1.Core;
-using Pelvotra.M1.Win.Client.Reports;
 
 using System.Security.Cryptography;
-using Pelvotra.M1.Win.Client.Tasks.Objects;
 using System.Reflection;
 
 using System.Data.SqlClient;
@@ -30,9 +27,7 @@ using System.Windows.Controls.DataVisualization.Charting;
 using Xceed.Wpf.DataGrid;
 
 
-using Pelvotra.M1.Business.Caching;
 using Pelvotra.M1.Communication;
-using Pelvotra.M1.Win.Client.Windows;
 using System.Windows.Controls.Primitives;
 
 using Xceed.Wpf.DataGrid.Views;

@@ -14,11 +14,6 @@ using Microsoft.Windows.Controls.Core.Converters;
 using Pelvotra.M1.Business;
 using Pelvotra.M1.Configuration;
 using Pelvotra.M1.Core;
-using Pelvotra.M1.Win.Client.Classes;
-using Pelvotra.M1.Win.Client.Pages;
-using Device = Pelvotra.M1.Core.Device;
-using Permission = Pelvotra.M1.Business.Permission;
-using RaldaTo;
 namespace Pelvotra.M1.Win.Client
 {
     /// <summary>

@@ -24,15 +24,7 @@ using System.Windows;
 using System.Windows.Controls;
 using Pelvotra.M1.Business;
 using Pelvotra.M1.Core;
-using Pelvotra.M1.Core.Helper;
-using Pelvotra.M1.Core.Resources;
-using Pelvotra.M1.Win.Client.App;
-using Pelvotra.M1.Win.Client.Helper;
-using Pelvotra.M1.Win.Client.Model;
-using Pelvotra.M1.Win.Client.Reports;
-using Pelvotra.M1.Win.Client.UI;
 using Xceed.Wpf.DataGrid;
-using Pelvotra.M1.Win.Client.UI.TMTrees;
 #endregion
 namespace Pelvotra.M1.Win.Client {
     /// <summary>

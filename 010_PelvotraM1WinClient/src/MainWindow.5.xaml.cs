@@ -6,7 +6,6 @@ using System.Windows;
 using System.ServiceModel;
 using Microsoft.Win32;
 using Pelvotra.M1.Core;
-using Pelvotra.M1.Win.Client.Utilities.LocalIsolatedStorage;
 using Pelvotra.M1.Business;
 using NLog;
 using System.Diagnostics;

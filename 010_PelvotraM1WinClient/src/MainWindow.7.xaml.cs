@@ -20,8 +20,6 @@ using System.ServiceModel.Channels;
 using Pelvotra.M1.Business;
 using System.Windows.Input;
 using System.Windows.Threading;
-using Pelvotra.M1.Common;
-using Pelvotra.M1.Client.Controls;
 namespace Pelvotra.M1.Win.Client
 {   
     /// <summary>

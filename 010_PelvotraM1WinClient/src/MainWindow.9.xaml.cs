@@ -18,14 +18,10 @@ using System.Windows.Input;
 using System.Windows.Media;
 using Pelvotra.M1.Business;
 using Pelvotra.M1.Communication;
-using Pelvotra.M1.Communication.Parser;
-using Pelvotra.M1.Communication.TcpIp;
 using Pelvotra.M1.Configuration;
 using Pelvotra.M1.Core;
-using Pelvotra.M1.Net;
 using Pelvotra.M1.Security;
 using Xceed.Wpf.Toolkit;
-using ClosedXML;
 
 namespace Pelvotra.M1.Win.Client
 {

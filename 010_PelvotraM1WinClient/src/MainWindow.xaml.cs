@@ -14,11 +14,6 @@ using System.Windows.Controls;
 using System.Windows.Controls.DataVisualization.Charting;
 using Pelvotra.M1.Business;
 using Pelvotra.M1.Core;
-using Pelvotra.M1.Win.Client.Charts;
-using Pelvotra.M1.Win.Client.Controls;
-using Pelvotra.M1.Win.Client.Dialogs;
-using Pelvotra.M1.Win.Client.Shapes;
-using Pelvotra.M1.Win.Client.Utilities;
 using Xceed.Wpf.Toolkit;
 
 namespace Pelvotra.M1.Win.Client

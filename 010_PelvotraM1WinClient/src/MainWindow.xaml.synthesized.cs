@@ -48,7 +48,7 @@ namespace Pelvotra.M1.Win.Client {
                 for (int j = 0; (j < objDeleteMarkers.Count); j = (j + 1)) {
                     this.Dispatcher.Invoke(new Action<GMapMarker>(this.RemoveLiveTrackMapMarker), objDeleteMarkers[j]);
                 }
-                System.ServiceModel.EndpointAddress address = new System.ServiceModel.EndpointAddress(Pelvotra.M1.Configuration.StaticFields.ServiceCoreHostAddress);
+                System.ServiceModel.EndpointAddress address = new System.ServiceModel.EndpointAddress(StaticFields.ServiceCoreHostAddress);
                 System.ServiceModel.BasicHttpBinding binding = new System.ServiceModel.BasicHttpBinding();
                 binding.MessageEncoding = System.ServiceModel.WSMessageEncoding.Mtom;
                 binding.UseDefaultWebProxy = true;
@@ -90,7 +90,7 @@ namespace Pelvotra.M1.Win.Client {
                                 obj_m2mreportDisplay = new M2MReportDisplay();
                                 obj_m2mreportDisplay.M2MReportCore = m2mReport;
                                 GMap.NET.PointLatLng pos = new PointLatLng();
-                                System.Threading.Thread.CurrentThread.CurrentCulture = Pelvotra.M1.Configuration.StaticFields.EnglishCultureInfo;
+                                System.Threading.Thread.CurrentThread.CurrentCulture = StaticFields.EnglishCultureInfo;
                                 pos.Lat = obj_m2mreportDisplay.Latitude;
                                 pos.Lng = obj_m2mreportDisplay.Longitude;
                                 GMapMarker marker_m2m = this.MainMap_LiveTrack.Markers.Where(m => ((m.Shape != null) 
@@ -126,7 +126,7 @@ namespace Pelvotra.M1.Win.Client {
                                 if ((this.bLiveTrackReportIconUse == false))  {
                                     this.Dispatcher.Invoke(new Action<bool>((marker_m2m.Shape as CustomMarker).SwapImage), this.bLiveTrackReportIconUse);
                                 }
-                                System.Threading.Thread.CurrentThread.CurrentCulture = Pelvotra.M1.Configuration.StaticFields.OrigCultureInfo;
+                                System.Threading.Thread.CurrentThread.CurrentCulture = StaticFields.OrigCultureInfo;
                                 if ((isNew == true))  {
                                     this.Dispatcher.Invoke(new Action<GMapMarker>(this.MainMap_LiveTrack.Markers.Add), marker_m2m);
                                 }
@@ -135,9 +135,9 @@ namespace Pelvotra.M1.Win.Client {
                                         && (report.MainReports.Count > 0)))  {
                                 Core.MainReport objMainReport = report.MainReports[0];
                                 GMap.NET.PointLatLng pos = new PointLatLng();
-                                System.Threading.Thread.CurrentThread.CurrentCulture = Pelvotra.M1.Configuration.StaticFields.EnglishCultureInfo;
-                                pos.Lat = Double.Parse(objMainReport.Latitude, Pelvotra.M1.Configuration.StaticFields.EnglishCultureInfo);
-                                pos.Lng = Double.Parse(objMainReport.Longitude, Pelvotra.M1.Configuration.StaticFields.EnglishCultureInfo);
+                                System.Threading.Thread.CurrentThread.CurrentCulture = StaticFields.EnglishCultureInfo;
+                                pos.Lat = Double.Parse(objMainReport.Latitude, StaticFields.EnglishCultureInfo);
+                                pos.Lng = Double.Parse(objMainReport.Longitude, StaticFields.EnglishCultureInfo);
                                 GMapMarker marker = new GMapMarker(pos);
                                 marker.ZIndex = 0;
                                 string strImageName = string.Empty;
@@ -168,7 +168,7 @@ namespace Pelvotra.M1.Win.Client {
                                 if ((this.bLiveTrackReportIconUse == false))  {
                                     this.Dispatcher.Invoke(new Action<bool>((marker.Shape as CustomMarker).SwapImage), this.bLiveTrackReportIconUse);
                                 }
-                                System.Threading.Thread.CurrentThread.CurrentCulture = Pelvotra.M1.Configuration.StaticFields.OrigCultureInfo;
+                                System.Threading.Thread.CurrentThread.CurrentCulture = StaticFields.OrigCultureInfo;
                                 this.Dispatcher.Invoke(new Action<GMapMarker>(this.MainMap_LiveTrack.Markers.Add), marker);
                             }
                             else if (((report.TripReports != null) 
@@ -176,10 +176,10 @@ namespace Pelvotra.M1.Win.Client {
                                 Core.TripReport tripReport = report.TripReports[0];
                                 if ((tripReport.End_Latitude != null))  {
                                     GMap.NET.PointLatLng pos = new PointLatLng();
-                                    System.Threading.Thread.CurrentThread.CurrentCulture = Pelvotra.M1.Configuration.StaticFields.EnglishCultureInfo;
-                                    pos.Lat = Double.Parse(tripReport.End_Latitude, Pelvotra.M1.Configuration.StaticFields.EnglishCultureInfo);
-                                    pos.Lng = Double.Parse(tripReport.End_Longitude, Pelvotra.M1.Configuration.StaticFields.EnglishCultureInfo);
-                                    System.Threading.Thread.CurrentThread.CurrentCulture = Pelvotra.M1.Configuration.StaticFields.OrigCultureInfo;
+                                    System.Threading.Thread.CurrentThread.CurrentCulture = StaticFields.EnglishCultureInfo;
+                                    pos.Lat = Double.Parse(tripReport.End_Latitude, StaticFields.EnglishCultureInfo);
+                                    pos.Lng = Double.Parse(tripReport.End_Longitude, StaticFields.EnglishCultureInfo);
+                                    System.Threading.Thread.CurrentThread.CurrentCulture = StaticFields.OrigCultureInfo;
                                     GMapMarker markerEnd = new GMapMarker(pos);
                                     markerEnd.ZIndex = 0;
                                     string strImageName = string.Empty;
@@ -200,21 +200,21 @@ namespace Pelvotra.M1.Win.Client {
                                     if ((this.bLiveTrackReportIconUse == false))  {
                                         this.Dispatcher.Invoke(new Action<bool>((markerEnd.Shape as CustomMarker).SwapImage), this.bLiveTrackReportIconUse);
                                     }
-                                    System.Threading.Thread.CurrentThread.CurrentCulture = Pelvotra.M1.Configuration.StaticFields.EnglishCultureInfo;
+                                    System.Threading.Thread.CurrentThread.CurrentCulture = StaticFields.EnglishCultureInfo;
                                     IEnumerable<GMapMarker> markerSameAsStart = from o in this.MainMap_LiveTrack.Markers
-                                                                                where (o.Position.Lat == Double.Parse(tripReport.End_Latitude, Pelvotra.M1.Configuration.StaticFields.EnglishCultureInfo))
+                                                                                where (o.Position.Lat == Double.Parse(tripReport.End_Latitude, StaticFields.EnglishCultureInfo))
                                                                                 select o;
-                                    System.Threading.Thread.CurrentThread.CurrentCulture = Pelvotra.M1.Configuration.StaticFields.OrigCultureInfo;
+                                    System.Threading.Thread.CurrentThread.CurrentCulture = StaticFields.OrigCultureInfo;
                                     if ((markerSameAsStart.Count() == 0))  {
                                         this.Dispatcher.Invoke(new Action<GMapMarker>(this.MainMap_LiveTrack.Markers.Add), markerEnd);
                                     }
-                                    System.Threading.Thread.CurrentThread.CurrentCulture = Pelvotra.M1.Configuration.StaticFields.EnglishCultureInfo;
+                                    System.Threading.Thread.CurrentThread.CurrentCulture = StaticFields.EnglishCultureInfo;
                                     IEnumerable<GMapMarker> objCustomMarkers = from m in this.MainMap_LiveTrack.Markers
                                                                                where ((m.Shape.GetType() == typeof(CustomMarker)) 
                                                                                            && (((m.Shape as CustomMarker).DeviceIdOwner == bst.DeviceCore.ID) 
-                                                                                           && !(m.Position.Lat == Double.Parse(tripReport.End_Latitude, Pelvotra.M1.Configuration.StaticFields.EnglishCultureInfo))))
+                                                                                           && !(m.Position.Lat == Double.Parse(tripReport.End_Latitude, StaticFields.EnglishCultureInfo))))
                                                                                select m;
-                                    System.Threading.Thread.CurrentThread.CurrentCulture = Pelvotra.M1.Configuration.StaticFields.OrigCultureInfo;
+                                    System.Threading.Thread.CurrentThread.CurrentCulture = StaticFields.OrigCultureInfo;
                                     if ((objCustomMarkers != null))  {
                                         List<GMapMarker> objOldMarkers = objCustomMarkers.ToList();
                                         for (int j = 0; (j < objOldMarkers.Count); j = (j + 1)) {

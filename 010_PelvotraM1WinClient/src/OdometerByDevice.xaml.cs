@@ -19,7 +19,6 @@ using System.Xml.Linq;
 using System.Windows.Media.Animation;
 using System.Collections;
 using System.Text.RegularExpressions;
-using Pelvotra.M1.Win.Client.GfxHlpr;
 using Pelvotra.M1.Configuration;
 using Pelvotra.M1.Win.Client.TMReportService;
 using System.Data.SqlClient;

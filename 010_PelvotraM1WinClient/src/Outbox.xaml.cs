@@ -14,7 +14,6 @@ using Pelvotra.M1.Win.Client.MelraVex;
 using Pelvotra.M1.Core;
 using NLog;
 using Pelvotra.M1.Configuration;
-using Pelvotra.M1.Win.Client.TMTrackingService;
 using System.Windows.Media.Animation;
 using System.ComponentModel;
 using System.Windows.Documents;

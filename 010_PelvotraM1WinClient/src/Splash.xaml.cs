@@ -9,17 +9,14 @@ using System.IO;
 using System.Xml;
 using System.Net;
 using System.Net.Sockets;
-using Pelvotra.M1.Win.Client.Forms;
 using System.ComponentModel;
 using System.ServiceModel;
 using Pelvotra.M1.Win.Client;
-using Pelvotra.M1.Core.Exceptions;
 using System.Threading;
 using System.Reflection;
 using System.Windows.Controls;
 using Pelvotra.M1.Configuration;
 using Pelvotra.M1.Core;
-using Pelvotra.M1.Core.Communication;
 
 using Pelvotra.M1.Win.Client.MiveRio;
 using Pelvotra.M1.Win.Client.MelraVex;

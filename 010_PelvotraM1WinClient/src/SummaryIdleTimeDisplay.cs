@@ -14,13 +14,8 @@ using Pelvotra.M1.Core;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
-using Pelvotra.M1.Communication.CoreCommand;
 using Pelvotra.M1.Business;
-using Pelvotra.M1.Communication.Exceptions;
-using Pelvotra.M1.Communication.EventLog;
 using System.Windows.Controls.DataVisualization.Charting.Themes;
-using Pelvotra.M1.Security.Account.Core;
-using Pelvotra.M1.Communication.Data;
 
 namespace Pelvotra.M1.Win.Client
 {

@@ -9,13 +9,8 @@ using System.Linq;
 using Pelvotra.M1.Core;
 using System.Windows;
 using System.Windows.Controls;
-using Pelvotra.M1.Communication.CoreCommand;
 using Pelvotra.M1.Business;
-using Pelvotra.M1.Communication.Exceptions;
-using Pelvotra.M1.Communication.EventLog;
 using System.Windows.Controls.DataVisualization.Charting.Themes;
-using Pelvotra.M1.Security.Account.Core;
-using Pelvotra.M1.Communication.Data;
 using System.Data;
 using System.ComponentModel;
 

@@ -6,9 +6,6 @@ using System.Windows.Media.Animation;
 
 namespace Pelvotra.M1.Win.Client
 {
-    public delegate void OnReportsListSelectionChanged(object sender, SelectionChangedEventArgs e);
-    public delegate void OnReportMapGlobeClick(object sender, MouseButtonEventArgs e);
-    public delegate void OnReportDoubleClick(object sender, MouseButtonEventArgs e);
 
     public partial class TMReportsListBox : UserControl
     {

@@ -15,8 +15,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using Pelvotra.M1.Security;
-using Pelvotra.M1.Win.Client.UIElements;
-using Pelvotra.M1.Win.Client.Utility;
 using Pelvotra.M1.Core;
 using Pelvotra.M1.Configuration;
 using System.Reflection;
@@ -1161,8 +1159,8 @@ namespace Pelvotra.M1.Win.Client
             sfCmd1.Checked -= new RoutedEventHandler(h_switchCmd_Checked);
             sfCmd1.Unchecked -= new RoutedEventHandler(h_switchCmd_Checked);
             sfCmd1.IsChecked = (nCmd1State > 0) ? true : false;
-            sfCmd1.Visibility = (Utility.StaticFields.QuickCommandButtonsSettings.Count > 0 && Utility.StaticFields.QuickCommandButtonsSettings[0].AssocaiteOFFCommand != null &&
-                Utility.StaticFields.QuickCommandButtonsSettings[0].AssocaiteOFFCommand.Length > 0) ? Visibility.Visible : Visibility.Hidden;
+            sfCmd1.Visibility = (StaticFields.QuickCommandButtonsSettings.Count > 0 && StaticFields.QuickCommandButtonsSettings[0].AssocaiteOFFCommand != null &&
+                StaticFields.QuickCommandButtonsSettings[0].AssocaiteOFFCommand.Length > 0) ? Visibility.Visible : Visibility.Hidden;
             sfCmd1.IsEnabled = StaticFields.SecToken.HasAccess(((int)Roles.QCB1).ToString());
             sfCmd1.Checked += new RoutedEventHandler(h_switchCmd_Checked);
             sfCmd1.Unchecked += new RoutedEventHandler(h_switchCmd_Checked);
@@ -1190,8 +1188,8 @@ namespace Pelvotra.M1.Win.Client
             sfCmd2.Checked -= new RoutedEventHandler(h_switchCmd_Checked);
             sfCmd2.Unchecked -= new RoutedEventHandler(h_switchCmd_Checked);
             sfCmd2.IsChecked = (nCmd2State > 0) ? true : false;
-            sfCmd2.Visibility = (Utility.StaticFields.QuickCommandButtonsSettings.Count > 0 && Utility.StaticFields.QuickCommandButtonsSettings[1].AssocaiteOFFCommand != null &&
-                Utility.StaticFields.QuickCommandButtonsSettings[1].AssocaiteOFFCommand.Length > 0) ? Visibility.Visible : Visibility.Hidden;
+            sfCmd2.Visibility = (StaticFields.QuickCommandButtonsSettings.Count > 0 && StaticFields.QuickCommandButtonsSettings[1].AssocaiteOFFCommand != null &&
+                StaticFields.QuickCommandButtonsSettings[1].AssocaiteOFFCommand.Length > 0) ? Visibility.Visible : Visibility.Hidden;
             sfCmd2.IsEnabled = StaticFields.SecToken.HasAccess(((int)Roles.QCB2).ToString());
             sfCmd2.Checked += new RoutedEventHandler(h_switchCmd_Checked);
             sfCmd2.Unchecked += new RoutedEventHandler(h_switchCmd_Checked);
@@ -1206,8 +1204,8 @@ namespace Pelvotra.M1.Win.Client
             sfCmd3.Checked -= new RoutedEventHandler(h_switchCmd_Checked);
             sfCmd3.Unchecked -= new RoutedEventHandler(h_switchCmd_Checked);
             sfCmd3.IsChecked = (nCmd3State > 0) ? true : false;
-            sfCmd3.Visibility = (Utility.StaticFields.QuickCommandButtonsSettings.Count > 0 && Utility.StaticFields.QuickCommandButtonsSettings[2].AssocaiteOFFCommand != null &&
-                Utility.StaticFields.QuickCommandButtonsSettings[2].AssocaiteOFFCommand.Length > 0) ? Visibility.Visible : Visibility.Hidden;
+            sfCmd3.Visibility = (StaticFields.QuickCommandButtonsSettings.Count > 0 && StaticFields.QuickCommandButtonsSettings[2].AssocaiteOFFCommand != null &&
+                StaticFields.QuickCommandButtonsSettings[2].AssocaiteOFFCommand.Length > 0) ? Visibility.Visible : Visibility.Hidden;
             sfCmd3.IsEnabled = StaticFields.SecToken.HasAccess(((int)Roles.QCB3).ToString());
             sfCmd3.Checked += new RoutedEventHandler(h_switchCmd_Checked);
             sfCmd3.Unchecked += new RoutedEventHandler(h_switchCmd_Checked);
@@ -1223,8 +1221,8 @@ namespace Pelvotra.M1.Win.Client
             sfCmd4.Checked -= new RoutedEventHandler(h_switchCmd_Checked);
             sfCmd4.Unchecked -= new RoutedEventHandler(h_switchCmd_Checked);
             sfCmd4.IsChecked = (nCmd4State > 0) ? true : false;
-            sfCmd4.Visibility = (Utility.StaticFields.QuickCommandButtonsSettings.Count > 0 && Utility.StaticFields.QuickCommandButtonsSettings[2].AssocaiteOFFCommand != null &&
-                Utility.StaticFields.QuickCommandButtonsSettings[2].AssocaiteOFFCommand.Length > 0) ? Visibility.Visible : Visibility.Hidden;
+            sfCmd4.Visibility = (StaticFields.QuickCommandButtonsSettings.Count > 0 && StaticFields.QuickCommandButtonsSettings[2].AssocaiteOFFCommand != null &&
+                StaticFields.QuickCommandButtonsSettings[2].AssocaiteOFFCommand.Length > 0) ? Visibility.Visible : Visibility.Hidden;
             sfCmd4.IsEnabled = StaticFields.SecToken.HasAccess(((int)Roles.ShowDiagnostics).ToString());
 
             sfCmd4.Checked += new RoutedEventHandler(h_switchCmd_Checked);

@@ -20,7 +20,6 @@ using System.Windows.Media;
 using System.Reflection;
 using System.ComponentModel;
 using System.IO;
-using Pelvotra.M1.Win.Client.Enums;
 
 namespace Pelvotra.M1.Win.Client
 {
@@ -28,11 +27,9 @@ namespace Pelvotra.M1.Win.Client
     /// Passes the tree's own SelectedItemChanged arguments through unchanged, so subscribers get
     /// both the old and the new item.
     /// </summary>
-    public delegate void DSelectedDeviceAssetChanged(object sender, RoutedPropertyChangedEventArgs<object> e);
     /// <summary>
     /// Signature of every send event; the command text travels in SendCommandEventArgs.Message.
     /// </summary>
-    public delegate void DSendCommand(object sender, SendCommandEventArgs e);
     public delegate void DTVContextMenuAction(object sender, EventArgs e);
 
     public partial class TMTreeAlertedPelvotra : UserControl

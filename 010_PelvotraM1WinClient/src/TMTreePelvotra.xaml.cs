@@ -179,7 +179,7 @@ namespace Pelvotra.M1.Win.Client
         {
             InitializeComponent();
 
-            objMainLogging = Configuration.TMClientSettings.Logger;
+            objMainLogging = TMClientSettings.Logger;
 
             initializeAutoCompleteCommands();
         }

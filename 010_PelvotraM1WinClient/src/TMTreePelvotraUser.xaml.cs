@@ -19,14 +19,7 @@ using System.Windows.Input;
 using System.Windows.Media.Animation;
 using System.Reflection;
 
-using Pelvotra.M1.Business.Managers;
-using Pelvotra.M1.Business.Data;
-using Pelvotra.M1.Win.Business.Data;
-using Pelvotra.M1.Business.Orders;
-using Pelvotra.M1.Core.Definition;
-using Pelvotra.M1.Business.Configurations;
 using Microsoft.Expression.Shapes;
-using Pelvotra.M1.Core.Common;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 

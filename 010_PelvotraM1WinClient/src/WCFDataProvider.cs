@@ -9,7 +9,6 @@ using System.Windows.Controls;
 using Pelvotra.M1.Win.Client.MelraVex;
 using Pelvotra.M1.Win.Client.TMSecurityService;
 using Pelvotra.M1.Win.Client.MiveRio;
-using Pelvotra.M1.Win.Client.TMPaymentService;
 
 using Pelvotra.M1.Security;
 using System.ServiceModel;

@@ -14,12 +14,7 @@ using Pelvotra.M1.Security;
 using GMap.NET.WindowsPresentation;
 using System.Windows.Threading;
 using System.ServiceModel;
-using Pelvotra.M1.BO_Client;
 using NLog;
-using Pelvotra.M1.Win.Client.StaticClasses;
-using Pelvotra.M1.Win.Client.UserControls;
-using Pelvotra.M1.Win.Client.OtherControls;
-using Pelvotra.M1.Win.Client.ZoneReference;
 
 namespace Pelvotra.M1.Win.Client
 {

@@ -207,7 +207,7 @@ namespace Pelvotra.M1.Win.Client
         {
             Utilities.SetLanguageResource(this, string.Empty);
 
-            objMainLogging = Pelvotra.M1.Configuration.TMClientSettings.Logger;
+            objMainLogging = TMClientSettings.Logger;
 
             InitializeMap();
 

@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using Pelvotra.M1.Business.Data;
 using Pelvotra.M1.Core;
 
 namespace Pelvotra.M1.Win.Client.SubForms
