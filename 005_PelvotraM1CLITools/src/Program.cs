@@ -1034,7 +1034,7 @@ namespace Pelvotra.M1.CLITools
             foreach (string dbName in dbs)
             {
                 int sizeMega = _dbUtilities.GetDbSize(dbName);
-                log("Database Name:\t" + dbName + "i" + "\t" + "Database Size:\t" + sizeMega);
+                log("Database Name:\t" + dbName + "\t" + "Database Size:\t" + sizeMega);
             }
         }
 

@@ -1,0 +1,17 @@
+USE [M1FleetV3]
+GO
+SET ANSI_NULLS ON
+GO
+SET QUOTED_IDENTIFIER ON
+GO
+IF NOT EXISTS (SELECT * FROM sys.objects WHERE object_id = OBJECT_ID(N'[dbo].[RL_Zone_Device]') AND type in (N'U'))
+BEGIN
+CREATE TABLE [dbo].[RL_Zone_Device](
+	[ID] int IDENTITY(1,1) NOT NULL,
+	[ZoneID] int NULL,
+	[DeviceID] int NULL,
+	[AssignType] int NULL,
+ CONSTRAINT [PK_RL_Zone_Device] PRIMARY KEY CLUSTERED ([ID] ASC)
+)
+END
+GO

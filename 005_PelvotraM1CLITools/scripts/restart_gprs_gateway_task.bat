@@ -1,0 +1,4 @@
+@echo off
+rem Restarts the GPRS Server service.
+net stop TMGprs
+net start TMGprs

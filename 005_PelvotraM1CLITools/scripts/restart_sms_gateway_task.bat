@@ -1,0 +1,4 @@
+@echo off
+rem Restarts the Message Server (SMS gateway) service.
+net stop TMGateway
+net start TMGateway
