@@ -342,7 +342,7 @@ namespace Pelvotra.M1.Gateway.GPRSServer
                     {
                         bIsAlert = true;
 
-                        if (currentAlarm != null && currentAlarm.Type == (int)EReportType.ScheduledDriving_On)
+                        if (currentAlarm != null && currentAlarm.Type == (int)EReportType.ScheduledDrivingAlarmOn)
                         {
                             return;
                         }
@@ -351,10 +351,10 @@ namespace Pelvotra.M1.Gateway.GPRSServer
                     {
                         bIsAlert = false;
 
-                        if (currentAlarm == null || currentAlarm.Type != (int)EReportType.ScheduledDriving_On) {
+                        if (currentAlarm == null || currentAlarm.Type != (int)EReportType.ScheduledDrivingAlarmOn) {
                             return;
                         }
-                        else if (currentAlarm != null && currentAlarm.Type == (int)EReportType.ScheduledDriving_Off)
+                        else if (currentAlarm != null && currentAlarm.Type == (int)EReportType.ScheduledDrivingAlarmOff)
                         {
                             return;
                         }
@@ -378,7 +378,7 @@ namespace Pelvotra.M1.Gateway.GPRSServer
                     lrNew.Device_ID = LRReference.Device_ID;
                     lrNew.DateTime_Received = LRReference.DateTime_Received;
                     lrNew.IsGPRS = true;
-                    lrNew.Type = bIsAlert ? (int)EReportType.ScheduledDriving_On : (int)EReportType.ScheduledDriving_Off;
+                    lrNew.Type = bIsAlert ? (int)EReportType.ScheduledDrivingAlarmOn : (int)EReportType.ScheduledDrivingAlarmOff;
                     lrNew.HeaderString = bIsAlert ? _strScheduledDrivingAlertOn : _strScheduledDrivingAlertOff;
                     
                     if (LRReference.Type == (int)EReportType.Trip)

@@ -77,7 +77,7 @@ namespace Pelvotra.M1.Gateway.GPRSServer
                     // Update cache if newer
                     if (lrToInsert.DateTime_Actual != null && lrLastLocation.DateTime_Actual != null && (lrToInsert.DateTime_Actual >= lrLastLocation.DateTime_Actual || lrLastLocation.DateTime_Actual == null))
                     {
-                        if (lrToInsert.Type > LocationReport.eLocationReport_Type.Regular)
+                        if (lrToInsert.Type > (int)EReportType.Info)
                         {
                             try
                             {
@@ -113,7 +113,7 @@ namespace Pelvotra.M1.Gateway.GPRSServer
                     {
                         if (lrToInsert.DateTime_Actual != null && lrLastStatus.DateTime_Actual != null && lrToInsert.DateTime_Actual >= lrLastStatus.DateTime_Actual)
                         {
-                            if (lrToInsert.Type == LocationReport.eLocationReport_Type.Regular || (lrToInsert.M2M_ReportCompacts.Count > 0 && lrToInsert.M2M_ReportCompacts[0].Battery_Voltage != null))
+                            if (lrToInsert.Type == (int)EReportType.Info || (lrToInsert.M2M_ReportCompacts.Count > 0 && lrToInsert.M2M_ReportCompacts[0].Battery_Voltage != null))
                             {
                                 if (lrToInsert.InfoReports != null && lrToInsert.InfoReports.Count > 0)
                                 {
@@ -198,7 +198,7 @@ namespace Pelvotra.M1.Gateway.GPRSServer
                     {
                         // Store to database and cache
                         SqlCommand insertCmd;
-                        if (lrToInsert.Type == LocationReport.eLocationReport_Type.Regular && lrToInsert.InfoReports != null && lrToInsert.InfoReports.Count > 0 && lrToInsert.InfoReports[0].Info_Details.ToLower().Contains(": status: "))
+                        if (lrToInsert.Type == (int)EReportType.Info && lrToInsert.InfoReports != null && lrToInsert.InfoReports.Count > 0 && lrToInsert.InfoReports[0].Info_Details.ToLower().Contains(": status: "))
                         {
                             insertCmd = new SqlCommand(String.Format(sInsertNewRecordStatus, lrToInsert.Device_ID.ToString(), lrToInsert.ID.ToString(), lrToInsert.ID.ToString()), TempConn);
                             if (lrToInsert != null)
@@ -274,6 +274,14 @@ namespace Pelvotra.M1.Gateway.GPRSServer
                 objMainLogging.Error("Cannot get outbound SMS." + ex.Message);
             }
 
+            if (_objMainGPRS != null)
+            {
+                foreach (M1GprsClientConnection conn in _objMainGPRS.ClientConnections.ToList())
+                {
+                    h_tmPollNextOutboxItemForGprs_Connection(conn);
+                }
+            }
+
             tmPollOutboxForGprs.Enabled = true;
         }
 
@@ -331,17 +339,17 @@ namespace Pelvotra.M1.Gateway.GPRSServer
                             {
                                 var iSendToo = int.Parse(ou.Destination);
                                 outData = CreateConsoleCommand(ou.Msg_ID, BitConverter.GetBytes(iSendToo), ou.MessageText, true);
-                                ou.Status = (int)OutboundSMS.eOutboundSMSStatus.SendingCommandConfirmationRequired;
+                                ou.Status = (int)ESMSstatus.SendingCommandConfirmationRequired;
                             }
                             else
                             {
                                 outData = System.Text.Encoding.ASCII.GetBytes(ou.MessageText);
-                                ou.Status = (int)OutboundSMS.eOutboundSMSStatus.SendingCommand;
+                                ou.Status = (int)ESMSstatus.SendingCommand;
                             }
 
-                            conn.StartSend(outData, guid);
                             ou.DateSent = DateTime.Now;
                             dcComm.SubmitChanges();
+                            conn.StartSend(outData, guid);
                             objMainLogging.Info(FormatCustomMessage(4003, conn.RemoteEndPoint + " - " + m_rmMainResxManager.GetString("SentMessage") + " (" + ou.Destination + ") " + BitConverter.ToString(outData)));
                             objMainLogging.Info(FormatCustomMessage(4003, conn.RemoteEndPoint + " - " + m_rmMainResxManager.GetString("SentMessage") + " (" + ou.Destination + ") " + ou.MessageText));
                             outboundSms.Remove(ouTemp);
@@ -355,7 +363,7 @@ namespace Pelvotra.M1.Gateway.GPRSServer
                 }
                 else
                 {
-                    ou.Status = (int)OutboundSMS.eOutboundSMSStatus.NotSent;
+                    ou.Status = (int)ESMSstatus.NotSent;
                 }
             }
             catch (Exception ex)

@@ -9,13 +9,9 @@ using System.IO.Compression;
 using System.Security.Cryptography;
 using Commons = Pelvotra.M1.Commons;
 using Pelvotra.M1.Core;
-using Pelvotra.M1.Core.Constants;
-using Pelvotra.M1.Core.Queueing;
-using Pelvotra.M1.Core.Extensions;
 using Pelvotra.M1.Configuration;
 using Pelvotra.M1.Network;
 using Pelvotra.M1.Communication;
-using Pelvotra.M1.Business.MessageEvents;
 using NLog;
 using NLog.Config;
 using NLog.Targets;
@@ -108,8 +104,8 @@ namespace Pelvotra.M1.Gateway.GPRSServer
                 if (oSMS != null)
                 {
                     // light check-up in case the status has been updated between the call and processing
-                    if (oSMS.Status != (int)SMSQueue.SMSQStatus.Failed && oSMS.Status != (int)SMSQueue.SMSQStatus.Failed_Permanently)
-                        oSMS.Status = (int)SMSQueue.SMSQStatus.Dispatched;
+                    if (oSMS.Status != (int)ESMSstatus.Error && oSMS.Status != (int)ESMSstatus.Failed_Permanently)
+                        oSMS.Status = (int)ESMSstatus.Sent;
 
                     // populate the date sent and aknowledge timestamp
                     oSMS.DateSent = DateTime.Now;

@@ -1220,7 +1220,7 @@ namespace Pelvotra.M1.Gateway.GPRSServer
                     #region Set Coordinates for Debug location reports
                     if (lrToInsert != null)
                     {
-                        if (lrToInsert.Type == (int)EReportType.BinaryAccelerating || lrToInsert.Type == (int)EReportType.BinaryDecelerating)
+                        if (lrToInsert.Type == (int)EReportType.Accel || lrToInsert.Type == (int)EReportType.Decel)
                         {
                             float fLat = 0;
                             MainReport mRept = lrToInsert.MainReports.Count > 0 ? lrToInsert.MainReports[0] : null;
@@ -1642,7 +1642,7 @@ namespace Pelvotra.M1.Gateway.GPRSServer
                         }
 
                         #region Process Zone Entry Transaction
-                        if (lrToInsert != null && lrToInsert.Type == (int)EReportType.ZoneEntryExit)
+                        if (lrToInsert != null && lrToInsert.Type == (int)EReportType.Zone)
                         {
                             if (RPars.GetFieldValue("UserLocation").Length > 0)
                             {
@@ -1753,7 +1753,7 @@ namespace Pelvotra.M1.Gateway.GPRSServer
 
                         if (_listMovingReportTypes.Contains(lrToInsert.Type) || _listStoppedReportTypes.Contains(lrToInsert.Type))
                         {
-                            Task.Factory.StartNew(() => ProcessScheduleDriving(lrToInsert, dev));
+                            Task.Factory.StartNew(() => ProcessScheduledDrivingThreadSafe(lrToInsert, dev));
                         }
                     }
 

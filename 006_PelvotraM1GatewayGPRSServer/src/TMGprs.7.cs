@@ -194,7 +194,7 @@ namespace Pelvotra.M1.Gateway.GPRSServer
 
         private void ProcessTemperatureSensorLegacy(string sMessage, LocationReport LRReference, Device device, ReportParser rpParse, LINQ_SQL_CoreDataContext DBcore_Local)
         {
-            if (LRReference.Type == (int)ExternalMessageType.Status && _hasTempsensorLiterals)
+            if (LRReference.Type == (int)EReportType.Info && _hasTempsensorLiterals)
             {
                 if (Regex.IsMatch(sMessage, _tempsensorLiterals, RegexOptions.IgnoreCase))
                 {
@@ -431,7 +431,7 @@ namespace Pelvotra.M1.Gateway.GPRSServer
 
                 if (device.DeviceType.HasValue)
                 {
-                    if (device.DeviceType == (int)DeviceType.T22 && device.DeviceType.HasValue)
+                    if (device.DeviceType == (int)EDeviceType.T22 && device.DeviceType.HasValue)
                     {
                         rpParse.DeviceTypeString = "T22";
                     }
@@ -555,7 +555,7 @@ namespace Pelvotra.M1.Gateway.GPRSServer
                             locReport.Device_ID = LRReference.Device_ID;
                             locReport.DateTime_Received = LRReference.DateTime_Received;
                             locReport.IsGPRS = true;
-                            locReport.Type = (int)ExternalMessageType.Status;
+                            locReport.Type = (int)EReportType.Info;
                             locReport.HeaderString = _strOdometerAlarm;
                             ireport.Info_Details = message;
                             locReport.InfoReports.Add(ireport);

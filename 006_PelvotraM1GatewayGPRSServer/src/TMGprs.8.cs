@@ -414,10 +414,8 @@ namespace Pelvotra.M1.Gateway.GPRSServer
                                         objCmdDb.OutboundSMS.InsertOnSubmit(objCMDSMS);
                                         objCmdDb.SubmitChanges();
 
-                                        if (objInternalDevice.DeviceType == (int)DeviceType.M1R2
-                                        || objInternalDevice.DeviceType == (int)DeviceType.M1R2RS232
-                                        || objInternalDevice.DeviceType == (int)DeviceType.M1R2RS485
-                                        || (objInternalDevice.DeviceType == (int)DeviceType.M1R2II && (objInternalDevice.Firmware != null && objInternalDevice.Firmware.Contains("1.0.8")&& objInternalDevice.Firmware.Contains("1.0.7") ) ))
+                                        if (objInternalDevice.DeviceType == (int)EDeviceType.Pocket
+                                        || ((objInternalDevice.DeviceType == (int)EDeviceType.T23 || objInternalDevice.DeviceType == (int)EDeviceType.T23Premimum) && (objInternalDevice.Firmware != null && objInternalDevice.Firmware.Contains("1.0.8")&& objInternalDevice.Firmware.Contains("1.0.7") ) ))
                                         {
                                             int messageSn = int.Parse(sWhereToSend);
 

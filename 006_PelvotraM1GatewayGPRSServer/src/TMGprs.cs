@@ -524,7 +524,7 @@ namespace Pelvotra.M1.Gateway.GPRSServer
             if (ConfigurationManager.AppSettings["navigilfwd"].ToString() == "1")
                 {
                 Socket forwardSocket = new Socket(AddressFamily.InterNetwork, System.Net.Sockets.SocketType.Dgram, ProtocolType.Udp);
-                System.Net.IPAddress ip = System.Net.IPAddress.Parse("203.0.113.10");
+                System.Net.IPAddress ip = System.Net.IPAddress.Parse(ConfigurationManager.AppSettings["navigilfwd_address"] ?? "203.0.113.10");
                 System.Net.IPEndPoint ipEN = new IPEndPoint(ip, 49310);
 
                 try

@@ -14,6 +14,7 @@ using System.Text;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Pelvotra.M1.Core;
+using RabbitMQ.Client;
 
 namespace Pelvotra.M1.Gateway.GPRSServer
 {
@@ -82,8 +83,17 @@ namespace Pelvotra.M1.Gateway.GPRSServer
 
     internal partial class TMGprs : ServiceBase
     {
-        private static string _dorrivexDateTimeFormat = "yyyy-MM-dd HH:mm:ss";
-        private static string _dorrivexDefaultDateTimeZone = null;
+        // Numbers of the log lines and system log rows the data handler writes
+        private const int MESSAGE_RECEIVED = ConstantsEventsIDs.MessageReceived;
+        private const int MESSAGE_PROCESSED = ConstantsEventsIDs.MessageProcessed;
+        private const int MESSAGE_ACK = ConstantsEventsIDs.MessageSent;
+        private const int BAD_M1DATA = ConstantsEventsIDs.MessageDumped;
+        private const int LINQ_ERROR = ConstantsEventsIDs.ErrorInsertDB;
+        private const int _SYSLOG_MESSAGE_PROCESSED = ConstantsEventsIDs.MessageProcessed;
+        private const int _SYSLOG_BAD_BYTES = ConstantsEventsIDs.InvalidPacket;
+
+        private static string _ltfrbDateTimeFormat = "yyyy-MM-dd HH:mm:ss";
+        private static string _ltfrbDefaultDateTimeZone = null;
 
         #region RabbitMQ variables
         private static string _exchangeName = "m1fe_reports";
@@ -205,7 +215,7 @@ namespace Pelvotra.M1.Gateway.GPRSServer
 
         private void PublishMessage(Device device, LocationReport lr)
         {
-            string timeZone = _dorrivexDefaultDateTimeZone;
+            string timeZone = _ltfrbDefaultDateTimeZone;
             if (!string.IsNullOrEmpty(device.TimeZone))
             {
                 timeZone = device.TimeZone;

@@ -18,7 +18,7 @@ using System.Security;
 
 namespace Pelvotra.M1.Gateway.WebComm
 {
-    [ServiceBehavior(IncludeExceptionDetailInFaults = true)]
+    [ServiceBehavior(IncludeExceptionDetailInFaults = true, InstanceContextMode = InstanceContextMode.PerCall)]
     public partial class MelraVex : IAssetService, IAssetGroupService, IVehicleService, IPersonnelService, IRL_Asset_Device, IOtherService, IFuelRecordService, ILicenseService
     {
 

@@ -10,16 +10,10 @@ using System.Data.Sql;
 using System.Linq.Expressions;
 using System.ServiceModel;
 using System.ServiceModel.Activation;
-using Pelvotra.M1.BusinessEntities;
 using Pelvotra.M1.Security;
 using Pelvotra.M1.Core;
-using Pelvotra.M1.BusinessManager;
-using Pelvotra.M1.Security.BusinessEntities;
-using Pelvotra.M1.Common.Security.Cryptography.Encoders;
-using Pelvotra.M1.Gateway.Business;
 using System.ServiceModel.Discovery;
 using Pelvotra.M1.Configuration;
-using Pelvotra.M1.BusinessInterface;
 using System.Collections;
 using NLog;
 using System.ServiceModel.Web;
@@ -115,20 +109,20 @@ namespace Pelvotra.M1.Gateway.WebComm
                 {
                     EReportType nReportType = (EReportType)rpt.Type;
                     Boolean nIsGprs = false;
-                    if (rpt.Sequence != null) { rpt.RefId = (double)rpt.Sequence.Value; }
+                    if (rpt.Sequence != null) { rpt.RefId = rpt.Sequence.Value; }
                     rpt.IsGPRS = nIsGprs;
                     #region Types
                     switch (nReportType)
                     {
-                        case EReportType.TripHeader:
+                        case EReportType.Trip:
                             TripReport tp = _objLnkDataAccess.GetTable<TripReport>().Where(trp => trp.Report_ID == rpt.ID).FirstOrDefault();
                             rpt.TripReports.Add(tp);
                             break;
-                        case EReportType.InfoReport:
+                        case EReportType.Info:
                             InfoReport inf = _objLnkDataAccess.GetTable<InfoReport>().Where(ir => ir.Report_ID == rpt.ID).FirstOrDefault();
                             rpt.InfoReports.Add(inf);
                             break;
-                        case EReportType.AssetReport:
+                        case EReportType.LTFRBMessage:
                             break;
                         default:
                             MainReport mn = _objLnkDataAccess.GetTable<MainReport>().Where(mr => mr.Report_ID == rpt.ID).FirstOrDefault();
@@ -211,15 +205,15 @@ namespace Pelvotra.M1.Gateway.WebComm
                     #region Types
                     switch (nReportType)
                     {
-                        case EReportType.TripHeader:
+                        case EReportType.Trip:
                             TripReport tp = _objLnkDataAccess.GetTable<TripReport>().Where(trp => trp.Report_ID == rpt.ID).FirstOrDefault();
                             rpt.TripReports.Add(tp);
                             break;
-                        case EReportType.InfoReport:
+                        case EReportType.Info:
                             InfoReport inf = _objLnkDataAccess.GetTable<InfoReport>().Where(ir => ir.Report_ID == rpt.ID).FirstOrDefault();
                             rpt.InfoReports.Add(inf);
                             break;
-                        case EReportType.AssetReport:
+                        case EReportType.LTFRBMessage:
                             break;
                         default:
                             MainReport mn = _objLnkDataAccess.GetTable<MainReport>().Where(mr => mr.Report_ID == rpt.ID).FirstOrDefault();

@@ -41,7 +41,7 @@ namespace Pelvotra.M1.Gateway.WebComm
 
                 foreach (Zone z in zones)
                 {
-                    List<int> zi = (from rlZoneDev in _objLnkDataAccess.RL_Zone_Devices where rlZoneDev.ZoneID == z.ID select rlZoneDev.Device_ID).ToList<int>();
+                    List<int> zi = (from rlZoneDev in _objLnkDataAccess.RL_Zone_Devices where rlZoneDev.ZoneID == z.ID && rlZoneDev.DeviceID != null select rlZoneDev.DeviceID.Value).ToList<int>();
                     z.DeviceIds = zi;
                 }
 
@@ -77,7 +77,7 @@ namespace Pelvotra.M1.Gateway.WebComm
                 foreach (Zone z in zones)
                 {
                     // Get the complete list of deviceIds assigned to this zone.
-                    deviceIds = (from rlZoneDev in _objLnkDataAccess.RL_Zone_Devices where rlZoneDev.ZoneID == z.ID select rlZoneDev.Device_ID).ToList<int>();
+                    deviceIds = (from rlZoneDev in _objLnkDataAccess.RL_Zone_Devices where rlZoneDev.ZoneID == z.ID && rlZoneDev.DeviceID != null select rlZoneDev.DeviceID.Value).ToList<int>();
                     z.DeviceIds = deviceIds;
                 }
                 return zones;

@@ -321,6 +321,7 @@ namespace Pelvotra.M1.Gateway.WebComm
         {
             try
             {
+                InitializeDataAccess();
                 AccessPointName Apn = _objLnkDataAccess.AccessPointNames.Where(a => a.ID == apn.ID).FirstOrDefault();
                 if (Apn != null)
                 {

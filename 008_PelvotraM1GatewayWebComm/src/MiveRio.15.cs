@@ -51,20 +51,20 @@ namespace Pelvotra.M1.Gateway.WebComm
                 {
                     EReportType type = (EReportType)rpt.Type;
                     bool bGPRS = false;
-                    if (rpt.Sequence != null) rpt.RefId = (long)rpt.Sequence;
+                    if (rpt.Sequence != null) rpt.RefId = (int)rpt.Sequence;
                     rpt.IsGPRS = bGPRS;
 
                     switch (type)
                     {
-                        case EReportType.Location:
+                        case EReportType.Trip:
                             var locTmpInfoReport = tripReports.Where(trp => trp.Report_ID == rpt.ID).FirstOrDefault();
                             if (locTmpInfoReport != null) rpt.TripReports.Add(locTmpInfoReport);
                             break;
-                        case EReportType.GenericCI:
+                        case EReportType.Info:
                             var genTmpInfoReport = infoReports.Where(inf => inf.Report_ID == rpt.ID).FirstOrDefault();
                             if (genTmpInfoReport != null) rpt.InfoReports.Add(genTmpInfoReport);
                             break;
-                        case EReportType.SensorTemperatureIRTD:
+                        case EReportType.LTFRBMessage:
                             break;
                         default:
                             var mainReport = mainReports.Where(mn => mn.Report_ID == rpt.ID).FirstOrDefault();
@@ -130,20 +130,20 @@ namespace Pelvotra.M1.Gateway.WebComm
                 {
                     EReportType type = (EReportType)rpt.Type;
                     bool bGPRS = false;
-                    if (rpt.Sequence != null) rpt.RefId = (long)rpt.Sequence;
+                    if (rpt.Sequence != null) rpt.RefId = (int)rpt.Sequence;
                     rpt.IsGPRS = bGPRS;
 
                     switch (type)
                     {
-                        case EReportType.Location:
+                        case EReportType.Trip:
                             var locTmpInfoReport = tripReports.Where(trp => trp.Report_ID == rpt.ID).FirstOrDefault();
                             if (locTmpInfoReport != null) rpt.TripReports.Add(locTmpInfoReport);
                             break;
-                        case EReportType.GenericCI:
+                        case EReportType.Info:
                             var genTmpInfoReport = infoReports.Where(inf => inf.Report_ID == rpt.ID).FirstOrDefault();
                             if (genTmpInfoReport != null) rpt.InfoReports.Add(genTmpInfoReport);
                             break;
-                        case EReportType.SensorTemperatureIRTD:
+                        case EReportType.LTFRBMessage:
                             break;
                         default:
                             var mainReport = mainReports.Where(mn => mn.Report_ID == rpt.ID).FirstOrDefault();

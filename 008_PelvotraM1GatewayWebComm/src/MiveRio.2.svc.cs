@@ -126,17 +126,17 @@ namespace Pelvotra.M1.Gateway.WebComm
 
                     switch (reportType)
                     {
-                        case EReportType.TripReport:
+                        case EReportType.Trip:
                             TripReport trip = objLnkDataAccess.GetTable<TripReport>().Where(trp => (trp.Report_ID == rpt.ID)).FirstOrDefault();
                             if (trip != null)
                                 rpt.TripReports.Add(trip);
                             break;
-                        case EReportType.InfoReport:
+                        case EReportType.Info:
                             InfoReport irpt = objLnkDataAccess.GetTable<InfoReport>().Where(inf => inf.Report_ID == rpt.ID).FirstOrDefault();
                             if (irpt != null)
                                 rpt.InfoReports.Add(irpt);
                             break;
-                        case EReportType.Additional_Data:
+                        case EReportType.LTFRBMessage:
                             break;
 
                         default:

@@ -9,7 +9,6 @@ using System.ServiceModel;
 using System.Data.Linq;
 using System.ServiceModel.Description;
 using Pelvotra.M1.Business;
-using Pelvotra.M1.Business.Library.Devices;
 
 namespace Pelvotra.M1.Gateway.WebComm
 {

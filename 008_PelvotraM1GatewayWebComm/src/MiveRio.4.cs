@@ -11,7 +11,6 @@ using System.DirectoryServices.AccountManagement;
 using NLog;
 using Pelvotra.M1.Communication;
 using Pelvotra.M1.Security;
-using Pelvotra.M1.Core.Util;
 using Pelvotra.M1.Configuration;
 
 namespace Pelvotra.M1.Gateway.WebComm

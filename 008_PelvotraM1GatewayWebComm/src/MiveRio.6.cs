@@ -81,7 +81,7 @@ namespace Pelvotra.M1.Gateway.WebComm
                             if (TempInfoRpt != null)
                                 rpt.InfoReports.Add(TempInfoRpt);
                             break;
-                        case EReportType.Callback:
+                        case EReportType.LTFRBMessage:
                             break;
                         default:
                             MainReport TempMainRpt = _objLnkDataAccess.GetTable<MainReport>().Where(mn => mn.Report_ID == rpt.ID).FirstOrDefault();
@@ -162,7 +162,7 @@ namespace Pelvotra.M1.Gateway.WebComm
                             if (rpt.InfoReports.Count() <= 0)
                                 continue;
                             break;
-                        case EReportType.Callback:
+                        case EReportType.LTFRBMessage:
                             break;
                         default:
                             if (rpt.MainReports.Count() <= 0)

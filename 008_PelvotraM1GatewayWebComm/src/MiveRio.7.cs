@@ -46,19 +46,19 @@ namespace Pelvotra.M1.Gateway.WebComm
 
                     switch (ErType)
                     {
-                        case EReportType.TripReport_Type:
+                        case EReportType.Trip:
                             TripReport ltrips = objLnkDataAccess.GetTable<TripReport>().Where(trp => trp.Report_ID == rpt.ID).FirstOrDefault();
 
                             if (ltrips != null)
                                 rpt.TripReports.Add(ltrips);
                             break;
-                        case EReportType.Information_Type:
+                        case EReportType.Info:
                             InfoReport linfo = objLnkDataAccess.GetTable<InfoReport>().Where(inf => inf.Report_ID == rpt.ID).FirstOrDefault();
 
                             if (linfo != null)
                                 rpt.InfoReports.Add(linfo);
                             break;
-                        case EReportType.AlertReport_Type:
+                        case EReportType.LTFRBMessage:
                             break;
                         default:
                             MainReport mreps = objLnkDataAccess.GetTable<MainReport>().Where(mn => mn.Report_ID == rpt.ID).FirstOrDefault();
@@ -250,19 +250,19 @@ namespace Pelvotra.M1.Gateway.WebComm
                     }
                     switch (ErType)
                     {
-                        case EReportType.TripReport_Type:
+                        case EReportType.Trip:
                             TripReport ltrips = objLnkDataAccess.GetTable<TripReport>().Where(trp => trp.Report_ID == rpt.ID).FirstOrDefault();
 
                             if (ltrips != null)
                                 rpt.TripReports.Add(ltrips);
                             break;
-                        case EReportType.Information_Type:
+                        case EReportType.Info:
                             InfoReport linfo = objLnkDataAccess.GetTable<InfoReport>().Where(inf => inf.Report_ID == rpt.ID).FirstOrDefault();
 
                             if (linfo != null)
                                 rpt.InfoReports.Add(linfo);
                             break;
-                        case EReportType.AlertReport_Type:
+                        case EReportType.LTFRBMessage:
                             break;
                         default:
                             MainReport mreps = objLnkDataAccess.GetTable<MainReport>().Where(mn => mn.Report_ID == rpt.ID).FirstOrDefault();

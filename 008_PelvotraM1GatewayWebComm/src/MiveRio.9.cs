@@ -221,7 +221,7 @@ namespace Pelvotra.M1.Gateway.WebComm
             {
                 InitializeDataAccess();
                 var _objLocationReports = _objLnkCommDataAccess.GetTable<Pelvotra.M1.Core.LocationReport>()
-                                            .Where(lrs => lrs.AssetId == nAssetID && lrs.Type!= (int)EReportType.InfoReport&&lrs.Type != (int)EReportType.Custom_DriverBehavior
+                                            .Where(lrs => lrs.AssetId == nAssetID && lrs.Type!= (int)EReportType.Info&&lrs.Type != (int)EReportType.LTFRBMessage
                                                 && (lrs.DeleteFlag==null ||lrs.DeleteFlag == false)).OrderByDescending(o => o.DateTime_Actual).FirstOrDefault();
                                                 
 
@@ -233,17 +233,17 @@ namespace Pelvotra.M1.Gateway.WebComm
                     _objLocationReports.IsGPRS = bIsGPRS;
                     switch (nReportType)
                     {
-                        case EReportType.def_TripReport:
+                        case EReportType.Trip:
                             var _objTripReports = _objLnkDataAccess.GetTable<Pelvotra.M1.Core.TripReport>()
                                             .Where(trp => trp.Report_ID == _objLocationReports.ID).FirstOrDefault();
                             _objLocationReports.TripReports.Add(_objTripReports);
                             break;
-                        case EReportType.InfoReport:
+                        case EReportType.Info:
                             var _objInfoReports = _objLnkDataAccess.GetTable<Pelvotra.M1.Core.InfoReport>()
                                             .Where(inf => inf.Report_ID == _objLocationReports.ID).FirstOrDefault();
                             _objLocationReports.InfoReports.Add(_objInfoReports);
                             break;
-                        case EReportType.Custom_DriverBehavior:
+                        case EReportType.LTFRBMessage:
                             break;
                         default:
                             var _objMainReports = _objLnkDataAccess.GetTable<Pelvotra.M1.Core.MainReport>()
@@ -269,7 +269,7 @@ namespace Pelvotra.M1.Gateway.WebComm
             {
                 InitializeDataAccess();
                 var _objLocationReports = _objLnkCommDataAccess.GetTable<Pelvotra.M1.Core.LocationReport>()
-                                            .Where(lrs => lrs.Device_ID == nDevID && lrs.Type != (int)EReportType.InfoReport && lrs.Type != (int)EReportType.Custom_DriverBehavior
+                                            .Where(lrs => lrs.Device_ID == nDevID && lrs.Type != (int)EReportType.Info && lrs.Type != (int)EReportType.LTFRBMessage
                                             && (lrs.DeleteFlag == null || lrs.DeleteFlag == false)).OrderByDescending(o => o.DateTime_Actual).FirstOrDefault();
 
 
@@ -281,17 +281,17 @@ namespace Pelvotra.M1.Gateway.WebComm
                     _objLocationReports.IsGPRS = bIsGPRS;
                     switch (nReportType)
                     {
-                        case EReportType.def_TripReport:
+                        case EReportType.Trip:
                             var _objTripReports = _objLnkDataAccess.GetTable<Pelvotra.M1.Core.TripReport>()
                                             .Where(trp => trp.Report_ID == _objLocationReports.ID).FirstOrDefault();
                             _objLocationReports.TripReports.Add(_objTripReports);
                             break;
-                        case EReportType.InfoReport:
+                        case EReportType.Info:
                             var _objInfoReports = _objLnkDataAccess.GetTable<Pelvotra.M1.Core.InfoReport>()
                                             .Where(inf => inf.Report_ID == _objLocationReports.ID).FirstOrDefault();
                             _objLocationReports.InfoReports.Add(_objInfoReports);
                             break;
-                        case EReportType.Custom_DriverBehavior:
+                        case EReportType.LTFRBMessage:
                             break;
                         default:
                             var _objMainReports = _objLnkDataAccess.GetTable<Pelvotra.M1.Core.MainReport>()
@@ -329,17 +329,17 @@ namespace Pelvotra.M1.Gateway.WebComm
 
                     switch (nReportType)
                     {
-                        case EReportType.def_TripReport:
+                        case EReportType.Trip:
                             var _objTripReports = _objLnkDataAccess.GetTable<Pelvotra.M1.Core.TripReport>()
                                             .Where(trp => trp.Report_ID == _objLocationReports.ID).FirstOrDefault();
                             _objLocationReports.TripReports.Add(_objTripReports);
                             break;
-                        case EReportType.InfoReport:
+                        case EReportType.Info:
                             var _objInfoReports = _objLnkDataAccess.GetTable<Pelvotra.M1.Core.InfoReport>()
                                             .Where(inf => inf.Report_ID == _objLocationReports.ID).FirstOrDefault();
                             _objLocationReports.InfoReports.Add(_objInfoReports);
                             break;
-                        case EReportType.Custom_DriverBehavior:
+                        case EReportType.LTFRBMessage:
                             break;
                         default:
                             var _objMainReports = _objLnkDataAccess.GetTable<Pelvotra.M1.Core.MainReport>()
@@ -375,7 +375,7 @@ namespace Pelvotra.M1.Gateway.WebComm
             {
                 InitializeDataAccess();
                 var _objLocationReports = _objLnkCommDataAccess.GetTable<Pelvotra.M1.Core.LocationReport>()
-                                            .Where(lrs => lrs.Device_ID == nDevID && lrs.Type == (int)EReportType.def_TripReport
+                                            .Where(lrs => lrs.Device_ID == nDevID && lrs.Type == (int)EReportType.Trip
                                                 && (lrs.DeleteFlag == null || lrs.DeleteFlag == false)).OrderByDescending(o => o.DateTime_Received).FirstOrDefault();
 
 

@@ -12,7 +12,7 @@ using TM_Core = Pelvotra.M1.Core;
 
 namespace Pelvotra.M1.Gateway.WebComm
 {
-    [ServiceBehavior(IncludeExceptionDetailInFaults = true)]
+    [ServiceBehavior(IncludeExceptionDetailInFaults = true, InstanceContextMode = InstanceContextMode.PerCall)]
     public partial class MiveRio : IDeviceService, IDeviceGroupService, ILocationReportService, IRL_Modem_Device_Service, ISystemService, IZoneService, ICustomLandmark, IServerComponentService, IAPNService, IMsgService, IDeviceAnalogFuelSetup
     {
         private LINQ_SQL_CoreDataContext _objLnkDataAccess;
@@ -39,7 +39,7 @@ namespace Pelvotra.M1.Gateway.WebComm
                     {
                         switch (asst.Type)
                         {
-                            case (int)(AssetType.Vehicle):
+                            case (int)(AssetType.VEHICLE):
                                 Vehicle v = _objBusinessDataAccess.GetTable<Vehicle>().Where(v1 => v1.Asset_ID == asst.ID).FirstOrDefault();
                                 asst.CurrentAssignedDeviceId = nDeviceID;
                                 if (v != null)
@@ -48,7 +48,7 @@ namespace Pelvotra.M1.Gateway.WebComm
                                 }
 
                                 return asst;
-                            case (int)(AssetType.Personnel):
+                            case (int)(AssetType.PERSONNEL):
                                 Personnel p = _objBusinessDataAccess.GetTable<Personnel>().Where(ps => ps.Asset_ID == asst.ID).FirstOrDefault();
                                 asst.CurrentAssignedDeviceId = nDeviceID;
                                 if (p != null)
@@ -57,7 +57,7 @@ namespace Pelvotra.M1.Gateway.WebComm
                                 }
 
                                 return asst;
-                            case (int)(AssetType.Other):
+                            case (int)(AssetType.OTHER):
                                 OtherAsset oa = _objBusinessDataAccess.GetTable<OtherAsset>().Where(ass => ass.Asset_ID == asst.ID).FirstOrDefault();
                                 asst.CurrentAssignedDeviceId = nDeviceID;
                                 if (oa != null)

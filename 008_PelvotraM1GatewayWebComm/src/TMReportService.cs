@@ -15,7 +15,7 @@ using System.ServiceProcess;
 
 namespace Pelvotra.M1.Gateway.WebComm
 {
-    [ServiceBehavior(IncludeExceptionDetailInFaults = true)]
+    [ServiceBehavior(IncludeExceptionDetailInFaults = true, InstanceContextMode = InstanceContextMode.PerCall)]
     public class TMReportService: IReportGenService
     {
         private static Logger _objMainLogging;

@@ -16,7 +16,7 @@ using System.ServiceModel.Web;
 
 namespace Pelvotra.M1.Gateway.WebComm
 {
-    [ServiceBehavior(IncludeExceptionDetailInFaults = true)]
+    [ServiceBehavior(IncludeExceptionDetailInFaults = true, InstanceContextMode = InstanceContextMode.PerCall)]
     public class TMSecurityService : IUserService
     {
         private static NLog.Logger _objMainLogging;
@@ -120,8 +120,11 @@ namespace Pelvotra.M1.Gateway.WebComm
                         }
                     }
 
+                    // A locked account is refused until MaxMinutesLocked have passed.
+                    bool bLocked = user.Locked != null && user.Locked.Value.AddMinutes(maxMinutesLocked) > DateTime.Now;
+
                     string[] passPieces = user.Password.Split(new char[] { ':' }, StringSplitOptions.RemoveEmptyEntries);
-                    if (passPieces.Length == 2)
+                    if (passPieces.Length == 2 && !bLocked)
                     {
                         #region Verify Password
 
@@ -172,7 +175,15 @@ namespace Pelvotra.M1.Gateway.WebComm
 
                         #endregion
                     }
-               
+
+                    // Count the failed attempt; MaxLoginAttempts failures lock the account.
+                    if (!bLocked)
+                    {
+                        user.LoginAttempts = (user.LoginAttempts ?? 0) + 1;
+                        if (user.LoginAttempts >= maxLoginAttempts)
+                            user.Locked = DateTime.Now;
+                        _objLinkSecurityAccess.SubmitChanges();
+                    }
                 }
 
                 // Log all login failed

@@ -29,7 +29,7 @@ namespace Pelvotra.M1.Gateway.WebComm
         private void InitializeComponent()
         {
             components = new System.ComponentModel.Container();
-            this.ServiceName = "Service1";
+            this.ServiceName = "TMWebComm";
         }
 
         #endregion

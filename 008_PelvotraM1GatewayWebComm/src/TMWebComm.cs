@@ -81,6 +81,10 @@ namespace Pelvotra.M1.Gateway.WebComm
                 objMainLogging.Info("Creating Report Service...");
                 CreateTMReportServiceHost();
 
+                // Mono's ServiceHost.Open leaves an ambient transaction on this thread; the status
+                // update below would enlist in it and never be committed.
+                System.Transactions.Transaction.Current = null;
+
                 this.ApplyStatusInDB(2);
 
                 tmUpdatesProcessor = new System.Timers.Timer();

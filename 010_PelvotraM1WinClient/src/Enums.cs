@@ -22,6 +22,36 @@ namespace Pelvotra.M1.Win.Client
     /// <summary>GlobalSettings.AppSettingsType of the SMTP settings.</summary>
     public enum SettingsApplicationType { SMTPSettings = 4 }
 
+    /// <summary>
+    /// Permission.Access_Value of the device features (SecurityToken.HasAccess), as the device trees ask them by number:
+    /// send command 2001, find 2002, edit/add 2003, control center 2004, statistics 2014, quick buttons 2015-2017 and 2020,
+    /// alerts 2021, clear alerts 2022.
+    /// </summary>
+    public enum Roles
+    {
+        SendSMS = 2001, RetrieveInformation = 2002, UpdateRecords = 2003, ControlCenterView = 2004, EditStationary = 2014,
+        QCB1 = 2015, QCB2 = 2016, QCB3 = 2017, ShowDiagnostics = 2020, AlertView = 2021, AlertModify = 2022
+    }
+
+    /// <summary>
+    /// Access values the report list asks (SecurityToken.HasAccess takes the number as text): clearing an alert is
+    /// the clear-alerts access, deleting a report the edit/delete-records access.
+    /// </summary>
+    public static class Features
+    {
+        public const int ClearAlertReport = (int)Roles.AlertModify;
+        public const int DelAlertReport = (int)Roles.UpdateRecords;
+    }
+
+    /// <summary>GlobalSettings.AppSettingsValue of the SMTP settings the application settings save.</summary>
+    public enum SMTPSettings { Custom = 1 }
+
+    /// <summary>
+    /// LocationReport.Type under the names the report windows use: a zone report, and the moving report whose
+    /// icon shows its direction (Utilities.TransformType).
+    /// </summary>
+    public enum LocationReportType { ZoneWarning = EReportType.Zone, IndegoITS = EReportType.Moving }
+
     /// <summary>Permission.Access_Type of a device-group edit permission.</summary>
     public enum EPermissionSystemType { XVehicleGroup = 6 }
 

@@ -15,7 +15,6 @@ namespace Pelvotra.M1.Win.Client
     using NLog;
     using System.Windows.Input;
     using Xceed.Wpf.DataGrid;
-    using Microsoft.Windows.Controls;
     using System.ComponentModel;
     using System.Windows.Forms;
     using System.ServiceModel;

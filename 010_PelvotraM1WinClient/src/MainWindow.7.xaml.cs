@@ -27,16 +27,6 @@ namespace Pelvotra.M1.Win.Client
     /// </summary>
     public partial class MainWindow : Window
     {
-        #region Variables
-        IndividualLiveTracking fLiveTracking;
-        LocationReportDisplay[] lrpDisplayReports;
-        BusinessDisplayObject bsstSelected;
-        DeviceDisplay devSelected;
-        AssetGroupDisplay assGroupSelected;
-        DeviceGroupDisplay devGroupSelected;
-        bool bIsTabPelvotraSelected = true;
-        bool bAutoZoom = false;
-        #endregion
         #region MainWindowInit-Unload
 
        

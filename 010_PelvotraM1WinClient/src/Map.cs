@@ -10,6 +10,8 @@ namespace Pelvotra.M1.Win.Client
     {
         private Pen cross = new Pen(Brushes.Red, 1);
         public long ElapsedMilliseconds = 0;
+        // GMap.NET's GMapControl.CanDragMap, which the compile-time stand-in in stubs/GMap.NET lacks.
+        public bool CanDragMap { get; set; } = true;
         protected override void OnRender(DrawingContext drawingContext)
         {
             base.OnRender(drawingContext);

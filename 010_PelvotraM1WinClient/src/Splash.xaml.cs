@@ -418,7 +418,7 @@ namespace Pelvotra.M1.Win.Client
             catch (Exception ex)
             {
                 objMainLogging.Error("Error on Splash.CheckRegistration: " + ex.Message + " " + ex.StackTrace);
-                return true;
+                return false;
             }
         }
 

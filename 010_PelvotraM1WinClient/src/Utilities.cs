@@ -23,6 +23,107 @@ namespace Pelvotra.M1.Win.Client
     /// </summary>
     public static class Utilities
     {
+        /// <summary>
+        /// The icon type of a report, as MainReportDisplay works it out: a moving report (12) gets the code of its
+        /// direction, 120 (N) through 127 (NW) clockwise (SO, O, NO read as SW, W, NW); any other type, or an
+        /// unknown direction, keeps its type. A report whose location report did not come along counts as moving
+        /// (the callers ask it for moving reports).
+        /// </summary>
+        public static int TransformType(MainReport mainReport)
+        {
+            int nType = mainReport.LocationReport != null ? mainReport.LocationReport.Type : (int)EReportType.Moving;
+            if (nType != (int)EReportType.Moving)
+            {
+                return nType;
+            }
+
+            switch (mainReport.Direction)
+            {
+                case "N": return 120;
+                case "NE": return 121;
+                case "E": return 122;
+                case "SE": return 123;
+                case "S": return 124;
+                case "SW": case "SO": return 125;
+                case "W": case "O": return 126;
+                case "NW": case "NO": return 127;
+                default: return nType;
+            }
+        }
+
+        /// <summary>
+        /// Device commands joined for sending as the device settings join them: up to four per message, each ended
+        /// by ">"; null when there are none.
+        /// </summary>
+        public static string[] CombineCommands(System.Collections.ArrayList aCommands)
+        {
+            List<string> lstMessages = new List<string>();
+            StringBuilder sbCommand = new StringBuilder();
+            int i = 0;
+            for (int r = 0; r < aCommands.Count; r++)
+            {
+                sbCommand.Append(aCommands[r].ToString() + ">");
+                i++;
+
+                if (i >= 4 || r == (aCommands.Count - 1))
+                {
+                    lstMessages.Add(sbCommand.ToString());
+                    sbCommand.Clear();
+                    i = 0;
+                }
+            }
+
+            return lstMessages.Count == 0 ? null : lstMessages.ToArray();
+        }
+
+        /// <summary>Whether typed text is digits only.</summary>
+        public static bool AreAllValidNumericChars(string sText)
+        {
+            return sText.All(char.IsDigit);
+        }
+
+        /// <summary>
+        /// Where a map opens, from the PC's settings: no table of country positions ships with the client, so the
+        /// map opens on the meridian of the PC's time zone.
+        /// </summary>
+        public static GMap.NET.PointLatLng GetCoordinatesCurrentCountryPCSettings()
+        {
+            return new GMap.NET.PointLatLng(0, TimeZoneInfo.Local.BaseUtcOffset.TotalHours * 15.0);
+        }
+
+        /// <summary>Whether typed text can be part of "lat,lng" coordinates.</summary>
+        public static bool IsCoordinateCharacter(string sText)
+        {
+            return sText.All(c => char.IsDigit(c) || c == '.' || c == ',' || c == '-' || c == ' ');
+        }
+
+        /// <summary>
+        /// A point on the rim of a circle zone: the point <paramref name="dRadiusKm"/> km due east of the centre.
+        /// </summary>
+        public static GMap.NET.PointLatLng ComputeZoneCircle(double dRadiusKm, GMap.NET.PointLatLng center)
+        {
+            const double kEarthRadiusKm = 6371.0;
+            double dLng = dRadiusKm / (kEarthRadiusKm * Math.Cos(center.Lat * Math.PI / 180.0)) * 180.0 / Math.PI;
+            return new GMap.NET.PointLatLng(center.Lat, center.Lng + dLng);
+        }
+
+        /// <summary>
+        /// Sizes a circle zone for the map's current zoom: its radius in pixels is the distance from its centre to its rim.
+        /// </summary>
+        public static void UpdateCircle(PelvotraControl.CircleZone circle, GMap.NET.WindowsPresentation.GMapControl map)
+        {
+            Point pCenter = map.FromLatLngToLocal(circle.Center);
+            Point pBound = map.FromLatLngToLocal(circle.Bound);
+            double dRadius = Math.Sqrt(Math.Pow(pBound.X - pCenter.X, 2) + Math.Pow(pBound.Y - pCenter.Y, 2));
+
+            circle.Width = circle.Height = dRadius * 2;
+            GMap.NET.WindowsPresentation.GMapMarker marker = circle.Tag as GMap.NET.WindowsPresentation.GMapMarker;
+            if (marker != null)
+            {
+                marker.Offset = new Point(-dRadius, -dRadius);
+            }
+        }
+
         [Flags]
         public enum InternetConnectionState_e : int
         {
@@ -124,6 +225,42 @@ namespace Pelvotra.M1.Win.Client
         {
             BitmapFrame frame = BitmapFrame.Create(new Uri(Path.GetFullPath(sFileName)), BitmapCreateOptions.DelayCreation, BitmapCacheOption.None);
             return frame.PixelWidth <= 48 && frame.PixelHeight <= 48;
+        }
+
+        /// <summary>
+        /// Sends commands to a device by SMS as the device settings do: through the modem the device is assigned
+        /// to (its sender number), one outbox message per command.
+        /// </summary>
+        public static void SendCommand(Pelvotra.M1.Core.Device device, string[] sCommands)
+        {
+            BasicHttpBinding bindingCore = new BasicHttpBinding();
+            bindingCore.MessageEncoding = WSMessageEncoding.Mtom;
+            bindingCore.UseDefaultWebProxy = true;
+            bindingCore.TextEncoding = Encoding.UTF8;
+            bindingCore.MaxBufferSize = 655360;
+            bindingCore.MaxReceivedMessageSize = 655360;
+
+            MiveRio.RL_Modem_Device_ServiceClient wsCoreRLModemDevice = new MiveRio.RL_Modem_Device_ServiceClient(bindingCore, new EndpointAddress(StaticFields.ServiceCoreHostAddress));
+
+            string value = wsCoreRLModemDevice.GetCurrentModemAssignment(device.ID, StaticFields.UserID);
+            if (value != null)
+            {
+                string sSender = (value.Split(new char[] { ':' }, StringSplitOptions.RemoveEmptyEntries))[1];
+
+                foreach (string sCmd in sCommands)
+                {
+                    SendToOutbox(new OutboundSMS
+                    {
+                        DateCreated = DateTime.Now,
+                        User_ID = StaticFields.UserID,
+                        Sender = sSender,
+                        MessageText = sCmd,
+                        Destination = device.Mobile_No,
+                        Status = 0,
+                        RetryNo = 0
+                    });
+                }
+            }
         }
 
         /// <summary>Queues a message for a device in the server's outbox (MsgService.InsertOutboundSMS).</summary>

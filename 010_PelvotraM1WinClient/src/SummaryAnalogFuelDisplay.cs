@@ -1,0 +1,175 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.ServiceModel;
+using System.Text.RegularExpressions;
+using Pelvotra.M1.Core;
+
+namespace Pelvotra.M1.Win.Client
+{
+    /// <summary>
+    /// A device's analog fuel calibration (DeviceAnalogFuelSetup, read from the core service) and the fuel level
+    /// an analog reading stands for. The calibration points are AnalogRange ("1.234 V (50%)|..."), as the fuel
+    /// set-up dialog and the GPRS server write it; without points the min/max voltage stand for 0% and 100%.
+    /// The fuel at 0%..100% runs from MinFuelRange to MaxFuelRange, in FuelUnit.
+    /// </summary>
+    public class SummaryAnalogFuelDisplay
+    {
+        private static readonly Regex rgxAnalogRange = new Regex(@"^\s*(?<Volt>\d*\.?\d+)\s*\w*\s*\((?<Percentage>\d*\.?\d+)%\)?\s*$");
+        private static readonly Regex rgxIdleAnalog = new Regex(@"^[^:]+: (?<AnalogValue>\d*\.\d{1,4})");
+
+        private readonly Device objDevice;
+        private readonly DateTime dtStart;
+        private readonly DateTime dtEnd;
+        private DeviceAnalogFuelSetup objSetup;
+        private List<KeyValuePair<double, double>> lstRanges = new List<KeyValuePair<double, double>>();
+
+        public SummaryAnalogFuelDisplay(Device device, DateTime dtStartDate, DateTime dtEndDate)
+        {
+            objDevice = device;
+            dtStart = dtStartDate;
+            dtEnd = dtEndDate;
+        }
+
+        public Device DeviceCore
+        {
+            get { return objDevice; }
+        }
+
+        public string FuelUnit
+        {
+            get { return objSetup != null ? objSetup.FuelUnit : string.Empty; }
+        }
+
+        public bool IsMinMaxRangeSet
+        {
+            get { return objSetup != null && ParseDouble(objSetup.MinFuelRange).HasValue && ParseDouble(objSetup.MaxFuelRange).HasValue; }
+        }
+
+        public bool IsMinMaxVoltageSet
+        {
+            get { return objSetup != null && ParseDouble(objSetup.MinVoltage).HasValue && ParseDouble(objSetup.MaxVoltage).HasValue; }
+        }
+
+        public bool IsAnalogCalibrationSet
+        {
+            get { return IsMinMaxRangeSet && (lstRanges.Count >= 2 || IsMinMaxVoltageSet); }
+        }
+
+        /// <summary>Reads the device's calibration from the core service.</summary>
+        public void GetAnalogFuelSetup()
+        {
+            BasicHttpBinding binding = new BasicHttpBinding();
+            binding.MessageEncoding = WSMessageEncoding.Mtom;
+            binding.UseDefaultWebProxy = true;
+            binding.TextEncoding = System.Text.Encoding.UTF8;
+            binding.MaxBufferSize = 655360;
+            binding.MaxReceivedMessageSize = 655360;
+
+            MiveRio.DeviceAnalogFuelSetupClient client = new MiveRio.DeviceAnalogFuelSetupClient(binding, new EndpointAddress(StaticFields.ServiceCoreHostAddress));
+            objSetup = client.GetDeviceAnalogFuelSetup(objDevice.ID);
+
+            lstRanges = (objSetup != null && !String.IsNullOrEmpty(objSetup.AnalogRange))
+                ? GetAnalogListFromAnalogRange(objSetup.AnalogRange).OrderBy(kv => kv.Key).ToList()
+                : new List<KeyValuePair<double, double>>();
+        }
+
+        /// <summary>The fuel an analog reading (volts) stands for, or null when the device is not calibrated.</summary>
+        public double? GetFuelReadingForAnalogDataNormal(double dAnalog)
+        {
+            if (!IsAnalogCalibrationSet)
+            {
+                return null;
+            }
+
+            List<KeyValuePair<double, double>> points = lstRanges;
+            if (points.Count < 2)
+            {
+                points = new List<KeyValuePair<double, double>>
+                {
+                    new KeyValuePair<double, double>(ParseDouble(objSetup.MinVoltage).Value, 0),
+                    new KeyValuePair<double, double>(ParseDouble(objSetup.MaxVoltage).Value, 100)
+                };
+            }
+
+            double dPercentage;
+            if (dAnalog <= points[0].Key)
+            {
+                dPercentage = points[0].Value;
+            }
+            else if (dAnalog >= points[points.Count - 1].Key)
+            {
+                dPercentage = points[points.Count - 1].Value;
+            }
+            else
+            {
+                int i = 1;
+                while (points[i].Key < dAnalog)
+                {
+                    i++;
+                }
+                KeyValuePair<double, double> lo = points[i - 1], hi = points[i];
+                dPercentage = hi.Key == lo.Key ? hi.Value : lo.Value + (dAnalog - lo.Key) * (hi.Value - lo.Value) / (hi.Key - lo.Key);
+            }
+
+            double dMin = ParseDouble(objSetup.MinFuelRange).Value;
+            double dMax = ParseDouble(objSetup.MaxFuelRange).Value;
+            return dMin + dPercentage / 100.0 * (dMax - dMin);
+        }
+
+        /// <summary>The calibration points of an AnalogRange text, as (volts, percentage).</summary>
+        public static List<KeyValuePair<double, double>> GetAnalogListFromAnalogRange(string sAnalogRange)
+        {
+            List<KeyValuePair<double, double>> lst = new List<KeyValuePair<double, double>>();
+            if (String.IsNullOrEmpty(sAnalogRange))
+            {
+                return lst;
+            }
+
+            foreach (string sPart in sAnalogRange.Split(new char[] { '|' }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                Match m = rgxAnalogRange.Match(sPart);
+                if (m.Success)
+                {
+                    lst.Add(new KeyValuePair<double, double>(
+                        double.Parse(m.Groups["Volt"].Value, CultureInfo.InvariantCulture),
+                        double.Parse(m.Groups["Percentage"].Value, CultureInfo.InvariantCulture)));
+                }
+            }
+            return lst;
+        }
+
+        /// <summary>
+        /// The analog reading an idle/speeding report carries in its Info_Details ("label: 1.234 V", one of the
+        /// "|"-joined parts the report parser writes), or null.
+        /// </summary>
+        public static double? GetAnalogDataFromIdleInfoDetails(string sInfoDetails)
+        {
+            if (String.IsNullOrEmpty(sInfoDetails))
+            {
+                return null;
+            }
+
+            foreach (string sPart in sInfoDetails.Split('|'))
+            {
+                Match m = rgxIdleAnalog.Match(sPart.Trim());
+                if (m.Success)
+                {
+                    return double.Parse(m.Groups["AnalogValue"].Value, CultureInfo.InvariantCulture);
+                }
+            }
+            return null;
+        }
+
+        private static double? ParseDouble(string sValue)
+        {
+            double d;
+            if (!String.IsNullOrEmpty(sValue) && double.TryParse(sValue, NumberStyles.Float, CultureInfo.InvariantCulture, out d))
+            {
+                return d;
+            }
+            return null;
+        }
+    }
+}
