@@ -59,7 +59,7 @@ namespace Pelvotra.M1.Tests
         [Fact]
         public void ResetFleetGatewayDbUserRecreatesTheLogin()
         {
-            Db("master").ExecuteSqlCommand("IF NOT EXISTS (SELECT name FROM sys.databases WHERE name = 'M1FleetV3') CREATE DATABASE [M1FleetV3]");
+            Programs.EnsureM1FleetV3();
             string output;
             Assert.Equal(0, Programs.Run(Programs.Cli, Programs.DbArgs + "-t ResetFleetGatewayDbUser", out output));
 

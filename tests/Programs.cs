@@ -32,6 +32,7 @@ namespace Pelvotra.M1.Tests
                 UseShellExecute = false,
                 RedirectStandardOutput = true,
                 RedirectStandardError = true,
+                RedirectStandardInput = true,
                 WorkingDirectory = Path.GetDirectoryName(exe)
             };
             for (int i = 0; i + 1 < environment.Length; i += 2)
@@ -40,11 +41,27 @@ namespace Pelvotra.M1.Tests
             }
             using (var process = Process.Start(info))
             {
+                process.StandardInput.Close();
                 var error = process.StandardError.ReadToEndAsync();
                 output = process.StandardOutput.ReadToEnd() + error.Result;
                 process.WaitForExit();
                 return process.ExitCode;
             }
+        }
+
+        /// <summary>Makes M1FleetV3 (schema and seed rows) with the CLI's RunDbMigrations where it is missing.</summary>
+        public static void EnsureM1FleetV3()
+        {
+            using (var connection = new System.Data.SqlClient.SqlConnection("Data Source=127.0.0.1;Initial Catalog=master;User ID=sa;Password=" + SaPassword))
+            {
+                connection.Open();
+                if ((int)new System.Data.SqlClient.SqlCommand("SELECT COUNT(*) FROM sys.databases WHERE name = 'M1FleetV3'", connection).ExecuteScalar() > 0)
+                {
+                    return;
+                }
+            }
+            string output;
+            Run(Cli, DbArgs + "-t RunDbMigrations --dbname M1FleetV3", out output);
         }
 
         private static string FindRoot()

@@ -48,6 +48,11 @@ namespace Pelvotra.M1.DatabaseTools
 			win.ShowDialog();
 		}
 
+		private void txtPassword_PasswordChanged(object sender, RoutedEventArgs e)
+		{
+			this._vm.SAPassword = txtPassword.Password;
+		}
+
 		private void chkUseWindowsAuthentication_Checked(object sender, RoutedEventArgs e)
 		{
 			this._vm.UseIntegratedSecurity = true;

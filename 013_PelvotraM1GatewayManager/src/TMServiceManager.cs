@@ -223,11 +223,10 @@ namespace Pelvotra.M1.Gateway.Manager
 
             //Task Load Data is processing if do it at thread then it will not bother the UI
             Thread thLoadingData = new Thread(new ThreadStart(InitializeLoading));
-            // The worker starts before the dialog is shown; ShowDialog returns once LoadLog closes
-            // the dialog, while ShowSettings may still be filling controls on the worker after
-            // that.
-            thLoadingData.Start();
+            // The dialog exists before the worker starts, since the worker closes it; ShowDialog
+            // returns once LoadLog closes the dialog, after ShowSettings has filled the controls.
             tmWaitDialog = new TMWaitDialog();
+            thLoadingData.Start();
             tmWaitDialog.ShowDialog(this);
 
             //Begin accepting connection 
@@ -642,8 +641,12 @@ namespace Pelvotra.M1.Gateway.Manager
             }
             catch (Exception x)
             {
-                // The failure is rethrown on the worker thread rather than shown in a message box.
-                throw x;
+                // Shown on the UI thread, as StopService does; an exception left on this worker
+                // thread would end the whole program.
+                this.Invoke(new MethodInvoker(() =>
+                {
+                    MessageBox.Show(this, "Error accessing service. Make sure that you have access to manage services.", this.Text, MessageBoxButtons.OK, MessageBoxIcon.Hand);
+                }));
             }
         }
 
@@ -715,12 +718,19 @@ namespace Pelvotra.M1.Gateway.Manager
         {
             try
             {
-                // Order: server names first, then the log file, which also closes the wait dialog,
-                // then the settings. Any exception is shown as a bare message box from this worker
-                // thread and stops the remaining steps.
+                // Order: server names first, then the settings, then the log file, which also
+                // closes the wait dialog (even when the settings failed). The load handler goes on
+                // only then, so its connection check reads the saved server from the combo. Any
+                // exception is shown as a bare message box from this worker thread.
                 PopulateSqlServers();
-                LoadLog();
-                ShowSettings();
+                try
+                {
+                    ShowSettings();
+                }
+                finally
+                {
+                    LoadLog();
+                }
             }
             catch (Exception x)
             {
@@ -943,8 +953,8 @@ namespace Pelvotra.M1.Gateway.Manager
             {
                 InvokeChecked(chkError, int.Parse(stringDataArray[0]) > 0);
                 InvokeChecked(chkWarning, int.Parse(stringDataArray[1]) > 0);
-                InvokeChecked(chkServiceStart, int.Parse(stringDataArray[2]) > 0);
-                InvokeChecked(chkServiceStop, int.Parse(stringDataArray[3]) > 0);
+                InvokeChecked(chkServiceStop, int.Parse(stringDataArray[2]) > 0);
+                InvokeChecked(chkServiceStart, int.Parse(stringDataArray[3]) > 0);
                 string[] modemInaciToNotify = stringDataArray[4].Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
                 InvokeChecked(chkModemInactivity, int.Parse(modemInaciToNotify[0]) > 0);
                 // The value must lie inside the control's 1 to 10240 range, otherwise setting
@@ -1279,8 +1289,8 @@ namespace Pelvotra.M1.Gateway.Manager
             // The check runs on a worker thread while the modal wait dialog blocks input;
             // CheckConnection closes the dialog when the test ends.
             Thread thCheckConn = new Thread(new ThreadStart(CheckConnection));
-            thCheckConn.Start();
             tmWaitDialog = new TMWaitDialog();
+            thCheckConn.Start();
             tmWaitDialog.LabelString = m_rmResourceManager.GetString("StatusDbConnecting");
             tmWaitDialog.ShowDialog(this.Owner);
         }
@@ -1289,8 +1299,8 @@ namespace Pelvotra.M1.Gateway.Manager
         {
             // Discovery runs on a worker; RefreshSqlServers closes the dialog when it finishes.
             Thread thRefreshServer = new Thread(new ThreadStart(RefreshSqlServers));
-            thRefreshServer.Start();
             tmWaitDialog = new TMWaitDialog();
+            thRefreshServer.Start();
             tmWaitDialog.LabelString = m_rmResourceManager.GetString("PleaseWait");
             tmWaitDialog.ShowDialog(this.Owner);
         }

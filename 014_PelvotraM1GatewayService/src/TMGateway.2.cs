@@ -17,7 +17,7 @@ using System.Threading;
 using System.Data.Linq;
 using mCore;
 using System.Xml.Linq;
-using User = Pelvotra.M1.Business.User;
+using User = Pelvotra.M1.Security.User;
 
 namespace Pelvotra.M1.Gateway.Service
 {

@@ -233,6 +233,25 @@ namespace Pelvotra.M1.Gateway.Service
             }
         }
 
+        /// <summary>
+        /// Connects the modems known in the database (by their IMEI and port) that no controller holds yet.
+        /// </summary>
+        private void GetModemNoAndInitializeModemConnection()
+        {
+            List<Modem> knownModems = (from m in DBcomm.Modems where m.IMEI != "#GPRSServer#" && m.Port != "GPRS" select m).ToList();
+
+            foreach (Modem m in knownModems)
+            {
+                if (arrCommsController.Any(c => c.AttachedModem != null && c.AttachedModem.Port == m.Port)
+                    || arrV2CommController.Any(c => c.AttachedModem != null && c.AttachedModem.Port == m.Port))
+                {
+                    continue;
+                }
+
+                DetectModemOnPort(m.IMEI, m.Port);
+            }
+        }
+
         private void DetectModemOnPort(string sIMEI, string sPort)
         {
             try
@@ -347,7 +366,7 @@ namespace Pelvotra.M1.Gateway.Service
                     if (sDBUpdateStatus.CurrentStatus == (int)Pelvotra.M1.Security.SystemStatus.UpdatePending && sDBUpdateStatus.CurrentStatus != null)
                     {
                         this.tmUpdatesProcessor.Enabled = false;
-                        LogAndNotify(ENotificationEvent.SessionStatus,
+                        LogAndNotify(ENotificationEvent.UpdatesDownload,
                             FormatMessage((int)ESysMessageID.UpdatesDownloading, "DownloadingUpdates"),
                             m_rmMainResxManager.GetString("DownloadingUpdates"));
                         sDBUpdateStatus.CurrentStatus = (int)Pelvotra.M1.Security.SystemStatus.UpdateDownloading;
@@ -413,6 +432,7 @@ namespace Pelvotra.M1.Gateway.Service
                     ServerComponent sDBUpdateStatus = (from sv in this.DBcore_UpdateStatus.ServerComponents where sv.SystemServerID == (int)EServerID.Gateway select sv).FirstOrDefault();
                     if (sDBUpdateStatus != null)
                     {
+                        this.DBcore_UpdateStatus.Refresh(RefreshMode.OverwriteCurrentValues, sDBUpdateStatus);
                         sDBUpdateStatus.CurrentStatus = nStatus;
                         sDBUpdateStatus.CurrentVersion = Assembly.GetExecutingAssembly().GetName().Version.ToString();
                         this.DBcore_UpdateStatus.SubmitChanges();

@@ -28,7 +28,6 @@ using Pelvotra.M1.Business;
 using Pelvotra.M1.Core;
 
 using Pelvotra.M1.Security;
-using mCoreLib;
 
 using System.Resources;
 
@@ -147,7 +146,7 @@ namespace Pelvotra.M1.Gateway.Service
                             lr = rp.Parse(strMessageText, sender_dev.ID);
 
                             // Default language parsing failed to translate it in to anything other than Info (type 0).
-                            if (lr.Type == (int)ELocationReportType.Info && ConfigurationManager.AppSettings["ascii_mode"] == "1")
+                            if (lr.Type == (int)EReportType.Info && ConfigurationManager.AppSettings["ascii_mode"] == "1")
                             {
                                 // Forcing ASCII Convertion (Best Effort)
                                 string smsMessageAscii = Encoding.ASCII.GetString(Encoding.Convert(
@@ -161,7 +160,7 @@ namespace Pelvotra.M1.Gateway.Service
 
                             if (lr != null)
                             {
-                                if (lr.Type == (int)ELocationReportType.AccelerationAlert_ || lr.Type == (int)ELocationReportType.DecelerationAlert_)
+                                if (lr.Type == (int)EReportType.Accel || lr.Type == (int)EReportType.Decel)
                                 {
                                     float locationReportLatitude = 0f;
                                     MainReport mReport = lr.MainReports.Count > 0 ? lr.MainReports[0] : null;
@@ -188,7 +187,7 @@ namespace Pelvotra.M1.Gateway.Service
                             if (lr != null)
                             {
                                 //extract LMD if it is infoReport
-                                if (lr.Type == (int)ELocationReportType.Info && lr.InfoReports[0].Info_Details.ToLower().Contains("listplaces"))
+                                if (lr.Type == (int)EReportType.Info && lr.InfoReports[0].Info_Details.ToLower().Contains("listplaces"))
                                 {
                                     List<CustomLandmark> landmarkList = rp.TryParseListPlaces(strMessageText, sender_dev.ID);
                                     foreach (CustomLandmark customLandmark in landmarkList)
@@ -240,7 +239,7 @@ namespace Pelvotra.M1.Gateway.Service
 
                                 if (lr != null)
                                 {
-                                    if (lr.Type == (int)ELocationReportType.Info)
+                                    if (lr.Type == (int)EReportType.Info)
                                     {
                                         // Has firmware report?
                                         if (rp.IsFirmwareResponse(strMessageText))
@@ -460,7 +459,7 @@ namespace Pelvotra.M1.Gateway.Service
                                             }
                                             catch (Exception ex)
                                             {
-                                                NotifyEmail(ENotificationEvent.MSGSERVER_ERROR, ex.Message + "\n" + ex.StackTrace, "Msg Server Alert - Zone");
+                                                NotifyEmail(ENotificationEvent.Error, ex.Message + "\n" + ex.StackTrace, "Msg Server Alert - Zone");
                                             }
                                         }
                                     }
@@ -472,7 +471,7 @@ namespace Pelvotra.M1.Gateway.Service
                                         ProcessCurrentActivity(lr, nwa.SMSMessage);
                                     }
 
-                                    if ((lr.Type != (int)ELocationReportType.Info) && (lr.Type != (int)ELocationReportType.ListRequest))
+                                    if ((lr.Type != (int)EReportType.Info) && (lr.Type != (int)EReportType.NearestLocation))
                                     {
 
                                         IQueryable<RL_Zone_Device> zoneAssignments = DBcore.RL_Zone_Devices.Where(rlzdev => rlzdev.DeviceID == sender_dev.ID);
@@ -527,15 +526,15 @@ namespace Pelvotra.M1.Gateway.Service
                                                         wasInside = Polygon.IsInsideCircle(double.Parse(thisZone.ZoneRadius.ToString()), double.Parse(lr.MainReports[0].Latitude.ToString()), double.Parse(lr.MainReports[0].Longitude.ToString()), double.Parse(zoneLocationCenter.Latitude.ToString()), double.Parse(zoneLocationCenter.Longitude.ToString()));
                                                     }
 
-                                                    if ((wasInside && lastWasInside == (int)EZoneType.GeoFenceExitAlert && ((entry.AssignType.Value == (int)EZoneGeoFenceType.BothEntryExitAlert) || (entry.AssignType.Value == (int)EZoneGeoFenceType.EntryAlert)))
-                                                        || (!wasInside && lastWasInside == (int)EZoneType.GeoFenceEntryAlert && ((entry.AssignType.Value == (int)EZoneGeoFenceType.BothEntryExitAlert) || (entry.AssignType.Value == (int)EZoneGeoFenceType.ExitAlert)))
+                                                    if ((wasInside && lastWasInside == (int)EZoneTypeReport.Out && ((entry.AssignType.Value == (int)EZoneTypeReport.Both) || (entry.AssignType.Value == (int)EZoneTypeReport.In)))
+                                                        || (!wasInside && lastWasInside == (int)EZoneTypeReport.In && ((entry.AssignType.Value == (int)EZoneTypeReport.Both) || (entry.AssignType.Value == (int)EZoneTypeReport.Out)))
                                                         || lastWasInside == 0)
                                                     {
 
                                                         RL_Zone_LocationReport_Transaction Ztrans = new RL_Zone_LocationReport_Transaction();
                                                         Ztrans.ZoneID = entry.ZoneID;
                                                         Ztrans.DevID = sender_dev.ID;
-                                                        Ztrans.ZoneType = wasInside ? (int)EZoneType.GeoFenceEntryAlert : (int)EZoneType.GeoFenceExitAlert;
+                                                        Ztrans.ZoneType = wasInside ? (int)EZoneTypeReport.In : (int)EZoneTypeReport.Out;
                                                         Ztrans.TransactionDateTime = DateTime.Now;
 
                                                         DBcore.RL_Zone_LocationReport_Transactions.InsertOnSubmit(Ztrans);
@@ -716,7 +715,7 @@ namespace Pelvotra.M1.Gateway.Service
                                         catch (Exception ex)
                                         {
                                             objMainLogging.Error("Unable to post data."+ ex.Message);
-                                            NotifyEmail(ENotificationEvent.MSGSERVER_ERROR, ex.Message + "\n" + ex.StackTrace, "Msg Server Alert - Unable to Post Data");
+                                            NotifyEmail(ENotificationEvent.Error, ex.Message + "\n" + ex.StackTrace, "Msg Server Alert - Unable to Post Data");
                                         }
                                     }
                                 }
@@ -727,7 +726,7 @@ namespace Pelvotra.M1.Gateway.Service
                             }
                             catch (Exception ex)
                             {
-                                NotifyEmail(ENotificationEvent.MSGSERVER_ERROR, ex.Message + "\n" + ex.StackTrace, "Msg Server Alert - Inner Exception");
+                                NotifyEmail(ENotificationEvent.Error, ex.Message + "\n" + ex.StackTrace, "Msg Server Alert - Inner Exception");
                                 throw ex;
                             }
                         }
@@ -748,13 +747,13 @@ namespace Pelvotra.M1.Gateway.Service
             catch (Exception ex)
             {
                 SwitchCultureInfo(true);
-                LogAndNotify(ENotificationEvent.MSGSERVER_ERROR, FormatMessage(666, "FatalErrorOccured"), m_rmMainResxManager.GetString("Error"));
+                LogAndNotify(ENotificationEvent.Error, FormatMessage(666, "FatalErrorOccured"), m_rmMainResxManager.GetString("Error"));
                 objMainLogging.Error("Unable to process message. " + ex.Message + " - " + ex.StackTrace);
                 NLog.Common.InternalLogger.Error("Unable to process message. " + ex.Message + " - " + ex.StackTrace);
                 SwitchCultureInfo(false);
                 bProcessSuccessful = false;
 
-                NotifyEmail(ENotificationEvent.MSGSERVER_ERROR, ex.Message + "\n" + ex.StackTrace, "Msg Server Alert - Unable to Process");
+                NotifyEmail(ENotificationEvent.Error, ex.Message + "\n" + ex.StackTrace, "Msg Server Alert - Unable to Process");
                 throw ex;
             }
             finally

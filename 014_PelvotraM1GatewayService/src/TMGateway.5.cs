@@ -35,7 +35,7 @@ namespace Pelvotra.M1.Gateway.Service
         private void ProcessTemperatureSensorLegacy(string sMessage, LocationReport LRReference, Device device, ReportParser rpParse,
             LINQ_SQL_CoreDataContext DBcore_Local)
         {
-            if (LRReference.Type == (int)ELocationReportHeaderType.Status && _hasTempsensorLiterals
+            if (LRReference.Type == (int)EReportType.Info && _hasTempsensorLiterals
                 && Regex.IsMatch(sMessage, _tempsensorLiterals, RegexOptions.IgnoreCase))
             {
                 Match tempsensorMatch = ReportParser.GetTempSensorMatchFromStatus(sMessage, _tempsensorLiterals);
@@ -299,7 +299,7 @@ namespace Pelvotra.M1.Gateway.Service
                             cmdReport.Device_ID = LRReference.Device_ID;
                             cmdReport.DateTime_Received = LRReference.DateTime_Received;
                             cmdReport.IsGPRS = true;
-                            cmdReport.Type = (int)ELocationReportType.MobileInfoMessage;
+                            cmdReport.Type = (int)EReportType.OdometerAlarm;
                             cmdReport.HeaderString = _strOdometerAlarm;
 
                             info.Info_Details = formattedInfo;
@@ -343,7 +343,7 @@ namespace Pelvotra.M1.Gateway.Service
         {
             if (message != null)
             {
-                LogAndNotify(ENotificationEvent.M1InformationalEvent, "Service Restart : " + message, "Info");
+                LogAndNotify(ENotificationEvent.ServiceRestart, "Service Restart : " + message, "Info");
             }
             Stop();
         }
@@ -478,7 +478,7 @@ namespace Pelvotra.M1.Gateway.Service
                 if (objMainLogging != null)
                 {
                     string msg = string.Format("{0} - {1}",err.Port + " : " + m_rmMainResxManager.GetString("NoModemFound"), err.Message);
-                    LogAndNotify(ENotificationEvent.ModemDetectionError, FormatCustomMessage(3003, msg), m_rmMainResxManager.GetString("Warning"));
+                    LogAndNotify(ENotificationEvent.Warn, FormatCustomMessage(3003, msg), m_rmMainResxManager.GetString("Warning"));
                     CreateSysLog(3003, err.Port, string.Empty);
                     InternalLogger.Error(string.Format("({0}) - {1}", err.ErrorNumber, err.Message));
                     nMaxModemCount--;
@@ -526,7 +526,7 @@ namespace Pelvotra.M1.Gateway.Service
                 #region if device detection is static
 
                 string msg = string.Format("{0} - {1}", err.Port + " : " + m_rmMainResxManager.GetString("NoModemFound"), err.Message);
-                LogAndNotify(ENotificationEvent.ModemDetectionError, FormatCustomMessage(3003, msg), m_rmMainResxManager.GetString("Warning"));
+                LogAndNotify(ENotificationEvent.Warn, FormatCustomMessage(3003, msg), m_rmMainResxManager.GetString("Warning"));
                 CreateSysLog(3003, err.Port, string.Empty);
                 InternalLogger.Error(string.Format("({0}) - {1}", err.ErrorNumber, err.Message));
 

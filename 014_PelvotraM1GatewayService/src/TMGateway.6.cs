@@ -58,6 +58,7 @@ namespace Pelvotra.M1.Gateway.Service
 							DBcomm.Modems.DeleteOnSubmit(objDBModem);
 							DBcomm.Modems.InsertOnSubmit(e.ModemFound);
 							DBcomm.SubmitChanges();
+							objDBModem = e.ModemFound;
 						}
 					}
 
@@ -111,9 +112,15 @@ namespace Pelvotra.M1.Gateway.Service
 						DBcomm.SubmitChanges(ConflictMode.ContinueOnConflict);
 					}
 
-					m_objFirstModemFound = objDBModem;
+					m_objFirstModemFound = objDBModem ?? e.ModemFound;
 				}
 			}
+		}
+
+		private void h_TMGateway_MessageSending(object sender, mCore.QueueSMSSendingEventArgs e)
+		{
+			objMainLogging.Info(FormatMessage(4002, "SendingMessage") + ":" + " " + e.DestinationNumber + " " + e.Message);
+			CreateSysLog(4002, e.DestinationNumber);
 		}
 
 		private void h_TMGateway_MessageSent(object sender, mCore.QueueSMSSentEventArgs e)
@@ -129,12 +136,12 @@ namespace Pelvotra.M1.Gateway.Service
 
                 if (e.ErrorCode >= 4001L)
                 {
-                    objOutBound.Status = (int)EOutboundSMSStatus.ABORTED;
+                    objOutBound.Status = (int)ESMSstatus.Error;
                     ((CommController)sender).SendErrorCount++;
                 }
                 else
                 {
-                    objOutBound.Status = (int)EOutboundSMSStatus.SENT;
+                    objOutBound.Status = (int)ESMSstatus.Sent;
                     objOutBound.DateSent = DateTime.Now;
                     ((CommController)sender).SendErrorCount = 0;
                 }
@@ -313,7 +320,7 @@ namespace Pelvotra.M1.Gateway.Service
             objMainLogging.Info("Resetting modem status.");
             ResetModemStatus();
 
-            LogAndNotify(ENotificationEvent.INFO, FormatMessage(1002, "ServiceStopped"), m_rmMainResxManager.GetString("ServiceStopped"));
+            LogAndNotify(ENotificationEvent.ServiceStop, FormatMessage(1002, "ServiceStopped"), m_rmMainResxManager.GetString("ServiceStopped"));
             ApplyStatusInDB((int)EServiceStatus.STOPPED);
 
             CloseAllModems();

@@ -29,25 +29,6 @@ namespace Pelvotra.M1.Gateway.Service
     /// <created>17-01-2007 09:38:26</created>
     public partial class TMGateway : ServiceBase
     {
-        #region Class Members
-        private ResourceManager m_rmMainResxManager;
-        private Logger objMainLogging;
-        private TMServiceSettings tmServConfig;
-        
-        private LINQ_SQL_CommunicationDataContext DBcomm;
-        private LINQ_SQL_CoreDataContext DBcore;
-
-        private DateTime dtLastCheckModemInactivity;
-        private Modem m_objFirstModemFound;
-
-        private TMIntraServer tmIntServer;
-
-        private bool bModemDetection = false;
-
-        private List<CommController> arrCommsController;
-        private List<V2CommController> arrV2CommController;
-        private List<V2CommController> detectedV2CommController;
-        #endregion
         #region Class Methods
 
       
@@ -146,7 +127,7 @@ namespace Pelvotra.M1.Gateway.Service
                             string strNotificationMsg = FormatMessage(2004, "ModemInactive") +
                                 "({0} - {1}: ({2}))";
                             //EMAIL NOTIFICAITON
-                            LogAndNotify(ENotificationEvent.ModemProblems,
+                            LogAndNotify(ENotificationEvent.ModemInactivity,
                                 string.Format(strNotificationMsg, 
                                     this.dtLastCheckModemInactivity.ToString("MM/dd/yyyy hh:mm"),
                                     modemInactiveInterval.dtCheckValue.ToString("MM/dd/yyyy hh:mm"),
@@ -251,9 +232,12 @@ namespace Pelvotra.M1.Gateway.Service
                 newDevice.Password = sPassword;
                 newDevice.Enabled = true;
                 newDevice.Flag = true;
+                newDevice.DateTimeCreated = DateTime.Now;
+                newDevice.DateTimeLastModified = DateTime.Now;
 
                 //Insert on submit
                 DBcore.Devices.InsertOnSubmit(newDevice);
+                DBcore.SubmitChanges();
             }
             catch (Exception ex)
             {
@@ -276,6 +260,7 @@ namespace Pelvotra.M1.Gateway.Service
                 oSMS.RetryNo = 0;
 
                 DBcomm.OutboundSMS.InsertOnSubmit(oSMS);
+                DBcomm.SubmitChanges();
             }
             catch (Exception ex)
             {
@@ -286,6 +271,16 @@ namespace Pelvotra.M1.Gateway.Service
         #region System Event Log
         private void CreateSysLog(int nEventID, string sParameters, string sOtherInfo)
         {
+        }
+
+        private void CreateSysLog(int nEventID, string sParameters)
+        {
+            CreateSysLog(nEventID, sParameters, string.Empty);
+        }
+
+        private void CreateSysLog(int nEventID)
+        {
+            CreateSysLog(nEventID, string.Empty, string.Empty);
         }
 
         /// <summary>Updates modem status after broken connection or other errors</summary>

@@ -9,7 +9,6 @@ using NLog;
 using Pelvotra.M1.Core;
 using Pelvotra.M1.Communication;
 using System.Data.SqlClient;
-using Pelvotra.M1.IntraComm.Queueing;
 
 namespace Pelvotra.M1.Gateway.Service
 {
@@ -65,7 +64,7 @@ namespace Pelvotra.M1.Gateway.Service
                 {
                     if (lrToInsert.DateTime_Actual != null && lrCurrentLoc.DateTime_Actual != null && (lrToInsert.DateTime_Actual >= lrCurrentLoc.DateTime_Actual || lrCurrentLoc.DateTime_Actual == null))
                     {
-                        if (lrToInsert.Type >= (int)LocationReport.ReportType.TRIP_REPORT)
+                        if (lrToInsert.Type >= (int)EReportType.Trip)
                         {
                             try
                             {
@@ -103,7 +102,7 @@ namespace Pelvotra.M1.Gateway.Service
                     if (lrCurrentStatus != null)
                     {
                         if (lrToInsert.DateTime_Actual != null && lrCurrentStatus.DateTime_Actual != null && lrToInsert.DateTime_Actual >= lrCurrentStatus.DateTime_Actual &&
-                            (lrToInsert.Type == (int)LocationReport.ReportType.ON_DEMAND || (lrToInsert.M2M_ReportCompacts.Count > 0 && lrToInsert.M2M_ReportCompacts[0].Battery_Voltage != null))
+                            (lrToInsert.Type == (int)EReportType.Info || (lrToInsert.M2M_ReportCompacts.Count > 0 && lrToInsert.M2M_ReportCompacts[0].Battery_Voltage != null))
                             && ((lrToInsert.InfoReports != null && lrToInsert.InfoReports.Count > 0 && lrToInsert.InfoReports[0].Info_Details.Contains("Status: ")) || (lrToInsert.M2M_ReportCompacts != null && lrToInsert.M2M_ReportCompacts.Count > 0 && lrToInsert.M2M_ReportCompacts[0].Battery_Voltage != null)))
                         {
                             bInclude = true;
@@ -204,7 +203,7 @@ namespace Pelvotra.M1.Gateway.Service
                     {
                         SqlCommand sqlCommand;
 
-                        if (lrToInsert.Type == (int)LocationReport.ReportType.ON_DEMAND && lrToInsert.InfoReports != null && lrToInsert.InfoReports.Count > 0 && lrToInsert.InfoReports[0].Info_Details.ToLower().Contains("status: "))
+                        if (lrToInsert.Type == (int)EReportType.Info && lrToInsert.InfoReports != null && lrToInsert.InfoReports.Count > 0 && lrToInsert.InfoReports[0].Info_Details.ToLower().Contains("status: "))
                         {
                             sqlCommand = new SqlCommand(insQStatus, connTemp);
 
@@ -421,7 +420,7 @@ namespace Pelvotra.M1.Gateway.Service
                     if (_listMovingReportTypes.Contains(LRReference.Type))
                     {
                         bAlarmShouldBeMoving = true;
-                        if (lrPrevious != null && lrPrevious.Type == (int)LocationReport.ReportType.SCHEDULED_DRIVING_ON)
+                        if (lrPrevious != null && lrPrevious.Type == (int)EReportType.ScheduledDrivingAlarmOn)
                         {
                             return;
                         }
@@ -430,14 +429,14 @@ namespace Pelvotra.M1.Gateway.Service
                     {
                         bAlarmShouldBeMoving = false;
 
-                        bool bHaventMoved = (lrPrevious != null && lrPrevious.Type == (int)LocationReport.ReportType.SCHEDULED_DRIVING_ON);
+                        bool bHaventMoved = (lrPrevious != null && lrPrevious.Type == (int)EReportType.ScheduledDrivingAlarmOn);
 
                         if (!bHaventMoved)
                         {
                             return;
                         }
                         
-                        if (lrPrevious != null && lrPrevious.Type == (int)LocationReport.ReportType.SCHEDULED_DRIVING_OFF)
+                        if (lrPrevious != null && lrPrevious.Type == (int)EReportType.ScheduledDrivingAlarmOff)
                         {
                             return;
                         }
@@ -463,11 +462,11 @@ namespace Pelvotra.M1.Gateway.Service
                         lrHaventMoved.Device_ID = LRReference.Device_ID;
                         lrHaventMoved.DateTime_Received = LRReference.DateTime_Received;
                         lrHaventMoved.IsGPRS = true;
-                        lrHaventMoved.Type = bAlarmShouldBeMoving ? (int)LocationReport.ReportType.SCHEDULED_DRIVING_ON : (int)LocationReport.ReportType.SCHEDULED_DRIVING_OFF;
+                        lrHaventMoved.Type = bAlarmShouldBeMoving ? (int)EReportType.ScheduledDrivingAlarmOn : (int)EReportType.ScheduledDrivingAlarmOff;
                         lrHaventMoved.HeaderString = bAlarmShouldBeMoving ? _strScheduledDrivingAlertOn : _strScheduledDrivingAlertOff;
 
                         // we simply grab the location from the previous report
-                        if (LRReference.Type == (int)LocationReport.ReportType.TRIP_REPORT)
+                        if (LRReference.Type == (int)EReportType.Trip)
                         {
                             TripReport tripReference = LRReference.TripReports[0];
                             m.Bearing = tripReference.End_Bearing;
@@ -551,7 +550,7 @@ namespace Pelvotra.M1.Gateway.Service
                 string[] arrAlerts = null;
                 string sEmail = string.Empty;
 
-                bool flagIsAlert = (lr != null && lr.Type == (int)LocationReport.ReportType.ON_DEMAND && lr.AlertFlag == true);
+                bool flagIsAlert = (lr != null && lr.Type == (int)EReportType.Info && lr.AlertFlag == true);
                 if (dev.Alerts != null)
                 {
                     string[] sAlerts = dev.Alerts.Split(new char[] { '|' }, StringSplitOptions.RemoveEmptyEntries);

@@ -1,0 +1,60 @@
+using System;
+using System.Linq;
+using System.ServiceModel;
+using System.ServiceModel.Channels;
+using Pelvotra.M1.Tests.Client;
+using Pelvotra.M1.Tests.WebComm;
+using Device = Pelvotra.M1.Core.Device;
+using DeviceServiceClient = Pelvotra.M1.Win.Client.MiveRio.DeviceServiceClient;
+using User = Pelvotra.M1.Security.User;
+using UserServiceClient = Pelvotra.M1.Win.Client.TMSecurityService.UserServiceClient;
+using Xunit;
+
+namespace Pelvotra.M1.Tests
+{
+    /// <summary>
+    /// The desktop client's (010) own WCF clients against the communication server (008) under
+    /// mono-service, over a binding Mono's client can send (see XopTextEncodingBindingElement).
+    /// </summary>
+    public class ClientTests
+    {
+        private static Binding MonoBinding()
+        {
+            return new CustomBinding(new XopTextEncodingBindingElement(), new HttpTransportBindingElement { MaxReceivedMessageSize = int.MaxValue });
+        }
+
+        private static EndpointAddress Address(string service)
+        {
+            return new EndpointAddress(WebCommHost.BaseUri + service);
+        }
+
+        [Fact]
+        public void ServiceClientsSignInAndListTheAddedDevice()
+        {
+            using (new WebCommHost())
+            {
+                var users = new UserServiceClient(MonoBinding(), Address("tmsecurityservice.svc"));
+                var devices = new DeviceServiceClient(MonoBinding(), Address("miverio.svc"));
+                try
+                {
+                    User admin = users.Authenticate("admin", "admin");
+                    Assert.NotNull(admin);
+                    Assert.Equal("admin", admin.Username);
+                    Assert.True(Guid.TryParse(admin.Session, out Guid session));
+
+                    string name = "dev" + Guid.NewGuid().ToString("N").Substring(0, 8);
+                    Device added = devices.AddDevice(new Device { Name = name, IMEI = "35" + Guid.NewGuid().ToString("N").Substring(0, 8), Mobile_No = "09171234567" }, admin.User_ID);
+                    Assert.True(added.ID > 0);
+
+                    Device[] all = devices.GetAllDevices(admin.User_ID, DateTime.Now);
+                    Assert.Contains(all, d => d.ID == added.ID && d.Name == name);
+                }
+                finally
+                {
+                    users.Abort();
+                    devices.Abort();
+                }
+            }
+        }
+    }
+}
