@@ -251,7 +251,8 @@ namespace Pelvotra.M1.Tests
                 {
                     device.Send(Packets.Text(Moving, 2));
                     Assert.Equal("gprs,ack,2", device.ReceiveText());
-                    Assert.True(GprsRun.Until(() => Equals(GprsRun.Scalar("SELECT COUNT(*) FROM LocationReport WHERE Type = 16"), 1), 15), run.MainLog);
+                    Assert.True(GprsRun.Until(() => Equals(GprsRun.Scalar("SELECT COUNT(*) FROM LocationReport WHERE Type = 16"), 1)
+                        && GprsRun.Scalar("SELECT ReportID FROM RL_Zone_LocationReport_Transaction") != null, 15), run.MainLog);
                     var transaction = GprsRun.Rows("SELECT ZoneID, ZoneType, ReportID FROM RL_Zone_LocationReport_Transaction").Single();
                     Assert.Equal(zoneId, transaction[0]);
                     Assert.Equal(1, transaction[1]);   // entered
@@ -310,7 +311,7 @@ namespace Pelvotra.M1.Tests
         [Fact]
         public void AlertReportSendsItsMailThroughSmtp()
         {
-            using (var smtp = new GprsRun.SmtpSink())
+            using (var smtp = new SmtpSink())
             {
                 GprsRun.ResetDatabase();
                 GprsRun.Exec("UPDATE Device SET Alerts = '12|ops@example.com'");

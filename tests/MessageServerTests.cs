@@ -21,20 +21,8 @@ namespace Pelvotra.M1.Tests
         /// <summary>The schema and seed rows, made by the CLI's own migrations task.</summary>
         private static object PrepareSchema()
         {
-            var info = new System.Diagnostics.ProcessStartInfo("mono", "\"" + Programs.Cli + "\" -t RunDbMigrations -h \"" + GatewayRun.SqlHost + "\" -u sa -p \"" + Programs.SaPassword + "\" -D M1FleetV3")
-            {
-                UseShellExecute = false,
-                RedirectStandardInput = true,
-                RedirectStandardOutput = true,
-                WorkingDirectory = Path.GetDirectoryName(Programs.Cli)
-            };
-            using (var cli = System.Diagnostics.Process.Start(info))
-            {
-                cli.StandardInput.Close();
-                string output = cli.StandardOutput.ReadToEnd();
-                cli.WaitForExit();
-                return output;
-            }
+            Programs.EnsureM1FleetV3();
+            return null;
         }
 
         /// <summary>Clears what the message server's earlier runs left and sets the modem up as new.</summary>

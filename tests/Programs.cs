@@ -62,6 +62,10 @@ namespace Pelvotra.M1.Tests
             }
             string output;
             Run(Cli, DbArgs + "-t RunDbMigrations --dbname M1FleetV3", out output);
+            if (!output.Contains("Database migrated successfully"))
+            {
+                throw new InvalidOperationException("RunDbMigrations failed: " + output);
+            }
         }
 
         private static string FindRoot()

@@ -15,9 +15,9 @@ namespace Pelvotra.M1.Tests.GprsServer
     /// <summary>
     /// One run of the GPRS server (006) under mono-service, from a copy of its build folder with its
     /// own config and ports, against the SQL Server stand-in (database M1FleetV3, made by the CLI's
-    /// RunDbMigrations, which always migrates M1FleetV3; the test classes run one after another).
+    /// RunDbMigrations where it is missing; the test classes run one after another).
     /// </summary>
-    public sealed class GprsRun : IDisposable
+    public sealed class GprsRun : ServiceRun, IDisposable
     {
         public const string DbName = "M1FleetV3";
         public const string Imei = "356000012345678";
@@ -35,16 +35,11 @@ namespace Pelvotra.M1.Tests.GprsServer
 
         public static string BuildDir { get { return Path.Combine(Programs.Root, "006_PelvotraM1GatewayGPRSServer", "bin", "Debug"); } }
 
-        public static string ConnectionString
-        {
-            get { return "Data Source=127.0.0.1;Initial Catalog=" + DbName + ";User ID=sa;Password=" + Programs.SaPassword + ";Connect Timeout=30"; }
-        }
 
         private static object Migrate()
         {
-            string output;
-            Programs.Run(Programs.Cli, "-t RunDbMigrations -D " + DbName + " " + Programs.DbArgs, out output);
-            return output;
+            Programs.EnsureM1FleetV3();
+            return DbName;
         }
 
         /// <summary>Copies the build and writes its config; settings given (key, value, ...) override the defaults here.</summary>
@@ -113,7 +108,11 @@ namespace Pelvotra.M1.Tests.GprsServer
             _service = Process.Start(info);
             if (!Until(() => Equals(Scalar("SELECT CurrentStatus FROM ServerComponent WHERE SystemServerID = 1003"), 2) && Accepts(DevicePort), 60))
             {
-                throw new InvalidOperationException("GPRS server did not start:\n" + MainLog);
+                string seen;
+                try { seen = "status " + Scalar("SELECT CurrentStatus FROM ServerComponent WHERE SystemServerID = 1003"); } catch (SqlException e) { seen = e.Message; }
+                seen += ", listener " + Accepts(DevicePort) + ", exited " + _service.HasExited;
+                try { _service.Kill(); } catch { }
+                throw new InvalidOperationException("GPRS server did not start (" + seen + "):\n" + MainLog);
             }
         }
 
@@ -142,76 +141,6 @@ namespace Pelvotra.M1.Tests.GprsServer
             try { Directory.Delete(Dir, true); } catch { }
         }
 
-        // ---- database ----
-
-        public static object Scalar(string sql, params object[] args)
-        {
-            using (var con = new SqlConnection(ConnectionString))
-            using (var cmd = Command(con, sql, args))
-            {
-                con.Open();
-                object o = cmd.ExecuteScalar();
-                return o == DBNull.Value ? null : o;
-            }
-        }
-
-        public static void Exec(string sql, params object[] args)
-        {
-            using (var con = new SqlConnection(ConnectionString))
-            using (var cmd = Command(con, sql, args))
-            {
-                con.Open();
-                cmd.ExecuteNonQuery();
-            }
-        }
-
-        public static List<object[]> Rows(string sql, params object[] args)
-        {
-            var rows = new List<object[]>();
-            using (var con = new SqlConnection(ConnectionString))
-            using (var cmd = Command(con, sql, args))
-            {
-                con.Open();
-                using (var r = cmd.ExecuteReader())
-                {
-                    while (r.Read())
-                    {
-                        var row = new object[r.FieldCount];
-                        r.GetValues(row);
-                        rows.Add(row.Select(v => v == DBNull.Value ? null : v).ToArray());
-                    }
-                }
-            }
-            return rows;
-        }
-
-        private static SqlCommand Command(SqlConnection con, string sql, object[] args)
-        {
-            var cmd = new SqlCommand(sql, con);
-            for (int i = 0; i < args.Length; i++)
-            {
-                cmd.Parameters.AddWithValue("@p" + i, args[i] ?? DBNull.Value);
-            }
-            return cmd;
-        }
-
-        // ---- helpers ----
-
-        public static bool Until(Func<bool> condition, int seconds)
-        {
-            var end = DateTime.Now.AddSeconds(seconds);
-            while (DateTime.Now < end)
-            {
-                try
-                {
-                    if (condition()) return true;
-                }
-                catch (SqlException) { }
-                Thread.Sleep(250);
-            }
-            return condition();
-        }
-
         private static bool Accepts(int port)
         {
             try
@@ -225,38 +154,6 @@ namespace Pelvotra.M1.Tests.GprsServer
             catch (SocketException)
             {
                 return false;
-            }
-        }
-
-        public static int FreePort()
-        {
-            var l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            int port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
-            return port;
-        }
-
-        private static string ReadShared(string path)
-        {
-            if (!File.Exists(path)) return string.Empty;
-            using (var fs = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete))
-            using (var r = new StreamReader(fs))
-            {
-                return r.ReadToEnd();
-            }
-        }
-
-        private static void CopyDir(string from, string to)
-        {
-            Directory.CreateDirectory(to);
-            foreach (string f in Directory.GetFiles(from))
-            {
-                File.Copy(f, Path.Combine(to, Path.GetFileName(f)));
-            }
-            foreach (string d in Directory.GetDirectories(from))
-            {
-                CopyDir(d, Path.Combine(to, Path.GetFileName(d)));
             }
         }
 
@@ -342,112 +239,6 @@ namespace Pelvotra.M1.Tests.GprsServer
             public void Dispose()
             {
                 _tcp.Close();
-            }
-        }
-
-        /// <summary>A plain SMTP receiver on loopback: keeps the mails it is given.</summary>
-        public sealed class SmtpSink : IDisposable
-        {
-            private readonly TcpListener _listener = new TcpListener(IPAddress.Loopback, 0);
-            private readonly List<string> _mails = new List<string>();
-
-            public SmtpSink()
-            {
-                _listener.Start();
-                new Thread(() =>
-                {
-                    while (true)
-                    {
-                        TcpClient c;
-                        try { c = _listener.AcceptTcpClient(); } catch { return; }
-                        new Thread(() => Serve(c)) { IsBackground = true }.Start();
-                    }
-                }) { IsBackground = true }.Start();
-            }
-
-            public int Port { get { return ((IPEndPoint)_listener.LocalEndpoint).Port; } }
-
-            public string All { get { lock (_mails) return string.Join("\n", _mails); } }
-
-            private void Serve(TcpClient client)
-            {
-                using (client)
-                {
-                    var stream = client.GetStream();
-                    var r = new StreamReader(stream, Encoding.ASCII);
-                    var w = new StreamWriter(stream, Encoding.ASCII) { NewLine = "\r\n", AutoFlush = true };
-                    w.WriteLine("220 localhost");
-                    string line;
-                    while ((line = r.ReadLine()) != null)
-                    {
-                        string u = line.ToUpperInvariant();
-                        if (u.StartsWith("DATA"))
-                        {
-                            w.WriteLine("354 end with .");
-                            var mail = new StringBuilder();
-                            while ((line = r.ReadLine()) != null && line != ".") mail.AppendLine(line);
-                            lock (_mails) _mails.Add(mail.ToString());
-                            w.WriteLine("250 queued");
-                        }
-                        else if (u.StartsWith("QUIT"))
-                        {
-                            w.WriteLine("221 bye");
-                            return;
-                        }
-                        else
-                        {
-                            w.WriteLine("250 ok");
-                        }
-                    }
-                }
-            }
-
-            public void Dispose() { _listener.Stop(); }
-        }
-
-        /// <summary>Listens where the service broadcasts its log lines and keeps what arrives.</summary>
-        public sealed class LogListener : IDisposable
-        {
-            private readonly TcpListener _listener = new TcpListener(IPAddress.Loopback, 0);
-            private readonly StringBuilder _text = new StringBuilder();
-            private volatile bool _stopped;
-
-            public LogListener()
-            {
-                _listener.Start();
-                new Thread(Accept) { IsBackground = true }.Start();
-            }
-
-            public int Port { get { return ((IPEndPoint)_listener.LocalEndpoint).Port; } }
-
-            public string Text { get { lock (_text) return _text.ToString(); } }
-
-            private void Accept()
-            {
-                while (!_stopped)
-                {
-                    TcpClient c;
-                    try { c = _listener.AcceptTcpClient(); } catch { return; }
-                    new Thread(() =>
-                    {
-                        var buffer = new byte[4096];
-                        try
-                        {
-                            int n;
-                            while ((n = c.GetStream().Read(buffer, 0, buffer.Length)) > 0)
-                            {
-                                lock (_text) _text.Append(Encoding.UTF8.GetString(buffer, 0, n));
-                            }
-                        }
-                        catch { }
-                    }) { IsBackground = true }.Start();
-                }
-            }
-
-            public void Dispose()
-            {
-                _stopped = true;
-                _listener.Stop();
             }
         }
     }

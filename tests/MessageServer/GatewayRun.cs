@@ -16,7 +16,7 @@ namespace Pelvotra.M1.Tests.MessageServer
     /// One run of the message server (014) under mono-service, from a copy of its build folder with
     /// its own config, against the stand-in GSM modem (stubs/GsmModem) and the SQL Server stand-in.
     /// </summary>
-    public sealed class GatewayRun : IDisposable
+    public sealed class GatewayRun : ServiceRun, IDisposable
     {
         public const string ModemImei = "356938035643809";
         public const string ModemNumber = "+15550100001";
@@ -37,14 +37,6 @@ namespace Pelvotra.M1.Tests.MessageServer
 
         public static string BuildDir { get { return Path.Combine(Programs.Root, "014_PelvotraM1GatewayService", "bin", "Debug"); } }
 
-        /// <summary>The SQL Server stand-in (127.0.0.1 as .ci/test starts it; M1_SQL_HOST may name another, e.g. "127.0.0.1,14347").</summary>
-        public static readonly string SqlHost = Environment.GetEnvironmentVariable("M1_SQL_HOST") ?? "127.0.0.1";
-
-        public static string ConnectionString
-        {
-            get { return "Data Source=" + SqlHost + ";Initial Catalog=M1FleetV3;User ID=sa;Password=" + Programs.SaPassword + ";Connect Timeout=30"; }
-        }
-
         /// <summary>Copies the build, writes its config (settings given override the defaults here) and starts the modem.</summary>
         public GatewayRun(params string[] settings)
         {
@@ -52,7 +44,7 @@ namespace Pelvotra.M1.Tests.MessageServer
             Directory.CreateDirectory(Logs);
             var values = new Dictionary<string, string>
             {
-                { "dbservername", SqlHost },
+                { "dbservername", "127.0.0.1" },
                 { "dumplog", Logs },
                 { "archivelog", Path.Combine(Dir, "archive") },
                 { "dbpassword", Pelvotra.M1.Security.Utility.EncryptRij(Programs.SaPassword, Pelvotra.M1.Configuration.Constants.RijPassPhrase, Pelvotra.M1.Configuration.Constants.RijSaltPhrase, Pelvotra.M1.Configuration.Constants.RijAlgo, 2, Pelvotra.M1.Configuration.Constants.RijInitVector, 256) },
@@ -155,192 +147,5 @@ namespace Pelvotra.M1.Tests.MessageServer
             PostListener.Close();
             try { Directory.Delete(Dir, true); } catch { }
         }
-
-        // ---- database ----
-
-        public static object Scalar(string sql, params object[] args)
-        {
-            using (var con = new SqlConnection(ConnectionString))
-            using (var cmd = Command(con, sql, args))
-            {
-                con.Open();
-                object o = cmd.ExecuteScalar();
-                return o == DBNull.Value ? null : o;
-            }
-        }
-
-        public static int Exec(string sql, params object[] args)
-        {
-            using (var con = new SqlConnection(ConnectionString))
-            using (var cmd = Command(con, sql, args))
-            {
-                con.Open();
-                return cmd.ExecuteNonQuery();
-            }
-        }
-
-        public static List<object[]> Rows(string sql, params object[] args)
-        {
-            var rows = new List<object[]>();
-            using (var con = new SqlConnection(ConnectionString))
-            using (var cmd = Command(con, sql, args))
-            {
-                con.Open();
-                using (var r = cmd.ExecuteReader())
-                {
-                    while (r.Read())
-                    {
-                        var row = new object[r.FieldCount];
-                        r.GetValues(row);
-                        rows.Add(row.Select(v => v == DBNull.Value ? null : v).ToArray());
-                    }
-                }
-            }
-            return rows;
-        }
-
-        private static SqlCommand Command(SqlConnection con, string sql, object[] args)
-        {
-            var cmd = new SqlCommand(sql, con);
-            for (int i = 0; i < args.Length; i++)
-            {
-                cmd.Parameters.AddWithValue("@p" + i, args[i] ?? DBNull.Value);
-            }
-            return cmd;
-        }
-
-        // ---- helpers ----
-
-        public static bool Until(Func<bool> condition, int seconds)
-        {
-            var end = DateTime.Now.AddSeconds(seconds);
-            while (DateTime.Now < end)
-            {
-                try { if (condition()) return true; } catch { }
-                Thread.Sleep(250);
-            }
-            return condition();
-        }
-
-        public static int FreePort(SocketType type, ProtocolType protocol)
-        {
-            using (var s = new Socket(AddressFamily.InterNetwork, type, protocol))
-            {
-                s.Bind(new IPEndPoint(IPAddress.Loopback, 0));
-                return ((IPEndPoint)s.LocalEndPoint).Port;
-            }
-        }
-
-        private static string ReadShared(string path)
-        {
-            if (!File.Exists(path)) return string.Empty;
-            using (var s = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete))
-            using (var r = new StreamReader(s))
-            {
-                return r.ReadToEnd();
-            }
-        }
-
-        private static void CopyDir(string from, string to)
-        {
-            Directory.CreateDirectory(to);
-            foreach (string f in Directory.GetFiles(from)) File.Copy(f, Path.Combine(to, Path.GetFileName(f)), true);
-            foreach (string d in Directory.GetDirectories(from)) CopyDir(d, Path.Combine(to, Path.GetFileName(d)));
-        }
-    }
-
-    /// <summary>Takes the mails an SMTP client sends to it (test side of the notification e-mails).</summary>
-    public sealed class SmtpSink : IDisposable
-    {
-        private readonly TcpListener _listener = new TcpListener(IPAddress.Loopback, 0);
-        public readonly List<string> Mails = new List<string>();
-        public int Port { get { return ((IPEndPoint)_listener.LocalEndpoint).Port; } }
-
-        public SmtpSink()
-        {
-            _listener.Start();
-            new Thread(() =>
-            {
-                while (true)
-                {
-                    TcpClient c;
-                    try { c = _listener.AcceptTcpClient(); } catch { return; }
-                    new Thread(() => Serve(c)) { IsBackground = true }.Start();
-                }
-            }) { IsBackground = true }.Start();
-        }
-
-        private void Serve(TcpClient client)
-        {
-            using (client)
-            {
-                var stream = client.GetStream();
-                var r = new StreamReader(stream, Encoding.ASCII);
-                var w = new StreamWriter(stream, Encoding.ASCII) { NewLine = "\r\n", AutoFlush = true };
-                w.WriteLine("220 localhost");
-                string line;
-                while ((line = r.ReadLine()) != null)
-                {
-                    string u = line.ToUpperInvariant();
-                    if (u.StartsWith("DATA"))
-                    {
-                        w.WriteLine("354 end with .");
-                        var mail = new StringBuilder();
-                        while ((line = r.ReadLine()) != null && line != ".") mail.AppendLine(line);
-                        lock (Mails) Mails.Add(mail.ToString());
-                        w.WriteLine("250 queued");
-                    }
-                    else if (u.StartsWith("QUIT"))
-                    {
-                        w.WriteLine("221 bye");
-                        return;
-                    }
-                    else
-                    {
-                        w.WriteLine("250 ok");
-                    }
-                }
-            }
-        }
-
-        public string All { get { lock (Mails) return string.Join("\n", Mails); } }
-
-        public void Dispose() { _listener.Stop(); }
-    }
-
-    /// <summary>A listener on the live log broadcast port, as the service manager's feed is.</summary>
-    public sealed class LogListener : IDisposable
-    {
-        private readonly TcpListener _listener = new TcpListener(IPAddress.Loopback, 0);
-        private readonly StringBuilder _text = new StringBuilder();
-        public int Port { get { return ((IPEndPoint)_listener.LocalEndpoint).Port; } }
-
-        public LogListener()
-        {
-            _listener.Start();
-            new Thread(() =>
-            {
-                while (true)
-                {
-                    TcpClient c;
-                    try { c = _listener.AcceptTcpClient(); } catch { return; }
-                    new Thread(() =>
-                    {
-                        var buffer = new byte[4096];
-                        int n;
-                        try
-                        {
-                            while ((n = c.GetStream().Read(buffer, 0, buffer.Length)) > 0)
-                                lock (_text) _text.Append(Encoding.UTF8.GetString(buffer, 0, n));
-                        }
-                        catch { }
-                    }) { IsBackground = true }.Start();
-                }
-            }) { IsBackground = true }.Start();
-        }
-
-        public string Text { get { lock (_text) return _text.ToString(); } }
-
-        public void Dispose() { _listener.Stop(); }
     }
 }

@@ -25,12 +25,7 @@ namespace Pelvotra.M1.Tests.WebComm
 
         public WebCommHost()
         {
-            string output;
-            int code = RunCli("-t RunDbMigrations " + Programs.DbArgs + "-D M1FleetV3", out output);
-            if (!output.Contains("Database migrated successfully"))
-            {
-                throw new InvalidOperationException("RunDbMigrations failed: " + output);
-            }
+            Programs.EnsureM1FleetV3();
 
             Dir = Path.Combine(Path.GetTempPath(), "webcomm-" + Guid.NewGuid().ToString("N").Substring(0, 8));
             string build = Path.Combine(Programs.Root, "008_PelvotraM1GatewayWebComm", "bin", "Debug");
@@ -154,26 +149,6 @@ namespace Pelvotra.M1.Tests.WebComm
                     command.Parameters.AddWithValue((string)nameValues[i], nameValues[i + 1] ?? DBNull.Value);
                 }
                 return command.ExecuteScalar();
-            }
-        }
-
-        private static int RunCli(string args, out string output)
-        {
-            var info = new ProcessStartInfo("mono", "\"" + Programs.Cli + "\" " + args)
-            {
-                UseShellExecute = false,
-                RedirectStandardOutput = true,
-                RedirectStandardError = true,
-                RedirectStandardInput = true,
-                WorkingDirectory = Path.GetDirectoryName(Programs.Cli)
-            };
-            using (var process = Process.Start(info))
-            {
-                process.StandardInput.Close();
-                var error = process.StandardError.ReadToEndAsync();
-                output = process.StandardOutput.ReadToEnd() + error.Result;
-                process.WaitForExit();
-                return process.ExitCode;
             }
         }
 
