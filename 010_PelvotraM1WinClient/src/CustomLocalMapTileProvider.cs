@@ -17,5 +17,8 @@ namespace GMap.NET.MapProviders
         public string LocalFolderLocation { get; set; }
 
         public GMapProvider OtherProvider { get; set; }
+
+        /// <summary>The tiles' file extension (png).</summary>
+        public string FileExtension { get; set; }
     }
 }

@@ -14,7 +14,10 @@ namespace Pelvotra.M1.Win.Client
         OdometerAndFuelConsumption,
         Odometer,
         FuelConsumption,
-        RefuelAnalysis
+        RefuelAnalysis,
+        // the odometer-and-fuel view under the name the summary tab uses; the combo offers no raw view
+        TotalsWithVehicleStatus = OdometerAndFuelConsumption,
+        Raw
     }
 
     public enum ERecordMaintenaceMode

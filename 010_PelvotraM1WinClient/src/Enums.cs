@@ -7,7 +7,7 @@ namespace Pelvotra.M1.Win.Client
     public enum AssetTypes { Vehicle = 0, Personnel = 1, Other = 2 }
     public enum ObjectType { Vehicle = 0, Personnel = 1, Other = 2 }
     public enum BusinessObjectType { Vehicle = 0, Personnel = 1, OtherAsset = 2 }
-    public enum EAdvancedItemTypeMode { Vehicle = 0, Personell = 1, Other = 2, Device = 3 }
+    public enum EAdvancedItemTypeMode { Device = 0, Vehicle = 1, Personell = 2, Other = 3 }
 
     /// <summary>Vehicle.Type values, as AddAsset lists them.</summary>
     public enum VehicleTypes { Car = 0, Truck = 1, Bike = 2, Boat = 3 }
@@ -49,8 +49,20 @@ namespace Pelvotra.M1.Win.Client
     /// <summary>
     /// LocationReport.Type under the names the report windows use: a zone report, and the moving report whose
     /// icon shows its direction (Utilities.TransformType).
+    /// The summaries ask the movement, speeding and parking reports by these names: every stop report is a stopped
+    /// report, the speeding start/continue/end the speed start/periodic/end reports, every parked report a parked
+    /// report. No report of this version is a digital-signal or analog-sensor event (-1, asked for nothing).
     /// </summary>
-    public enum LocationReportType { ZoneWarning = EReportType.Zone, IndegoITS = EReportType.Moving }
+    public enum LocationReportType
+    {
+        ZoneWarning = EReportType.Zone, IndegoITS = EReportType.Moving, Report = EReportType.Moving,
+        IgnitionOn = EReportType.IgnitionOn, IgnitionOff = EReportType.IgnitionOff, MovementStart = EReportType.Moving,
+        MovementStop = EReportType.Stopped, MovementStop2 = EReportType.Stopped, MovementEndStop = EReportType.Stopped,
+        MovementStopContinue = EReportType.Stopped, MovementStopContinue2 = EReportType.Stopped, MovementStopContinue3 = EReportType.Stopped,
+        SpeedingStart = EReportType.SpeedStart, SpeedingContinue = EReportType.SpeedPeriodic, SpeedingEnd = EReportType.SpeedEnd,
+        Parked = EReportType.Parked, HighCostParked = EReportType.Parked, VeryHighCostParked = EReportType.Parked, Trip = EReportType.Trip,
+        DigitalSignalChange = -1, AnalogSensorEvent = -1
+    }
 
     /// <summary>Permission.Access_Type of a device-group edit permission.</summary>
     public enum EPermissionSystemType { XVehicleGroup = 6 }

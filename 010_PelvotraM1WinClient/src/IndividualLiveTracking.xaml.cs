@@ -250,14 +250,14 @@ namespace Pelvotra.M1.Win.Client
                         if (localReport.Type == 12) {
                             var tranfType = Utilities.TransformType(localReport.MainReports[0]);
                             var iconRep = Utilities.GetImageReport(tranfType);
-                            objMarker.Shape = new CustomMarker(this, iconRep, objMarker, bst.Name, smsRealLocation, useActionMenu: true, disabled: false);
+                            objMarker.Shape = new CustomMarker(this, iconRep, objMarker, bst.Name, smsRealLocation, false, false);
                             ((CustomMarker)objMarker.Shape).ShowName = false;
                             ((CustomMarker)objMarker.Shape).IsDeviceSelected = false;
                             ((CustomMarker)objMarker.Shape).DeviceIdOwner = bst.DeviceCore.ID;
                         }
                         else {
                             var iconRep = Utilities.GetImageReport(localReport.Type);
-                            objMarker.Shape = new CustomMarker(this, iconRep, objMarker, bst.Name, smsRealLocation, useActionMenu: true, disabled: false);
+                            objMarker.Shape = new CustomMarker(this, iconRep, objMarker, bst.Name, smsRealLocation, false, false);
                             ((CustomMarker)objMarker.Shape).ShowName = false;
                             ((CustomMarker)objMarker.Shape).IsDeviceSelected = false;
                             ((CustomMarker)objMarker.Shape).DeviceIdOwner = bst.DeviceCore.ID;
@@ -290,7 +290,7 @@ namespace Pelvotra.M1.Win.Client
                         objMarker.ZIndex = 0;
                         var recordType = m2mRecord.Type;
                         var iconRep = Utilities.GetImageReport(recordType);
-                        objMarker.Shape = new CustomMarker(this, iconRep, objMarker, bst.Name, smsRealLocation, useActionMenu: true, disabled: false);
+                        objMarker.Shape = new CustomMarker(this, iconRep, objMarker, bst.Name, smsRealLocation, false, false);
                         ((CustomMarker)objMarker.Shape).ShowName = false;
                         ((CustomMarker)objMarker.Shape).IsDeviceSelected = false;
                         ((CustomMarker)objMarker.Shape).DeviceIdOwner = bst.DeviceCore.ID;
@@ -325,7 +325,7 @@ namespace Pelvotra.M1.Win.Client
                         GMapMarker objMarker = new GMapMarker(temp);
                         objMarker.ZIndex = 0;
                         var iconRep = Utilities.GetImageReport(localReport.Type);
-                        objMarker.Shape = new CustomMarker(this, iconRep, objMarker, bst.Name, smsRealLocation, useActionMenu: true, disabled: false);
+                        objMarker.Shape = new CustomMarker(this, iconRep, objMarker, bst.Name, smsRealLocation, false, false);
                         ((CustomMarker)objMarker.Shape).IsDeviceSelected = false;
                         ((CustomMarker)objMarker.Shape).DeviceIdOwner = bst.DeviceCore.ID;
 
@@ -371,13 +371,13 @@ namespace Pelvotra.M1.Win.Client
                         if (localReport.Type == 12) {
                             var tranfType = Utilities.TransformType(localReport.MainReports[0]);
                             var iconRep = Utilities.GetImageReport(tranfType);
-                            objMarker.Shape = new CustomMarker(this, iconRep, objMarker, bst.DisplayString, smsRealLocation, useActionMenu: true, disabled: false);
+                            objMarker.Shape = new CustomMarker(this, iconRep, objMarker, bst.DisplayString, smsRealLocation, false, false);
                             ((CustomMarker)objMarker.Shape).IsDeviceSelected = false;
                             ((CustomMarker)objMarker.Shape).DeviceIdOwner = bst.DeviceCore.ID;
                         }
                         else {
                             var iconRep = Utilities.GetImageReport(localReport.Type);
-                            objMarker.Shape = new CustomMarker(this, iconRep, objMarker, bst.DisplayString, smsRealLocation, useActionMenu: true, disabled: false);
+                            objMarker.Shape = new CustomMarker(this, iconRep, objMarker, bst.DisplayString, smsRealLocation, false, false);
                             ((CustomMarker)objMarker.Shape).IsDeviceSelected = false;
                             ((CustomMarker)objMarker.Shape).DeviceIdOwner = bst.DeviceCore.ID;
                         }
@@ -414,7 +414,7 @@ namespace Pelvotra.M1.Win.Client
                         GMapMarker objMarker = new GMapMarker(temp);
                         objMarker.ZIndex = 0;
                         var iconRep = Utilities.GetImageReport(localReport.Type);
-                        objMarker.Shape = new CustomMarker(this, iconRep, objMarker, bst.DisplayString, smsRealLocation, useActionMenu: true, disabled: false);
+                        objMarker.Shape = new CustomMarker(this, iconRep, objMarker, bst.DisplayString, smsRealLocation, false, false);
                         ((CustomMarker)objMarker.Shape).IsDeviceSelected = false;
                         ((CustomMarker)objMarker.Shape).DeviceIdOwner = bst.DeviceCore.ID;
 

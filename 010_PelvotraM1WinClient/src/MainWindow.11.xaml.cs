@@ -123,7 +123,7 @@ namespace Pelvotra.M1.Win.Client {
                 
 
                 this.btnControlCenter.IsEnabled = StaticFields.SecToken.HasAccess(((int)SecTokenValue.UseControlCenter).ToString());
-                StartDisplayRecords(bsstSelected);
+                StartDisplayDeviceRecords(bsstSelected);
 
                 if(bsstSelected.AssetCore.Type == 0) {
                     GetFuelRecords();

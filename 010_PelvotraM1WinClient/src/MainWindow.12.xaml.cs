@@ -96,7 +96,7 @@ namespace Pelvotra.M1.Win.Client {
                     return;
                 }
 
-                StartDisplayRecords(bsstSelected);
+                StartDisplayDeviceRecords(bsstSelected);
             }
             
         }

@@ -338,7 +338,7 @@ namespace Pelvotra.M1.Win.Client
                     lbMainReports.ShowHideLoading(false);
 
                     bsstSelected = (BusinessDisplayObject)objTMTree.NewSelectedObject;
-                    StartDisplayRecords(bsstSelected);
+                    StartDisplayDeviceRecords(bsstSelected);
 
                     for (int i = 0; i < MainMap.Markers.Count; i++)
                     {
@@ -741,7 +741,7 @@ namespace Pelvotra.M1.Win.Client
                             lbMainReports.ShowHideLoading(false);
 
                             bsstSelected = (BusinessDisplayObject)objTMTree.NewSelectedObject;
-                            StartDisplayRecords(bsstSelected);
+                            StartDisplayDeviceRecords(bsstSelected);
 
                             for (int i = 0; i < MainMap.Markers.Count; i++)
                             {

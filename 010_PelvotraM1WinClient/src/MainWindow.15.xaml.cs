@@ -558,7 +558,7 @@ namespace Pelvotra.M1.Win.Client
                     lbMainReports.ShowHideLoading(false);
 
                     bsstSelected = (BusinessDisplayObject)tmTreeVehicle.NewSelectedObject;
-                    StartDisplayRecords(bsstSelected);
+                    StartDisplayDeviceRecords(bsstSelected);
 
                     for (int i = 0; i < MainMap.Markers.Count; i++)
                     {

@@ -87,7 +87,7 @@ namespace Pelvotra.M1.Win.Client
                         httpBindInternet.MaxReceivedMessageSize = 2147483647; //2 GB Max
                         break;
 
-                    case Pelvotra.M1.Core.ClientEndPoint.Intranet:
+                    case ClientEndPoint.Intranet:
                         EndpointAddress endPointAddressIntranet = new EndpointAddress(StaticFields.ServiceCoreHostAddress);
 
                         BasicHttpBinding httpBindIntranet;
@@ -106,7 +106,7 @@ namespace Pelvotra.M1.Win.Client
                 int counter = 0;
 
                 BitmapImage image = null;
-                int serverY;
+                BitmapImage serverY;
 
                 foreach (DeviceDisplay d in deviceDisplayList)
                 {

@@ -53,7 +53,7 @@ namespace Pelvotra.M1.Win.Client
                 AddAsset frmAddAsset = new AddAsset();
                 frmAddAsset.Owner = this;
                 frmAddAsset.IsFromAddDevice = false;
-                frmAddAsset.RecordMaintenanceMode = Pelvotra.M1.Win.Core.ERecordMaintenaceMode.Add;
+                frmAddAsset.RecordMaintenanceMode = ERecordMaintenaceMode.Add;
                 frmAddAsset.InitialSelectedAssetType = 0;
 
                 if (this.assGroupSelected != null)
@@ -83,7 +83,7 @@ namespace Pelvotra.M1.Win.Client
                 AddAsset frmAddAsset = new AddAsset();
                 frmAddAsset.Owner = this;
                 frmAddAsset.IsFromAddDevice = false;
-                frmAddAsset.RecordMaintenanceMode = Pelvotra.M1.Win.Core.ERecordMaintenaceMode.Add;
+                frmAddAsset.RecordMaintenanceMode = ERecordMaintenaceMode.Add;
                 frmAddAsset.InitialSelectedAssetType = 1;
 
                 if (this.assGroupSelected != null)
@@ -113,7 +113,7 @@ namespace Pelvotra.M1.Win.Client
                 AddAsset frmAddAsset = new AddAsset();
                 frmAddAsset.Owner = this;
                 frmAddAsset.IsFromAddDevice = false;
-                frmAddAsset.RecordMaintenanceMode = Pelvotra.M1.Win.Core.ERecordMaintenaceMode.Add;
+                frmAddAsset.RecordMaintenanceMode = ERecordMaintenaceMode.Add;
                 frmAddAsset.InitialSelectedAssetType = 2;
 
                 if (this.assGroupSelected != null)
@@ -125,7 +125,7 @@ namespace Pelvotra.M1.Win.Client
                 {
                     AddDevice frmAddDevice = new AddDevice();
                     frmAddDevice.Owner = this;
-                    frmAddDevice.RecordMaintenanceMode = Pelvotra.M1.Win.Core.ERecordMaintenaceMode.Add;
+                    frmAddDevice.RecordMaintenanceMode = ERecordMaintenaceMode.Add;
                     frmAddDevice.AssetSelected = frmAddAsset.AssetRecord;
 
                     if (frmAddDevice.ShowDialog().Value)
@@ -146,8 +146,8 @@ namespace Pelvotra.M1.Win.Client
             AddAsset frmAddAsset = new AddAsset();
             frmAddAsset.Owner = this;
             frmAddAsset.IsFromAddDevice = false;
-            frmAddAsset.RecordMaintenanceMode = Pelvotra.M1.Win.Core.ERecordMaintenaceMode.Edit;
-            frmAddAsset.InitialSelectedAssetType = (int)Pelvotra.M1.Win.Core.EAssetType.Vehicle;
+            frmAddAsset.RecordMaintenanceMode = ERecordMaintenaceMode.Edit;
+            frmAddAsset.InitialSelectedAssetType = (int)EAssetType.Vehicle;
             frmAddAsset.DeviceRecord = this.bsstSelected.DeviceCore;
             frmAddAsset.AssetRecord = this.bsstSelected.AssetCore;
 
@@ -166,8 +166,8 @@ namespace Pelvotra.M1.Win.Client
            AddAsset frmAddAsset = new AddAsset();
             frmAddAsset.Owner = this;
             frmAddAsset.IsFromAddDevice = false;
-            frmAddAsset.RecordMaintenanceMode = Pelvotra.M1.Win.Core.ERecordMaintenaceMode.Edit;
-            frmAddAsset.InitialSelectedAssetType = (int)Pelvotra.M1.Win.Core.EAssetType.Person;
+            frmAddAsset.RecordMaintenanceMode = ERecordMaintenaceMode.Edit;
+            frmAddAsset.InitialSelectedAssetType = (int)EAssetType.Person;
             frmAddAsset.DeviceRecord = this.bsstSelected.DeviceCore;
             frmAddAsset.AssetRecord = this.bsstSelected.AssetCore;
 
@@ -185,8 +185,8 @@ namespace Pelvotra.M1.Win.Client
           AddAsset frmAddAsset = new AddAsset();
             frmAddAsset.Owner = this;
             frmAddAsset.IsFromAddDevice = false;
-            frmAddAsset.RecordMaintenanceMode = Pelvotra.M1.Win.Core.ERecordMaintenaceMode.Edit;
-            frmAddAsset.InitialSelectedAssetType = (int)Pelvotra.M1.Win.Core.EAssetType.Other;
+            frmAddAsset.RecordMaintenanceMode = ERecordMaintenaceMode.Edit;
+            frmAddAsset.InitialSelectedAssetType = (int)EAssetType.Other;
             frmAddAsset.DeviceRecord = this.bsstSelected.DeviceCore;
             frmAddAsset.AssetRecord = this.bsstSelected.AssetCore;
 
@@ -207,8 +207,8 @@ namespace Pelvotra.M1.Win.Client
                 {
                     frmAddAsset.Owner = this;
                     frmAddAsset.IsFromAddDevice = false;
-                    frmAddAsset.RecordMaintenanceMode = Pelvotra.M1.Win.Core.ERecordMaintenaceMode.Edit;
-                    frmAddAsset.InitialSelectedAssetType = (int)Pelvotra.M1.Win.Core.EAssetType.Vehicle;
+                    frmAddAsset.RecordMaintenanceMode = ERecordMaintenaceMode.Edit;
+                    frmAddAsset.InitialSelectedAssetType = (int)EAssetType.Vehicle;
                     frmAddAsset.DeviceRecord = this.bsstSelected.DeviceCore;
                     frmAddAsset.AssetRecord = this.bsstSelected.AssetCore;
                 }
@@ -216,8 +216,8 @@ namespace Pelvotra.M1.Win.Client
                 {
                     frmAddAsset.Owner = this;
                     frmAddAsset.IsFromAddDevice = false;
-                    frmAddAsset.RecordMaintenanceMode = Pelvotra.M1.Win.Core.ERecordMaintenaceMode.Edit;
-                    frmAddAsset.InitialSelectedAssetType = (int)Pelvotra.M1.Win.Core.EAssetType.Person;
+                    frmAddAsset.RecordMaintenanceMode = ERecordMaintenaceMode.Edit;
+                    frmAddAsset.InitialSelectedAssetType = (int)EAssetType.Person;
                     frmAddAsset.DeviceRecord = this.bsstSelected.DeviceCore;
                     frmAddAsset.AssetRecord = this.bsstSelected.AssetCore;
                 }
@@ -225,8 +225,8 @@ namespace Pelvotra.M1.Win.Client
                 {
                     frmAddAsset.Owner = this;
                     frmAddAsset.IsFromAddDevice = false;
-                    frmAddAsset.RecordMaintenanceMode = Pelvotra.M1.Win.Core.ERecordMaintenaceMode.Edit;
-                    frmAddAsset.InitialSelectedAssetType = (int)Pelvotra.M1.Win.Core.EAssetType.Other;
+                    frmAddAsset.RecordMaintenanceMode = ERecordMaintenaceMode.Edit;
+                    frmAddAsset.InitialSelectedAssetType = (int)EAssetType.Other;
                     frmAddAsset.DeviceRecord = this.bsstSelected.DeviceCore;
                     frmAddAsset.AssetRecord = this.bsstSelected.AssetCore;
                 }
@@ -241,7 +241,7 @@ namespace Pelvotra.M1.Win.Client
             {
                AddDevice frmAddDevice = new AddDevice();                    
                     frmAddDevice.Owner = this;
-                    frmAddDevice.RecordMaintenanceMode = Pelvotra.M1.Win.Core.ERecordMaintenaceMode.Edit;
+                    frmAddDevice.RecordMaintenanceMode = ERecordMaintenaceMode.Edit;
                     frmAddDevice.DeviceToUpdate = this.devSelected.DeviceCore;
                     frmAddDevice.AssetToUpdate = this.devSelected.AssetCoreAssigned;
 

@@ -180,7 +180,7 @@ namespace Pelvotra.M1.Win.Client
                     (bsstSelected.DeviceCore.IMEI.Length > 8 && bsstSelected.DeviceCore.IMEI.Substring(bsstSelected.DeviceCore.IMEI.Length - 8, 8) == sNumber))
                 {
                     bMessageReceived = true;
-                    Dispatcher.Invoke(new Action<BusinessDisplayObject>(StartDisplayRecords), new object[] { bsstSelected });
+                    Dispatcher.Invoke(new Action<BusinessDisplayObject>(StartDisplayDeviceRecords), new object[] { bsstSelected });
                 }
             }
 

@@ -113,7 +113,7 @@ namespace Pelvotra.M1.Win.Client
 
         public MainWindow()
         {
-            objMainLogging = Configuration.TMClientSettings.Logger;
+            objMainLogging = TMClientSettings.Logger;
             m_nUserId = StaticFields.LoggedUser.User_ID;
 
             InitializeComponent();

@@ -429,7 +429,7 @@ namespace Pelvotra.M1.Win.Client
 								{
 									M2MReportDisplay TLD = new M2MReportDisplay();
 									TLD.LocationReportCore = tld;
-									TLD.M2MReportCore = (M2M_ReportCompact)tld.M2M_ReportCompacts[0];
+									TLD.M2MReportCore = (Core.M2M_ReportCompact)tld.M2M_ReportCompacts[0];
 
 									devAct.TLD = TLD.LandmarkDisplay;
 									devAct.SMSRealLocation = TLD.ToString();

@@ -19,6 +19,8 @@ namespace Pelvotra.M1.Win.Client
     using System.Windows.Forms;
     using System.ServiceModel;
     using Pelvotra.M1.Win.Client.MiveRio;
+    using LocationReport = Pelvotra.M1.Core.LocationReport;
+    using Zone = Pelvotra.M1.Core.Zone;
     using System.Xml.Serialization;
     using System.Windows.Controls.DataVisualization.Charting;
     using OfficeOpenXml;

@@ -131,9 +131,9 @@ namespace Pelvotra.M1.Win.Client
                                 return;
                         }
 
-                        var receipt1 = tmService.InsertRLDeviceGlobaSettings(devSelected.ID, command1.ID, quickCommand.Command1State.ToString(), DateTime.Now); ;
-                        var receipt2 = tmService.InsertRLDeviceGlobaSettings(devSelected.ID, command2.ID, quickCommand.Command2State.ToString(), DateTime.Now); ;
-                        var receipt3 = tmService.InsertRLDeviceGlobaSettings(devSelected.ID, command3.ID, quickCommand.Command3State.ToString(), DateTime.Now); ;
+                        tmService.InsertRLDeviceGlobaSettings(devSelected.ID, command1.ID, quickCommand.Command1State.ToString(), DateTime.Now);
+                        tmService.InsertRLDeviceGlobaSettings(devSelected.ID, command2.ID, quickCommand.Command2State.ToString(), DateTime.Now);
+                        tmService.InsertRLDeviceGlobaSettings(devSelected.ID, command3.ID, quickCommand.Command3State.ToString(), DateTime.Now);
                         if (command4 != null)
                             tmService.InsertRLDeviceGlobaSettings(devSelected.ID, command4.ID, quickCommand.Command4State.ToString(), DateTime.Now);
 
@@ -169,9 +169,9 @@ namespace Pelvotra.M1.Win.Client
                                 return;
                         }
 
-                        var receipt1 = tmService.InsertRLDeviceGlobaSettings(devSelected.ID, command1.ID, quickCommand.Command1State.ToString(), DateTime.Now); ;
-                        var receipt2 = tmService.InsertRLDeviceGlobaSettings(devSelected.ID, command2.ID, quickCommand.Command2State.ToString(), DateTime.Now); ;
-                        var receipt3 = tmService.InsertRLDeviceGlobaSettings(devSelected.ID, command3.ID, quickCommand.Command3State.ToString(), DateTime.Now); ;
+                        tmService.InsertRLDeviceGlobaSettings(devSelected.ID, command1.ID, quickCommand.Command1State.ToString(), DateTime.Now);
+                        tmService.InsertRLDeviceGlobaSettings(devSelected.ID, command2.ID, quickCommand.Command2State.ToString(), DateTime.Now);
+                        tmService.InsertRLDeviceGlobaSettings(devSelected.ID, command3.ID, quickCommand.Command3State.ToString(), DateTime.Now);
                         if (command4 != null)
                             tmService.InsertRLDeviceGlobaSettings(devSelected.ID, command4.ID, quickCommand.Command4State.ToString(), DateTime.Now);
 
@@ -539,7 +539,7 @@ namespace Pelvotra.M1.Win.Client
         {
             if (tmUnassignedPelvotraList.HasCheckedItems)
             {
-                btnFindLiveTracking.IsEnabled = StaticFields.SecToken.HasAccess(((int) Function.LiveTracking).ToString());
+                btnFindLiveTracking.IsEnabled = StaticFields.SecToken.HasAccess(((int) Privilege.LivetrackingView).ToString());
                 btnFindLiveTracking.Content = tmUnassignedPelvotraList.MultipleFindString;
             }
             else

@@ -11,7 +11,8 @@ namespace Pelvotra.M1.Win.Client
 {
     public enum ClientEndPoint
     {
-        Internet
+        Internet,
+        Intranet
     }
 
     /// <summary>

@@ -24,6 +24,8 @@ namespace Pelvotra.M1.Win.Client
         private readonly DateTime dtEnd;
         private DeviceAnalogFuelSetup objSetup;
         private List<KeyValuePair<double, double>> lstRanges = new List<KeyValuePair<double, double>>();
+        private List<KeyValuePair<DateTime, double>> lstAnalogReadings = new List<KeyValuePair<DateTime, double>>();
+        private List<KeyValuePair<DateTime, double>> lstVerifiedFuelReadings = new List<KeyValuePair<DateTime, double>>();
 
         public SummaryAnalogFuelDisplay(Device device, DateTime dtStartDate, DateTime dtEndDate)
         {
@@ -161,6 +163,126 @@ namespace Pelvotra.M1.Win.Client
             }
             return null;
         }
+
+        /// <summary>
+        /// The analog readings (time, volts) of the device's reports in the period, read from the core service: the
+        /// compact reports with analog and the idle/speeding reports, whose Info_Details carry the reading.
+        /// </summary>
+        public void GetAnalogReadings()
+        {
+            BasicHttpBinding binding = new BasicHttpBinding();
+            binding.MessageEncoding = WSMessageEncoding.Mtom;
+            binding.UseDefaultWebProxy = true;
+            binding.TextEncoding = System.Text.Encoding.UTF8;
+            binding.MaxBufferSize = int.MaxValue;
+            binding.MaxReceivedMessageSize = int.MaxValue;
+
+            MiveRio.LocationReportServiceClient client = new MiveRio.LocationReportServiceClient(binding, new EndpointAddress(StaticFields.ServiceCoreHostAddress));
+            int[] types = new int[] { (int)EReportType.M2MReportCompactWithAnalog, (int)EReportType.M2MReportCompactWithAnalogOdo,
+                (int)EReportType.IdleStart, (int)EReportType.IdlePeriodic, (int)EReportType.IdleEnd,
+                (int)EReportType.SpeedStart, (int)EReportType.SpeedPeriodic, (int)EReportType.SpeedEnd };
+
+            lstAnalogReadings = new List<KeyValuePair<DateTime, double>>();
+            int nCount = client.GetCountFilteredLocationReportDevice(objDevice.ID, dtStart, dtEnd, types);
+            const int nPage = 500;
+            for (int nCursor = 0; nCursor < nCount; nCursor += nPage)
+            {
+                LocationReport[] reports = client.GetFilteredLocationReportDevice(objDevice.ID, nCursor, nPage, dtStart, dtEnd, types, true);
+                if (reports == null || reports.Length == 0)
+                {
+                    break;
+                }
+                foreach (LocationReport rep in reports)
+                {
+                    MainReport mainRep = rep.MainReports != null ? rep.MainReports.FirstOrDefault() : null;
+                    double? dAnalog = mainRep != null ? GetAnalogDataFromIdleInfoDetails(mainRep.Info_Details) : null;
+                    if (dAnalog.HasValue && rep.DateTime_Actual.HasValue)
+                    {
+                        lstAnalogReadings.Add(new KeyValuePair<DateTime, double>(rep.DateTime_Actual.Value, dAnalog.Value));
+                    }
+                }
+            }
+        }
+
+        /// <summary>Reads the calibration and the readings of the period.</summary>
+        public void GetReportDisplaySync()
+        {
+            GetAnalogFuelSetup();
+            GetAnalogReadings();
+        }
+
+        /// <summary>The fuel levels of the readings under the device's calibration; none when it is not calibrated.</summary>
+        public void GetVerifiedFuelReadings()
+        {
+            lstVerifiedFuelReadings = new List<KeyValuePair<DateTime, double>>();
+            foreach (KeyValuePair<DateTime, double> reading in lstAnalogReadings.OrderBy(kv => kv.Key))
+            {
+                double? dFuel = GetFuelReadingForAnalogDataNormal(reading.Value);
+                if (dFuel.HasValue)
+                {
+                    lstVerifiedFuelReadings.Add(new KeyValuePair<DateTime, double>(reading.Key, dFuel.Value));
+                }
+            }
+        }
+
+        /// <summary>After the calibration changed: reads it again and recomputes the fuel levels.</summary>
+        public void RecomputeVerifiedFuelReadings()
+        {
+            GetAnalogFuelSetup();
+            GetVerifiedFuelReadings();
+        }
+
+        /// <summary>The fuel used between two times: the sum of the drops between consecutive fuel levels.</summary>
+        public double GetFuelConsumed(DateTime dtFrom, DateTime dtTo)
+        {
+            if (lstVerifiedFuelReadings.Count == 0 && lstAnalogReadings.Count > 0)
+            {
+                GetVerifiedFuelReadings();
+            }
+            double dTotal = 0;
+            List<KeyValuePair<DateTime, double>> lst = lstVerifiedFuelReadings.Where(kv => kv.Key >= dtFrom && kv.Key <= dtTo).ToList();
+            for (int i = 1; i < lst.Count; i++)
+            {
+                if (lst[i].Value < lst[i - 1].Value)
+                {
+                    dTotal += lst[i - 1].Value - lst[i].Value;
+                }
+            }
+            return dTotal;
+        }
+
+        public List<KeyValuePair<DateTime, double>> AnalogReadings
+        {
+            get { return lstAnalogReadings; }
+        }
+
+        public List<KeyValuePair<DateTime, double>> VerifiedFuelReadings
+        {
+            get { return lstVerifiedFuelReadings; }
+        }
+
+        public string DeviceName
+        {
+            get { return objDevice.Name; }
+        }
+
+        public double TotalFuelConsumed
+        {
+            get { return Math.Round(GetFuelConsumed(dtStart, dtEnd), 2); }
+        }
+
+        public double TotalFuelCost
+        {
+            get { return Math.Round(TotalFuelConsumed * FuelCost.GetValueOrDefault(), 2); }
+        }
+
+        public double? FuelCost { get; set; }
+
+        public string FuelCostUnit { get; set; }
+
+        public double TotalMonthlyFuelConsumption { get; set; }
+
+        public double AverageMonthlyFuelConsumption { get; set; }
 
         private static double? ParseDouble(string sValue)
         {

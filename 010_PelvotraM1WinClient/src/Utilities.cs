@@ -21,7 +21,7 @@ namespace Pelvotra.M1.Win.Client
     /// Helpers the windows share: language resources, report icons, the outbox, mail, input checks and
     /// formatting. (More members that the screens name wait for their issue; see the README.)
     /// </summary>
-    public static class Utilities
+    public static partial class Utilities
     {
         /// <summary>
         /// The icon type of a report, as MainReportDisplay works it out: a moving report (12) gets the code of its

@@ -25,7 +25,7 @@ namespace Pelvotra.M1.Core
     /// </summary>
     [DataContract]
     [Table(Name = "dbo.LocationReport")]
-    public class LocationReport : BaseEntity, INotifyPropertyChanging, INotifyPropertyChanged
+    public partial class LocationReport : BaseEntity, INotifyPropertyChanging, INotifyPropertyChanged
     {
         /// <summary>
         /// FullSMS through UsernameCleared have no Column attribute, so LINQ to SQL neither loads

@@ -165,7 +165,7 @@ namespace GMap.NET.WindowsPresentation
         public PointLatLng Position { get; set; }
         public string CacheLocation { get; set; }
         public MouseButton DragButton { get; set; } = MouseButton.Right;
-        public string EmptyTileText { get; set; }
+        public System.Windows.Media.FormattedText EmptyTileText { get; set; }
         public bool ShowTileGridLines { get; set; }
         public bool IgnoreMarkerOnMouseWheel { get; set; }
         public int MaxZoom { get; set; } = 17;
