@@ -497,7 +497,7 @@ namespace Pelvotra.M1.Win.Client
         compStatus.CurrentStatus = (int)TMConstants.ComponentStatus.DOWNLOADING;
         compStatus.CurrentVersion = objUpdateStatus.COMServerUpdateDownloadLoc;
 
-        ServerComponent serverComps = svc.UpdateServerComponentStatus(compStatus);
+        svc.UpdateServerComponentStatus(compStatus);
 
         try
         {
@@ -525,7 +525,7 @@ namespace Pelvotra.M1.Win.Client
         compStatus.CurrentStatus = (int)TMConstants.ComponentStatus.DOWNLOADING;
         compStatus.CurrentVersion = objUpdateStatus.MsgServerUpdateDownloadLoc;
 
-        ServerComponent serverComps = svc.UpdateServerComponentStatus(compStatus);
+        svc.UpdateServerComponentStatus(compStatus);
         try
         {
 

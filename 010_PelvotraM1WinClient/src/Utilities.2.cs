@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Data;
+using System.Data.OleDb;
 using System.Linq;
 
 namespace Pelvotra.M1.Win.Client
@@ -49,6 +51,51 @@ namespace Pelvotra.M1.Win.Client
         public static bool HasCommServerAlertByUser()
         {
             return true;
+        }
+        /// <summary>The device groups of an old (Access) M1 database: its table with Grp_ID and Grp_Description.</summary>
+        public static DataTable GetGroupsFromOldM1DB(string sMDBPath)
+        {
+            return ReadOldM1DB(sMDBPath, "Grp_Description", null);
+        }
+
+        /// <summary>The devices of an old M1 database: its table with the devices' alert settings (Trip, TripStart, ...).</summary>
+        public static DataTable GetDevicesFromOldM1DB(string sMDBPath)
+        {
+            return ReadOldM1DB(sMDBPath, "TripStart", null);
+        }
+
+        /// <summary>The received messages of an old M1 database: its table with MessageID, Number, Message and DateCreated.</summary>
+        public static DataTable GetReportsFromOldM1DB(string sMDBPath)
+        {
+            return ReadOldM1DB(sMDBPath, "MessageID", null);
+        }
+
+        /// <summary>The received messages of an old M1 database created after the given date.</summary>
+        public static DataTable GetReportsFromOldM1DB(string sMDBPath, DateTime dtAfterDate)
+        {
+            return ReadOldM1DB(sMDBPath, "MessageID", dtAfterDate);
+        }
+
+        /// <summary>
+        /// All rows of the old database's table that holds the given column (the table is found by the columns the
+        /// import reads), those created after dtAfterDate when it is given.
+        /// </summary>
+        private static DataTable ReadOldM1DB(string sMDBPath, string sColumn, DateTime? dtAfterDate)
+        {
+            using (OleDbConnection con = new OleDbConnection("Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + sMDBPath))
+            {
+                con.Open();
+                DataRow drColumn = con.GetOleDbSchemaTable(OleDbSchemaGuid.Columns, new object[] { null, null, null, sColumn }).Rows[0];
+                OleDbCommand cmd = new OleDbCommand("SELECT * FROM [" + drColumn["TABLE_NAME"] + "]", con);
+                if (dtAfterDate.HasValue)
+                {
+                    cmd.CommandText += " WHERE DateCreated > ?";
+                    cmd.Parameters.Add("DateCreated", OleDbType.Date).Value = dtAfterDate.Value;
+                }
+                DataTable dt = new DataTable();
+                new OleDbDataAdapter(cmd).Fill(dt);
+                return dt;
+            }
         }
     }
 }
