@@ -1,5 +1,7 @@
 using System;
+using System.IO;
 using System.Windows;
+using System.Windows.Markup;
 
 namespace Pelvotra.M1.Win.Client
 {
@@ -15,6 +17,16 @@ namespace Pelvotra.M1.Win.Client
 
         private void h_App_Startup(object sender, StartupEventArgs e)
         {
+            // The selected language's texts (Languages/, as Login lists them) for every window that asks FindResource.
+            string sLanguageFile = Path.Combine(Path.Combine(Utilities.GetCurrentPath(), "Languages"), StaticFields.LanguageSelected);
+            if (File.Exists(sLanguageFile))
+            {
+                using (FileStream stream = File.OpenRead(sLanguageFile))
+                {
+                    Resources.MergedDictionaries.Add((ResourceDictionary)XamlReader.Load(stream));
+                }
+            }
+
             objSplash = new Splash();
             objSplash.SplashScreenWorkCompleted += new OnSplashScreenWorkCompleted(h_Splash_SplashScreenWorkCompleted);
             objSplash.Show();
