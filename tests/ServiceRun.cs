@@ -93,7 +93,7 @@ namespace Pelvotra.M1.Tests
             }
         }
 
-        protected static string ReadShared(string path)
+        internal static string ReadShared(string path)
         {
             if (!File.Exists(path)) return string.Empty;
             using (var s = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete))
@@ -103,7 +103,7 @@ namespace Pelvotra.M1.Tests
             }
         }
 
-        protected static void CopyDir(string from, string to)
+        internal static void CopyDir(string from, string to)
         {
             Directory.CreateDirectory(to);
             foreach (string f in Directory.GetFiles(from)) File.Copy(f, Path.Combine(to, Path.GetFileName(f)), true);

@@ -15,13 +15,7 @@ namespace Pelvotra.M1.Win.Client
 
         internal static UserServiceClient CreateUserServiceClient()
         {
-            BasicHttpBinding binding = new BasicHttpBinding();
-            binding.MessageEncoding = WSMessageEncoding.Mtom;
-            binding.UseDefaultWebProxy = true;
-            binding.TextEncoding = System.Text.Encoding.UTF8;
-            binding.MaxBufferSize = Int32.MaxValue;
-            binding.MaxReceivedMessageSize = 2147483647;
-            return new UserServiceClient(binding, new EndpointAddress(StaticFields.ServiceSecurityHostAddress));
+            return new UserServiceClient(Utilities.CreateMtomBinding(int.MaxValue), new EndpointAddress(StaticFields.ServiceSecurityHostAddress));
         }
 
         private void LoadAccounts()

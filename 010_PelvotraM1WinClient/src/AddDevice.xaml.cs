@@ -23,12 +23,7 @@ namespace Pelvotra.M1.Win.Client
         {
             InitializeComponent();
 
-            binding = new BasicHttpBinding();
-            binding.MessageEncoding = WSMessageEncoding.Mtom;
-            binding.UseDefaultWebProxy = true;
-            binding.TextEncoding = System.Text.Encoding.UTF8;
-            binding.MaxBufferSize = 655360;
-            binding.MaxReceivedMessageSize = 655360;
+            binding = Utilities.CreateMtomBinding(655360);
         }
 
         public ERecordMaintenaceMode RecordMaintenanceMode { get; set; }

@@ -56,12 +56,7 @@ namespace Pelvotra.M1.Win.Client
         /// <summary>All reports of a device between two times, page by page.</summary>
         internal static List<LocationReport> GetDeviceReports(int nDeviceID, DateTime dtStart, DateTime dtEnd)
         {
-            BasicHttpBinding binding = new BasicHttpBinding();
-            binding.MessageEncoding = WSMessageEncoding.Mtom;
-            binding.UseDefaultWebProxy = true;
-            binding.TextEncoding = System.Text.Encoding.UTF8;
-            binding.MaxBufferSize = int.MaxValue;
-            binding.MaxReceivedMessageSize = int.MaxValue;
+            BasicHttpBinding binding = Utilities.CreateMtomBinding(int.MaxValue);
             LocationReportServiceClient client = new LocationReportServiceClient(binding, new EndpointAddress(StaticFields.ServiceCoreHostAddress));
 
             List<LocationReport> reports = new List<LocationReport>();

@@ -1,7 +1,5 @@
 using System;
-using System.IO;
 using System.Windows;
-using System.Windows.Markup;
 
 namespace Pelvotra.M1.Win.Client
 {
@@ -18,13 +16,10 @@ namespace Pelvotra.M1.Win.Client
         private void h_App_Startup(object sender, StartupEventArgs e)
         {
             // The selected language's texts (Languages/, as Login lists them) for every window that asks FindResource.
-            string sLanguageFile = Path.Combine(Path.Combine(Utilities.GetCurrentPath(), "Languages"), StaticFields.LanguageSelected);
-            if (File.Exists(sLanguageFile))
+            ResourceDictionary objLanguage = Utilities.LoadLanguageResource(StaticFields.LanguageSelected);
+            if (objLanguage != null)
             {
-                using (FileStream stream = File.OpenRead(sLanguageFile))
-                {
-                    Resources.MergedDictionaries.Add((ResourceDictionary)XamlReader.Load(stream));
-                }
+                Resources.MergedDictionaries.Add(objLanguage);
             }
 
             objSplash = new Splash();

@@ -44,12 +44,7 @@ namespace Pelvotra.M1.Win.Client
             int nAccountID = (int)cboAccounts.SelectedValue;
             try
             {
-                BasicHttpBinding binding = new BasicHttpBinding();
-                binding.MessageEncoding = WSMessageEncoding.Mtom;
-                binding.UseDefaultWebProxy = true;
-                binding.TextEncoding = System.Text.Encoding.UTF8;
-                binding.MaxBufferSize = 655360;
-                binding.MaxReceivedMessageSize = 655360;
+                BasicHttpBinding binding = Utilities.CreateMtomBinding(655360);
                 EndpointAddress endpoint = new EndpointAddress(StaticFields.ServiceCoreHostAddress);
                 DeviceServiceClient serviceDevice = new DeviceServiceClient(binding, endpoint);
 

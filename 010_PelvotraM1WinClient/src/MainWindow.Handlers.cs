@@ -465,12 +465,12 @@ namespace Pelvotra.M1.Win.Client
             {
                 using (StreamWriter sw = new StreamWriter(sFile + ".csv", false, Encoding.UTF8))
                 {
-                    sw.WriteLine(Utilities.EscapeForCSV(this.FindResource("Name").ToString()) + "," + Utilities.EscapeForCSV(this.FindResource("Group").ToString()) + "," +
-                        Utilities.EscapeForCSV(this.FindResource("TLD").ToString()) + "," + Utilities.EscapeForCSV(this.FindResource("LastReportType").ToString()));
+                    sw.WriteLine(Utilities.CsvLine(this.FindResource("Name").ToString(), this.FindResource("Group").ToString(),
+                        this.FindResource("TLD").ToString(), this.FindResource("LastReportType").ToString()));
                     foreach (DeviceActivity act in activityView != null ? activityView.Cast<DeviceActivity>() : alActivityDevice)
                     {
-                        sw.WriteLine(Utilities.EscapeForCSV(act.DeviceName) + "," + Utilities.EscapeForCSV(act.GroupName) + "," + Utilities.EscapeForCSV(act.TLD) + "," +
-                            Utilities.EscapeForCSV(act.LastMessageReportType.HasValue ? act.LastMessageReportType.Value.ToString() : string.Empty));
+                        sw.WriteLine(Utilities.CsvLine(act.DeviceName, act.GroupName, act.TLD,
+                            act.LastMessageReportType.HasValue ? act.LastMessageReportType.Value.ToString() : string.Empty));
                     }
                 }
             }
@@ -508,7 +508,7 @@ namespace Pelvotra.M1.Win.Client
                 {
                     foreach (DeviceDisplay d in devices)
                     {
-                        sw.WriteLine(Utilities.EscapeForCSV(d.DeviceCore.Name) + "," + Utilities.EscapeForCSV(d.DeviceCore.IMEI) + "," + Utilities.EscapeForCSV(d.DeviceCore.Mobile_No));
+                        sw.WriteLine(Utilities.CsvLine(d.DeviceCore.Name, d.DeviceCore.IMEI, d.DeviceCore.Mobile_No));
                     }
                 }
             }
@@ -532,12 +532,7 @@ namespace Pelvotra.M1.Win.Client
             try
             {
                 System.ServiceModel.EndpointAddress conAddress = new System.ServiceModel.EndpointAddress(StaticFields.ServiceCoreHostAddress);
-                System.ServiceModel.BasicHttpBinding bind = new System.ServiceModel.BasicHttpBinding();
-                bind.MessageEncoding = System.ServiceModel.WSMessageEncoding.Mtom;
-                bind.UseDefaultWebProxy = true;
-                bind.TextEncoding = System.Text.Encoding.UTF8;
-                bind.MaxBufferSize = Int32.MaxValue;
-                bind.MaxReceivedMessageSize = Int32.MaxValue;
+                System.ServiceModel.BasicHttpBinding bind = Utilities.CreateMtomBinding(int.MaxValue);
                 MiveRio.LocationReportServiceClient client = new MiveRio.LocationReportServiceClient(bind, conAddress);
 
                 int nTotalRecords;
@@ -595,7 +590,8 @@ namespace Pelvotra.M1.Win.Client
         }
 
         #endregion
-            /// <summary>Shows the trips and alarms of the selection, as the report filter's "Trips and alarms" line does.</summary>
+
+        /// <summary>Shows the trips and alarms of the selection, as the report filter's "Trips and alarms" line does.</summary>
         private void h_btnTrip_Click(object sender, RoutedEventArgs e)
         {
             cboFilterReportType.SelectedValue = (int)ECommonReportType.TripsAndAlarms;
@@ -623,9 +619,8 @@ namespace Pelvotra.M1.Win.Client
                     sw.WriteLine("Name,Group,Total Parked Time,Average Parked Time,Max Parked Time,Count,Last Parked,Last Parked Duration");
                     foreach (SummaryParkedReportDisplay parked in _parkedSummaries)
                     {
-                        sw.WriteLine(string.Join(",", new string[] { Utilities.EscapeForCSV(parked.DeviceName), Utilities.EscapeForCSV(parked.DeviceGroupName),
-                            Utilities.EscapeForCSV(parked.TotalParkedTime), Utilities.EscapeForCSV(parked.AverageParkedTime), Utilities.EscapeForCSV(parked.MaxParkedTime),
-                            Utilities.EscapeForCSV(parked.CountParkedTime + ""), Utilities.EscapeForCSV(parked.LastParkedTime + ""), Utilities.EscapeForCSV(parked.LastParkedDuration) }));
+                        sw.WriteLine(Utilities.CsvLine(parked.DeviceName, parked.DeviceGroupName, parked.TotalParkedTime, parked.AverageParkedTime,
+                            parked.MaxParkedTime, parked.CountParkedTime + "", parked.LastParkedTime + "", parked.LastParkedDuration));
                     }
                 }
             }
@@ -649,9 +644,8 @@ namespace Pelvotra.M1.Win.Client
                     sw.WriteLine("Name,Group,Start Odometer,Last Odometer,Total Distance,Period,Count");
                     foreach (SummaryOdometerReportDisplay odo in _odometerSummaries)
                     {
-                        sw.WriteLine(string.Join(",", new string[] { Utilities.EscapeForCSV(odo.DeviceName), Utilities.EscapeForCSV(odo.DeviceGroupName),
-                            Utilities.EscapeForCSV(odo.StartOdometer + ""), Utilities.EscapeForCSV(odo.LastOdometer + ""), Utilities.EscapeForCSV(odo.TotalDistance + ""),
-                            Utilities.EscapeForCSV(odo.ReportStartEndDateTime), Utilities.EscapeForCSV(odo.ReportCount + "") }));
+                        sw.WriteLine(Utilities.CsvLine(odo.DeviceName, odo.DeviceGroupName, odo.StartOdometer + "", odo.LastOdometer + "",
+                            odo.TotalDistance + "", odo.ReportStartEndDateTime, odo.ReportCount + ""));
                     }
                 }
             }

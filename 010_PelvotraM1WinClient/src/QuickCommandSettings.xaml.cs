@@ -28,12 +28,7 @@ namespace Pelvotra.M1.Win.Client
             dgCommands.CommitEdit();
             try
             {
-                BasicHttpBinding binding = new BasicHttpBinding();
-                binding.MessageEncoding = WSMessageEncoding.Mtom;
-                binding.UseDefaultWebProxy = true;
-                binding.TextEncoding = System.Text.Encoding.UTF8;
-                binding.MaxBufferSize = int.MaxValue;
-                binding.MaxReceivedMessageSize = int.MaxValue;
+                BasicHttpBinding binding = Utilities.CreateMtomBinding(int.MaxValue);
                 SystemServiceClient clSystemCore = new SystemServiceClient(binding, new EndpointAddress(StaticFields.ServiceCoreHostAddress));
                 foreach (GlobalSetting setting in StaticFields.QuickCommandButtonsSettings)
                 {

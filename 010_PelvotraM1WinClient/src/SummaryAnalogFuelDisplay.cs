@@ -62,12 +62,7 @@ namespace Pelvotra.M1.Win.Client
         /// <summary>Reads the device's calibration from the core service.</summary>
         public void GetAnalogFuelSetup()
         {
-            BasicHttpBinding binding = new BasicHttpBinding();
-            binding.MessageEncoding = WSMessageEncoding.Mtom;
-            binding.UseDefaultWebProxy = true;
-            binding.TextEncoding = System.Text.Encoding.UTF8;
-            binding.MaxBufferSize = 655360;
-            binding.MaxReceivedMessageSize = 655360;
+            BasicHttpBinding binding = Utilities.CreateMtomBinding(655360);
 
             MiveRio.DeviceAnalogFuelSetupClient client = new MiveRio.DeviceAnalogFuelSetupClient(binding, new EndpointAddress(StaticFields.ServiceCoreHostAddress));
             objSetup = client.GetDeviceAnalogFuelSetup(objDevice.ID);
@@ -170,12 +165,7 @@ namespace Pelvotra.M1.Win.Client
         /// </summary>
         public void GetAnalogReadings()
         {
-            BasicHttpBinding binding = new BasicHttpBinding();
-            binding.MessageEncoding = WSMessageEncoding.Mtom;
-            binding.UseDefaultWebProxy = true;
-            binding.TextEncoding = System.Text.Encoding.UTF8;
-            binding.MaxBufferSize = int.MaxValue;
-            binding.MaxReceivedMessageSize = int.MaxValue;
+            BasicHttpBinding binding = Utilities.CreateMtomBinding(int.MaxValue);
 
             MiveRio.LocationReportServiceClient client = new MiveRio.LocationReportServiceClient(binding, new EndpointAddress(StaticFields.ServiceCoreHostAddress));
             int[] types = new int[] { (int)EReportType.M2MReportCompactWithAnalog, (int)EReportType.M2MReportCompactWithAnalogOdo,

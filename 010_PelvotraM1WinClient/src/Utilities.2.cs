@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.OleDb;
 using System.Linq;
+using System.ServiceModel;
 
 namespace Pelvotra.M1.Win.Client
 {
@@ -23,6 +24,24 @@ namespace Pelvotra.M1.Win.Client
                 return "\"" + sValue.Replace("\"", "\"\"") + "\"";
             }
             return sValue;
+        }
+
+        /// <summary>The values as one CSV line, each escaped as EscapeForCSV does.</summary>
+        public static string CsvLine(params string[] values)
+        {
+            return string.Join(",", values.Select(EscapeForCSV));
+        }
+
+        /// <summary>The MTOM binding the windows open the communication server's services with.</summary>
+        public static BasicHttpBinding CreateMtomBinding(int nMaxMessageSize)
+        {
+            BasicHttpBinding binding = new BasicHttpBinding();
+            binding.MessageEncoding = WSMessageEncoding.Mtom;
+            binding.UseDefaultWebProxy = true;
+            binding.TextEncoding = System.Text.Encoding.UTF8;
+            binding.MaxBufferSize = nMaxMessageSize;
+            binding.MaxReceivedMessageSize = nMaxMessageSize;
+            return binding;
         }
 
         /// <summary>An empty sequence of the given sequence's element type.</summary>

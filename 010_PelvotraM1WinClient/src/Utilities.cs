@@ -167,22 +167,31 @@ namespace Pelvotra.M1.Win.Client
             if (string.IsNullOrEmpty(sResourceFile))
                 return;
 
+            ResourceDictionary resource = LoadLanguageResource(sResourceFile);
+            if (resource == null)
+                return;
+
+            resource.Source = new Uri(string.Format("pack://siteoforigin:,,,/languages/{0}", sResourceFile));
+
+            for (int i = element.Resources.MergedDictionaries.Count - 1; i >= 0; i--)
+            {
+                ResourceDictionary res = element.Resources.MergedDictionaries[i];
+                if (res.Source != null && Path.GetFileName(res.Source.ToString()).StartsWith("lang"))
+                    element.Resources.MergedDictionaries.RemoveAt(i);
+            }
+            element.Resources.MergedDictionaries.Add(resource);
+        }
+
+        /// <summary>A language file of the Languages folder beside the program, or null when it is not there.</summary>
+        public static ResourceDictionary LoadLanguageResource(string sResourceFile)
+        {
             string sFile = Path.Combine(Path.Combine(GetCurrentPath(), "Languages"), sResourceFile);
             if (!File.Exists(sFile))
-                return;
+                return null;
 
             using (FileStream stream = new FileStream(sFile, FileMode.Open, FileAccess.Read))
             {
-                ResourceDictionary resource = (ResourceDictionary)XamlReader.Load(stream);
-                resource.Source = new Uri(string.Format("pack://siteoforigin:,,,/languages/{0}", sResourceFile));
-
-                for (int i = element.Resources.MergedDictionaries.Count - 1; i >= 0; i--)
-                {
-                    ResourceDictionary res = element.Resources.MergedDictionaries[i];
-                    if (res.Source != null && Path.GetFileName(res.Source.ToString()).StartsWith("lang"))
-                        element.Resources.MergedDictionaries.RemoveAt(i);
-                }
-                element.Resources.MergedDictionaries.Add(resource);
+                return (ResourceDictionary)XamlReader.Load(stream);
             }
         }
 

@@ -29,7 +29,7 @@ namespace Pelvotra.M1.Tests.WebComm
 
             Dir = Path.Combine(Path.GetTempPath(), "webcomm-" + Guid.NewGuid().ToString("N").Substring(0, 8));
             string build = Path.Combine(Programs.Root, "008_PelvotraM1GatewayWebComm", "bin", "Debug");
-            CopyFolder(build, Dir);
+            ServiceRun.CopyDir(build, Dir);
 
             XDocument config = XDocument.Load(Path.Combine(build, Exe + ".config"));
             foreach (XElement add in config.Root.Element("appSettings").Elements("add"))
@@ -104,12 +104,7 @@ namespace Pelvotra.M1.Tests.WebComm
         public string ReadLog()
         {
             string log = Path.Combine(LogDir, "comm.log");
-            if (!File.Exists(log)) return "(no comm.log)";
-            using (var stream = new FileStream(log, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
-            using (var reader = new StreamReader(stream))
-            {
-                return reader.ReadToEnd();
-            }
+            return File.Exists(log) ? ServiceRun.ReadShared(log) : "(no comm.log)";
         }
 
         public static HttpStatusCode Get(string path)
@@ -149,19 +144,6 @@ namespace Pelvotra.M1.Tests.WebComm
                     command.Parameters.AddWithValue((string)nameValues[i], nameValues[i + 1] ?? DBNull.Value);
                 }
                 return command.ExecuteScalar();
-            }
-        }
-
-        private static void CopyFolder(string from, string to)
-        {
-            Directory.CreateDirectory(to);
-            foreach (string file in Directory.GetFiles(from))
-            {
-                File.Copy(file, Path.Combine(to, Path.GetFileName(file)), true);
-            }
-            foreach (string dir in Directory.GetDirectories(from))
-            {
-                CopyFolder(dir, Path.Combine(to, Path.GetFileName(dir)));
             }
         }
 
