@@ -15,13 +15,6 @@ namespace Pelvotra.M1.Win.Client
 
         private void h_App_Startup(object sender, StartupEventArgs e)
         {
-            // The selected language's texts (Languages/, as Login lists them) for every window that asks FindResource.
-            ResourceDictionary objLanguage = Utilities.LoadLanguageResource(StaticFields.LanguageSelected);
-            if (objLanguage != null)
-            {
-                Resources.MergedDictionaries.Add(objLanguage);
-            }
-
             objSplash = new Splash();
             objSplash.SplashScreenWorkCompleted += new OnSplashScreenWorkCompleted(h_Splash_SplashScreenWorkCompleted);
             objSplash.Show();

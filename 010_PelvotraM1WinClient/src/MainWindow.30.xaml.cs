@@ -1,10 +1,13 @@
 #region USING DIRECTIVES
 
+using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.DataVisualization.Charting;
 using System.Windows.Controls.Primitives;
 using System.Windows.Documents;
+using System.Windows.Media;
+using System.Windows.Media.Animation;
 
 #endregion
 
@@ -373,6 +376,7 @@ namespace Pelvotra.M1.Win.Client
             LayoutRoot.ColumnDefinitions.Add(new ColumnDefinition());
 
             LayoutRoot.Children.Add(media2);
+            Resources.Add("ImageAlertAnimation", BuildAlertAnimation());
 
             Menu mainMenu = BuildMenu();
             Grid.SetColumnSpan(mainMenu, 2);
@@ -389,6 +393,25 @@ namespace Pelvotra.M1.Win.Client
             AddToGrid(LayoutRoot, statusBar, 2, 0);
 
             Content = LayoutRoot;
+        }
+
+        /// <summary>The alerts' storyboard: the alert indicator blinks; the second child plays, on media2,
+        /// the alarm sound whose Source ShowHideAlertedDevices sets.</summary>
+        private Storyboard BuildAlertAnimation()
+        {
+            DoubleAnimation blink = new DoubleAnimation(1, 0, new Duration(TimeSpan.FromSeconds(0.5)));
+            blink.AutoReverse = true;
+            blink.RepeatBehavior = RepeatBehavior.Forever;
+            Storyboard.SetTarget(blink, imgAlertIndicator);
+            Storyboard.SetTargetProperty(blink, new PropertyPath(UIElement.OpacityProperty));
+
+            MediaTimeline sound = new MediaTimeline();
+            Storyboard.SetTarget(sound, media2);
+
+            Storyboard animation = new Storyboard();
+            animation.Children.Add(blink);
+            animation.Children.Add(sound);
+            return animation;
         }
 
         private Menu BuildMenu()

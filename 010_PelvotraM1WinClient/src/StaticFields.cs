@@ -88,7 +88,7 @@ namespace Pelvotra.M1.Win.Client
         public static string SoundAlarm = Setting("alarmsound", string.Empty);
         public static int TabShown = bool.Parse(Setting("showtmtab", "True")) ? 1 : 0;
         public static int LastTabSelected;
-        public static bool ShowWelcome = bool.Parse(Setting("isfirstrun", "True"));
+        public static bool ShowWelcome = bool.Parse(Setting("showwelcome", "True"));
         public static int IdleTimeIgnitionAndMovementMode = int.Parse(Setting("idletimesummarymode", "0"));
         public static int SpeedMovementMode = int.Parse(Setting("speedsummarymode", "0"));
         public static int SpeedMovement_SpeedingLimit;

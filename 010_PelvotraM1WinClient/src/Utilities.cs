@@ -19,7 +19,7 @@ namespace Pelvotra.M1.Win.Client
 {
     /// <summary>
     /// Helpers the windows share: language resources, report icons, the outbox, mail, input checks and
-    /// formatting. (More members that the screens name wait for their issue; see the README.)
+    /// formatting.
     /// </summary>
     public static partial class Utilities
     {

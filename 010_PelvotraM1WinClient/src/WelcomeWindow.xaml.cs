@@ -7,7 +7,7 @@ using System.Windows;
 namespace Pelvotra.M1.Win.Client
 {
     /// <summary>
-    /// Shown on start-up while StaticFields.ShowWelcome (setting "isfirstrun") holds, and from the View menu.
+    /// Shown on start-up while StaticFields.ShowWelcome (setting "showwelcome") holds, and from the View menu.
     /// Its check box keeps or clears that setting.
     /// </summary>
     public partial class WelcomeWindow : Window
@@ -40,13 +40,13 @@ namespace Pelvotra.M1.Win.Client
             try
             {
                 System.Configuration.Configuration appconfig = ConfigurationManager.OpenExeConfiguration(Path.GetFileName(Assembly.GetExecutingAssembly().Location));
-                appconfig.AppSettings.Settings.Remove("isfirstrun");
-                appconfig.AppSettings.Settings.Add("isfirstrun", bShow.ToString());
+                appconfig.AppSettings.Settings.Remove("showwelcome");
+                appconfig.AppSettings.Settings.Add("showwelcome", bShow.ToString());
                 appconfig.Save();
             }
             catch (Exception exc)
             {
-                TMClientSettings.Logger.Error("Error on WelcomeWindow saving isfirstrun: " + exc.Message + " " + exc.StackTrace);
+                TMClientSettings.Logger.Error("Error on WelcomeWindow saving showwelcome: " + exc.Message + " " + exc.StackTrace);
             }
         }
 
