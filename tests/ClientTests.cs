@@ -7,6 +7,7 @@ using Pelvotra.M1.Tests.WebComm;
 using Device = Pelvotra.M1.Core.Device;
 using DeviceServiceClient = Pelvotra.M1.Win.Client.MiveRio.DeviceServiceClient;
 using User = Pelvotra.M1.Security.User;
+using User_Group = Pelvotra.M1.Security.User_Group;
 using UserServiceClient = Pelvotra.M1.Win.Client.TMSecurityService.UserServiceClient;
 using Xunit;
 
@@ -37,12 +38,18 @@ namespace Pelvotra.M1.Tests
                 var devices = new DeviceServiceClient(MonoBinding(), Address("miverio.svc"));
                 try
                 {
+                    Assert.Null(users.Authenticate("admin", "wrong"));
                     User admin = users.Authenticate("admin", "admin");
                     Assert.NotNull(admin);
                     Assert.Equal("admin", admin.Username);
                     Assert.True(Guid.TryParse(admin.Session, out Guid session));
+                    Assert.NotEmpty(users.GetAvailablePermissions(admin.User_ID));
+                    Assert.NotEmpty(users.GetGroupPermissions(users.GetGroupOfUser(admin.User_ID)[0].UserGroup_ID.Value));
 
                     string name = "dev" + Guid.NewGuid().ToString("N").Substring(0, 8);
+                    User_Group group = users.AddUserGroup(new User_Group { User_Group_Desc = name, Enabled = true });
+                    Assert.Contains(users.GetAllUserGroups(admin.User_ID), g => g.User_Group_ID == group.User_Group_ID && g.User_Group_Desc == name);
+
                     Device added = devices.AddDevice(new Device { Name = name, IMEI = "35" + Guid.NewGuid().ToString("N").Substring(0, 8), Mobile_No = "09171234567" }, admin.User_ID);
                     Assert.True(added.ID > 0);
 

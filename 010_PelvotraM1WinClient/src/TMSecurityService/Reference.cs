@@ -1,7 +1,7 @@
 namespace Pelvotra.M1.Win.Client.TMSecurityService {
     using System;
     
-    
+#if XML_SERIALIZER_CONTRACT // left out: the server's contract uses the DataContractSerializer, as the copy in IUserService.cs does (README)
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
     [System.ServiceModel.ServiceContractAttribute(ConfigurationName="TMSecurityService.IUserService")]
     public interface IUserService {
@@ -102,7 +102,7 @@ namespace Pelvotra.M1.Win.Client.TMSecurityService {
         [System.ServiceModel.XmlSerializerFormatAttribute()]
         void CascadePermissionsFromAccountAdmin(int usergroup_id);
     }
-    
+#endif
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
     public interface IUserServiceChannel : Pelvotra.M1.Win.Client.TMSecurityService.IUserService, System.ServiceModel.IClientChannel {
     }

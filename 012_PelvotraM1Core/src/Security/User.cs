@@ -13,7 +13,6 @@ using System.ComponentModel;
 
 namespace Pelvotra.M1.Security
 {
-	[System.Xml.Serialization.XmlType(Namespace = "http://schemas.datacontract.org/2004/07/Pelvotra.M1.Security")]
 	[DataContract, Table(Name = "dbo.User")]
 	public partial class User : INotifyPropertyChanging, INotifyPropertyChanged
 	{
