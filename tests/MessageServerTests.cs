@@ -163,9 +163,11 @@ namespace Pelvotra.M1.Tests
         {
             using (var run = Started())
             {
-                GatewayRun.Exec("INSERT INTO OutboundSMS (Sender, Destination, MessageText, DateCreated, Status, RetryNo, User_ID) VALUES (@p0, @p1, 'COORD,ON', @p2, 0, 0, 1)", GatewayRun.ModemImei, DeviceMobile, Now);
+                // Dated by GETDATE(): today at .276 s, off SQL Server's 1/300-second grid.
+                GatewayRun.Exec("INSERT INTO OutboundSMS (Sender, Destination, MessageText, DateCreated, Status, RetryNo, User_ID) VALUES (@p0, @p1, 'COORD,ON', DATEADD(ms, 276, CAST(CAST(GETDATE() AS date) AS datetime)), 0, 0, 1)", GatewayRun.ModemImei, DeviceMobile);
                 Assert.True(GatewayRun.Until(() => run.SentMessages().Any(m => m[0] == DeviceMobile && m[1] == "COORD,ON"), 60), run.MainLog);
-                Assert.True(GatewayRun.Until(() => Equals(GatewayRun.Scalar("SELECT Status FROM OutboundSMS WHERE Destination = @p0", DeviceMobile), 4), 20));
+                Assert.True(GatewayRun.Until(() => Equals(GatewayRun.Scalar("SELECT Status FROM OutboundSMS WHERE Destination = @p0", DeviceMobile), 4), 20), run.MainLog);
+                Assert.Single(run.SentMessages(), m => m[0] == DeviceMobile);
                 Assert.NotNull(GatewayRun.Scalar("SELECT DateSent FROM OutboundSMS WHERE Destination = @p0", DeviceMobile));
             }
         }

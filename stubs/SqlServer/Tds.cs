@@ -248,8 +248,13 @@ namespace SqlServerStandIn
             if (v is long || v is double) return new DateTime(1900, 1, 1).AddDays(ToDouble(v));
             return DateTime.Parse(Convert.ToString(v, Inv), Inv, DateTimeStyles.AllowWhiteSpaces);
         }
-        /// <summary>The text form a datetime is stored in (sorts and compares as text).</summary>
-        public static string DateText(DateTime t) => t.ToString(t.Millisecond != 0 ? "yyyy-MM-dd HH:mm:ss.fff" : "yyyy-MM-dd HH:mm:ss", Inv);
+        /// <summary>The text form a datetime is stored in (sorts and compares as text), rounded as SQL Server's datetime
+        /// is to 1/300 s, so that the value a client reads (see Write's ST.DateTime) and sends back compares equal.</summary>
+        public static string DateText(DateTime t)
+        {
+            t = t.Date.AddMilliseconds(Math.Round(Math.Round(t.TimeOfDay.Ticks * 300.0 / TimeSpan.TicksPerSecond) * 10 / 3.0));
+            return t.ToString(t.Millisecond != 0 ? "yyyy-MM-dd HH:mm:ss.fff" : "yyyy-MM-dd HH:mm:ss", Inv);
+        }
         static readonly System.Text.RegularExpressions.Regex DateLit = new System.Text.RegularExpressions.Regex(
             @"^(\d{1,2}/\d{1,2}/\d{4}( \d{1,2}:\d\d(:\d\d(\.\d+)?)?( ?[AaPp][Mm])?)?|\d{4}-\d\d-\d\d[ T]\d\d:\d\d(:\d\d(\.\d+)?)?)$");
         /// <summary>A date literal ('01/31/2020 10:00:00', '2020-01-31T10:00') in the stored text form, else null.</summary>
