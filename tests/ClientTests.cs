@@ -1,8 +1,10 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
 using Pelvotra.M1.Tests.Client;
+using AppRelease = Pelvotra.M1.Core.AppRelease;
 using Pelvotra.M1.Tests.WebComm;
 using Device = Pelvotra.M1.Core.Device;
 using DeviceServiceClient = Pelvotra.M1.Win.Client.MiveRio.DeviceServiceClient;
@@ -62,6 +64,18 @@ namespace Pelvotra.M1.Tests
                     devices.Abort();
                 }
             }
+        }
+
+        [Fact]
+        public void ShippedReleaseFileGivesTheReleaseTheSplashReads()
+        {
+            string file = Path.Combine(Programs.Root, "010_PelvotraM1WinClient", "bin", "Debug", "m1fleetenteprise_release.xml");
+            AppRelease[] releases = AppRelease.ArrayFromXML(File.ReadAllText(file));
+
+            AppRelease release = Assert.Single(releases);
+            Assert.All(new[] { release.ClientVersion, release.DBVersion, release.MsgServerVersion, release.CommServerVersion, release.UpdateVersion }, Assert.NotNull);
+            Assert.Equal(new DateTime(2026, 12, 19), release.ReleaseDate);
+            Assert.NotEmpty(release.ReleaseInfo);
         }
     }
 }
