@@ -281,15 +281,37 @@ namespace Pelvotra.M1.Tests
         public void DrivingOutsideTheScheduleRaisesTheScheduledDrivingAlert()
         {
             using (var run = Started("scheduled_driving_enable", "1"))
-            using (var device = run.Device())
             {
-                // driving allowed today 08:00-09:00 only (day 0 is Monday); the report is from 10:15
+                // driving allowed today 08:00-09:00 and 12:00-13:00 only (day 0 is Monday); the report is from 07:30,
+                // before the day's first range: the closing range runs to next week's 08:00
                 DateTime today = DateTime.Today;
                 int day = ((int)today.DayOfWeek + 6) % 7;
-                GprsRun.Exec("UPDATE Device SET OtherSettings = @p0", "{\"IsScheduledDrivingEnabled\":true,\"TimeRanges\":[{\"Start\":\"" + day + ".08:00:00\",\"End\":\"" + day + ".09:00:00\"}]}");
-                device.Send(Packets.Text(Moving.Replace("Dec 18", today.ToString("MMM d", System.Globalization.CultureInfo.InvariantCulture)), 2));
-                Assert.Equal("gprs,ack,2", device.ReceiveText());
-                Assert.True(GprsRun.Until(() => Equals(GprsRun.Scalar("SELECT HeaderString FROM LocationReport WHERE Type = 2002"), "Scheduled Driving Alert: On"), 10), run.MainLog);
+                string date = today.ToString("MMM d", System.Globalization.CultureInfo.InvariantCulture);
+                GprsRun.Exec("UPDATE Device SET OtherSettings = @p0", "{\"IsScheduledDrivingEnabled\":true,\"TimeRanges\":[{\"Start\":\"" + day + ".08:00:00\",\"End\":\"" + day + ".09:00:00\"},{\"Start\":\"" + day + ".12:00:00\",\"End\":\"" + day + ".13:00:00\"}]}");
+                using (var device = run.Device())
+                {
+                    device.Send(Packets.Text(Moving_At("07:30:00").Replace("Dec 18", date), 2));
+                    Assert.Equal("gprs,ack,2", device.ReceiveText());
+                    Assert.True(GprsRun.Until(() => Equals(GprsRun.Scalar("SELECT HeaderString FROM LocationReport WHERE Type = 2002"), "Scheduled Driving Alert: On"), 10), run.MainLog);
+                }
+
+                // allowed 06:00-22:00 every day: a week of reports inside it on one connection raise nothing, 23:00 does
+                string daily = string.Join(",", Enumerable.Range(0, 7).Select(d => "{\"Start\":\"" + d + ".06:00:00\",\"End\":\"" + d + ".22:00:00\"}"));
+                GprsRun.Exec("UPDATE Device SET OtherSettings = @p0", "{\"IsScheduledDrivingEnabled\":true,\"TimeRanges\":[" + daily + "]}");
+                using (var device = run.Device())
+                {
+                    for (ushort i = 0; i < 8; i++)
+                    {
+                        device.Send(Packets.Text(Moving_At("10:0" + i + ":00").Replace("Dec 18", date), (ushort)(10 + i)));
+                        Assert.Equal("gprs,ack," + (10 + i), device.ReceiveText());
+                    }
+                    device.Send(Packets.Text(Moving_At("23:00:00").Replace("Dec 18", date), 20));
+                    Assert.Equal("gprs,ack,20", device.ReceiveText());
+                    Assert.True(GprsRun.Until(() => Equals(GprsRun.Scalar("SELECT COUNT(*) FROM LocationReport WHERE Type = 2002"), 2), 10), run.MainLog);
+                    System.Threading.Thread.Sleep(2000);
+                    Assert.Equal(new TimeSpan(23, 0, 0), ((DateTime)GprsRun.Scalar("SELECT MAX(DateTime_Actual) FROM LocationReport WHERE Type = 2002")).TimeOfDay);
+                    Assert.Equal(2, GprsRun.Scalar("SELECT COUNT(*) FROM LocationReport WHERE Type = 2002"));
+                }
             }
         }
 
@@ -305,6 +327,26 @@ namespace Pelvotra.M1.Tests
                 Assert.True(GprsRun.Until(() => Equals(GprsRun.Scalar("SELECT HeaderString FROM LocationReport WHERE Type = 0 AND AlertFlag = 1"), "Odometer Alert"), 10), run.MainLog);
                 Assert.Contains("Odometer is now 150.0 km", (string)GprsRun.Scalar("SELECT Info_Details FROM InfoReport"));
                 Assert.True(GprsRun.Until(() => ((string)GprsRun.Scalar("SELECT OtherSettings FROM Device")).Contains("\"IsOdometerLimitEnabled\":false"), 10), run.MainLog);
+
+                // a second report past the limit on the same connection raises no second alert
+                device.Send(Packets.M2MReport1001(8, DateTime.UtcNow.AddMinutes(-4), "", "0000000000000000", 0, 160000));
+                Assert.NotNull(device.Receive());
+                Assert.True(GprsRun.Until(() => Equals(GprsRun.Scalar("SELECT COUNT(*) FROM DeviceOdometer"), 2), 10), run.MainLog);
+                System.Threading.Thread.Sleep(2000);
+                Assert.Equal(1, GprsRun.Scalar("SELECT COUNT(*) FROM LocationReport WHERE Type = 0 AND AlertFlag = 1"));
+            }
+        }
+
+        [Fact]
+        public void TextReportWithTheTemperatureLiteralStoresItsSensorValue()
+        {
+            using (var run = Started("tempsensor_literals", "Temp", "tempsensor_alarm_literals", "Temp Alarm"))
+            using (var device = run.Device())
+            {
+                device.Send(Packets.Text("Truck1: Status, GPS: 9%, GSM: 80%, GPRS: On, Battery: 100%, Temp: 4.5 C (28FF4A1B02000012), Reports: 0, 14.554729, 121.024445, 10:15:30 Dec 18", 2));
+                Assert.Equal("gprs,ack,2", device.ReceiveText());
+                Assert.True(GprsRun.Until(() => GprsRun.Scalar("SELECT r.SensorValue FROM RL_LocationReport_TempSensor r JOIN TempSensor t ON t.ID = r.SensorID WHERE t.SensorID = '28FF4A1B02000012'") != null, 10), run.MainLog);
+                Assert.Equal(450.0, Convert.ToDouble(GprsRun.Scalar("SELECT r.SensorValue FROM RL_LocationReport_TempSensor r JOIN LocationReport l ON l.ID = r.ReportID WHERE l.Type = 0")));
             }
         }
 

@@ -1719,6 +1719,15 @@ namespace Pelvotra.M1.Gateway.GPRSServer
                     objMainLogging.Error("Error occurred while checking zone for report: " + lrToInsert.ID);
                 }
 
+                //Process the Temperature Legacy - in this case the TemperatureSensor_ Type does not exist. Using main location report.
+                try {
+                    ProcessTemperatureSensorLegacy(strRawMessage, lrToInsert, dev, RPars, dbCore);
+                }
+                catch (Exception ex)
+                {
+                    objMainLogging.Info("Failed to parse temperature sensor legacy report: " + ex.Message);
+                }
+
                 try
                 {
                     ProcessOdoAnalogSetup(strRawMessage, lrToInsert, dev, RPars, dbCore);

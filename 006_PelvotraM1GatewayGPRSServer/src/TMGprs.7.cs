@@ -581,6 +581,7 @@ namespace Pelvotra.M1.Gateway.GPRSServer
                                     db.SubmitChanges();
                                 }
                             }
+                            device.ExtraSettings.IsOdometerLimitEnabled = false;
                         }
                     }
                 }

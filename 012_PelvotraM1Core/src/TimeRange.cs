@@ -302,14 +302,10 @@ namespace Pelvotra.M1.Core
             }
             // if we have a list (potentially consisting of just one element), we close the set by making the inverted
             // ranges a closed set. This is done by creating a timrange from the last ranges end time to
-            // the first elements start time
+            // the first elements start time a week later
             if (first != null && prev != null)
             {
-                if (prev.End.Days > first.Start.Days)
-                {
-                    first.Start = new TimeSpan(first.Start.Days + 7, first.Start.Hours, first.Start.Minutes, first.Start.Seconds);
-                }
-                curr = new TimeRange(prev.End, first.Start);
+                curr = new TimeRange(prev.End, new TimeSpan(first.Start.Days + 7, first.Start.Hours, first.Start.Minutes, first.Start.Seconds));
                 ret.Add(curr);
             }
 
