@@ -203,7 +203,9 @@ namespace SqlServerStandIn
             catch (Exception e) { ReportError(e); }
         }
 
-        void BeginTran() { if (tranCount++ == 0) Run("BEGIN"); }
+        // IMMEDIATE: the write lock is taken (waiting through busy_timeout) when the transaction begins, as SQL Server makes a
+        // second writer wait; a deferred transaction that read first would fail at once on its first write after another commit.
+        void BeginTran() { if (tranCount++ == 0) Run("BEGIN IMMEDIATE"); }
 
         // ---------------------------------------------------------------- control flow
         void ExecAll(List<Node> nodes) { foreach (var n in nodes) Exec(n); }
