@@ -93,7 +93,7 @@ namespace Pelvotra.M1.Configuration
             else
                 objSettings.LogDirectory = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "logs");
 
-            if (ConfigurationManager.AppSettings["portlogbroadcast"] != null && ConfigurationManager.AppSettings["portlogbroadcast"] != "#default")
+            if (ConfigurationManager.AppSettings["portlogbroadcast"] != null && ConfigurationManager.AppSettings["portlogbroadcast"] != "#default" && ConfigurationManager.AppSettings["portlogbroadcast"] != string.Empty)
                 objSettings.LogPortBroadcast = int.Parse(ConfigurationManager.AppSettings["portlogbroadcast"]);
             else
                 objSettings.LogPortBroadcast = 7070;
@@ -192,7 +192,7 @@ namespace Pelvotra.M1.Configuration
             else
                 objSettings.LogDirectory = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "logs");
 
-            if (config.AppSettings.Settings["portlogbroadcast"] != null && config.AppSettings.Settings["portlogbroadcast"].Value != "#default")
+            if (config.AppSettings.Settings["portlogbroadcast"] != null && config.AppSettings.Settings["portlogbroadcast"].Value != "#default" && config.AppSettings.Settings["portlogbroadcast"].Value != string.Empty)
                 objSettings.LogPortBroadcast = int.Parse(config.AppSettings.Settings["portlogbroadcast"].Value);
             else
                 objSettings.LogPortBroadcast = 7070;
@@ -349,13 +349,25 @@ namespace Pelvotra.M1.Configuration
 
                 config.AppSettings.Settings.Remove("serverportlisten");
                 config.AppSettings.Settings.Add("serverportlisten", this.nPortMain.ToString());
+
+                config.AppSettings.Settings.Remove("serveriplisten");
+                config.AppSettings.Settings.Add("serveriplisten", this.sIPMain ?? string.Empty);
+
+                config.AppSettings.Settings.Remove("serveripfwd");
+                config.AppSettings.Settings.Add("serveripfwd", this.sIPDataFoward ?? string.Empty);
+
+                config.AppSettings.Settings.Remove("portlogbroadcast");
+                config.AppSettings.Settings.Add("portlogbroadcast", this.nPortLogBroadcast.ToString());
+
+                config.AppSettings.Settings.Remove("maxsocketqueue");
+                config.AppSettings.Settings.Add("maxsocketqueue", this.nBackLog.ToString());
                 
                 // save
                 config.Save();
             }
-            catch (Exception exc)
+            catch (Exception)
             {
-                throw exc;
+                throw;
             }
         }
     }
