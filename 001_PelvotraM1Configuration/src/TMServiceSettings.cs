@@ -269,7 +269,7 @@ namespace Pelvotra.M1.Configuration
                     }
                     else
                     {
-                        settings.ResendNo = n;
+                        settings.ResendNo = 6;
                     }
                 }
                 if (cfg.AppSettings.Settings["modeminboxread"] != null && cfg.AppSettings.Settings["modeminboxread"].Value != string.Empty)
@@ -281,7 +281,7 @@ namespace Pelvotra.M1.Configuration
                     }
                     else
                     {
-                        settings.ReadModemInterval = n;
+                        settings.ReadModemInterval = 30000;
                     }
                 }
             }                                 
@@ -497,7 +497,7 @@ namespace Pelvotra.M1.Configuration
                 //reportslanuages
                 #region reportlanguages
                 StringBuilder sb = new StringBuilder();
-                foreach (string s in arrReportLanguages)
+                foreach (string s in arrReportLanguages ?? new string[0])
                 {
                     sb.Append(s);
                     sb.Append("|");
@@ -521,7 +521,7 @@ namespace Pelvotra.M1.Configuration
                 cfg.AppSettings.Settings.Add("notifyemail", objNotifySettings.EnableEmailNotification.ToString());
                 cfg.AppSettings.Settings.Remove("emailnotification");
                 sb.Clear();
-                foreach (string s in objNotifySettings.EmailAddressToNotify)
+                foreach (string s in objNotifySettings.EmailAddressToNotify ?? new string[0])
                 {
                     sb.Append(s);
                     sb.Append(";");
@@ -533,7 +533,7 @@ namespace Pelvotra.M1.Configuration
                 cfg.AppSettings.Settings.Add("notifymobile", objNotifySettings.EnableMobileNotification.ToString());
                 cfg.AppSettings.Settings.Remove("mobilenotification");
                 sb.Clear();
-                foreach (string s in objNotifySettings.MobileToNotify)
+                foreach (string s in objNotifySettings.MobileToNotify ?? new string[0])
                 {
                     sb.Append(s);
                     sb.Append(";");
@@ -550,7 +550,7 @@ namespace Pelvotra.M1.Configuration
                 cfg.AppSettings.Settings.Remove("listenfrom");
                 cfg.AppSettings.Settings.Add("listenfrom", objThirdPartyCommSettings.ListenDataFrom);
                 sb.Clear();
-                foreach (string s in objThirdPartyCommSettings.PostDataTo)
+                foreach (string s in objThirdPartyCommSettings.PostDataTo ?? new string[0])
                 {
                     sb.Append(s);
                     sb.Append(";");
