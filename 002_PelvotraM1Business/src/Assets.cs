@@ -180,6 +180,10 @@ namespace Pelvotra.M1.Business {
 			{
 				if ((this._Group != value))
 				{
+					if (this._AssetGroup.HasLoadedOrAssignedValue)
+					{
+						throw new System.Data.Linq.ForeignKeyReferenceAlreadyHasValueException();
+					}
 					this.SendPropertyChanging();
 					this._Group = value;
 					this.SendPropertyChanged("Group");
