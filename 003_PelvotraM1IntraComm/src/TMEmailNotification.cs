@@ -189,7 +189,8 @@ namespace Pelvotra.M1.IntraComm
                 //Set the outgoing message properties
                 msgObj.HTMLBody = m_sBody;
                 msgObj.Subject = m_sSubject;
-                msgObj.From = m_sSmtpUser;
+                msgObj.From = string.IsNullOrEmpty(m_sFromMsg) ? m_sSmtpUser
+                    : (string.IsNullOrEmpty(m_sFromDisplay) ? m_sFromMsg : "\"" + m_sFromDisplay + "\" <" + m_sFromMsg + ">");
 
                 //Send the mail to all the fields
                 StringBuilder emailField = new StringBuilder();
