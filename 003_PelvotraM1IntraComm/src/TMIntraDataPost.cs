@@ -28,10 +28,11 @@ namespace Pelvotra.M1.IntraComm
                 IPEndPoint endPointClient = new IPEndPoint(ipClient,nPort);
             
 
-                _socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, pProtocol);                
+                Socket sendSocket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, pProtocol);
+                _socket = sendSocket;
                 EndPoint eClient = (EndPoint)endPointClient;
                 //Begin broadcasting the data
-                _socket.BeginSendTo(byteData, 0, byteData.Length, SocketFlags.None, eClient, new AsyncCallback(OnSend), null);
+                sendSocket.BeginSendTo(byteData, 0, byteData.Length, SocketFlags.None, eClient, new AsyncCallback(OnSend), sendSocket);
 
             }
             catch (Exception Exp)
@@ -42,13 +43,18 @@ namespace Pelvotra.M1.IntraComm
 
         private void OnSend(IAsyncResult ar)
         {
+            Socket sendSocket = (Socket)ar.AsyncState;
             try
             {
-                _socket.EndSend(ar);
+                sendSocket.EndSendTo(ar);
             }
             catch (Exception ex)
             {
-                throw ex;
+                System.Diagnostics.Debug.WriteLine(ex.Message);
+            }
+            finally
+            {
+                sendSocket.Close();
             }
         }
     }
