@@ -26,13 +26,12 @@ namespace Pelvotra.M1.CLITools {
         /// This list drives both bulk enable and disable, so a task left out here is never toggled
         /// by them.
         /// </summary>
-        public static string[] M1FETasks = new string[] { Task_TMGprsWatchdog, Task_TMGprsRestart, Task_TMGatewayRestart,Task_TMGatewayQuickRestart, Task_TMGatewayQuickRestart };
+        public static string[] M1FETasks = new string[] { Task_TMGprsWatchdog, Task_TMGprsRestart, Task_TMGatewayRestart,Task_TMGatewayQuickRestart, "TMWatchdog" };
 
         public static void DisableAllM1FETasks()
         {
-           TaskService ts = new TaskService();
-            // Names with no registered task are skipped silently. A name listed twice is simply
-            // set to the same state twice.
+           using (TaskService ts = new TaskService())
+            // Names with no registered task are skipped silently.
             foreach (string taskname in M1FETasks)
             {
                 var gatewayQuickRestartTask = ts.GetTask(taskname);
@@ -44,7 +43,7 @@ namespace Pelvotra.M1.CLITools {
 
         public static void EnableAllM1FETasks()
         {
-            TaskService ts = new TaskService();
+            using (TaskService ts = new TaskService())
             foreach(string taskname in M1FETasks)
             {
                 var gatewayQuickRestartTask = ts.GetTask(taskname);
@@ -142,7 +141,8 @@ namespace Pelvotra.M1.CLITools {
         {
             try
             {
-                var ts = new TaskService();
+                using (var ts = new TaskService())
+                {
                 // Any existing task of this name is deleted first, so running the tool again
                 // replaces the old definition rather than stacking triggers or actions.
                 if (ts.GetTask("TMWatchdog") != null)
@@ -175,6 +175,7 @@ namespace Pelvotra.M1.CLITools {
                 // below.
                 ts.RootFolder.RegisterTaskDefinition("TMWatchdog", td, TaskCreation.CreateOrUpdate,
                                                      "SYSTEM", null, TaskLogonType.ServiceAccount, null);
+                }
             }
             catch (Exception e)
             {
@@ -187,7 +188,8 @@ namespace Pelvotra.M1.CLITools {
         {
             try
             {
-                var ts = new TaskService();
+                using (var ts = new TaskService())
+                {
                 if (ts.GetTask(Task_TMGatewayRestart) != null)
                     ts.RootFolder.DeleteTask(Task_TMGatewayRestart,true);
 
@@ -212,6 +214,7 @@ namespace Pelvotra.M1.CLITools {
 
                 ts.RootFolder.RegisterTaskDefinition(Task_TMGatewayRestart, td, TaskCreation.CreateOrUpdate,
                                                      "SYSTEM", null, TaskLogonType.ServiceAccount, null);
+                }
             }
             catch (Exception e)
             {
@@ -223,7 +226,8 @@ namespace Pelvotra.M1.CLITools {
         {
             try
             {
-                var ts = new TaskService();
+                using (var ts = new TaskService())
+                {
                 if (ts.GetTask(Task_TMGprsRestart) != null)
                     ts.RootFolder.DeleteTask(Task_TMGprsRestart,true);
 
@@ -246,6 +250,7 @@ namespace Pelvotra.M1.CLITools {
 
                 ts.RootFolder.RegisterTaskDefinition(Task_TMGprsRestart, td, TaskCreation.CreateOrUpdate,
                                                      "SYSTEM", null, TaskLogonType.ServiceAccount, null);
+                }
             }
             catch (Exception e)
             {
