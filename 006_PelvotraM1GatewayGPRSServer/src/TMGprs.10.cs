@@ -96,6 +96,7 @@ namespace Pelvotra.M1.Gateway.GPRSServer
                 catch (Exception)
                 {
                     objMainLogging.Error("Unable to retrieve last custom alarm status.");
+                    return;
                 }
 
                 if (bIsLogBytes)
@@ -257,10 +258,13 @@ namespace Pelvotra.M1.Gateway.GPRSServer
         {
             object lockScheduledDriving;
 
-            if (!_dictScheduledDrivingLocks.TryGetValue(dev.ID, out lockScheduledDriving))
+            lock (_dictScheduledDrivingLocks)
             {
-                lockScheduledDriving = new object();
-                _dictScheduledDrivingLocks.AddOrUpdate(dev.ID, lockScheduledDriving);
+                if (!_dictScheduledDrivingLocks.TryGetValue(dev.ID, out lockScheduledDriving))
+                {
+                    lockScheduledDriving = new object();
+                    _dictScheduledDrivingLocks.AddOrUpdate(dev.ID, lockScheduledDriving);
+                }
             }
 
             lock (lockScheduledDriving)
@@ -542,7 +546,7 @@ namespace Pelvotra.M1.Gateway.GPRSServer
 
                         if (bAdjusted && lrReceived.DateTime_Actual.Value.Hour < lrRealTime.DateTime_Actual.Value.Hour)
                         {
-                            lrReceived.DateTime_Actual.Value.AddDays(1);
+                            lrReceived.DateTime_Actual = lrReceived.DateTime_Actual.Value.AddDays(1);
                         }
                     }
                     else if (lrRealTime.Sequence - lrReceived.Sequence <= int.Parse(ConfigurationManager.AppSettings["sequence_no_difference_check"].ToString()))
@@ -570,7 +574,7 @@ namespace Pelvotra.M1.Gateway.GPRSServer
 
                             if (bAdjusted && lrReceived.DateTime_Actual.Value.Hour < dtBelow.Value.Hour)
                             {
-                                lrReceived.DateTime_Actual.Value.AddDays(1);
+                                lrReceived.DateTime_Actual = lrReceived.DateTime_Actual.Value.AddDays(1);
                             }
                         }
                         else
