@@ -67,8 +67,9 @@ namespace Pelvotra.M1.Gateway.GPRSServer
                     lrLastReceived = reportCache.GetReport(lrToInsert.Device_ID, ReportCache.CURRENT_REP_KEY_SUFFIX);
                     lrLastStatus = reportCache.GetReport(lrToInsert.Device_ID, ReportCache.CURRENT_STAT_KEY_SUFFIX);
                 }
-                catch (Exception)
+                catch (Exception exCache)
                 {
+                    objMainLogging.Error("Cannot load Device latest report from cache." + exCache.Message);
                     return;
                 }
 
@@ -119,7 +120,7 @@ namespace Pelvotra.M1.Gateway.GPRSServer
                                 {
                                     foreach (LanguageFile lanChanCounter in StaticLanguageFiles)
                                     {
-                                        if ((lrToInsert.InfoReports != null && lrToInsert.InfoReports.Count > 0 && lrToInsert.InfoReports[0].Info_Details.ToLower().Contains(" " + lanChanCounter.Commands[(int)LanguageFile.eCommands.Channel1Counter].ToString())) || (lrToInsert.M2M_ReportCompacts != null && lrToInsert.M2M_ReportCompacts.Count > 0 && lrToInsert.M2M_ReportCompacts[0].Battery_Voltage != null))
+                                        if ((lrToInsert.InfoReports != null && lrToInsert.InfoReports.Count > 0 && lrToInsert.InfoReports[0].Info_Details.ToLower().Contains(" " + lanChanCounter.Commands[(int)LanguageFile.eCommands.Channel1Counter].ToLower().ToString())) || (lrToInsert.M2M_ReportCompacts != null && lrToInsert.M2M_ReportCompacts.Count > 0 && lrToInsert.M2M_ReportCompacts[0].Battery_Voltage != null))
                                         {
                                             bTypeIsAlarm = true;
                                         }
@@ -235,8 +236,10 @@ namespace Pelvotra.M1.Gateway.GPRSServer
                     }
                 }
             }
-            catch (Exception)
-            { }
+            catch (Exception exProc)
+            {
+                objMainLogging.Error("Cannot process Device latest report." + exProc.Message);
+            }
         }
         #endregion
         #region Event Handlers
@@ -411,8 +414,9 @@ namespace Pelvotra.M1.Gateway.GPRSServer
                 // Start listening
                 _objMainGPRS.Start();
             }
-            catch (Exception)
+            catch (Exception exStart)
             {
+                objMainLogging.Error("Cannot start GPRS server." + exStart.Message);
                 Thread.CurrentThread.CurrentUICulture = new System.Globalization.CultureInfo("en-US");
             }
 
