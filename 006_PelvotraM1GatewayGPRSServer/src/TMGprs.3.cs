@@ -93,7 +93,7 @@ namespace Pelvotra.M1.Gateway.GPRSServer
         /// <param name="e"></param>
         private void h_objMainGPRS_GprsClientDataSent(object sender, EAGprsClientDataSentEventArgs eds)
         {
-            LINQ_SQL_CommunicationDataContext ctx;
+            LINQ_SQL_CommunicationDataContext ctx = null;
             OutboundSMS oSMS;
 
             try
@@ -122,6 +122,11 @@ namespace Pelvotra.M1.Gateway.GPRSServer
             {
                 objMainLogging.Error("Outbound has been sent, but an error occured: " + ex.Message);
             }
+            finally
+            {
+                if (ctx != null)
+                    ctx.Dispose();
+            }
         }
 
         #endregion network client events
@@ -145,6 +150,7 @@ namespace Pelvotra.M1.Gateway.GPRSServer
                             " -- " + 
                             M1.Network.M1GprsServer.GPRSSERVER_CONNECTION_COUNT + 
                             ", " + M1.Network.M1GprsServer.GPRSSERVER_DISCONNECTION_COUNT +
+                            " -- " +
                             sSessionIMEI));
                     else
                         objMainLogging.Info(FormatCustomMessage(2014,
