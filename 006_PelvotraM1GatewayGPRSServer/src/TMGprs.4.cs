@@ -146,7 +146,15 @@ namespace Pelvotra.M1.Gateway.GPRSServer
 
                     var m2mClientInfoThread = new Thread(delegate ()
                     {
-                        gprsClientSender.SendClientInformation(ref dbCommunication, bIsLogBytes, EClientInfoType.Unit);
+                        LINQ_SQL_CommunicationDataContext dbThreadCommunication = new LINQ_SQL_CommunicationDataContext(sDBConnectionString);
+                        try
+                        {
+                            gprsClientSender.SendClientInformation(ref dbThreadCommunication, bIsLogBytes, EClientInfoType.Unit);
+                        }
+                        finally
+                        {
+                            if (dbThreadCommunication != null) { dbThreadCommunication.Dispose(); }
+                        }
                     });
 
                     m2mClientInfoThread.Start();
@@ -512,6 +520,10 @@ namespace Pelvotra.M1.Gateway.GPRSServer
 
                     if (m1data != null) { m1data.Dispose(); m1data = null; }
 
+                    if (dbCommunication != null) { dbCommunication.Dispose(); }
+                    if (dbCore != null) { dbCore.Dispose(); }
+                    if (dbBusiness != null) { dbBusiness.Dispose(); }
+
                     return;
                 }
                 #endregion Log File Processing
@@ -551,7 +563,15 @@ namespace Pelvotra.M1.Gateway.GPRSServer
                 {
                     var ipPingInfo = new Thread(delegate ()
                     {
-                        gprsClientSender.SendClientInformation(ref dbCommunication, bIsLogBytes, EClientInfoType.Device, dev);
+                        LINQ_SQL_CommunicationDataContext dbThreadCommunication = new LINQ_SQL_CommunicationDataContext(sDBConnectionString);
+                        try
+                        {
+                            gprsClientSender.SendClientInformation(ref dbThreadCommunication, bIsLogBytes, EClientInfoType.Device, dev);
+                        }
+                        finally
+                        {
+                            if (dbThreadCommunication != null) { dbThreadCommunication.Dispose(); }
+                        }
                     });
 
                     ipPingInfo.Start();
@@ -560,6 +580,10 @@ namespace Pelvotra.M1.Gateway.GPRSServer
                 DeviceLogger(dev, m1data);
 
                 if (m1data != null) { m1data.Dispose(); m1data = null; }
+
+                if (dbCommunication != null) { dbCommunication.Dispose(); }
+                if (dbCore != null) { dbCore.Dispose(); }
+                if (dbBusiness != null) { dbBusiness.Dispose(); }
 
                 return;
             }
@@ -781,6 +805,10 @@ namespace Pelvotra.M1.Gateway.GPRSServer
                             objMainLogging.Error(FormatCustomMessage(BAD_M1DATA, strRemoteEndPoint + " - " + m_rmMainResxManager.GetString("GPRSBytesDisregarded") + " Report trigger not yet supported: " + ((ushort)m1data.GetM2MFieldValue("report_trigger")).ToString()));
 
                             CreateSysLog(60002, m1data.SenderID, Encoding.Unicode.GetString(m1data.Payload));
+
+                            if (dbCommunication != null) { dbCommunication.Dispose(); }
+                            if (dbCore != null) { dbCore.Dispose(); }
+                            if (dbBusiness != null) { dbBusiness.Dispose(); }
 
                             DeviceLogger(dev, m1data);
                             if (m1data != null) { m1data.Dispose(); m1data = null; }
@@ -1028,6 +1056,9 @@ namespace Pelvotra.M1.Gateway.GPRSServer
                             {
                                 DeviceLogger(dev, m1data);
                                 if (m1data != null) { m1data.Dispose(); m1data = null; }
+                                if (dbCommunication != null) { dbCommunication.Dispose(); }
+                                if (dbCore != null) { dbCore.Dispose(); }
+                                if (dbBusiness != null) { dbBusiness.Dispose(); }
                                 return;
                             }
                         }
@@ -1151,7 +1182,15 @@ namespace Pelvotra.M1.Gateway.GPRSServer
                             {
                                 var ipPingInfo = new Thread(delegate ()
                                 {
-                                    gprsClientSender.SendClientInformation(ref dbCommunication);
+                                    LINQ_SQL_CommunicationDataContext dbThreadCommunication = new LINQ_SQL_CommunicationDataContext(sDBConnectionString);
+                                    try
+                                    {
+                                        gprsClientSender.SendClientInformation(ref dbThreadCommunication);
+                                    }
+                                    finally
+                                    {
+                                        if (dbThreadCommunication != null) { dbThreadCommunication.Dispose(); }
+                                    }
                                 });
                                 ipPingInfo.Start();
                             }
@@ -1206,13 +1245,13 @@ namespace Pelvotra.M1.Gateway.GPRSServer
 
                     lrToInsert = RPars.Parse(strRawMessage, dev.ID);
 
-                    if (lrToInsert.Type == (int)EReportType.Info && !m1data.IsValidEncoding)
+                    if (lrToInsert != null && lrToInsert.Type == (int)EReportType.Info && !m1data.IsValidEncoding)
                     {
                         var infoReport = lrToInsert.InfoReports.First();
                         infoReport.Info_Details = M1Data.CleanPayloadString(infoReport.Info_Details);
                     }
 
-                    if (lrToInsert.DateTime_Actual != null && dev != null)
+                    if (lrToInsert != null && lrToInsert.DateTime_Actual != null && dev != null)
                     {
                         ConvertLocalToGeneratedUtc(lrToInsert, dev);
                     }
@@ -1539,7 +1578,15 @@ namespace Pelvotra.M1.Gateway.GPRSServer
                                         {
                                             var ipPingInfo = new Thread(delegate ()
                                             {
-                                                gprsClientSender.SendClientInformation(ref dbCommunication);
+                                                LINQ_SQL_CommunicationDataContext dbThreadCommunication = new LINQ_SQL_CommunicationDataContext(sDBConnectionString);
+                                                try
+                                                {
+                                                    gprsClientSender.SendClientInformation(ref dbThreadCommunication);
+                                                }
+                                                finally
+                                                {
+                                                    if (dbThreadCommunication != null) { dbThreadCommunication.Dispose(); }
+                                                }
                                             });
                                             ipPingInfo.Start();
                                         }
@@ -1795,7 +1842,7 @@ namespace Pelvotra.M1.Gateway.GPRSServer
             {
                 //send ack for blocked ack on discarded messages (see last section which blocked acks for discarded messages)
                 if ((m1data.BytesTerminator != null && Encoding.ASCII.GetString(m1data.BytesTerminator).Contains("EOF"))
-                    || (!Encoding.ASCII.GetString(m1data.BytesTerminator).Contains("EOF") && gprsClientSender.LastDiregardedMsgID == m1data.SequenceNumber))
+                    || ((m1data.BytesTerminator == null || !Encoding.ASCII.GetString(m1data.BytesTerminator).Contains("EOF")) && gprsClientSender.LastDiregardedMsgID == m1data.SequenceNumber))
                 {
                     try
                     {
@@ -1852,7 +1899,15 @@ namespace Pelvotra.M1.Gateway.GPRSServer
             {
                 var tCloudInfo = new Thread(delegate ()
                 {
-                    gprsClientSender.SendClientInformation(ref dbCommunication);
+                    LINQ_SQL_CommunicationDataContext dbThreadCommunication = new LINQ_SQL_CommunicationDataContext(sDBConnectionString);
+                    try
+                    {
+                        gprsClientSender.SendClientInformation(ref dbThreadCommunication);
+                    }
+                    finally
+                    {
+                        if (dbThreadCommunication != null) { dbThreadCommunication.Dispose(); }
+                    }
                 });
                 tCloudInfo.Start();
             }
