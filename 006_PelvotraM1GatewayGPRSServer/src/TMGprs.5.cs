@@ -55,7 +55,8 @@ namespace Pelvotra.M1.Gateway.GPRSServer
 
 			try
 			{
-				LINQ_SQL_CoreDataContext dbcontext = new LINQ_SQL_CoreDataContext(sDBConnectionString);
+				using (LINQ_SQL_CoreDataContext dbcontext = new LINQ_SQL_CoreDataContext(sDBConnectionString))
+				{
 
 				string sql = "select * from locationreport where id in (select top(1) locationreport.id from locationreport inner join mainreport " +
 				             "on locationreport.id = mainreport.report_id " +
@@ -77,6 +78,7 @@ namespace Pelvotra.M1.Gateway.GPRSServer
 						mrSender.Bearing = prev_mr.Bearing;
 						mrSender.Landmark = prev_mr.Landmark;
 					}
+				}
 				}
 			}
 			catch (Exception ee)
