@@ -246,7 +246,7 @@ namespace Pelvotra.M1.Gateway.GPRSServer {
                                     PublishMessage(dev, newLocationReport);
                                 }
 
-                                if (_mq2Channel != null) {
+                                if (_mq2Channel != null && _mqChannel == null) {
                                     PublishMessage(dev, newLocationReport);
                                 }
 
@@ -415,7 +415,7 @@ namespace Pelvotra.M1.Gateway.GPRSServer {
             m2m.Latitude = double.Parse(latitudeStr);
             m2m.Longitude = double.Parse(longitudeStr);
             m2m.Altitude = (int)double.Parse(altitudeStr);
-            // Convert Kilometer/h to 0.0001 nautical mile/hour
+            // Convert Kilometer/h to 0.1 meter/second
             m2m.Speed = (int)(double.Parse(speedStr)*10000/3600);
             m2m.Direction = (int)double.Parse(bearingStr);
 
