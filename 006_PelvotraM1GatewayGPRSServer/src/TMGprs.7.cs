@@ -41,6 +41,10 @@ namespace Pelvotra.M1.Gateway.GPRSServer
             catch (Exception)
             {
                 //ignore socket already in use exception.
+                if (socFwd != null)
+                {
+                    socFwd.Close();
+                }
             }
         }
 
@@ -246,7 +250,7 @@ namespace Pelvotra.M1.Gateway.GPRSServer
 
                 if (arrFixOdo.Length > 0)
                 {
-                    if (arrFixOdo[1].ToLower().Contains("km"))
+                    if (arrFixOdo.Length > 1 && arrFixOdo[1].ToLower().Contains("km"))
                     {
                         fixOdometer = double.Parse(arrFixOdo[0]) * 1000;
                     }
@@ -258,7 +262,7 @@ namespace Pelvotra.M1.Gateway.GPRSServer
 
                 if (arrOdo.Length > 0)
                 {
-                    if (arrOdo[1].ToLower().Contains("km"))
+                    if (arrOdo.Length > 1 && arrOdo[1].ToLower().Contains("km"))
                     {
                         odometer = double.Parse(arrOdo[0]) * 1000;
                     }
@@ -415,7 +419,7 @@ namespace Pelvotra.M1.Gateway.GPRSServer
             if (!string.IsNullOrEmpty(ConfigurationManager.AppSettings["tempsensor_literals"]))
             {
                 _tempsensorLiterals = ConfigurationManager.AppSettings["tempsensor_literals"].ToString();
-                _tempsensorAlarmLiterals = ConfigurationManager.AppSettings["tempsensor_alarm_literals"].ToString();
+                _tempsensorAlarmLiterals = ConfigurationManager.AppSettings["tempsensor_alarm_literals"] ?? string.Empty;
 
                 rpParse.TempSensorLiterals = _tempsensorLiterals;
                 rpParse.TempSensorAlarmLiterals = _tempsensorAlarmLiterals;
@@ -453,7 +457,8 @@ namespace Pelvotra.M1.Gateway.GPRSServer
 
             try
             {
-                LINQ_SQL_CoreDataContext db = new LINQ_SQL_CoreDataContext(sDBConnectionString);
+                using (LINQ_SQL_CoreDataContext db = new LINQ_SQL_CoreDataContext(sDBConnectionString))
+                {
 
                 FWInfo fwInfo = new FWInfo(sMainFW);
 
@@ -485,6 +490,7 @@ namespace Pelvotra.M1.Gateway.GPRSServer
                 }
 
                 return false;
+                }
             }
             catch (Exception)
             {

@@ -130,7 +130,7 @@ namespace Pelvotra.M1.Gateway.Service
                             if (!String.IsNullOrEmpty(ConfigurationManager.AppSettings["tempsensor_literals"]))
                             {
                                 _tempsensorLiterals = ConfigurationManager.AppSettings["tempsensor_literals"].ToString();
-                                _tempsensorAlarmLiterals = ConfigurationManager.AppSettings["tempsensor_alarm_literals"].ToString();
+                                _tempsensorAlarmLiterals = (ConfigurationManager.AppSettings["tempsensor_alarm_literals"] ?? string.Empty);
 
                                 rp.TempSensorLiterals = _tempsensorLiterals;
                                 rp.TempSensorAlarmLiterals = _tempsensorAlarmLiterals;
