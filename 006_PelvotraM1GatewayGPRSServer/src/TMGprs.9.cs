@@ -180,32 +180,40 @@ namespace Pelvotra.M1.Gateway.GPRSServer
 
                     for (int i = 0; i < iCount; i++)
                     {
-                        System.Net.Mail.MailMessage message = new System.Net.Mail.MailMessage(smtpUser, emails[i]);
+                        using (System.Net.Mail.MailMessage message = new System.Net.Mail.MailMessage(smtpUser, emails[i]))
+                        {
                         message.IsBodyHtml = true;
                         message.Body = Body;
                         message.Subject = Subject;
 
-                        System.Net.Mail.SmtpClient client = new System.Net.Mail.SmtpClient(smtpAddress, int.Parse(smtpPort));
+                        using (System.Net.Mail.SmtpClient client = new System.Net.Mail.SmtpClient(smtpAddress, int.Parse(smtpPort)))
+                        {
                         client.Timeout = 30000;
                         client.EnableSsl = bUseSSL;
                         client.UseDefaultCredentials = false;
                         client.Credentials = new System.Net.NetworkCredential(smtpUser, smtpPassword);
                         client.Send(message);
+                        }
+                        }
                     }
                 }
                 else
                 {
-                    System.Net.Mail.MailMessage message = new System.Net.Mail.MailMessage(smtpUser, sEmail);
+                    using (System.Net.Mail.MailMessage message = new System.Net.Mail.MailMessage(smtpUser, sEmail))
+                    {
                     message.IsBodyHtml = true;
                     message.Body = Body;
                     message.Subject = Subject;
 
-                    System.Net.Mail.SmtpClient client = new System.Net.Mail.SmtpClient(smtpAddress, int.Parse(smtpPort));
+                    using (System.Net.Mail.SmtpClient client = new System.Net.Mail.SmtpClient(smtpAddress, int.Parse(smtpPort)))
+                    {
                     client.Timeout = 30000;
                     client.EnableSsl = bUseSSL;
                     client.UseDefaultCredentials = false;
                     client.Credentials = new System.Net.NetworkCredential(smtpUser, smtpPassword);
                     client.Send(message);
+                    }
+                    }
                 }
             }
             catch (Exception exc1)
@@ -517,7 +525,7 @@ namespace Pelvotra.M1.Gateway.GPRSServer
             string result = description1;
             result += "<br/>Google Link: <a href=\"http://maps.google.com/maps?q=" + latitude1.ToString() + "," + longigute1.ToString() + "&z=15\">http://maps.google.com/maps?q=" + latitude1.ToString() + "," + longigute1.ToString() + "&z=15</a>";
             result += "<br/> Openstreetmap Link: <a href=\"http://www.openstreetmap.org/?mlat=" + latitude1.ToString() + "&mlon=" + longigute1.ToString() + "&zoom=13\">http://www.openstreetmap.org/?mlat=" + latitude1.ToString() + "&mlon=" + longigute1.ToString() + "&zoom=13</a>";
-            result += "Google Link: <a href=\"http://maps.google.com/maps?q=" + latitude2.ToString() + "," + longitude2.ToString() + "&z=15\">http://maps.google.com/maps?q=" + latitude2.ToString() + "," + longitude2.ToString() + "&z=15</a>";
+            result += "<br/>" + description2 + "<br/>Google Link: <a href=\"http://maps.google.com/maps?q=" + latitude2.ToString() + "," + longitude2.ToString() + "&z=15\">http://maps.google.com/maps?q=" + latitude2.ToString() + "," + longitude2.ToString() + "&z=15</a>";
             result += "<br/> Openstreetmap Link: <a href=\"http://www.openstreetmap.org/?mlat=" + latitude2.ToString() + "&mlon=" + longitude2.ToString() + "&zoom=13\">http://www.openstreetmap.org/?mlat=" + latitude2.ToString() + "&mlon=" + longitude2.ToString() + "&zoom=13</a>";
             return result;
         }
