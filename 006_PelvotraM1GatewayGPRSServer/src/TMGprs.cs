@@ -307,7 +307,7 @@ namespace Pelvotra.M1.Gateway.GPRSServer
             }
             catch (Exception)
             {
-                
+                throw;
             }
 
             try
@@ -533,6 +533,7 @@ namespace Pelvotra.M1.Gateway.GPRSServer
                     }
                 catch (System.Exception ex)
                     {
+                    forwardSocket.Close();
                     objMainLogging.Error("Unable to forward. " + ex.Message);
                     }
                 }
@@ -542,7 +543,14 @@ namespace Pelvotra.M1.Gateway.GPRSServer
             {
             objMainLogging.Info("M2M Data forwarded.");
                 Socket sentSocket = (Socket)ar.AsyncState;
-                sentSocket.EndSendTo(ar);
+                try
+                    {
+                    sentSocket.EndSendTo(ar);
+                    }
+                finally
+                    {
+                    sentSocket.Close();
+                    }
             }
 
         private void GetCurrentLocationReport()
@@ -622,7 +630,7 @@ namespace Pelvotra.M1.Gateway.GPRSServer
         {
             tmBatchProceessCurrentActivity.Enabled = false;
             DateTime lastDT = _lastBatchProcessCurrentActivityDateTime;
-            _lastBatchProcessCurrentActivityDateTime = DateTime.Now;
+            DateTime currentDT = DateTime.Now;
             if ((_devices == null) || (reportCache == null))
             {
                 tmBatchProceessCurrentActivity.Enabled = true;
@@ -680,6 +688,7 @@ namespace Pelvotra.M1.Gateway.GPRSServer
                         }
                     }
                 }
+                _lastBatchProcessCurrentActivityDateTime = currentDT;
             }
             catch (Exception ex)
             {
