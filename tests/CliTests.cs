@@ -62,7 +62,7 @@ namespace Pelvotra.M1.Tests
         public void WatchdogRunsToItsEndWhenServiceControlFails()
         {
             string output;
-            Assert.Equal(0, Programs.Run(Programs.Watchdog, "", out output));
+            Assert.Equal(1, Programs.Run(Programs.Watchdog, "", out output));
         }
     }
 }

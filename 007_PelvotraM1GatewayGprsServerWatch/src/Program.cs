@@ -14,6 +14,8 @@ namespace Pelvotra.M1.Gateway.GprsServerWatchdog
                 ServiceController aServiceController = new ServiceController("TMGprs");
                 if (aServiceController.Status == ServiceControllerStatus.Stopped)
                 {
+                    aServiceController.Start();
+
                     var folder = Path.Combine(Path.GetDirectoryName(
                         System.Reflection.Assembly.GetExecutingAssembly().Location), "logs");
                     var logFileName = Path.Combine(folder, "watchdog.log");
@@ -21,10 +23,8 @@ namespace Pelvotra.M1.Gateway.GprsServerWatchdog
                     var logFile = new StreamWriter(logFileName, true);
                     logFile.WriteLine("{0} {1}", DateTime.Now.ToString("MM-dd-yyyy hh:mm:ss"), "GPRS Server Status: Stopped... Restarting");
                     logFile.Close();
-
-                    aServiceController.Start();
                 }
-            } catch (Exception) { }
+            } catch (Exception ex) { Console.Error.WriteLine(ex); Environment.ExitCode = 1; }
 
             // Attempt to see if service has stopped
             try
@@ -32,6 +32,8 @@ namespace Pelvotra.M1.Gateway.GprsServerWatchdog
                 ServiceController aServiceController = new ServiceController("TMGateway");
                 if (aServiceController.Status == ServiceControllerStatus.Stopped)
                 {
+                    aServiceController.Start();
+
                     var folder = Path.Combine(Path.GetDirectoryName(
                         System.Reflection.Assembly.GetExecutingAssembly().Location), "logs");
                     var logFileName = Path.Combine(folder, "watchdog.log");
@@ -39,11 +41,9 @@ namespace Pelvotra.M1.Gateway.GprsServerWatchdog
                     var logFile = new StreamWriter(logFileName, true);
                     logFile.WriteLine("{0} {1}", DateTime.Now.ToString("MM-dd-yyyy hh:mm:ss"), "Message Server Status: Stopped... Restarting");
                     logFile.Close();
-
-                    aServiceController.Start();
                 }
             }
-            catch (Exception) { }
+            catch (Exception ex) { Console.Error.WriteLine(ex); Environment.ExitCode = 1; }
 
             // Attempt to see if service has stopped
             try
@@ -51,6 +51,8 @@ namespace Pelvotra.M1.Gateway.GprsServerWatchdog
                 ServiceController aServiceController = new ServiceController("TMWebComm");
                 if (aServiceController.Status == ServiceControllerStatus.Stopped)
                 {
+                    aServiceController.Start();
+
                     var folder = Path.Combine(Path.GetDirectoryName(
                         System.Reflection.Assembly.GetExecutingAssembly().Location), "logs");
                     var logFileName = Path.Combine(folder, "watchdog.log");
@@ -58,11 +60,9 @@ namespace Pelvotra.M1.Gateway.GprsServerWatchdog
                     var logFile = new StreamWriter(logFileName, true);
                     logFile.WriteLine("{0} {1}", DateTime.Now.ToString("MM-dd-yyyy hh:mm:ss"), "Comm Server Status: Stopped... Restarting");
                     logFile.Close();
-
-                    aServiceController.Start();
                 }
             }
-            catch (Exception) { }
+            catch (Exception ex) { Console.Error.WriteLine(ex); Environment.ExitCode = 1; }
         }
     }
 }
