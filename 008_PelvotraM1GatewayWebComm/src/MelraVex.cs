@@ -559,7 +559,7 @@ namespace Pelvotra.M1.Gateway.WebComm
 
                 _objBusinessDataAccess.SubmitChanges(ConflictMode.FailOnFirstConflict);
             }
-            catch (ChangeConflictException) { }
+            catch (ChangeConflictException) { return false; }
             catch (Exception ex)
             {
                 throw new System.ServiceModel.FaultException(new System.ServiceModel.FaultReason(ex.Message), new FaultCode("DataReadError"));
@@ -604,7 +604,7 @@ namespace Pelvotra.M1.Gateway.WebComm
 
                 _objBusinessDataAccess.SubmitChanges(ConflictMode.FailOnFirstConflict);
             }
-            catch (ChangeConflictException) { }
+            catch (ChangeConflictException) { return false; }
             catch (Exception ex)
             {
                 throw new System.ServiceModel.FaultException(new System.ServiceModel.FaultReason(ex.Message), new FaultCode("DataReadError"));
@@ -711,7 +711,7 @@ namespace Pelvotra.M1.Gateway.WebComm
 
                 _objBusinessDataAccess.SubmitChanges();
 
-                return null;
+                return PsaRL;
             }
             catch (Exception ex)
             {
@@ -904,8 +904,11 @@ namespace Pelvotra.M1.Gateway.WebComm
                 FuelRecord f = (from fu in _objBusinessDataAccess.FuelRecords
                                 where fu.ID == fue.ID
                                 select fu).FirstOrDefault();
-                _objBusinessDataAccess.FuelRecords.DeleteOnSubmit(f);
-                _objBusinessDataAccess.SubmitChanges();
+                if (f != null)
+                {
+                    _objBusinessDataAccess.FuelRecords.DeleteOnSubmit(f);
+                    _objBusinessDataAccess.SubmitChanges();
+                }
             }
             catch (Exception ex)
             {
