@@ -19,6 +19,7 @@ namespace Pelvotra.M1.Gateway.WebComm
     public class MessageInspector : IDispatchMessageInspector
     {
         private static Logger _objMainLogging = null;
+        private static readonly object _configLock = new object();
 
         #region IDispatchMessageInspector Members
 
@@ -77,6 +78,7 @@ namespace Pelvotra.M1.Gateway.WebComm
         {
             Logger logger = LogManager.GetLogger(key);
 
+            lock (_configLock)
             if (!logger.IsInfoEnabled)//Is logger changed?
             {
                 TMCommServerSettings objSettings = TMCommServerSettings.FromConfig();
