@@ -48,7 +48,8 @@ namespace Pelvotra.M1.Gateway.WebComm
                     if (db.OldestReportDate.HasValue && db.NewestReportDate.HasValue)
                     {
                         if (!(start >= db.OldestReportDate.GetValueOrDefault() && start <= db.NewestReportDate.GetValueOrDefault())
-                            && !(end >= db.OldestReportDate.GetValueOrDefault() && end <= db.NewestReportDate.GetValueOrDefault()))
+                            && !(end >= db.OldestReportDate.GetValueOrDefault() && end <= db.NewestReportDate.GetValueOrDefault())
+                            && !(start <= db.OldestReportDate.GetValueOrDefault() && end >= db.NewestReportDate.GetValueOrDefault()))
                         {
                             continue;
                         }
@@ -276,15 +277,14 @@ namespace Pelvotra.M1.Gateway.WebComm
                                 ") TMP " +
                                 "group by Receipient;";
 
-                SqlConnection conn = new SqlConnection(this._objLnkDataAccess.Connection.ConnectionString);
-
-
-                SqlCommand cmd = new SqlCommand(strQry, conn);
-                SqlDataAdapter da = new SqlDataAdapter(cmd);
-
-                conn.Open();
-                da.Fill(dt);
-                conn.Close();
+                using (SqlConnection conn = new SqlConnection(this._objLnkDataAccess.Connection.ConnectionString))
+                using (SqlCommand cmd = new SqlCommand(strQry, conn))
+                using (SqlDataAdapter da = new SqlDataAdapter(cmd))
+                {
+                    conn.Open();
+                    da.Fill(dt);
+                    conn.Close();
+                }
 
                 foreach (Modem m in modemColl)
                 {
