@@ -440,6 +440,7 @@ namespace Pelvotra.M1.Gateway.WebComm
                 catch (Exception ex)
                 {
                     _objMainLogging.Error("Error at MiveRio.RemoveDevicesToLD: " + ex.Message + " " + ex.StackTrace);
+                    throw;
                 }
             }
         }
@@ -455,6 +456,7 @@ namespace Pelvotra.M1.Gateway.WebComm
                 catch (Exception ex)
                 {
                     _objMainLogging.Error("Error at MiveRio.AddDevicesToLD: " + ex.Message + " " + ex.StackTrace);
+                    throw;
                 }
             }
         }
