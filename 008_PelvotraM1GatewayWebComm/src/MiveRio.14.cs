@@ -56,7 +56,8 @@ namespace Pelvotra.M1.Gateway.WebComm
             {
                 InitializeDataAccess();
                 CustomLandmark clm = _objLnkDataAccess.CustomLandmarks.Where(d => d.ID == ld.ID).FirstOrDefault();
-                _objLnkDataAccess.CustomLandmarks.DeleteOnSubmit(clm);
+                if (clm != null)
+                    _objLnkDataAccess.CustomLandmarks.DeleteOnSubmit(clm);
 
                 IQueryable<RL_CustomLandmark_Device> dt = _objLnkDataAccess.RL_CustomLandmark_Devices.Where(c => c.LD_ID == ld.ID);
                 if(dt != null)
@@ -179,6 +180,8 @@ namespace Pelvotra.M1.Gateway.WebComm
                 InitializeDataAccess();
 
                 int unknownCounter = _objLnkCommDataAccess.Modems.Where(m => m.IMEI.ToUpper().Contains("UNKNOWN")).Count();
+                while (_objLnkCommDataAccess.Modems.Where(m => m.IMEI.ToUpper() == "UNKNOWN" + unknownCounter.ToString()).Count() > 0)
+                    unknownCounter++;
                 Modem nm = new Modem();
                 nm.Port = ComPort;
                 nm.IMEI = "UNKNOWN" + unknownCounter.ToString();
@@ -385,7 +388,7 @@ namespace Pelvotra.M1.Gateway.WebComm
                 _objLnkSecurity.SubmitChanges();
 
                 User_Group ug = _objLnkSecurity.User_Groups.Where(ad => ad.User_Group_Desc.ToLower() == "administrators").FirstOrDefault();
-                if (ug != null)
+                if (ug != null && ug.User_Group_ID != GroupID)
                 {
                     RL_UserGroup_Permission lpr = new RL_UserGroup_Permission();
                     lpr.Access_ID = AccessID;
