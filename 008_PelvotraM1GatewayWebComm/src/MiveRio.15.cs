@@ -321,7 +321,6 @@ namespace Pelvotra.M1.Gateway.WebComm
 
                 var varRLDeviceGlobalSettings = _objLnkDataAccess.RL_Device_GlobalSettings.Where(d => d.DevID == deviceID && d.SettingsID == settingsID);
                 _objLnkDataAccess.RL_Device_GlobalSettings.DeleteAllOnSubmit(varRLDeviceGlobalSettings);
-                _objLnkDataAccess.SubmitChanges();
 
                 RL_Device_GlobalSetting rlDevGlobSetting = new RL_Device_GlobalSetting();
                 rlDevGlobSetting.DevID = deviceID;
@@ -411,7 +410,7 @@ namespace Pelvotra.M1.Gateway.WebComm
                 }
                     
                 _objLnkDataAccess.SubmitChanges();
-                return deviceAnalogFuelSetup;
+                return deviceAnalogFuelSetupResult ?? deviceAnalogFuelSetup;
             }
             catch (Exception ex)
             {
