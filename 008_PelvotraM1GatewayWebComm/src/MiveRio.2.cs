@@ -38,6 +38,7 @@ namespace Pelvotra.M1.Gateway.WebComm
                     IList<Device> lstDevices = _objLnkDataAccess.Devices.Where(
                         d => (d.Flag == true || d.Flag == null)
                          && d.Account_ID == nAccountID
+                         && d.DateTimeLastModified > lastModified
                         ).OrderBy(d => d.Name).Skip(startRow).Take(length).ToList();
 
                     return lstDevices;
@@ -56,9 +57,9 @@ namespace Pelvotra.M1.Gateway.WebComm
                     }
                     else
                     {
-                        lstDevice = _objLnkDataAccess.Devices.Where(d => (d.Flag == true || d.Flag == null) && (deviceIds.Contains(d.ID)
-                            || ((d.Group_ID != null && deviceGroupIds.Contains(d.Group_ID.Value))
-                            && (d.DateTimeLastModified > lastModified)))).OrderBy(d => d.Name).Skip(startRow).Take(length).ToList();
+                        lstDevice = _objLnkDataAccess.Devices.Where(d => (d.Flag == true || d.Flag == null) && ((deviceIds.Contains(d.ID)
+                            || (d.Group_ID != null && deviceGroupIds.Contains(d.Group_ID.Value)))
+                            && (d.DateTimeLastModified > lastModified))).OrderBy(d => d.Name).Skip(startRow).Take(length).ToList();
 
                     }
                 }
@@ -85,7 +86,7 @@ namespace Pelvotra.M1.Gateway.WebComm
                 int nAccountID = AccountAdmin_AccountID(nUserId);
                 if (nAccountID > 0)
                 {
-                    lstDeviceGroup = _objLnkDataAccess.ExecuteQuery<Device_Group>("SELECT * FROM Device_Group WHERE (Device_Group.Account_ID IS NOT NULL AND Device_Group.Account_ID = {0})", nAccountID).ToList();
+                    lstDeviceGroup = _objLnkDataAccess.ExecuteQuery<Device_Group>("SELECT * FROM Device_Group WHERE (Device_Group.Account_ID IS NOT NULL AND Device_Group.Account_ID = {0})", nAccountID).OrderBy(d => d.Name).Skip(startRow).Take(length).ToList();
                     return lstDeviceGroup;
                 }
                 else
@@ -131,7 +132,7 @@ namespace Pelvotra.M1.Gateway.WebComm
                 int nAccountID = AccountAdmin_AccountID(nUserId);
                 if (nAccountID > 0)
                 {
-                    lstDeviceGroup = _objLnkDataAccess.ExecuteQuery<Device_Group>("SELECT * FROM Device_Group WHERE (Device_Group.Account_ID IS NOT NULL AND Device_Group.Account_ID = {0})", nAccountID).ToList();
+                    lstDeviceGroup = _objLnkDataAccess.ExecuteQuery<Device_Group>("SELECT * FROM Device_Group WHERE (Device_Group.Account_ID IS NOT NULL AND Device_Group.Account_ID = {0})", nAccountID).Where(dg => dg.DateTimeLastModified > lastModified).OrderBy(d => d.Name).Skip(startRow).Take(length).ToList();
                     return lstDeviceGroup;
                 }
                 else
