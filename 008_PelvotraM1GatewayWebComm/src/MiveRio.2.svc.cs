@@ -47,7 +47,7 @@ namespace Pelvotra.M1.Gateway.WebComm
                                     From LR t1 Inner Join dbo.LocationReport t2 on t1.[ID] = t2.[ID]
                                     WHERE (t1.Rw BETWEEN {5} and {6}) 
                                     ORDER BY t1.DateTime_Actual DESC";
-                    sSQL = string.Format(sSQL, sSafeLandmark, SanitizeIdList(reportFilters), DevId.ToString(), dtStart.ToString("yyyy-MM-dd HH:mm:ss"), dtEnd.ToString("yyyy-MM-dd HH:mm:ss"), nStartRow.ToString(), (nStartRow + nNumberOfRecords).ToString());
+                    sSQL = string.Format(sSQL, sSafeLandmark, SanitizeIdList(reportFilters), DevId.ToString(), dtStart.ToString("yyyy-MM-dd HH:mm:ss"), dtEnd.ToString("yyyy-MM-dd HH:mm:ss"), (nStartRow + 1).ToString(), (nStartRow + nNumberOfRecords).ToString());
                 }
                 else if (nReportFilter == 0)
                 {
@@ -67,7 +67,7 @@ namespace Pelvotra.M1.Gateway.WebComm
                                     From LR t1 Inner Join dbo.LocationReport t2 on t1.[ID] = t2.[ID]
                                     WHERE (t1.Rw BETWEEN {5} and {6}) 
                                     ORDER BY t1.DateTime_Actual DESC";
-                    sSQL = string.Format(sSQL, sSafeLandmark, "1", DevId.ToString(), dtStart.ToString("yyyy-MM-dd HH:mm:ss"), dtEnd.ToString("yyyy-MM-dd HH:mm:ss"), nStartRow.ToString(), (nStartRow + nNumberOfRecords).ToString());
+                    sSQL = string.Format(sSQL, sSafeLandmark, "1", DevId.ToString(), dtStart.ToString("yyyy-MM-dd HH:mm:ss"), dtEnd.ToString("yyyy-MM-dd HH:mm:ss"), (nStartRow + 1).ToString(), (nStartRow + nNumberOfRecords).ToString());
                 }
                 else
                 {
@@ -87,7 +87,7 @@ namespace Pelvotra.M1.Gateway.WebComm
                                     From LR t1 Inner Join dbo.LocationReport t2 on t1.[ID] = t2.[ID]
                                     WHERE (t1.Rw BETWEEN {4} and {5}) 
                                     ORDER BY t1.DateTime_Actual DESC";
-                    sSQL = string.Format(sSQL, sSafeLandmark, DevId.ToString(), dtStart.ToString("yyyy-MM-dd HH:mm:ss"), dtEnd.ToString("yyyy-MM-dd HH:mm:ss"), nStartRow.ToString(), (nStartRow + nNumberOfRecords).ToString());
+                    sSQL = string.Format(sSQL, sSafeLandmark, DevId.ToString(), dtStart.ToString("yyyy-MM-dd HH:mm:ss"), dtEnd.ToString("yyyy-MM-dd HH:mm:ss"), (nStartRow + 1).ToString(), (nStartRow + nNumberOfRecords).ToString());
                 }
 
                 List<LocationReport> list = new List<LocationReport>();

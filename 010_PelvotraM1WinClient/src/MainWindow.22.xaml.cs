@@ -330,15 +330,7 @@ namespace Pelvotra.M1.Win.Client
                                         {
                                             nMaxUpdateCount = nTotlaRecords - nIndex;
                                         }
-                                        LocationReport[] objLocReport;
-                                        if (nIndex > 0)
-                                        {
-                                            objLocReport = objLrClient.GetLocationReportDeviceInBetweenDatesAndOtherFilter(nDeviceID, nIndex + 1, nMaxUpdateCount, dtStartFilter, dtEndFilter, eFilterReportType, sLandmarkFilter, selectedLocReportTypes);
-                                        }
-                                        else
-                                        {
-                                            objLocReport = objLrClient.GetLocationReportDeviceInBetweenDatesAndOtherFilter(nDeviceID, nIndex, nMaxUpdateCount, dtStartFilter, dtEndFilter, eFilterReportType, sLandmarkFilter, selectedLocReportTypes);
-                                        }
+                                        LocationReport[] objLocReport = objLrClient.GetLocationReportDeviceInBetweenDatesAndOtherFilter(nDeviceID, nIndex, nMaxUpdateCount, dtStartFilter, dtEndFilter, eFilterReportType, sLandmarkFilter, selectedLocReportTypes);
 
                                         nIndex += objLocReport.Count();
                                         if (objLocReport.Count() == 0)
