@@ -127,6 +127,8 @@ namespace Pelvotra.M1.Gateway.WebComm
                 Device dev2 = (from dv in _objLnkDataAccess.GetTable<Device>()
                                where dv.ID == dev.ID
                                select dv).FirstOrDefault<Device>();
+                if (dev2 == null)
+                    return bSuccess;
                 dev2.Accel_Force = dev.Accel_Force;
                 dev2.Name = dev.Name;
                 dev2.IMEI = dev.IMEI;
@@ -241,6 +243,7 @@ namespace Pelvotra.M1.Gateway.WebComm
                     if (checkDevice != null && checkDevice.ID != dev.ID)
                     {
                         dev.OperationResult = "Can't update device name. Name already exists.";
+                        continue;
                     }
 
                     if (!string.IsNullOrEmpty(dev.Mobile_No) && dev.Mobile_No.ToUpper() != "UNKNOWN")
@@ -250,6 +253,7 @@ namespace Pelvotra.M1.Gateway.WebComm
                         if (checkDeviceMobile != null && checkDeviceMobile.ID != dev.ID)
                         {
                             dev.OperationResult = "Can't update mobile number. Number already exists.";
+                            continue;
                         }
                     }
 
