@@ -228,7 +228,7 @@ namespace Pelvotra.M1.Gateway.WebComm
 
                 //Adding permissions on custom device group to account admin group -->
 
-                if (devGrpForEdit.Account_ID != null)
+                if (devGrpForEdit != null && devGrpForEdit.Account_ID != null)
                 {
                     if (devGrpForEdit.Account_ID.Value > 0)  // Should not be done for Common Device Groups
                     {
@@ -294,6 +294,8 @@ namespace Pelvotra.M1.Gateway.WebComm
                 }
                 _objLnkDataAccess.SubmitChanges();
                 Device_Group objActVG = _objLnkDataAccess.Device_Groups.Where(vg => vg.ID == devGroup.ID).FirstOrDefault();
+                if (objActVG != null)
+                {
                     _objLnkDataAccess.Device_Groups.DeleteOnSubmit(objActVG);
 
                     SysLog oSysLogEntry = new SysLog();
@@ -303,6 +305,7 @@ namespace Pelvotra.M1.Gateway.WebComm
                     _objLnkCommDataAccess.SysLogs.InsertOnSubmit(oSysLogEntry);
                     _objLnkCommDataAccess.SubmitChanges();
                     _objLnkDataAccess.SubmitChanges();
+                }
             }
             catch (Exception e)
             {
