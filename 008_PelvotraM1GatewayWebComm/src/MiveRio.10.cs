@@ -144,7 +144,7 @@ namespace Pelvotra.M1.Gateway.WebComm
                 }
                 WebOperationContext.Current.OutgoingResponse.Headers.Add(
                              "Expires", DateTime.Now.AddMinutes(1).ToUniversalTime().ToString(
-                                      "ddd, dd MMM yyyy HH:mm:ss 'GMT'"));
+                                      "ddd, dd MMM yyyy HH:mm:ss 'GMT'", System.Globalization.CultureInfo.InvariantCulture));
 
                 return objLocRpList.OrderByDescending(o => o.DateTime_Actual).ToList<LocationReport>();
                 #endregion
@@ -235,7 +235,7 @@ namespace Pelvotra.M1.Gateway.WebComm
                 }
                 WebOperationContext.Current.OutgoingResponse.Headers.Add(
                              "Expires", DateTime.Now.AddMinutes(1).ToUniversalTime().ToString(
-                                      "ddd, dd MMM yyyy HH:mm:ss 'GMT'"));
+                                      "ddd, dd MMM yyyy HH:mm:ss 'GMT'", System.Globalization.CultureInfo.InvariantCulture));
 
                 return objLocRpList.OrderByDescending(o => o.DateTime_Actual).ToList<LocationReport>();
                 #endregion

@@ -412,7 +412,7 @@ namespace Pelvotra.M1.Gateway.WebComm
             try
             {
                 IOrderedQueryable<SysLog> iqLogs;
-                WebOperationContext.Current.OutgoingResponse.Headers.Add("Expires", DateTime.Now.AddMinutes(1).ToUniversalTime().ToString("ddd, dd MMM yyyy HH:mm:ss 'GMT'"));
+                WebOperationContext.Current.OutgoingResponse.Headers.Add("Expires", DateTime.Now.AddMinutes(1).ToUniversalTime().ToString("ddd, dd MMM yyyy HH:mm:ss 'GMT'", System.Globalization.CultureInfo.InvariantCulture));
                 InitializeDataAccess();
                 iqLogs = _objLnkCommDataAccess.GetTable<SysLog>().Where(lg => lg.EventDateTime >= dtStart && lg.EventDateTime <= dtEnd && (lg.EventID >= 9101 && lg.EventID <= 9110)).OrderByDescending(o => o.EventDateTime);
                 SysLog slog = iqLogs.FirstOrDefault();

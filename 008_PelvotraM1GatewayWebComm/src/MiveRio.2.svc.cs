@@ -157,7 +157,7 @@ namespace Pelvotra.M1.Gateway.WebComm
                                   where (ls.InfoReports.Count > 0 || ls.MainReports.Count > 0 || ls.TripReports.Count > 0 || ls.M2M_ReportCompacts.Count > 0)
                                   select ls;
 
-                WebOperationContext.Current.OutgoingResponse.Headers.Add("Expires", DateTime.Now.AddMinutes(1d).ToUniversalTime().ToString("ddd, dd MMM yyyy HH:mm:ss 'GMT'"));
+                WebOperationContext.Current.OutgoingResponse.Headers.Add("Expires", DateTime.Now.AddMinutes(1d).ToUniversalTime().ToString("ddd, dd MMM yyyy HH:mm:ss 'GMT'", System.Globalization.CultureInfo.InvariantCulture));
                 return listResults.ToList<LocationReport>();
             }
             catch (Exception e)

@@ -100,7 +100,7 @@ namespace Pelvotra.M1.Gateway.WebComm
 
 
                 WebOperationContext.Current.OutgoingResponse.Headers.Add("Expires",
-              DateTime.Now.AddMinutes(1).ToUniversalTime().ToString("ddd, dd MMM yyyy HH:mm:ss 'GMT'"));
+              DateTime.Now.AddMinutes(1).ToUniversalTime().ToString("ddd, dd MMM yyyy HH:mm:ss 'GMT'", System.Globalization.CultureInfo.InvariantCulture));
 
                 return finalReportList.ToList();
             }
@@ -239,7 +239,7 @@ namespace Pelvotra.M1.Gateway.WebComm
 
 
                 WebOperationContext.Current.OutgoingResponse.Headers.Add("Expires",
-               DateTime.Now.AddMinutes(1).ToUniversalTime().ToString("ddd, dd MMM yyyy HH:mm:ss 'GMT'"));
+               DateTime.Now.AddMinutes(1).ToUniversalTime().ToString("ddd, dd MMM yyyy HH:mm:ss 'GMT'", System.Globalization.CultureInfo.InvariantCulture));
 
                 return finalReportList.ToList();
             }
@@ -399,7 +399,7 @@ namespace Pelvotra.M1.Gateway.WebComm
                 var finalReportList = objResponse.Where(ls => ls.InfoReports.Count > 0 || ls.MainReports.Count > 0 || ls.TripReports.Count > 0 || ls.M2M_ReportCompacts.Count > 0);
 
                 WebOperationContext.Current.OutgoingResponse.Headers.Add("Expires",
-               DateTime.Now.AddMinutes(1).ToUniversalTime().ToString("ddd, dd MMM yyyy HH:mm:ss 'GMT'"));
+               DateTime.Now.AddMinutes(1).ToUniversalTime().ToString("ddd, dd MMM yyyy HH:mm:ss 'GMT'", System.Globalization.CultureInfo.InvariantCulture));
 
                 return finalReportList.ToList();
             }

@@ -35,7 +35,7 @@ namespace Pelvotra.M1.Gateway.WebComm
                                                                                         ).Count();
 
                 //Add so client it will not cache the resturned message
-                WebOperationContext.Current.OutgoingResponse.Headers.Add("Expires", DateTime.Now.AddMinutes(1).ToUniversalTime().ToString("ddd, dd MMM yyyy HH:mm:ss 'GMT'"));
+                WebOperationContext.Current.OutgoingResponse.Headers.Add("Expires", DateTime.Now.AddMinutes(1).ToUniversalTime().ToString("ddd, dd MMM yyyy HH:mm:ss 'GMT'", System.Globalization.CultureInfo.InvariantCulture));
 
                 return nCount;
             }
@@ -100,7 +100,7 @@ namespace Pelvotra.M1.Gateway.WebComm
                 }
 
                 //Add so client it will not cache the resturned message
-                WebOperationContext.Current.OutgoingResponse.Headers.Add("Expires", DateTime.Now.AddMinutes(1).ToUniversalTime().ToString("ddd, dd MMM yyyy HH:mm:ss 'GMT'"));
+                WebOperationContext.Current.OutgoingResponse.Headers.Add("Expires", DateTime.Now.AddMinutes(1).ToUniversalTime().ToString("ddd, dd MMM yyyy HH:mm:ss 'GMT'", System.Globalization.CultureInfo.InvariantCulture));
 
                 //Return the generated LocationReport;
                 return lrsQuery.OrderByDescending(o => o.DateTime_Actual).ToList<LocationReport>();
@@ -191,7 +191,7 @@ namespace Pelvotra.M1.Gateway.WebComm
                 InitializeDataAccess();
                 InboundSMS isms = _objLnkCommDataAccess.GetTable<InboundSMS>().Where<InboundSMS>(insms => insms.Msg_ID == smsID).FirstOrDefault();
                 //Add so client it will not cache the resturned message
-                WebOperationContext.Current.OutgoingResponse.Headers.Add("Expires", DateTime.Now.AddMinutes(1).ToUniversalTime().ToString("ddd, dd MMM yyyy HH:mm:ss 'GMT'"));
+                WebOperationContext.Current.OutgoingResponse.Headers.Add("Expires", DateTime.Now.AddMinutes(1).ToUniversalTime().ToString("ddd, dd MMM yyyy HH:mm:ss 'GMT'", System.Globalization.CultureInfo.InvariantCulture));
                 if (isms != null)
                 {
                     nMsgId = isms.MessageNumber.HasValue ? isms.MessageNumber.Value : 0;
@@ -242,7 +242,7 @@ namespace Pelvotra.M1.Gateway.WebComm
                                                                  ).OrderByDescending(o => o.DateTime_Actual).ThenByDescending(o => o.DateTime_Received);
 
                 //Add so client it will not cache the resturned message
-                WebOperationContext.Current.OutgoingResponse.Headers.Add("Expires", DateTime.Now.AddMinutes(1).ToUniversalTime().ToString("ddd, dd MMM yyyy HH:mm:ss 'GMT'"));
+                WebOperationContext.Current.OutgoingResponse.Headers.Add("Expires", DateTime.Now.AddMinutes(1).ToUniversalTime().ToString("ddd, dd MMM yyyy HH:mm:ss 'GMT'", System.Globalization.CultureInfo.InvariantCulture));
 
                 return lrsQuery.Count<LocationReport>();
             }
@@ -284,7 +284,7 @@ namespace Pelvotra.M1.Gateway.WebComm
                                                                  ).OrderByDescending(o => o.DateTime_Actual).ThenByDescending(o => o.DateTime_Received);
 
                 //Add so client it will not cache the resturned message
-                WebOperationContext.Current.OutgoingResponse.Headers.Add("Expires", DateTime.Now.AddMinutes(1).ToUniversalTime().ToString("ddd, dd MMM yyyy HH:mm:ss 'GMT'"));
+                WebOperationContext.Current.OutgoingResponse.Headers.Add("Expires", DateTime.Now.AddMinutes(1).ToUniversalTime().ToString("ddd, dd MMM yyyy HH:mm:ss 'GMT'", System.Globalization.CultureInfo.InvariantCulture));
 
                 return lrsQuery.Count<LocationReport>();
             }

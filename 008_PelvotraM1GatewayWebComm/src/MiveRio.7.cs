@@ -78,7 +78,7 @@ namespace Pelvotra.M1.Gateway.WebComm
                     }
                 }
 
-                WebOperationContext.Current.OutgoingResponse.Headers.Add("Expires", DateTime.Now.AddMinutes(1).ToUniversalTime().ToString("ddd, dd MMM yyyy HH:mm:ss 'GMT'"));
+                WebOperationContext.Current.OutgoingResponse.Headers.Add("Expires", DateTime.Now.AddMinutes(1).ToUniversalTime().ToString("ddd, dd MMM yyyy HH:mm:ss 'GMT'", System.Globalization.CultureInfo.InvariantCulture));
 
                 return lrs.ToList();
             }
@@ -284,7 +284,7 @@ namespace Pelvotra.M1.Gateway.WebComm
 
                 var outputLrs = lrs.Where(ls => ls.InfoReports.Count() > 0 || ls.MainReports.Count() > 0 || ls.TripReports.Count() > 0);
 
-                WebOperationContext.Current.OutgoingResponse.Headers.Add("Expires", DateTime.Now.AddMinutes(1).ToUniversalTime().ToString("ddd, dd MMM yyyy HH:mm:ss 'GMT'"));
+                WebOperationContext.Current.OutgoingResponse.Headers.Add("Expires", DateTime.Now.AddMinutes(1).ToUniversalTime().ToString("ddd, dd MMM yyyy HH:mm:ss 'GMT'", System.Globalization.CultureInfo.InvariantCulture));
 
                 return outputLrs.ToList();
             }

@@ -90,7 +90,7 @@ namespace Pelvotra.M1.Gateway.WebComm
                     nTotalRecords = int.Parse(drrequests[0].ToString());
                 }
 
-                WebOperationContext.Current.OutgoingResponse.Headers.Add("Expires", DateTime.Now.AddMinutes(1).ToUniversalTime().ToString("ddd, dd MMM yyyy HH:mm:ss 'GMT'"));
+                WebOperationContext.Current.OutgoingResponse.Headers.Add("Expires", DateTime.Now.AddMinutes(1).ToUniversalTime().ToString("ddd, dd MMM yyyy HH:mm:ss 'GMT'", System.Globalization.CultureInfo.InvariantCulture));
 
                 return nTotalRecords;
             }
@@ -187,7 +187,7 @@ namespace Pelvotra.M1.Gateway.WebComm
                 {
                     nTotalRecords = int.Parse(drrequests[0].ToString());
                 }
-                WebOperationContext.Current.OutgoingResponse.Headers.Add("Expires", DateTime.Now.AddMinutes(1).ToUniversalTime().ToString("ddd, dd MMM yyyy HH:mm:ss 'GMT'"));
+                WebOperationContext.Current.OutgoingResponse.Headers.Add("Expires", DateTime.Now.AddMinutes(1).ToUniversalTime().ToString("ddd, dd MMM yyyy HH:mm:ss 'GMT'", System.Globalization.CultureInfo.InvariantCulture));
 
                 return nTotalRecords;
             }
@@ -251,7 +251,7 @@ namespace Pelvotra.M1.Gateway.WebComm
                             _objLocationReports.MainReports.Add(_objMainReports);
                             break;
                     }
-                    WebOperationContext.Current.OutgoingResponse.Headers.Add("Expires", DateTime.Now.AddMinutes(1).ToUniversalTime().ToString("ddd, dd MMM yyyy HH:mm:ss 'GMT'"));
+                    WebOperationContext.Current.OutgoingResponse.Headers.Add("Expires", DateTime.Now.AddMinutes(1).ToUniversalTime().ToString("ddd, dd MMM yyyy HH:mm:ss 'GMT'", System.Globalization.CultureInfo.InvariantCulture));
                     return _objLocationReports;
                 }
                 else { return null; }
@@ -299,7 +299,7 @@ namespace Pelvotra.M1.Gateway.WebComm
                             _objLocationReports.MainReports.Add(_objMainReports);
                             break;
                     }
-                    WebOperationContext.Current.OutgoingResponse.Headers.Add("Expires", DateTime.Now.AddMinutes(1).ToUniversalTime().ToString("ddd, dd MMM yyyy HH:mm:ss 'GMT'"));
+                    WebOperationContext.Current.OutgoingResponse.Headers.Add("Expires", DateTime.Now.AddMinutes(1).ToUniversalTime().ToString("ddd, dd MMM yyyy HH:mm:ss 'GMT'", System.Globalization.CultureInfo.InvariantCulture));
                     return _objLocationReports;
                 }
                 else { return null; }
@@ -357,7 +357,7 @@ namespace Pelvotra.M1.Gateway.WebComm
                             }
                             break;
                     }
-                    WebOperationContext.Current.OutgoingResponse.Headers.Add("Expires", DateTime.Now.AddMinutes(1).ToUniversalTime().ToString("ddd, dd MMM yyyy HH:mm:ss 'GMT'"));
+                    WebOperationContext.Current.OutgoingResponse.Headers.Add("Expires", DateTime.Now.AddMinutes(1).ToUniversalTime().ToString("ddd, dd MMM yyyy HH:mm:ss 'GMT'", System.Globalization.CultureInfo.InvariantCulture));
                     return _objLocationReports;
                 }
                 else { return null; }
@@ -388,7 +388,7 @@ namespace Pelvotra.M1.Gateway.WebComm
                     Pelvotra.M1.Core.TripReport _objTripReports = _objLnkDataAccess.GetTable<Pelvotra.M1.Core.TripReport>()
                                     .Where(trp => trp.Report_ID == _objLocationReports.ID).FirstOrDefault();
                     _objLocationReports.TripReports.Add(_objTripReports);
-                    WebOperationContext.Current.OutgoingResponse.Headers.Add("Expires", DateTime.Now.AddMinutes(1).ToUniversalTime().ToString("ddd, dd MMM yyyy HH:mm:ss 'GMT'"));
+                    WebOperationContext.Current.OutgoingResponse.Headers.Add("Expires", DateTime.Now.AddMinutes(1).ToUniversalTime().ToString("ddd, dd MMM yyyy HH:mm:ss 'GMT'", System.Globalization.CultureInfo.InvariantCulture));
                     return _objLocationReports;
                 }
                 else { return null; }
