@@ -207,7 +207,7 @@ namespace Pelvotra.M1.Gateway.WebComm
                 _objMainLogging.Error("Error at MiveRio.GetFullStringMessage: " + E.Message + " " + E.StackTrace);
                 bIsGprs = false;
                 nMsgId = 0;
-                return String.Empty;
+                throw new FaultException(new FaultReason(E.Message), new FaultCode("DataReadError"));
             }
         }
 
