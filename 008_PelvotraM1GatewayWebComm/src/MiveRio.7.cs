@@ -166,7 +166,7 @@ namespace Pelvotra.M1.Gateway.WebComm
                                     WHERE (t1.Rw BETWEEN {5} and {6}) 
                                     ORDER BY t1.DateTime_Actual DESC";
 
-                    cmdSql = string.Format(cmdSql, new object[] { sLandmark, sTypeList, AssetId.ToString(), dtStart.ToString("yyyy-MM-dd HH:mm:ss"), dtEnd.ToString("yyyy-MM-dd HH:mm:ss"), nStartRow.ToString(), (nStartRow + nNumberOfRecords).ToString() });
+                    cmdSql = string.Format(cmdSql, new object[] { sLandmark, sTypeList, AssetId.ToString(), dtStart.ToString("yyyy-MM-dd HH:mm:ss"), dtEnd.ToString("yyyy-MM-dd HH:mm:ss"), (nStartRow + 1).ToString(), (nStartRow + nNumberOfRecords).ToString() });
                 }
                 else if (nReportFilter == 0)
                 {
@@ -188,7 +188,7 @@ namespace Pelvotra.M1.Gateway.WebComm
                                     WHERE (t1.Rw BETWEEN {5} and {6}) 
                                     ORDER BY t1.DateTime_Actual DESC";
 
-                    cmdSql = string.Format(cmdSql, new object[] { sLandmark, "1", AssetId.ToString(), dtStart.ToString("yyyy-MM-dd HH:mm:ss"), dtEnd.ToString("yyyy-MM-dd HH:mm:ss"), nStartRow.ToString(), (nStartRow + nNumberOfRecords).ToString() });
+                    cmdSql = string.Format(cmdSql, new object[] { sLandmark, "(1)", AssetId.ToString(), dtStart.ToString("yyyy-MM-dd HH:mm:ss"), dtEnd.ToString("yyyy-MM-dd HH:mm:ss"), (nStartRow + 1).ToString(), (nStartRow + nNumberOfRecords).ToString() });
                 }
                 else
                 {
@@ -209,7 +209,7 @@ namespace Pelvotra.M1.Gateway.WebComm
                                     WHERE (t1.Rw BETWEEN {4} and {5}) 
                                     ORDER BY t1.DateTime_Actual DESC";
 
-                    cmdSql = string.Format(cmdSql, new object[] { sLandmark, AssetId.ToString(), dtStart.ToString("yyyy-MM-dd HH:mm:ss"), dtEnd.ToString("yyyy-MM-dd HH:mm:ss"), nStartRow.ToString(), (nStartRow + nNumberOfRecords).ToString() });
+                    cmdSql = string.Format(cmdSql, new object[] { sLandmark, AssetId.ToString(), dtStart.ToString("yyyy-MM-dd HH:mm:ss"), dtEnd.ToString("yyyy-MM-dd HH:mm:ss"), (nStartRow + 1).ToString(), (nStartRow + nNumberOfRecords).ToString() });
                 }
 
                 List<LocationReport> lrs = new List<LocationReport>();
@@ -282,7 +282,7 @@ namespace Pelvotra.M1.Gateway.WebComm
                     }
                 }
 
-                var outputLrs = lrs.Where(ls => ls.InfoReports.Count() > 0 || ls.MainReports.Count() > 0 || ls.TripReports.Count() > 0);
+                var outputLrs = lrs.Where(ls => ls.InfoReports.Count() > 0 || ls.MainReports.Count() > 0 || ls.TripReports.Count() > 0 || ls.M2M_ReportCompacts.Count() > 0);
 
                 WebOperationContext.Current.OutgoingResponse.Headers.Add("Expires", DateTime.Now.AddMinutes(1).ToUniversalTime().ToString("ddd, dd MMM yyyy HH:mm:ss 'GMT'", System.Globalization.CultureInfo.InvariantCulture));
 

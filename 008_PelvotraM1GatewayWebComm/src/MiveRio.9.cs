@@ -58,7 +58,7 @@ namespace Pelvotra.M1.Gateway.WebComm
                                 [ID] IN
                                 (SELECT Report_ID From M2M_ReportCompact WHERE Name1 like @Landmark or Name2 like @Landmark or Name3 like @Landmark)
                                 )";
-                    sQuery = string.Format(sQuery, AssetID.ToString(), SanitizeReportFilters(reportFilters), dtStart.ToString("MM/dd/yyyy HH:mm:ss"),
+                    sQuery = string.Format(sQuery, AssetID.ToString(), "(1)", dtStart.ToString("MM/dd/yyyy HH:mm:ss"),
                                                 dtEnd.ToString("MM/dd/yyyy HH:mm:ss"));
                 }
                 else
