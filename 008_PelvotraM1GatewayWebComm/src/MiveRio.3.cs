@@ -59,8 +59,8 @@ namespace Pelvotra.M1.Gateway.WebComm
 
                 var testPermissions = _objLnkSecurity.ExecuteQuery<Permission>(strSQL).ToList();
 
-                IList<int> devValues = testPermissions.Where(pa => pa.Access_Type == 4).Select(pa => int.Parse(pa.Access_Value)).ToList();
-                IList<int> devGroupValues = testPermissions.Where(pa => pa.Access_Type == 5).Select(pa => int.Parse(pa.Access_Value)).ToList();
+                IList<int> devValues = testPermissions.Where(pa => pa.Access_Type == 4 && pa.Access_Value != null).Select(pa => int.Parse(pa.Access_Value)).ToList();
+                IList<int> devGroupValues = testPermissions.Where(pa => pa.Access_Type == 5 && pa.Access_Value != null).Select(pa => int.Parse(pa.Access_Value)).ToList();
 
                 if (devValues.Count > 0 && devGroupValues.Count > 0)
                 {

@@ -123,7 +123,7 @@ namespace Pelvotra.M1.Gateway.WebComm
                                     SELECT Access_ID FROM RL_UserGroup_Permission WHERE
                                     UserGroup_ID in (SELECT UserGroup_ID FROM RL_USER_USERGROUP WHERE UserID = {0})) and (Access_Type = 4)";
                 List<Pelvotra.M1.Security.Permission> accessPermissions = _objLnkSecurity.ExecuteQuery<Pelvotra.M1.Security.Permission>(sqlCmd, nUserId).ToList(); 
-                IList<int> accIds = accessPermissions.Where(pa => pa.Access_Type == 4).Select(pa => int.Parse(pa.Access_Value)).ToList(); 
+                IList<int> accIds = accessPermissions.Where(pa => pa.Access_Type == 4 && pa.Access_Value != null).Select(pa => int.Parse(pa.Access_Value)).ToList(); 
                 return accIds;
             }
             catch (Exception ex)

@@ -42,8 +42,8 @@ namespace Pelvotra.M1.Gateway.WebComm
 
                 IList<Permission> lstPerm = _objLnkSecurity.ExecuteQuery<Permission>(sSQLMask).ToList();
 
-                IList<int> devValues = lstPerm.Where(pa => pa.Access_Type == 4).Select(pa => Int32.Parse(pa.Access_Value)).ToList();
-                IList<int> devGroupValues = lstPerm.Where(pa => pa.Access_Type == 5).Select(pa => Int32.Parse(pa.Access_Value)).ToList();
+                IList<int> devValues = lstPerm.Where(pa => pa.Access_Type == 4 && pa.Access_Value != null).Select(pa => Int32.Parse(pa.Access_Value)).ToList();
+                IList<int> devGroupValues = lstPerm.Where(pa => pa.Access_Type == 5 && pa.Access_Value != null).Select(pa => Int32.Parse(pa.Access_Value)).ToList();
 
                 IList<Device> newListData = null;
                 if (devValues.Count > 0 && devGroupValues.Count > 0)
@@ -93,8 +93,8 @@ namespace Pelvotra.M1.Gateway.WebComm
 
                 IList<Permission> lstPerm = _objLnkSecurity.ExecuteQuery<Permission>(sSQLMask).ToList();
 
-                IList<int> devValues = lstPerm.Where(pa => pa.Access_Type == 4).Select(pa => Int32.Parse(pa.Access_Value)).ToList();
-                IList<int> devGroupValues = lstPerm.Where(pa => pa.Access_Type == 5).Select(pa => Int32.Parse(pa.Access_Value)).ToList();
+                IList<int> devValues = lstPerm.Where(pa => pa.Access_Type == 4 && pa.Access_Value != null).Select(pa => Int32.Parse(pa.Access_Value)).ToList();
+                IList<int> devGroupValues = lstPerm.Where(pa => pa.Access_Type == 5 && pa.Access_Value != null).Select(pa => Int32.Parse(pa.Access_Value)).ToList();
 
                 IList<Device> newListData = null;
                 if (devValues.Count > 0 && devGroupValues.Count > 0)
