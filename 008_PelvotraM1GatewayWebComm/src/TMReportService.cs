@@ -71,6 +71,11 @@ namespace Pelvotra.M1.Gateway.WebComm
 
                 throw new FaultException(new FaultReason(ex.Message));
             }
+            finally
+            {
+                if (objConn.State == ConnectionState.Open)
+                    objConn.Close();
+            }
         }
 
 
@@ -123,6 +128,11 @@ namespace Pelvotra.M1.Gateway.WebComm
                     objConn.Close();
 
                 throw new FaultException(new FaultReason(ex.Message));
+            }
+            finally
+            {
+                if (objConn.State == ConnectionState.Open)
+                    objConn.Close();
             }
         }
 
