@@ -32,7 +32,7 @@ namespace Pelvotra.M1.Gateway.WebComm
 
         public string GetADDomain()
         {
-            string adDomainAddress = System.Configuration.ConfigurationManager.AppSettings["ad_domain"].ToString();
+            string adDomainAddress = System.Configuration.ConfigurationManager.AppSettings["ad_domain"];
             return adDomainAddress;
         }
 
@@ -42,7 +42,7 @@ namespace Pelvotra.M1.Gateway.WebComm
 
             InitializeDataAccess();
 
-            string adServerAddress = System.Configuration.ConfigurationManager.AppSettings["ad_server"].ToString();
+            string adServerAddress = System.Configuration.ConfigurationManager.AppSettings["ad_server"];
 
             // path to your LDAP directory server
             if (String.IsNullOrEmpty(adServerAddress))
@@ -539,10 +539,7 @@ namespace Pelvotra.M1.Gateway.WebComm
 
                     #region Delete all users attached to the group to be deleted
 
-                    int?[] usersrel = _objLinkSecurityAccess.RL_User_UserGroups
-                        .Where(rl => rl.UserGroup_ID == usrgrp_edit.User_Group_ID)
-                        .Select(rl => rl.UserID)
-                        .ToArray();
+                    int?[] usersrel = rlUserUserGroupList.Select(rl => rl.UserID).ToArray();
 
                     List<User> uList = _objLinkSecurityAccess.Users.Where(u => usersrel.Contains(u.User_ID)).ToList();
                     _objLinkSecurityAccess.Users.DeleteAllOnSubmit(uList);
@@ -601,11 +598,14 @@ namespace Pelvotra.M1.Gateway.WebComm
         {
             try
             {                
+                InitializeDataAccess();
+
                 User usr_changepwd = _objLinkSecurityAccess.Users.Where(u => u.User_ID == _user.User_ID).FirstOrDefault();
 
                 if (usr_changepwd != null)
                 {
                     usr_changepwd.Password = sNewPwd;
+                    _objLinkSecurityAccess.SubmitChanges();
                     return true;
                 }
                 else
@@ -826,11 +826,13 @@ namespace Pelvotra.M1.Gateway.WebComm
 
         public bool InsertAccount(Account account, User accountAdmin, string[] modems)
         {                        
+            Account acc = null;
+
             try {
                 InitializeDataAccess(); 
             
                 // insert new account.
-                Account acc = new Account();
+                acc = new Account();
                 
                 acc.AccountName = account.AccountName;
                 acc.Description = account.Description;
@@ -892,8 +894,19 @@ namespace Pelvotra.M1.Gateway.WebComm
 
                 return true;     
             }
-            catch (Exception) 
+            catch (Exception ex) 
             {
+                if (_objMainLogging != null)
+                    _objMainLogging.Error("InsertAccount failed: " + ex.ToString());
+
+                // remove the partially created account using a fresh data context
+                if (acc != null && acc.ID > 0)
+                {
+                    _objLinkSecurityAccess = null;
+                    InitializeDataAccess();
+                    DeleteAccount(acc.ID);
+                }
+
                 return false;   
             }                
         }        
