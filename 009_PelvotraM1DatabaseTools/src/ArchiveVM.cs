@@ -405,16 +405,18 @@ namespace Pelvotra.M1.DatabaseTools
 
         private void ClearScheduledArchiving()
         {
-            TaskService service = new TaskService();
-            Microsoft.Win32.TaskScheduler.Task task = service.GetTask(_taskName);
-            if (null != task)
+            using (TaskService service = new TaskService())
+            using (Microsoft.Win32.TaskScheduler.Task task = service.GetTask(_taskName))
             {
-                service.RootFolder.DeleteTask(_taskName, true);
-                MessageBox.Show("Scheduled archiving task deleted.", "Task Deleted", MessageBoxButton.OK, MessageBoxImage.Information);
-            }
-            else
-            {
-                MessageBox.Show("No scheduled archiving task found.", "No Task Found", MessageBoxButton.OK, MessageBoxImage.Information);
+                if (null != task)
+                {
+                    service.RootFolder.DeleteTask(_taskName, true);
+                    MessageBox.Show("Scheduled archiving task deleted.", "Task Deleted", MessageBoxButton.OK, MessageBoxImage.Information);
+                }
+                else
+                {
+                    MessageBox.Show("No scheduled archiving task found.", "No Task Found", MessageBoxButton.OK, MessageBoxImage.Information);
+                }
             }
         }
 
@@ -467,6 +469,10 @@ namespace Pelvotra.M1.DatabaseTools
         {
             if (null != _dbUtilities)
             {
+                _dbUtilities.SQLServerName = _sSelectedSQLServerName;
+                _dbUtilities.DbPassword = sPassword;
+                _dbUtilities.UseWindowsAuthentication = String.IsNullOrEmpty(sPassword);
+                OnInitDbUtilities();
                 return;
             }
             _dbUtilities = Program.GetDbUtilities();
