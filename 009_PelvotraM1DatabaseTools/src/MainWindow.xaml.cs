@@ -80,6 +80,7 @@ namespace Pelvotra.M1.DatabaseTools
 				tmServConfig = TMDbToolsSettings.FromConfig();
 			}
 			catch (Exception err) {
+				return;
 			}
 
 
