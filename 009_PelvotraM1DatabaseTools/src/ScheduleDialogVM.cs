@@ -97,7 +97,7 @@ namespace Pelvotra.M1.DatabaseTools
          try {
 				string batchJob = createBatchJob();
 
-            TaskService ts = new TaskService();
+            using (TaskService ts = new TaskService()) {
 
             var task = ts.GetTask(this._taskName);
             if (task != null) {
@@ -108,7 +108,7 @@ namespace Pelvotra.M1.DatabaseTools
 				td.RegistrationInfo.Description = "Scheduled archiving and maintenance for Pelvotra M1 Fleet Enterprise";
 
 				// Task object trigger
-				var daily = new DailyTrigger((short)1);
+				var daily = new DailyTrigger((short)_recurDays);
 
 				daily.StartBoundary = new DateTime(this._startDate.Year, this._startDate.Month, this._startDate.Day, this._startTime.Hour, this._startTime.Minute, this._startTime.Second);
 				daily.Repetition.Interval = new TimeSpan(_recurDays,0,0,0);
@@ -125,6 +125,7 @@ namespace Pelvotra.M1.DatabaseTools
             MessageBox.Show("Task created. You can monitor task status from the logs of M1FE Tools.", "Task Created", MessageBoxButton.OK, MessageBoxImage.Asterisk);
 
             this.CancelScheduledTask();
+            }
          }
          catch (Exception ex) {
             MessageBox.Show("Failed to schedule the task. " + ex.Message, "Warning", MessageBoxButton.OK, MessageBoxImage.Warning);
