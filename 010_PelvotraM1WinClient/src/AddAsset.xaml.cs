@@ -213,6 +213,11 @@ namespace Pelvotra.M1.Win.Client
             if (eMaintenance == ERecordMaintenaceMode.Edit)
             {
                 ShowDataToUpdate();
+                if (!string.IsNullOrEmpty(assMain.IconFile))
+                {
+                    sImageDisplayPath = assMain.IconFile;
+                    try { ShowImage(); } catch (Exception) { }
+                }
             }
         }
 
@@ -257,6 +262,7 @@ namespace Pelvotra.M1.Win.Client
 
         private void FillGroup()
         {
+            MelraVex.AssetGroupServiceClient clntAssetGroup = null;
             try
             {
                 EndpointAddress coreAddress = new EndpointAddress(StaticFields.ServiceCoreHostAddress);
@@ -274,7 +280,7 @@ namespace Pelvotra.M1.Win.Client
                 businessBasic.MaxBufferSize = 655360; //640KB
                 businessBasic.MaxReceivedMessageSize = 655360;
 
-                MelraVex.AssetGroupServiceClient clntAssetGroup = new MelraVex.AssetGroupServiceClient(businessBasic, businessAddress);
+                clntAssetGroup = new MelraVex.AssetGroupServiceClient(businessBasic, businessAddress);
 
                 assAllAssetGroup = clntAssetGroup.GetAllAssetGroup(String.Empty, StaticFields.UserID);
                 if (assAllAssetGroup != null)
@@ -351,6 +357,10 @@ namespace Pelvotra.M1.Win.Client
             {
                 throw e;
             }
+            finally
+            {
+                CloseClients(clntAssetGroup);
+            }
         }
 
         void h_cboVehicleType_SelectionChanged(object sender, SelectionChangedEventArgs e)
@@ -379,6 +389,9 @@ namespace Pelvotra.M1.Win.Client
 
         private bool CommitAsset()
         {
+            MelraVex.VehicleServiceClient clntVehicle = null;
+            MelraVex.PersonnelServiceClient clntPerson = null;
+            MelraVex.OtherServiceClient clntOther = null;
             try
             {
                 EndpointAddress coreAddress = new EndpointAddress(StaticFields.ServiceCoreHostAddress);
@@ -396,9 +409,9 @@ namespace Pelvotra.M1.Win.Client
                 businessBasic.MaxBufferSize = 655360; //640KB
                 businessBasic.MaxReceivedMessageSize = 655360;
 
-                MelraVex.VehicleServiceClient clntVehicle = new MelraVex.VehicleServiceClient(businessBasic, businessAddress);
-                MelraVex.PersonnelServiceClient clntPerson = new MelraVex.PersonnelServiceClient(businessBasic, businessAddress);
-                MelraVex.OtherServiceClient clntOther = new MelraVex.OtherServiceClient(businessBasic, businessAddress);
+                clntVehicle = new MelraVex.VehicleServiceClient(businessBasic, businessAddress);
+                clntPerson = new MelraVex.PersonnelServiceClient(businessBasic, businessAddress);
+                clntOther = new MelraVex.OtherServiceClient(businessBasic, businessAddress);
                 if (eMaintenance == ERecordMaintenaceMode.Add)
                 {
                     assMain = new Asset();
@@ -450,6 +463,10 @@ namespace Pelvotra.M1.Win.Client
                         {
                             assMain.Group = (int)cboVehicleGroup.SelectedValue;
                         }
+                        else
+                        {
+                            assMain.Group = null;
+                        }
 
                         vehicMain.Type = (int)cboVehicleType.SelectedValue;
                         break;
@@ -477,6 +494,10 @@ namespace Pelvotra.M1.Win.Client
                         if ((int)cboPersonnelGroups.SelectedValue > 0)
                         {
                             assMain.Group = (int)cboPersonnelGroups.SelectedValue;
+                        }
+                        else
+                        {
+                            assMain.Group = null;
                         }
                         persMain.OtherInfo = txtOtherINfo.Text;
                         break;
@@ -509,6 +530,10 @@ namespace Pelvotra.M1.Win.Client
                         {
                             assMain.Group = (int)cboOtherAssetGroups.SelectedValue;
                         }
+                        else
+                        {
+                            assMain.Group = null;
+                        }
                         break;
                 }
                 return true;
@@ -517,10 +542,15 @@ namespace Pelvotra.M1.Win.Client
             {
                 throw e;
             }
+            finally
+            {
+                CloseClients(clntVehicle, clntPerson, clntOther);
+            }
         }
         
         private void h_btnOk_Clik(object sender, RoutedEventArgs e)
         {
+            bIsSaveAndAddDevice = false;
             if ((int)cboAssetType.SelectedValue == (int)AssetTypes.Vehicle)
             {
                 if (txtPlateNo.Text.Length <= 0)
@@ -620,6 +650,10 @@ namespace Pelvotra.M1.Win.Client
 
         public void DirectAddAsset()
         {
+            MelraVex.AssetServiceClient clntAsset = null;
+            MelraVex.VehicleServiceClient clntVehicle = null;
+            MelraVex.PersonnelServiceClient clntPerson = null;
+            MelraVex.OtherServiceClient clntOther = null;
             try
             {
                 EndpointAddress coreAddress = new EndpointAddress(StaticFields.ServiceCoreHostAddress);
@@ -637,10 +671,10 @@ namespace Pelvotra.M1.Win.Client
                 businessBasic.MaxBufferSize = 655360; //640KB
                 businessBasic.MaxReceivedMessageSize = 655360;
 
-                MelraVex.AssetServiceClient clntAsset = new MelraVex.AssetServiceClient(businessBasic, businessAddress);
-                MelraVex.VehicleServiceClient clntVehicle = new MelraVex.VehicleServiceClient(businessBasic, businessAddress);
-                MelraVex.PersonnelServiceClient clntPerson = new MelraVex.PersonnelServiceClient(businessBasic, businessAddress);
-                MelraVex.OtherServiceClient clntOther = new MelraVex.OtherServiceClient(businessBasic, businessAddress);
+                clntAsset = new MelraVex.AssetServiceClient(businessBasic, businessAddress);
+                clntVehicle = new MelraVex.VehicleServiceClient(businessBasic, businessAddress);
+                clntPerson = new MelraVex.PersonnelServiceClient(businessBasic, businessAddress);
+                clntOther = new MelraVex.OtherServiceClient(businessBasic, businessAddress);
 
                 if (assMain != null)
                 {
@@ -689,10 +723,18 @@ namespace Pelvotra.M1.Win.Client
             {
                 throw e;
             }
+            finally
+            {
+                CloseClients(clntAsset, clntVehicle, clntPerson, clntOther);
+            }
         }
         
         private void DirectEditAsset()
         {
+            MelraVex.AssetServiceClient clntAsset = null;
+            MelraVex.VehicleServiceClient clntVehicle = null;
+            MelraVex.PersonnelServiceClient clntPerson = null;
+            MelraVex.OtherServiceClient clntOther = null;
             try
             {
                 EndpointAddress coreAddress = new EndpointAddress(StaticFields.ServiceCoreHostAddress);
@@ -710,10 +752,10 @@ namespace Pelvotra.M1.Win.Client
                 businessBasic.MaxBufferSize = 655360; //640KB
                 businessBasic.MaxReceivedMessageSize = 655360;
 
-                MelraVex.AssetServiceClient clntAsset = new MelraVex.AssetServiceClient(businessBasic, businessAddress);
-                MelraVex.VehicleServiceClient clntVehicle = new MelraVex.VehicleServiceClient(businessBasic, businessAddress);
-                MelraVex.PersonnelServiceClient clntPerson = new MelraVex.PersonnelServiceClient(businessBasic, businessAddress);
-                MelraVex.OtherServiceClient clntOther = new MelraVex.OtherServiceClient(businessBasic, businessAddress);
+                clntAsset = new MelraVex.AssetServiceClient(businessBasic, businessAddress);
+                clntVehicle = new MelraVex.VehicleServiceClient(businessBasic, businessAddress);
+                clntPerson = new MelraVex.PersonnelServiceClient(businessBasic, businessAddress);
+                clntOther = new MelraVex.OtherServiceClient(businessBasic, businessAddress);
 
                 clntAsset.UpdateAsset(assMain);
                 switch (assMain.Type)
@@ -731,6 +773,11 @@ namespace Pelvotra.M1.Win.Client
             }
             catch (Exception)
             {
+                throw;
+            }
+            finally
+            {
+                CloseClients(clntAsset, clntVehicle, clntPerson, clntOther);
             }
         }
 
@@ -878,6 +925,31 @@ namespace Pelvotra.M1.Win.Client
         #endregion Event Handling
 
         #region Functions
+        private static void CloseClients(params ICommunicationObject[] clients)
+        {
+            foreach (ICommunicationObject clnt in clients)
+            {
+                if (clnt == null)
+                {
+                    continue;
+                }
+                try
+                {
+                    if (clnt.State == CommunicationState.Faulted)
+                    {
+                        clnt.Abort();
+                    }
+                    else
+                    {
+                        clnt.Close();
+                    }
+                }
+                catch (Exception)
+                {
+                    clnt.Abort();
+                }
+            }
+        }
 
         #endregion
 
