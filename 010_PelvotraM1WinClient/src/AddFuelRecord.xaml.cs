@@ -39,6 +39,7 @@ namespace Pelvotra.M1.Win.Client
         //This event method saves the fuel record through the business service
         private void h_btnOk_Clik(object sender, RoutedEventArgs e)
         {
+            FuelRecordServiceClient objService = null;
             try
             {
                 EndpointAddress endpointCoreAddress = new EndpointAddress(StaticFields.ServiceCoreHostAddress);
@@ -60,7 +61,7 @@ namespace Pelvotra.M1.Win.Client
                 oBusServiceBinding.MaxReceivedMessageSize = 655360; //655360 bytes = 640K
 
                 //Creating the fuel record service client
-                FuelRecordServiceClient objService = new FuelRecordServiceClient(oBusServiceBinding, endpointBusinessAddress);
+                objService = new FuelRecordServiceClient(oBusServiceBinding, endpointBusinessAddress);
 
                 fRecord.DateTimePurchased = dtFilterStartDate.SelectedDate;
                 fRecord.FuelValue = 0;
@@ -95,6 +96,21 @@ namespace Pelvotra.M1.Win.Client
             {
                 MessageBox.Show("There was an error saving the fuel record to database.", "Warning", MessageBoxButton.OK, MessageBoxImage.Warning);
                 objMainLogging.Error("An error occurred on AddFuelRecord.h_btnOk_Clik while saving: " + oEx.Message + " " + oEx.StackTrace);
+            }
+            finally
+            {
+                if (objService != null)
+                {
+                    try
+                    {
+                        if (objService.State == CommunicationState.Faulted) { objService.Abort(); }
+                        else { objService.Close(); }
+                    }
+                    catch (Exception)
+                    {
+                        objService.Abort();
+                    }
+                }
             }
         }
 
