@@ -174,6 +174,7 @@ namespace Pelvotra.M1.Win.Client
         private void h_ApplicationSettings_Loaded(object sender, RoutedEventArgs e)
         {
             sCustomMapTileLocation = StaticFields.CustomMapLocationFolder;
+            _mapprovider = StaticFields.MapProvider;
             bShowBaseMap = StaticFields.WithBaseMap;
             if (StaticFields.MapBaseProvider != null)
             {
@@ -225,7 +226,7 @@ namespace Pelvotra.M1.Win.Client
 
             if (StaticFields.SMTPSettings != null && StaticFields.SMTPSettings.Count == 1)
             {
-                string[] sValues = StaticFields.SMTPSettings[0].CurrentValue.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
+                string[] sValues = StaticFields.SMTPSettings[0].CurrentValue.Split(new char[] { ';' }, StringSplitOptions.None);
                 if (sValues.Length >= 5)
                 {
                     txtSMTPAddress.Text = sValues[0];
@@ -262,7 +263,9 @@ namespace Pelvotra.M1.Win.Client
                 StaticFields.MapProvider = _mapprovider;
                 //STATIC
                 StaticFields.InactivityType = int.Parse(cboInactivityType.SelectedValue.ToString());
-                StaticFields.InactivityValue = int.Parse(txtInactivityValue.Text);
+                int iInactivityValue;
+                if (int.TryParse(txtInactivityValue.Text, out iInactivityValue))
+                    StaticFields.InactivityValue = iInactivityValue;
                 StaticFields.MeasurementType = int.Parse(cboMeasurement.SelectedValue.ToString());
                 StaticFields.SoundAlarm = cboSound.SelectedValue.ToString();
                 StaticFields.CustomMapLocationFolder = sCustomMapTileLocation;
@@ -362,7 +365,9 @@ namespace Pelvotra.M1.Win.Client
             string currentLoatiion = String.Format("http://{0}:{1}/", ConfigurationManager.AppSettings["ipaddresscomm_raw"].ToString(), ConfigurationManager.AppSettings["commport"].ToString());
             string newLocation = string.Empty;
             newLocation = String.Format("http://{0}:{1}/", txtIPAddress.Text, txtCommPort.Text); ;
-            if (currentLoatiion.ToUpper() != newLocation.ToUpper())
+            string currentGprs = String.Format("{0}:{1}", ConfigurationManager.AppSettings["gprsserverip_raw"].ToString(), ConfigurationManager.AppSettings["gprsport"].ToString());
+            string newGprs = String.Format("{0}:{1}", txtGprs_IPAddress.Text, txtGPRSPort.Text);
+            if (currentLoatiion.ToUpper() != newLocation.ToUpper() || currentGprs.ToUpper() != newGprs.ToUpper())
                 return true;
             else
                 return false;
@@ -375,7 +380,7 @@ namespace Pelvotra.M1.Win.Client
                 string executablePath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
                 string parentFolder = Path.GetFileName(Assembly.GetExecutingAssembly().Location);
                 string appConfigPath = Path.Combine(executablePath, parentFolder + ".config");
-                System.Configuration.Configuration appconfig = ConfigurationManager.OpenExeConfiguration(parentFolder);
+                System.Configuration.Configuration appconfig = ConfigurationManager.OpenExeConfiguration(Path.Combine(executablePath, parentFolder));
 
                 appconfig.AppSettings.Settings.Remove("showtmtab");
                 appconfig.AppSettings.Settings.Add("showtmtab", (StaticFields.TabShown == 1 ? true.ToString() : false.ToString()));
@@ -498,7 +503,7 @@ namespace Pelvotra.M1.Win.Client
                 string executablePath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
                 string parentFolder = Path.GetFileName(Assembly.GetExecutingAssembly().Location);
                 string appConfigPath = Path.Combine(executablePath, parentFolder + ".config");
-                System.Configuration.Configuration appconfig = ConfigurationManager.OpenExeConfiguration(parentFolder);
+                System.Configuration.Configuration appconfig = ConfigurationManager.OpenExeConfiguration(Path.Combine(executablePath, parentFolder));
 
                 appconfig.AppSettings.Settings.Remove("serverservicelocation");
                 appconfig.AppSettings.Settings.Add("serverservicelocation", serverLocation);
@@ -695,6 +700,7 @@ namespace Pelvotra.M1.Win.Client
 
         private void h_btnCustomMapSettings_Click(object sender, RoutedEventArgs e)
         {
+            customMapSettings = new CustomLocalMapTilesSettings();
             customMapSettings.MapTilesFolder = StaticFields.CustomMapLocationFolder;
             customMapSettings.ShowBaseMap = StaticFields.WithBaseMap;
             if (StaticFields.MapBaseProvider != null)
