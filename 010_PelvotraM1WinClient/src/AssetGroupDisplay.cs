@@ -74,7 +74,9 @@ namespace Pelvotra.M1.Win.Client
         {
             get
             {
-                return this.m_objAssetGroup.Description;
+                if (this.m_objAssetGroup != null)
+                    return this.m_objAssetGroup.Description;
+                return string.Empty;
             }
         }
 
@@ -84,7 +86,7 @@ namespace Pelvotra.M1.Win.Client
             {
                 // A group without its own icon gets the shared default group image; the setter
                 // writes straight to the wrapped AssetGroup.
-                if (this.m_objAssetGroup.IconFile != null)
+                if (this.m_objAssetGroup != null && this.m_objAssetGroup.IconFile != null)
                     return this.m_objAssetGroup.IconFile;
                 else
                     return @"/images/asset_icons/_def_group.png"; 
