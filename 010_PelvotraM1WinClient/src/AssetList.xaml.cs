@@ -89,7 +89,17 @@ namespace Pelvotra.M1.Win.Client
                 objBusinessBinding.MaxBufferSize = 655360;
                 objBusinessBinding.MaxReceivedMessageSize = 655360;
                 AssetServiceClient objAssetPort = new AssetServiceClient(objBusinessBinding, epBusiness);
-                Asset[] aAssetList = objAssetPort.GetUnassignedAssets(StaticFields.UserID);
+                Asset[] aAssetList;
+                try
+                {
+                    aAssetList = objAssetPort.GetUnassignedAssets(StaticFields.UserID);
+                    objAssetPort.Close();
+                }
+                catch
+                {
+                    objAssetPort.Abort();
+                    throw;
+                }
                 BusinessDisplayObject objDisplayObject;
 
                                 #region Fill the Lists
@@ -152,7 +162,17 @@ namespace Pelvotra.M1.Win.Client
                 objBusinessBinding.MaxBufferSize = 655360;
                 objBusinessBinding.MaxReceivedMessageSize = 655360; 
                 AssetServiceClient objAssetPort = new AssetServiceClient(objBusinessBinding, epBusiness);
-                Asset[] aAssetList = objAssetPort.GetAllAsset(string.Empty, StaticFields.UserID);
+                Asset[] aAssetList;
+                try
+                {
+                    aAssetList = objAssetPort.GetAllAsset(string.Empty, StaticFields.UserID);
+                    objAssetPort.Close();
+                }
+                catch
+                {
+                    objAssetPort.Abort();
+                    throw;
+                }
                 BusinessDisplayObject objDisplayObject;
 
                 #region Fill the Lists
@@ -297,7 +317,7 @@ namespace Pelvotra.M1.Win.Client
             cboSearchInto.ItemsSource = AssetTypes;
             cboSearchInto.DisplayMemberPath = "Value";
             cboSearchInto.SelectedValuePath = "Key";
-            cboSearchInto.SelectedIndex = 0;
+            cboSearchInto.SelectedValue = -1;
         }
 
         private void h_btnSearch_Click(object sender, RoutedEventArgs e)
