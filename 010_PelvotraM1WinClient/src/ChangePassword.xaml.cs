@@ -49,6 +49,11 @@ namespace Pelvotra.M1.Win.Client
 		void h_bw_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
 		{
 			Dispatcher.Invoke(new Action<bool>(SetVisibilityProgress), false);
+			if (!string.IsNullOrEmpty(sLastError))
+			{
+				MessageBox.Show(sLastError, this.FindResource("Warning").ToString(), MessageBoxButton.OK, MessageBoxImage.Hand);
+				return;
+			}
 			DialogResult = true;
 		}
 
@@ -60,6 +65,9 @@ namespace Pelvotra.M1.Win.Client
 		}
 		void ChangedPwd()
 		{
+			sLastError = string.Empty;
+			Pelvotra.M1.Win.Client.TMSecurityService.UserServiceClient svc = null;
+			var oldPassword = StaticFields.LoggedUser.Password;
 			try
 			{
 				EndpointAddress address = new EndpointAddress(StaticFields.ServiceSecurityHostAddress);
@@ -71,7 +79,7 @@ namespace Pelvotra.M1.Win.Client
 				basicHttpBinding.TextEncoding = Encoding.UTF8;
 				basicHttpBinding.MaxBufferSize = 655360;
 				basicHttpBinding.MaxReceivedMessageSize = 655360L;
-				Pelvotra.M1.Win.Client.TMSecurityService.UserServiceClient svc = new Pelvotra.M1.Win.Client.TMSecurityService.UserServiceClient(basicHttpBinding, address);
+				svc = new Pelvotra.M1.Win.Client.TMSecurityService.UserServiceClient(basicHttpBinding, address);
 				string strSalt = Utilities.RandomString(8);
 				string strValue = sPassword + strSalt;
 				byte[] pwdBuffer = Encoding.UTF8.GetBytes(strValue);
@@ -80,9 +88,13 @@ namespace Pelvotra.M1.Win.Client
 				string strPwd = BitConverter.ToString(digest).Replace("-", string.Empty).ToLower();
 				StaticFields.LoggedUser.Password = strPwd + ":" + strSalt;
 				svc.UpdateUser(StaticFields.LoggedUser);
+				svc.Close();
 			}
 			catch (Exception ex)
 			{
+				StaticFields.LoggedUser.Password = oldPassword;
+				if (svc != null)
+					svc.Abort();
 				sLastError = ex.Message;
 			}
 		}
