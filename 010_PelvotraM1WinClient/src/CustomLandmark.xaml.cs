@@ -102,7 +102,8 @@ namespace Pelvotra.M1.Win.Client
             DeviceList deviceSelectionForm = new DeviceList();
             deviceSelectionForm.IsGeneralSelect = true;
             deviceSelectionForm.Owner = this;
-            deviceSelectionForm.ShowDialog();
+            if (deviceSelectionForm.ShowDialog() != true)
+                return;
             foreach (Device device in deviceSelectionForm.DevicesSelected)
             {
                 AddToOutbox("gprs,listplaces", device);
@@ -136,6 +137,14 @@ namespace Pelvotra.M1.Win.Client
 
         void h_bwGetData_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            if (e.Error != null)
+            {
+                objMainLogging.Error("An error occured while loading custom landmarks: " + e.Error.Message);
+                MessageBox.Show(this, e.Error.Message, "Warning", MessageBoxButton.OK, MessageBoxImage.Warning);
+                pbcLoading.Visibility = Visibility.Hidden;
+                return;
+            }
+            MainMap.Markers.Clear();
             if (_arrCustomLandmarksList != null)
             {
                 foreach (CustomLandmark landmark in _arrCustomLandmarksList)
@@ -164,6 +173,7 @@ namespace Pelvotra.M1.Win.Client
             }
             catch (Exception)
             {
+                throw;
             }
         }
 
@@ -474,6 +484,18 @@ namespace Pelvotra.M1.Win.Client
 
         private void h_btnCancelSaveZoneLandmark_Click(object sender, System.Windows.RoutedEventArgs e)
         {
+            if (bIsAddNewMarker && newLDMarker != null)
+            {
+                MainMap.Markers.Remove(newLDMarker);
+                newLDMarker = null;
+            }
+            if (bIsEditMarker && gmapLDMarkerToEdit != null && lvCustomLandmarks.SelectedItem != null)
+            {
+                CustomLandmark ldSelected = (CustomLandmark)lvCustomLandmarks.SelectedItem;
+                gmapLDMarkerToEdit.Position = new PointLatLng(ldSelected.Latitude.Value, ldSelected.Longitude.Value);
+                ((LandmarkMarker)gmapLDMarkerToEdit.Shape).Title = ldSelected.PlaceName;
+                ((LandmarkMarker)gmapLDMarkerToEdit.Shape).IsMovable = false;
+            }
             ClearForm();
             btnAddLD.IsEnabled = true;
             MainMap.DragButton = MouseButton.Left;
@@ -564,19 +586,25 @@ namespace Pelvotra.M1.Win.Client
 
         private void h_bwSaveZone_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            if (e.Error != null)
+            {
+                objMainLogging.Error("An error occured while saving custom landmark: " + e.Error.Message);
+                MessageBox.Show(this, e.Error.Message, "Warning", MessageBoxButton.OK, MessageBoxImage.Warning);
+                return;
+            }
             DisplayLandmarks();
             ClearForm();
         }
 
         private void h_txtPlaceName_TextChanged(object sender, TextChangedEventArgs e)
         {
-            if (newLDMarker == null)
+            if (newLDMarker == null && !bIsEditMarker)
                 return;
             if (bIsAddNewMarker)
             {
                 ((LandmarkMarker)newLDMarker.Shape).Title = txtPlacename.Text;
             }
-            else if (bIsEditMarker)
+            else if (bIsEditMarker && gmapLDMarkerToEdit != null)
             {
                 ((LandmarkMarker)gmapLDMarkerToEdit.Shape).Title = txtPlacename.Text;
             }
@@ -738,6 +766,7 @@ namespace Pelvotra.M1.Win.Client
             }
             catch (Exception)
             {
+                throw;
             }
         }
 
@@ -965,15 +994,16 @@ namespace Pelvotra.M1.Win.Client
                                 newLDMarker.Position = new PointLatLng(fLatitude, fLongitude);
                             }
                             MainMap.Position = new PointLatLng(fLatitude, fLongitude);
+                            txtCoordinates.ToolTip = null;
                         }
                         else
                         {
-                            MessageBox.Show(this, this.FindResource("NotValidLandmarkCoordinatesTextBox").ToString(), "Warning", MessageBoxButton.OK, MessageBoxImage.Warning);
+                            txtCoordinates.ToolTip = this.FindResource("NotValidLandmarkCoordinatesTextBox").ToString();
                         }
                     }
                     else
                     {
-                        MessageBox.Show(this, this.FindResource("NotValidLandmarkCoordinatesTextBox").ToString(), "Warning", MessageBoxButton.OK, MessageBoxImage.Warning);
+                        txtCoordinates.ToolTip = this.FindResource("NotValidLandmarkCoordinatesTextBox").ToString();
                     }
                 }
             }
