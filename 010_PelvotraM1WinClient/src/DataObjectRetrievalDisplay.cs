@@ -78,6 +78,8 @@ namespace Pelvotra.M1.Win.Client
         public AssetGroupDisplay[] GetAllAssetsAndDisplay()
         {
             ArrayList items = new ArrayList();
+            this.bussAssetObject.Clear();
+            bAddedNoGroupVehicle = bAddedNoGroupPersonnel = bAddedNoGroupOthers = false;
 
             EndpointAddress coreServicedeviceServiceHost = new EndpointAddress(m_sCoreServiceHost);
             EndpointAddress businessServiceassetServiceHost = new EndpointAddress(m_sBusinessServiceHost);
@@ -97,6 +99,9 @@ namespace Pelvotra.M1.Win.Client
 
             MelraVex.AssetServiceClient tmBSAssetServiceClient = new MelraVex.AssetServiceClient(basicHttpBinding, businessServiceassetServiceHost);
             MelraVex.AssetGroupServiceClient tmBSAssetGroupServiceClient = new MelraVex.AssetGroupServiceClient(basicHttpBinding, businessServiceassetServiceHost);
+
+            try
+            {
 
             Core.Device[] availableDevice;
             availableDevice = tmCSDeviceServiceClient.GetAllAssignedDevices(m_nUserId, DateTime.Now);
@@ -414,6 +419,33 @@ namespace Pelvotra.M1.Win.Client
                 return (AssetGroupDisplay[])items.ToArray(typeof(AssetGroupDisplay));
 
             return null;
+            }
+            finally
+            {
+                CloseClient(tmCSDeviceServiceClient);
+                CloseClient(tmCSDeviceGroupServiceClient);
+                CloseClient(tmBSAssetServiceClient);
+                CloseClient(tmBSAssetGroupServiceClient);
+            }
+        }
+
+        private static void CloseClient(ICommunicationObject client)
+        {
+            try
+            {
+                if (client.State == CommunicationState.Faulted)
+                    client.Abort();
+                else
+                    client.Close();
+            }
+            catch (CommunicationException)
+            {
+                client.Abort();
+            }
+            catch (TimeoutException)
+            {
+                client.Abort();
+            }
         }
     }
 }
