@@ -120,6 +120,7 @@ namespace Pelvotra.M1.Win.Client
                 // ComputeInactivity reads only the report held in LocationReportCore, so this call
                 // uses that report's received time and not the value just stored.
                 ComputeInactivity();
+                NotifyPropertyChanged("LastDetectedLocation");
                 NotifyPropertyChanged("LocationReportCore");
                 NotifyPropertyChanged("LastMessageReceivedDateTime");
                 NotifyPropertyChanged("LastMessageReportType");
