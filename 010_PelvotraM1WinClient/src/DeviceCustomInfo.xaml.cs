@@ -45,7 +45,16 @@ namespace Pelvotra.M1.Win.Client
             myBinding.MaxReceivedMessageSize = 655360;
             
             MiveRio.DeviceServiceClient devProxy = new MiveRio.DeviceServiceClient(myBinding, myEndpoint);
-            devProxy.UpdateDevice(devCore);
+            try
+            {
+                devProxy.UpdateDevice(devCore);
+                devProxy.Close();
+            }
+            catch
+            {
+                devProxy.Abort();
+                throw;
+            }
             this.DialogResult = true;
 
         }
