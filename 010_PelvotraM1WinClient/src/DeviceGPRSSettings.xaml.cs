@@ -100,8 +100,15 @@ namespace Pelvotra.M1.Win.Client
                 business.MaxReceivedMessageSize = 655360;
 
                 APNServiceClient proxy = new APNServiceClient(auth, endpoint);
-                AccessPointName newAPN = proxy.AddNewAPN(txtAPN.Text, txtUsername.Text, txtPwd.Password, string.Empty, txtProfile.Text);
-                nSelectedID = newAPN.ID;
+                try
+                {
+                    AccessPointName newAPN = proxy.AddNewAPN(txtAPN.Text, txtUsername.Text, txtPwd.Password, string.Empty, txtProfile.Text);
+                    nSelectedID = newAPN.ID;
+                }
+                finally
+                {
+                    if (proxy.State == CommunicationState.Faulted) proxy.Abort(); else proxy.Close();
+                }
             }
             catch (Exception innerException)
             {
@@ -131,12 +138,19 @@ namespace Pelvotra.M1.Win.Client
                 business.MaxReceivedMessageSize = 655360;
 
                 APNServiceClient proxy = new APNServiceClient(auth, endpoint);
-                _apnObject.ProfileName = txtProfile.Text;
-                _apnObject.APNValue = txtAPN.Text;
-                _apnObject.Username = txtUsername.Text;
-                _apnObject.Password = txtPwd.Password;
-                proxy.UpdateAPN(_apnObject);
-                nSelectedID = _apnObject.ID;
+                try
+                {
+                    _apnObject.ProfileName = txtProfile.Text;
+                    _apnObject.APNValue = txtAPN.Text;
+                    _apnObject.Username = txtUsername.Text;
+                    _apnObject.Password = txtPwd.Password;
+                    proxy.UpdateAPN(_apnObject);
+                    nSelectedID = _apnObject.ID;
+                }
+                finally
+                {
+                    if (proxy.State == CommunicationState.Faulted) proxy.Abort(); else proxy.Close();
+                }
             }
             catch (Exception innerException)
             {
