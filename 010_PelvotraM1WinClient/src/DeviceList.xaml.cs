@@ -78,24 +78,29 @@ namespace Pelvotra.M1.Win.Client
         }
         private void h_txtSearch_TextChanged(object sender, TextChangedEventArgs e)
         {
+            List<DeviceDisplay> prevDevices = dispDevices;
             dispDevices = new List<DeviceDisplay>();
             ilFilteredUnassignedAssets = ilUnassignedDevice.Where(obj => obj.Name.ToUpper().Contains(txtSearch.Text.ToUpper()) || obj.Mobile_No.ToUpper().Contains(txtSearch.Text.ToUpper())).ToList();
-            foreach (Device devc in ilFilteredUnassignedAssets)
+            foreach (Device devc in ilUnassignedDevice)
             {
-                DeviceDisplay di = new DeviceDisplay();
-                di.DeviceCore = devc;
-                if (_preCheckedDevices != null && _preCheckedDevices.Contains(devc.ID))
+                DeviceDisplay di = prevDevices.FirstOrDefault(p => p.DeviceCore == devc);
+                if (di == null)
                 {
-                    di.IsChecked = true;
+                    di = new DeviceDisplay();
+                    di.DeviceCore = devc;
+                    if (_preCheckedDevices != null && _preCheckedDevices.Contains(devc.ID))
+                    {
+                        di.IsChecked = true;
+                    }
                 }
                 dispDevices.Add(di);
             }
-            SetBindingListView(dispDevices);
+            SetBindingListView(dispDevices.Where(d => ilFilteredUnassignedAssets.Contains(d.DeviceCore)).ToList());
         }
         private void h_btnSearch_Click(object sender, RoutedEventArgs e)
         {
             ilFilteredUnassignedAssets = ilUnassignedDevice.Where<Device>(obj => obj.Name.ToUpper().Contains(txtSearch.Text.ToUpper()) || obj.Mobile_No.ToUpper().Contains(txtSearch.Text.ToUpper())).ToList();
-            SetBindingListView(ilFilteredUnassignedAssets);
+            h_txtSearch_TextChanged(sender, null);
         }
 
         private void h_btnCancel_Click(object sender, RoutedEventArgs e)
@@ -107,17 +112,15 @@ namespace Pelvotra.M1.Win.Client
         {
             IEnumerable<DeviceDisplay> lstDevices = dispDevices.Where(d => d.IsChecked);
 
-            if (lstDevices != null)
+            if (lstDevices.Any() || lvAssetList.SelectedItem == null)
             {
                 foreach (DeviceDisplay d in lstDevices)
                 {
                     lstDevSelected.Add(d.DeviceCore);
                 }
             }
-            else if (lvAssetList.SelectedItem != null)
-                devSelect = (Device)lvAssetList.SelectedItem;
             else
-                return;
+                devSelect = lvAssetList.SelectedItem as Device ?? ((DeviceDisplay)lvAssetList.SelectedItem).DeviceCore;
 
             if (bIsZoneAssignment)
             {
@@ -147,7 +150,15 @@ namespace Pelvotra.M1.Win.Client
                 userBinding.MaxReceivedMessageSize = int.MaxValue;
 
                 DeviceServiceClient client = new DeviceServiceClient(binding, hostAdd);
-                Device[] devc = client.GetAllUnassignedDevice(StaticFields.LoggedUser.User_ID, DateTime.Now);
+                Device[] devc;
+                try
+                {
+                    devc = client.GetAllUnassignedDevice(StaticFields.LoggedUser.User_ID, DateTime.Now);
+                }
+                finally
+                {
+                    CloseClient(client);
+                }
                 ilUnassignedDevice = devc.ToList();
                 SetBindingListView(ilUnassignedDevice);
             }
@@ -177,7 +188,15 @@ namespace Pelvotra.M1.Win.Client
                 userBinding.MaxReceivedMessageSize = int.MaxValue;
 
                 DeviceServiceClient client = new DeviceServiceClient(binding, hostAdd);
-                Device[] devc = client.GetAllDevices(StaticFields.LoggedUser.User_ID, DateTime.Now);
+                Device[] devc;
+                try
+                {
+                    devc = client.GetAllDevices(StaticFields.LoggedUser.User_ID, DateTime.Now);
+                }
+                finally
+                {
+                    CloseClient(client);
+                }
                 if (nFilteredDeviceIDS == null)
                     ilUnassignedDevice = devc.ToList();
                 else ilUnassignedDevice = devc.Where(d => !nFilteredDeviceIDS.Contains(d.ID)).ToList();
@@ -199,6 +218,25 @@ namespace Pelvotra.M1.Win.Client
                 throw ex;
             }
         }
+        private static void CloseClient(ICommunicationObject client)
+        {
+            try
+            {
+                if (client.State == CommunicationState.Faulted)
+                    client.Abort();
+                else
+                    client.Close();
+            }
+            catch (CommunicationException)
+            {
+                client.Abort();
+            }
+            catch (TimeoutException)
+            {
+                client.Abort();
+            }
+        }
+
         private void SetBindingListView(object binding)
         {
             System.Windows.Data.Binding bn = new System.Windows.Data.Binding();
