@@ -212,7 +212,7 @@ namespace Pelvotra.M1.Win.Client
 
         private void h_switchOdometer_Unchecked(object sender, RoutedEventArgs e)
         {
-            txtOdometerLimit.IsEnabled = true;
+            txtOdometerLimit.IsEnabled = false;
         }
 
         private void h_switchSensor_Checked(object sender, RoutedEventArgs e)
@@ -504,7 +504,7 @@ namespace Pelvotra.M1.Win.Client
                         if ( devMain.IsPeriodicFind != null )
                         {
                              
-                            if ( !devMain.IsPeriodicFind.Value )
+                            if ( devMain.IsPeriodicFind.Value )
                             {
                                 if ((devMain.PF_Distance != null && devMain.PF_Distance.ToString() != sDistance) 
                                     || (devMain.PF_TimeValue != null && devMain.PF_TimeValue.ToString() != sTime))
@@ -790,6 +790,7 @@ namespace Pelvotra.M1.Win.Client
             MiveRio.RL_Modem_Device_ServiceClient wsCoreRLModemDevice = new MiveRio.RL_Modem_Device_ServiceClient(bindingCore, remoteAddressCore);
 
             string value = wsCoreRLModemDevice.GetCurrentModemAssignment(devMain.ID, StaticFields.UserID);
+            wsCoreRLModemDevice.Close();
             if (value != null)
             {
                 string sSender = (value.Split(new char[] { ':' }, StringSplitOptions.RemoveEmptyEntries))[1];
@@ -939,6 +940,10 @@ namespace Pelvotra.M1.Win.Client
                         devMain.ExtraSettings.OdometerLimit = iOdometer;
                     }
                 }
+                else
+                {
+                    devMain.ExtraSettings.IsOdometerLimitEnabled = false;
+                }
                 #endregion
 
                 #region ScheduledDriving
@@ -961,6 +966,7 @@ namespace Pelvotra.M1.Win.Client
                 #endregion ScheduledDriving
 
                 wsCoreDevice.UpdateDevice(devMain);
+                wsCoreDevice.Close();
             }
             catch (Exception ex)
             { throw ex; }
@@ -1023,12 +1029,14 @@ namespace Pelvotra.M1.Win.Client
             TimeRange timeRange = btn.DataContext as TimeRange;
 
             devMain.ExtraSettings.TimeRanges.Remove(timeRange);
+            _isOtherSettingsUpdated = true;
         }
 
         private void h_btnAddSchedule_Click(object sender, RoutedEventArgs e)
         {
             devMain.ExtraSettings.TimeRanges.Add(new TimeRange(new TimeSpan(0, 7, 0, 0), new TimeSpan(0, 17, 0, 0)));
             listTimeRange.ScrollIntoView(listTimeRange.Items[listTimeRange.Items.Count-1]);
+            _isOtherSettingsUpdated = true;
         }
         #endregion
 
