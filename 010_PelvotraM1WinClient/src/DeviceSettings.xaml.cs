@@ -731,6 +731,7 @@ namespace Pelvotra.M1.Win.Client
                 }
 
 
+                bSendFailed = false;
                 if (sCommands != null)
                 {
                     if (bGPRS)
@@ -751,6 +752,8 @@ namespace Pelvotra.M1.Win.Client
                         SendCommand(sCommands);
                     }
                 }
+                if (bSendFailed)
+                    return;
 
                 UpdateDevice();
                 
@@ -988,6 +991,8 @@ namespace Pelvotra.M1.Win.Client
             bGPRS = chkSendGPRS.IsChecked.Value;
         }
 
+        private bool bSendFailed = false;
+
         private void SendToGPRS(string sLast8IMEI, string[] sCommands)
         {
             try
@@ -1007,10 +1012,13 @@ namespace Pelvotra.M1.Win.Client
             }
             catch (SocketException sex)
             {
+                bSendFailed = true;
                 if (sex.NativeErrorCode.Equals(10054))
                 {
                     MessageBox.Show(this.FindResource("LoseGprsConnection").ToString(), Title, MessageBoxButton.OK, MessageBoxImage.Warning);
                 }
+                else
+                    MessageBox.Show(sex.Message, Title, MessageBoxButton.OK, MessageBoxImage.Warning);
             }
             catch (Exception ex)
             {

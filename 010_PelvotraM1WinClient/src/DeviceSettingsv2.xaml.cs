@@ -21,6 +21,7 @@ namespace Pelvotra.M1.Win.Client
     {
         private Device devMain;
         private bool bGPRS = false;
+        private bool bSendFailed = false;
 
         public DeviceSettingsv2()
         {
@@ -610,7 +611,7 @@ namespace Pelvotra.M1.Win.Client
                 else
                     if (this.switchPeriodicFind.IsChecked && 
                         this.devMain.IsPeriodicFind != null && 
-                        !this.devMain.IsPeriodicFind.Value &&
+                        this.devMain.IsPeriodicFind.Value &&
                         ((this.devMain.PF_Distance != null && this.devMain.PF_Distance.ToString() != sPFDistance) ||
                         (this.devMain.PF_TimeValue != null && this.devMain.PF_TimeValue.ToString() != sPFTime)))
                     {
@@ -658,6 +659,7 @@ namespace Pelvotra.M1.Win.Client
                         case 720:
                         case 1440:
                         case 10080:
+                        case 3600:
                             sM2MTime = this.cboM2MReporting.SelectedValue.ToString();
                             break;
                     }
@@ -678,7 +680,7 @@ namespace Pelvotra.M1.Win.Client
                 else
                     if (this.switchM2MReporting.IsChecked &&
                         this.devMain.IsPeriodicM2M != null &&
-                        !this.devMain.IsPeriodicM2M.Value &&
+                        this.devMain.IsPeriodicM2M.Value &&
                         ((this.devMain.M2M_Distance != null && this.devMain.M2M_Distance.ToString() != sM2MDistance) ||
                         (this.devMain.M2M_TimeValue != null && this.devMain.M2M_TimeValue.ToString() != sM2MTime)))
                     {
@@ -755,9 +757,9 @@ namespace Pelvotra.M1.Win.Client
                 if (bIdleStart)
                 {
                     lCommands.Add(string.Format("IdleStart,{0}", "on"));
-                    if (!string.IsNullOrEmpty(sIdleTime))
+                    int alarmTime;
+                    if (int.TryParse(sIdleTime, out alarmTime))
                     {
-                        int alarmTime = Convert.ToInt32(sIdleTime);
                         int stateChangeTime = 30;
                         lCommands.Add(string.Format("IdleAlarm,{0},{1}", alarmTime, stateChangeTime));
                     }
@@ -843,9 +845,9 @@ namespace Pelvotra.M1.Win.Client
                     (this.switchSpeed.IsChecked && this.devMain.Speed_TimeValue != null && this.devMain.Speed_TimeValue.ToString() != sSpeedTime))
                 {
                     lCommands.Add(string.Format("Speed,{0}", this.txtMaxSpeed.Text.ToString()));
-                    if (!string.IsNullOrEmpty(sSpeedTime))
+                    int pitime;
+                    if (int.TryParse(sSpeedTime, out pitime))
                     {
-                        int pitime = Convert.ToInt32(sSpeedTime);
                         lCommands.Add(string.Format("SpeedAlarm,{0}", pitime));
                     }
                     else
@@ -999,6 +1001,7 @@ namespace Pelvotra.M1.Win.Client
                 if (alCommands == null)
                     return;
 
+                this.bSendFailed = false;
                 if (this.bGPRS)
                 {
                     string lastIMEI8 = this.devMain.IMEI.Substring(this.devMain.IMEI.Length - 8);
@@ -1006,6 +1009,8 @@ namespace Pelvotra.M1.Win.Client
                 }
                 else
                     this.SendCommand(alCommands);
+                if (this.bSendFailed)
+                    return;
 
                 // Update the device information
                 this.UpdateDevice();
@@ -1041,7 +1046,17 @@ namespace Pelvotra.M1.Win.Client
 
             RL_Modem_Device_ServiceClient oCoreProxy = new RL_Modem_Device_ServiceClient(coreBinding, coreAddress);
 
-            string modemID = oCoreProxy.GetCurrentModemAssignment(this.devMain.ID, StaticFields.UserID);
+            string modemID;
+            try
+            {
+                modemID = oCoreProxy.GetCurrentModemAssignment(this.devMain.ID, StaticFields.UserID);
+                oCoreProxy.Close();
+            }
+            catch
+            {
+                oCoreProxy.Abort();
+                throw;
+            }
             if (modemID != null)
             {
                 // Get the modem number 
@@ -1199,7 +1214,16 @@ namespace Pelvotra.M1.Win.Client
                 // Sensor
                 this.devMain.IsSensorOff = this.chkSensorOff.IsChecked;
                 this.devMain.IsSensorOn = this.chkSensorOn.IsChecked;
-                oProxy.UpdateDevice(this.devMain);
+                try
+                {
+                    oProxy.UpdateDevice(this.devMain);
+                    oProxy.Close();
+                }
+                catch
+                {
+                    oProxy.Abort();
+                    throw;
+                }
             }
             catch (Exception ex)
             {
@@ -1255,11 +1279,14 @@ namespace Pelvotra.M1.Win.Client
             }
             catch (System.Net.Sockets.SocketException ex)
             {
+                this.bSendFailed = true;
                 if (ex.NativeErrorCode.Equals(10054))
                 {
                     MessageBox.Show(this.FindResource("LoseGprsConnection").ToString(), this.Title,
                         MessageBoxButton.OK, MessageBoxImage.Warning);
                 }
+                else
+                    MessageBox.Show(ex.Message, this.Title, MessageBoxButton.OK, MessageBoxImage.Warning);
             }
             catch (Exception ex)
             {
