@@ -249,7 +249,7 @@ namespace Pelvotra.M1.Win.Client
         {
             if (lrsd.IntermediateReports == null || lrsd.IntermediateReports.Count == 0)
             {
-                return null;
+                return new GMapMarker[0];
             }
 
             ArrayList allGMaps = new ArrayList();
@@ -316,7 +316,7 @@ namespace Pelvotra.M1.Win.Client
         private void drawPoints(GMapMarker[] gmapMarkerInBetween, LocationReportSpeedingDetails start, LocationReportSpeedingDetails end)
         {
 
-            if (nTripColorCounter >= 4)
+            if (nTripColorCounter >= c_TripColors.Length)
             {
                 nTripColorCounter = 0;
             }
