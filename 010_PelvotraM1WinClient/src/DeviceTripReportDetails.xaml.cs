@@ -260,7 +260,16 @@ namespace Pelvotra.M1.Win.Client
 
             LocationReport[] locationReports = null;
             
-            locationReports = wsdl.GetLocationReportDeviceNoPaging(deviceid, startDateTime, endDateTime, true);
+            try
+            {
+                locationReports = wsdl.GetLocationReportDeviceNoPaging(deviceid, startDateTime, endDateTime, true);
+                wsdl.Close();
+            }
+            catch
+            {
+                wsdl.Abort();
+                throw;
+            }
             // order by datetime
             var sortedLocationReports = locationReports.OrderBy(lr => lr.DateTime_Actual).ThenBy(lr => lr.RefId).ToList();
             
@@ -327,7 +336,7 @@ namespace Pelvotra.M1.Win.Client
             TripReport trip = report.LocationReportCore.TripReports.FirstOrDefault();
             if (trip == null) { return; } 
         
-            if (nTripColorCounter >= 4)
+            if (nTripColorCounter >= c_TripColors.Length)
             {
                 nTripColorCounter = 0;
             }
