@@ -63,7 +63,14 @@ namespace Pelvotra.M1.Win.Client
 
                 DeviceServiceClient client = new DeviceServiceClient(core_binding, core_endpoint);
 
-                devSelected = client.GetDeviceByID(devSelected.ID);
+                try
+                {
+                    devSelected = client.GetDeviceByID(devSelected.ID);
+                }
+                finally
+                {
+                    if (client.State == CommunicationState.Faulted) client.Abort(); else client.Close();
+                }
                 txtDeviceName.Text = devSelected.Name;
                 txtIMEI.Text = devSelected.IMEI;
                 txtFirmware.Text = devSelected.Firmware;
@@ -108,19 +115,26 @@ namespace Pelvotra.M1.Win.Client
 
                 DeviceServiceClient core_client = new DeviceServiceClient(core_binding, core_endpoint);
 
-                Device[] devices = core_client.GetAllDevices(StaticFields.LoggedUser.User_ID, DateTime.Now);
-                var existDevice = (from d in devices
-                                  where d.IMEI == txtIMEI.Text && d.ID != devSelected.ID
-                                  select d).FirstOrDefault();
-
-                if (existDevice != null)
+                try
                 {
-                    MessageBox.Show(this, FindResource("InfoDeviceIMEIExist").ToString(), Title, MessageBoxButton.OK, MessageBoxImage.Warning);
-                    return;
+                    Device[] devices = core_client.GetAllDevices(StaticFields.LoggedUser.User_ID, DateTime.Now);
+                    var existDevice = (from d in devices
+                                      where d.IMEI == txtIMEI.Text && d.ID != devSelected.ID
+                                      select d).FirstOrDefault();
+
+                    if (existDevice != null)
+                    {
+                        MessageBox.Show(this, FindResource("InfoDeviceIMEIExist").ToString(), Title, MessageBoxButton.OK, MessageBoxImage.Warning);
+                        return;
+                    }
+                    
+                    devSelected.IMEI = txtIMEI.Text;
+                    core_client.UpdateDevice(devSelected);
                 }
-                
-                devSelected.IMEI = txtIMEI.Text;
-                core_client.UpdateDevice(devSelected);
+                finally
+                {
+                    if (core_client.State == CommunicationState.Faulted) core_client.Abort(); else core_client.Close();
+                }
             }
             catch (Exception ex)
             {                
