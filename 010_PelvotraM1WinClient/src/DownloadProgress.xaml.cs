@@ -51,12 +51,14 @@ namespace Pelvotra.M1.Win.Client
                     // Download Proxy information
                     hwrReqServer.Proxy = Utilities.GetProxy(hwrReqServer);
 
-                    HttpWebResponse hwrResServer = (HttpWebResponse)hwrReqServer.GetResponse();
-                    StreamReader srResponseServer = new StreamReader(hwrResServer.GetResponseStream());
-                    StreamWriter swLocalWriter = new StreamWriter(Path.Combine(sLanguages, Path.GetFileName(s)), false);
-                    swLocalWriter.Write(srResponseServer.ReadToEnd());
-                    swLocalWriter.Close();
-                    srResponseServer.Close();
+                    using (HttpWebResponse hwrResServer = (HttpWebResponse)hwrReqServer.GetResponse())
+                    using (StreamReader srResponseServer = new StreamReader(hwrResServer.GetResponseStream()))
+                    using (StreamWriter swLocalWriter = new StreamWriter(Path.Combine(sLanguages, Path.GetFileName(s)), false))
+                    {
+                        swLocalWriter.Write(srResponseServer.ReadToEnd());
+                        swLocalWriter.Close();
+                        srResponseServer.Close();
+                    }
 
                     nCount++;
 
@@ -146,19 +148,20 @@ namespace Pelvotra.M1.Win.Client
                                 }
                             }
 
-                            foreach (XmlNode chNode in xnServerList.ChildNodes)
-                            {
-                                string name = chNode.Attributes["name"].Value;
-                                string version = chNode.Attributes["version"].Value;
+                        }
+                    }
 
-                                XmlNodeList listServer = xnLocalList.SelectNodes("file[@name='" + name + "']");
+                    foreach (XmlNode chNode in xnServerList.ChildNodes)
+                    {
+                        string name = chNode.Attributes["name"].Value;
+                        string version = chNode.Attributes["version"].Value;
 
-                                // file on server does not exist localy
-                                if (listServer.Count <= 0)
-                                {
-                                    arrFilesList.Add(Path.Combine(Path.Combine(sServer, Assembly.GetExecutingAssembly().GetName().Version.ToString() + "/" + name)));
-                                }
-                            }
+                        XmlNodeList listServer = xnLocalList.SelectNodes("file[@name='" + name + "']");
+
+                        // file on server does not exist localy
+                        if (listServer.Count <= 0)
+                        {
+                            arrFilesList.Add(Path.Combine(Path.Combine(sServer, Assembly.GetExecutingAssembly().GetName().Version.ToString() + "/" + name)));
                         }
                     }
                     arrFilesList.Add(sServerListFile);
