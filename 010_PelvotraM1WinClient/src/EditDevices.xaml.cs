@@ -159,6 +159,7 @@ namespace Pelvotra.M1.Win.Client
             var proxy = new RL_Modem_Device_ServiceClient(binding, address);
             // All device IDs go in one request, limited to GPRS links.
             var result = proxy.GetRlModemDeviceByDeviceIds(deviceIds, (int)ECommunicationType.GPRS);
+            proxy.Close();
 
             var lResult = new List<RL_Modem_Device>();
             lResult.AddRange(result);
@@ -184,6 +185,11 @@ namespace Pelvotra.M1.Win.Client
         /// </summary>
         private void h_bwGetModems_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            if (e.Error != null)
+            {
+                MessageBox.Show(this, e.Error.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
+            }
             BackgroundWorker bwGetDevGroups = new BackgroundWorker();
             bwGetDevGroups.DoWork += new DoWorkEventHandler(h_bwGetDevGroups_DoWork);
             bwGetDevGroups.RunWorkerCompleted += new RunWorkerCompletedEventHandler(h_bwGetDevGroups_RunWorkerCompleted);
@@ -203,10 +209,11 @@ namespace Pelvotra.M1.Win.Client
 
             int customerID = 2;
             var list = proxy.GetAllDeviceGroups(customerID).ToList();
+            proxy.Close();
             // Appends an entry with ID -1, named from the "Ungroup" resource, so a device whose
             // Device_Group_ID is -1 has a matching item in the group combo.
             var unGroup = new Device_Group();
-            unGroup.Name = this.FindResource("Ungroup").ToString();
+            unGroup.Name = (string)this.Dispatcher.Invoke(new Func<string>(() => this.FindResource("Ungroup").ToString()));
             unGroup.ID = -1;
             list.Add(unGroup);
             DeviceGroups = list;
@@ -214,6 +221,11 @@ namespace Pelvotra.M1.Win.Client
 
         private void h_bwGetDevGroups_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            if (e.Error != null)
+            {
+                MessageBox.Show(this, e.Error.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
+            }
             // APNs load directly in this completion handler, not in a further worker.
             initAPNs();
         }
@@ -234,6 +246,7 @@ namespace Pelvotra.M1.Win.Client
             binding.MaxReceivedMessageSize = 655360;
             var proxy = new APNServiceClient(binding, address);
             var apns = proxy.GetAPNs().ToArray<AccessPointName>();
+            proxy.Close();
             var lApns = new List<AccessPointName>();
             lApns.AddRange(apns);
             lApns = lApns.Where((apn) => { return !string.IsNullOrEmpty(apn.APNValue); }).ToList<AccessPointName>();
@@ -288,6 +301,7 @@ namespace Pelvotra.M1.Win.Client
             // All devices are saved in one UpdateDevices call and its returned list is not used.
             // Setting DialogResult then closes the dialog with true.
             proxy.UpdateDevices(_devices.ToArray<Device>(), null).ToList<Device>();
+            proxy.Close();
             DialogResult = true;
         }
 
