@@ -79,7 +79,14 @@ namespace Pelvotra.M1.Win.Client
 
                 //get the list of modems
                 MiveRio.RL_Modem_Device_ServiceClient objGSMClient = new MiveRio.RL_Modem_Device_ServiceClient(httpBindingCore, endPointAddress);
-                dtModems = objGSMClient.GetAllModems(StaticFields.LoggedUser.User_ID);
+                try
+                {
+                    dtModems = objGSMClient.GetAllModems(StaticFields.LoggedUser.User_ID);
+                }
+                finally
+                {
+                    CloseClient(objGSMClient);
+                }
 
 	            //Populate the ListView
                 GridView gView = new GridView();
@@ -133,7 +140,7 @@ namespace Pelvotra.M1.Win.Client
 
                     if (drSelectedModem != null && drSelectedModem.Length > 0)
                     {
-                        lvProgress.SelectedItems.Add(drSelectedModem[0]);
+                        lvProgress.SelectedItems.Add(dtModems.DefaultView.Cast<DataRowView>().First(drv => drv.Row == drSelectedModem[0]));
                     }
                     
                 }
@@ -223,10 +230,20 @@ namespace Pelvotra.M1.Win.Client
 	                httpBindingBusiness.MaxReceivedMessageSize = 655360;
 
 	                MiveRio.ServerComponentServiceClient objClient = new MiveRio.ServerComponentServiceClient(httpBindingCore, endPointAddress);
+	                try
+	                {
 	                Core.ServerComponent[] arComp = objClient.GetServerComponentStatus();
 					var toLaunch = arComp.Where(idx => idx.SystemServerID == 1001).FirstOrDefault();
+					if (toLaunch != null)
+					{
 					toLaunch.CurrentStatus = 12;
 					objClient.UpdateServerComponentStatus(toLaunch);
+					}
+	                }
+	                finally
+	                {
+	                    CloseClient(objClient);
+	                }
                 }
             }
             catch (Exception ex)
@@ -279,6 +296,8 @@ namespace Pelvotra.M1.Win.Client
 				MiveRio.ServerComponentServiceClient objCompclient = new MiveRio.ServerComponentServiceClient(httpBindingCore, endPointAddress);
                 try
                 {
+                try
+                {
 	                objClient.AddNewModem(sComPort, nBaudRate, sMobile);
                 }
                 catch (System.Data.SqlClient.SqlException ex)
@@ -294,12 +313,18 @@ namespace Pelvotra.M1.Win.Client
                 //refresh the list in the modem manager
 	            Core.ServerComponent[] arComp = objCompclient.GetServerComponentStatus();
 				var toLaunch = arComp.Where(idx => idx.SystemServerID == 1001).FirstOrDefault();
-				if ((toLaunch.CurrentStatus != 11) || (toLaunch.CurrentStatus == null))
+				if (toLaunch != null && ((toLaunch.CurrentStatus != 11) || (toLaunch.CurrentStatus == null)))
 				{
 					toLaunch.CurrentStatus = 11;
 					objCompclient.UpdateServerComponentStatus(toLaunch);
-					GetModemList();
 				}
+				GetModemList();
+                }
+                finally
+                {
+                    CloseClient(objClient);
+                    CloseClient(objCompclient);
+                }
             }
         }
 
@@ -348,7 +373,17 @@ namespace Pelvotra.M1.Win.Client
 					httpBindingBusiness.MaxReceivedMessageSize = 655360;
 
                     MiveRio.RL_Modem_Device_ServiceClient objClient = new MiveRio.RL_Modem_Device_ServiceClient(httpBindingCore, endPointAddress);
-                    objClient.RemoveModem(sIMEI, sDestinationIMEI);
+                    try
+                    {
+                        objClient.RemoveModem(sIMEI, sDestinationIMEI);
+                    }
+                    finally
+                    {
+                        CloseClient(objClient);
+                    }
+                    sIMEI = string.Empty;
+                    sModem = string.Empty;
+                    sPort = string.Empty;
 
                     //refresh the list in the modem manager
                     GetModemList();
@@ -376,19 +411,41 @@ namespace Pelvotra.M1.Win.Client
                 EndpointAddress businessEndPointAddress = new EndpointAddress(StaticFields.ServiceBusinessHostAddress);
 
 				MiveRio.ServerComponentServiceClient objClient = new MiveRio.ServerComponentServiceClient(httpBindingCore, endPointAddress);
+				try
+				{
 				Core.ServerComponent[] arComp = objClient.GetServerComponentStatus();
 				var toLaunch = arComp.Where(idx => idx.SystemServerID == 1001).FirstOrDefault();
-				if ((toLaunch.CurrentStatus != 11) || (toLaunch.CurrentStatus == null))
+				if (toLaunch != null && ((toLaunch.CurrentStatus != 11) || (toLaunch.CurrentStatus == null)))
 				{
 					toLaunch.CurrentStatus = 11;
 					objClient.UpdateServerComponentStatus(toLaunch);
 					GetModemList();
+				}
+				}
+				finally
+				{
+					CloseClient(objClient);
 				}
 
             }
             catch (Exception ex)
             {
                 throw ex;
+            }
+        }
+
+        private static void CloseClient(ICommunicationObject client)
+        {
+            try
+            {
+                if (client.State == CommunicationState.Faulted)
+                    client.Abort();
+                else
+                    client.Close();
+            }
+            catch (Exception)
+            {
+                client.Abort();
             }
         }
     }

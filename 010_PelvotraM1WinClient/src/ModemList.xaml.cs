@@ -110,7 +110,8 @@ namespace Pelvotra.M1.Win.Client{
                 if (sIMEI.Length > 0) {
                     DataRow[] foundRow = dtResult.Select("IMEI ='" + sIMEI.Replace("'", "''") + "'");
                     if (foundRow != null && foundRow.Length > 0) {
-                        lvProgress.SelectedItems.Add(foundRow[0]);
+                        DataRowView drvFound = ((DataTable)lvProgress.DataContext).DefaultView.Cast<DataRowView>().FirstOrDefault(drv => drv["IMEI"].ToString() == foundRow[0]["IMEI"].ToString());
+                        if (drvFound != null) lvProgress.SelectedItems.Add(drvFound);
                     }
                 }
             }
