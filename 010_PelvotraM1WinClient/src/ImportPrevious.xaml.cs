@@ -112,6 +112,7 @@ namespace Pelvotra.M1.Win.Client
             }
             catch (Exception)
             {
+                throw;
             }
         }
 
@@ -132,6 +133,13 @@ namespace Pelvotra.M1.Win.Client
 
         private void h_bwExportWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            if (e.Error != null)
+            {
+                this.bIsImportRunning = false;
+                MessageBox.Show(this, e.Error.Message, FindResource("Error").ToString(), MessageBoxButton.OK, MessageBoxImage.Hand);
+                return;
+            }
+
             if (!bModemAssigned)
             {
                 MessageBox.Show(this, FindResource("NoModemFound").ToString(), FindResource("Error").ToString(),
@@ -186,6 +194,7 @@ namespace Pelvotra.M1.Win.Client
             }
             else
             {
+                btnImportBegin.IsEnabled = false;
                 chkInclude.IsEnabled = false;
                 chkIncludeAllReports.IsEnabled = false;
                 chkIncludeReportsAfterDate.IsEnabled = false;
@@ -230,6 +239,8 @@ namespace Pelvotra.M1.Win.Client
 
             RL_Modem_Device_ServiceClient rmdsc = new RL_Modem_Device_ServiceClient(bi_core, ea_core);
 
+            try
+            {
             Device_Group[] dgs = dgsc.GetAllDeviceGroups(StaticFields.LoggedUser.User_ID);
             AssetGroup[] ags = agsc.GetAllAssetGroup(string.Empty, 1);
 
@@ -336,6 +347,10 @@ namespace Pelvotra.M1.Win.Client
                     d = (devExists == null) ? devExists2 : devExists;
                     impt.Action = sLiteralSkipped;
                     impt.Result = sLiteralInfoDataExisting;
+                    alArrayListImportResult.Add(impt);
+                    nCurrentProgressCount++;
+                    Dispatcher.Invoke(new Action<double>(this.SetProgressStatus),
+                        ((double)nCurrentProgressCount / (double)nTotalCount) * 100);
                 }
                 else
                 {
@@ -348,6 +363,10 @@ namespace Pelvotra.M1.Win.Client
                     {
                         impt.Action = sLiteralFailed;
                         impt.Result = Ex.Message;
+                        alArrayListImportResult.Add(impt);
+                        nCurrentProgressCount++;
+                        Dispatcher.Invoke(new Action<double>(this.SetProgressStatus),
+                            ((double)nCurrentProgressCount / (double)nTotalCount) * 100);
                         continue;
                     }
                     alArrayListImportResult.Add(impt);
@@ -456,9 +475,39 @@ namespace Pelvotra.M1.Win.Client
 
                         Dispatcher.Invoke(new Action(this.ScrollToLast));
                     }
-                    catch (Exception)
+                    catch (Exception Ex)
                     {
+                        ImportDetails imptFailed = new ImportDetails();
+                        imptFailed.ObjectType = sLiteralDevice;
+                        imptFailed.ObjectName = d.Name;
+                        imptFailed.Action = sLiteralFailed;
+                        imptFailed.Result = Ex.Message;
+                        alArrayListImportResult.Add(imptFailed);
+                        nCurrentProgressCount++;
+                        Dispatcher.Invoke(new Action<double>(this.SetProgressStatus),
+                            ((double)nCurrentProgressCount / (double)nTotalCount) * 100);
                     }
+                }
+            }
+            }
+            finally
+            {
+                CloseClients(dsc, dgsc, vsc, psc, asc, agsc, osc, radsc, rmdsc);
+            }
+        }
+
+        private static void CloseClients(params ICommunicationObject[] clients)
+        {
+            foreach (ICommunicationObject client in clients)
+            {
+                try
+                {
+                    if (client.State == CommunicationState.Faulted) client.Abort();
+                    else client.Close();
+                }
+                catch (Exception)
+                {
+                    client.Abort();
                 }
             }
         }
@@ -530,6 +579,8 @@ namespace Pelvotra.M1.Win.Client
 
                 MsgServiceClient msgsc = new MsgServiceClient(bi_core,ea_core);
 
+                try
+                {
                 LocationReport lrReport;
                 bool bAddReport;
                 foreach (DataRow oDataRow in dtMessages.Rows)
@@ -613,7 +664,7 @@ namespace Pelvotra.M1.Win.Client
                         lrReport.SMSId = inboundSms.Msg_ID;
 
                         DateTime dtActual = DateTime.Parse(oDataRow["DateCreated"].ToString());
-                        if (dtActual.Year != lrReport.DateTime_Actual.Value.Year)
+                        if (lrReport.DateTime_Actual.HasValue && dtActual.Year != lrReport.DateTime_Actual.Value.Year)
                         {
                             lrReport.DateTime_Actual = dtActual;
                         }
@@ -649,10 +700,15 @@ namespace Pelvotra.M1.Win.Client
 
                     Dispatcher.Invoke(new Action(this.ScrollToLast));
                 }
+                }
+                finally
+                {
+                    CloseClients(dsc, asc, lrsc, msgsc);
+                }
             }
             catch
             {
-
+                throw;
             }
         }
 
@@ -673,7 +729,8 @@ namespace Pelvotra.M1.Win.Client
 
         private void h_dtFilterReportsAfterDate_SelectedDateChanged(object sender, SelectionChangedEventArgs e)
         {
-            dtAfterDate = dtFilterReportsAfterDate.SelectedDate.Value;
+            if (dtFilterReportsAfterDate.SelectedDate.HasValue)
+                dtAfterDate = dtFilterReportsAfterDate.SelectedDate.Value;
         }
 
         private void h_chkInclude_IsEnabledChanged(object sender, DependencyPropertyChangedEventArgs e)
