@@ -102,6 +102,7 @@ namespace Pelvotra.M1.Win.Client
 
                             MenuItem mnuForWindows = new MenuItem();
                             mnuForWindows.Header = devDisp.Name;
+                            mnuForWindows.Tag = mdiChildWindow.Name;
                             mnuForWindows.Click += new RoutedEventHandler(
                                                     (o, e) =>
                                                     {
@@ -123,6 +124,8 @@ namespace Pelvotra.M1.Win.Client
                     else {
                         if (!devDisp.IsChecked) {
 							mw.Close();
+                            MenuItem mnuForClosed = mnuWindows.Items.OfType<MenuItem>().FirstOrDefault(mi => (mi.Tag as string) == mw.Name);
+                            if (mnuForClosed != null) mnuWindows.Items.Remove(mnuForClosed);
                         }
                     }
 
@@ -156,6 +159,7 @@ namespace Pelvotra.M1.Win.Client
 
                             MenuItem mnuForWindows = new MenuItem();
                             mnuForWindows.Header = devDisp.DisplayString;
+                            mnuForWindows.Tag = mdiChildWindow.Name;
                             mnuForWindows.Click += new RoutedEventHandler(
                                                     (o, e) =>
                                                     {
@@ -177,6 +181,8 @@ namespace Pelvotra.M1.Win.Client
                     else {
                         if (!devDisp.IsChecked) {
 							mw.Close();
+                            MenuItem mnuForClosed = mnuWindows.Items.OfType<MenuItem>().FirstOrDefault(mi => (mi.Tag as string) == mw.Name);
+                            if (mnuForClosed != null) mnuWindows.Items.Remove(mnuForClosed);
                         }
                     }
 
@@ -280,6 +286,7 @@ namespace Pelvotra.M1.Win.Client
                     }
                     else if (localReport.M2M_ReportCompacts != null && localReport.M2M_ReportCompacts.Count > 0) {
                         var m2mReportCore = localReport.M2M_ReportCompacts[0];
+                        if (m2mReportCore == null || !m2mReportCore.Latitude.HasValue || !m2mReportCore.Longitude.HasValue) continue;
                         M2MReportDisplay m2mRecord = new M2MReportDisplay();
                         m2mRecord.M2MReportCore = m2mReportCore;
                         PointLatLng temp = new PointLatLng();
