@@ -308,7 +308,7 @@ namespace Pelvotra.M1.Win.Client
             get { return m_objLRReference.TempSensorsDisplay; }
         }
         
-        public virtual string ToString()
+        public override string ToString()
         {
             // Shows the same text as HeaderString, which is null when no report is set.
             return HeaderString;
