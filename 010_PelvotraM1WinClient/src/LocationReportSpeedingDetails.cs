@@ -245,10 +245,14 @@ namespace Pelvotra.M1.Win.Client
             {
                 if (_startReport != null)
                 {
-                    // Both reports must have a MainReport, because Info_Details is read from each
-                    // without a null check.
+                    // The result is 0 unless both reports have a MainReport to read Info_Details
+                    // from.
                     var mainReport_LocationA = _startReport.LocationReportCore.MainReports.FirstOrDefault();
                     var mainReport_LocationB = _locationReportCore.MainReports.FirstOrDefault();
+                    if (mainReport_LocationA == null || mainReport_LocationB == null)
+                    {
+                        return 0;
+                    }
 
                     string infoDetailsA = mainReport_LocationA.Info_Details;
                     string infoDetailsB = mainReport_LocationB.Info_Details;
