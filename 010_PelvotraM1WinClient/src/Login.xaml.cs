@@ -47,7 +47,8 @@ namespace Pelvotra.M1.Win.Client
 
             foreach (FileInfo fi in source.GetFiles("*.xaml"))
             {
-                FileStream filestream = new FileStream(fi.FullName, FileMode.Open);
+                using (FileStream filestream = new FileStream(fi.FullName, FileMode.Open, FileAccess.Read))
+                {
                 ResourceDictionary resorce = (ResourceDictionary)System.Windows.Markup.XamlReader.Load(filestream);
 
                 Language language = new Language();
@@ -59,6 +60,7 @@ namespace Pelvotra.M1.Win.Client
                 langs.Add(language);
 
                 filestream.Close();
+                }
             }
 
             cboLanguageList.DisplayMemberPath = "Description";
@@ -100,7 +102,7 @@ namespace Pelvotra.M1.Win.Client
 
             if (File.Exists(Path.Combine(LanguageFolder, sNewResourceDictName)))
             {
-                using (FileStream stream = new FileStream(Path.Combine(LanguageFolder, sNewResourceDictName), FileMode.Open))
+                using (FileStream stream = new FileStream(Path.Combine(LanguageFolder, sNewResourceDictName), FileMode.Open, FileAccess.Read))
                 {
                     ResourceDictionary resorce = (ResourceDictionary)XamlReader.Load(stream);
 
@@ -148,6 +150,7 @@ namespace Pelvotra.M1.Win.Client
 
         private void DoLogin()
         {
+            TMSecurityService.UserServiceClient gatewayClient = null;
             try
             {
                 EndpointAddress add = new EndpointAddress(StaticFields.ServiceSecurityHostAddress);
@@ -162,7 +165,7 @@ namespace Pelvotra.M1.Win.Client
                 binding.MaxBufferSize = Int32.MaxValue;
                 binding.MaxReceivedMessageSize = Int32.MaxValue;
 
-                TMSecurityService.UserServiceClient gatewayClient = new TMSecurityService.UserServiceClient(binding, add);
+                gatewayClient = new TMSecurityService.UserServiceClient(binding, add);
 
                 StaticFields.LoggedUser = gatewayClient.Authenticate(this.sUsername, this.sPassword);
 
@@ -207,6 +210,20 @@ namespace Pelvotra.M1.Win.Client
                         string ShowErrorMessage = ex.Message.Replace("ATTENTION: ", "");
                         MessageBox.Show(ShowErrorMessage, "Notification", MessageBoxButton.OK, MessageBoxImage.Warning);
                         this.sLastError = null;
+                    }
+                }
+            }
+            finally
+            {
+                if (gatewayClient != null)
+                {
+                    try
+                    {
+                        gatewayClient.Close();
+                    }
+                    catch
+                    {
+                        gatewayClient.Abort();
                     }
                 }
             }
@@ -261,6 +278,10 @@ namespace Pelvotra.M1.Win.Client
                         {
                             this.SaveToCookie();
                         }
+                        else
+                        {
+                            this.SaveToCookie();
+                        }
                         
                         this.LogonFinished(true);
                     }
@@ -302,7 +323,7 @@ namespace Pelvotra.M1.Win.Client
                 string sLocalConfig = Path.Combine(BaseFolder, currentExeName + ".config");
 
                 // Get the configuration file.
-                System.Configuration.Configuration myConfiguration = ConfigurationManager.OpenExeConfiguration(currentExeName);
+                System.Configuration.Configuration myConfiguration = ConfigurationManager.OpenExeConfiguration(Path.Combine(BaseFolder, currentExeName));
 
                 myConfiguration.AppSettings.Settings.Remove("lastknownuser");	
                 if ((bool)chkRemember.IsChecked)
