@@ -125,6 +125,9 @@ namespace Pelvotra.M1.Win.Client
             {
                 if (m_objMainReport != null)
                 {
+                    if (m_objMainReport.Distance == null)
+                        return 0;
+
                     // The stored distance is scaled by the global setting; for example, a stored
                     // 5000 gives 5000 for KM, 5 for Meters and about 3.107 for Miles (5000 ×
                     // 0.00062137119).
@@ -139,7 +142,7 @@ namespace Pelvotra.M1.Win.Client
                         default:
                             // Any other setting sends the value through its string form and parses
                             // it with StaticFields.EnglishCultureInfo instead of casting it.
-                            return double.Parse(m_objMainReport.Distance.ToString(), StaticFields.EnglishCultureInfo);
+                            return double.Parse(((double)m_objMainReport.Distance).ToString(StaticFields.EnglishCultureInfo), StaticFields.EnglishCultureInfo);
                     }
                 }
                 else
