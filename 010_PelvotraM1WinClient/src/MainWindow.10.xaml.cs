@@ -196,7 +196,7 @@ namespace Pelvotra.M1.Win.Client
                     {
 
                         displayDGUnasgn = new DeviceGroupDisplay();
-                        displayDGUnasgn.Device_GroupCore = dgrpCore;
+                        displayDGUnasgn.Device_GroupCore = dgrpCoreUnassigned;
                         this.devGroupUnassigned.Add(displayDGUnasgn);
                     }
                     else
@@ -209,6 +209,10 @@ namespace Pelvotra.M1.Win.Client
                 // to get the list of all assets assigned to a device
                 int[] showDevIds = unassignedDev.Select(d => d.ID).ToArray();
                 Asset[] asesss = clAsset.GetAssignedAssetFromDeviceList(showDevIds, m_nUserId);
+                clDevice.Close();
+                clDevGrp.Close();
+                clAsset.Close();
+                clSystemCore.Close();
 
 
                 foreach (Pelvotra.M1.Core.Device dvAss in unassignedDev)
@@ -225,7 +229,7 @@ namespace Pelvotra.M1.Win.Client
 
                         if (display == null)
                         {
-
+                            bNewGroup = true;
                             display = new DeviceDisplay();
                         }
                     }
@@ -240,6 +244,7 @@ namespace Pelvotra.M1.Win.Client
                     display.DeviceCore = dvAss;
                     display.QuickButtonsSettings = arrRLDeviceGlobalSettings.Where(dqb => dqb.DevID == dvAss.ID).ToList();
                     display.IsAssigned = true;
+                    display.ActivityChanged -= h_dvc_ActivityChanged;
                     display.ActivityChanged += h_dvc_ActivityChanged;
 
                     Asset assetc = asesss.Where(a => a.CurrentAssignedDeviceId == dvAss.ID).FirstOrDefault();
@@ -259,8 +264,8 @@ namespace Pelvotra.M1.Win.Client
                     {
                         display.Group = dpGroup;
                         dpGroup.Devices.Add(display);
-                        devAssignedDisplayList.Add(display);
                     }
+                    devAssignedDisplayList.Add(display);
                 }
 
                 if (!this.bwLiveTracking.IsBusy)
@@ -350,6 +355,10 @@ namespace Pelvotra.M1.Win.Client
             List<int> nQBIds = StaticFields.QuickCommandButtonsSettings.Select(x => x.ID).ToList();
             RL_Device_GlobalSetting[] arrQBSettings = clSystemCore.GetRLDeviceGlobalSettings(0, System.DateTime.Now);
             arrRLDeviceGlobalSettings = arrQBSettings.Where(dvgset => nQBIds.Contains((int)dvgset.SettingsID)).ToList();
+            clDevice.Close();
+            clDevGrp.Close();
+            clAsset.Close();
+            clSystemCore.Close();
 
             foreach(BusinessDisplayObject buss in this.bussDisplayList)
             {
