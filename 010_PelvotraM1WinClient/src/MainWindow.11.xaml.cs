@@ -99,6 +99,9 @@ namespace Pelvotra.M1.Win.Client {
 				} else {
                     this.btnEditGroup.IsEnabled = false;
                     this.btnDeleteGroup.IsEnabled = false;
+
+                    this.btnEditDevAsset.IsEnabled = false;
+                    this.btnDelDevAsset.IsEnabled = false;
                 }
                 this.tbFuel.IsEnabled = false;
                 
@@ -191,6 +194,9 @@ namespace Pelvotra.M1.Win.Client {
                 } else {
                     this.btnEditGroup.IsEnabled = false;
                     this.btnDeleteGroup.IsEnabled = false;
+
+                    this.btnEditDevAsset.IsEnabled = false;
+                    this.btnDelDevAsset.IsEnabled = false;
                 }
                 this.tbFuel.IsEnabled = false;
                 this.btnOutbox.IsEnabled = false;
@@ -397,6 +403,12 @@ namespace Pelvotra.M1.Win.Client {
             chkDecel.IsChecked = _selectedReportTypesFilter.Contains((int)ReportType.Decel);
             chkIdleAlarm.IsChecked = _selectedReportTypesFilter.Contains((int)ReportType.IdleAlarm);
             chkTiltAlarm.IsChecked = _selectedReportTypesFilter.Contains((int)ReportType.TiltAlarm);
+            chkCustomAlarmOff.IsChecked = _selectedReportTypesFilter.Contains((int)ReportType.CustomAlarmOff);
+            chkCustomAlarmOn.IsChecked = _selectedReportTypesFilter.Contains((int)ReportType.CustomAlarmOn);
+            chkInputOn.IsChecked = _selectedReportTypesFilter.Contains((int)ReportType.InputOn);
+            chkInputOff.IsChecked = _selectedReportTypesFilter.Contains((int)ReportType.InputOff);
+            chkScheduledDrivingOn.IsChecked = _selectedReportTypesFilter.Contains((int)ReportType.ScheduleDrivingOn);
+            chkScheduledDrivingOff.IsChecked = _selectedReportTypesFilter.Contains((int)ReportType.ScheduleDrivingOff);
         }
 
         private void SetDateTimeFilter()
