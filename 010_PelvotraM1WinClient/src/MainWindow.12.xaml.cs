@@ -165,6 +165,7 @@ namespace Pelvotra.M1.Win.Client {
                                 ptInfo.Lng = double.Parse(sLocPair[1], StaticFields.EnglishCultureInfo);
                             } catch (Exception ex) {
                                 this.objMainLogging.Error("An error occurred at MainWindow.PlotToDetailMap: " + ex.Message + " " + ex.StackTrace);
+                                System.Threading.Thread.CurrentThread.CurrentCulture = StaticFields.OrigCultureInfo;
                                 return;
                             }
 
@@ -304,7 +305,7 @@ namespace Pelvotra.M1.Win.Client {
 
                     //When Dragged
                     if (dtStartTime > dtEndTime)
-                        dtStartTime = new DateTime(lrdDisplay.DateTime_Actual.Year, lrdDisplay.DateTime_Actual.Month, lrdDisplay.DateTime_Actual.Day - 1, Utilities.GetDeviceTimePart(trdDisplay.Start_Time, true), Utilities.GetDeviceTimePart(trdDisplay.End_Time, false), 0);
+                        dtStartTime = new DateTime(lrdDisplay.DateTime_Actual.Year, lrdDisplay.DateTime_Actual.Month, lrdDisplay.DateTime_Actual.Day, Utilities.GetDeviceTimePart(trdDisplay.Start_Time, true), Utilities.GetDeviceTimePart(trdDisplay.Start_Time, false), 0).AddDays(-1);
 
                     GMapMarker[] gmInBetweenPoints = GetInBetweenPoints(lrdDisplay.Device_ID, dtStartTime, dtEndTime);
                     
@@ -478,12 +479,20 @@ namespace Pelvotra.M1.Win.Client {
 
                 LocationReport[] lrReports = null;
                 
+                try {
                     if (bIsAsset) {
                         lrReports = client.GetLocationReportAssetInBetweenDates(nSelectedID, startDateTime, endDateTime);
                     } else {
                         lrReports = client.GetLocationReportDeviceNoPaging(nSelectedID, startDateTime, endDateTime, true);
 
                     }
+
+                } finally {
+                    if (client.State == CommunicationState.Faulted)
+                        client.Abort();
+                    else
+                        client.Close();
+                }
 
                 ArrayList aryLocReports = new ArrayList();
 
