@@ -61,7 +61,7 @@ namespace Pelvotra.M1.Win.Client
                             if (((CustomMarker)MainMap.Markers[i].Shape).IsDeviceSelected)
                             {
                                 MainMap.Markers.RemoveAt(i);
-                                i = 0;
+                                i--;
                             }
                         }
                     }
@@ -74,7 +74,7 @@ namespace Pelvotra.M1.Win.Client
                             if (!((CustomMarker)MainMap.Markers[i].Shape).IsDeviceSelected)
                             {
                                 MainMap.Markers.RemoveAt(i);
-                                i = 0;
+                                i--;
                             }
                         }
                     }
@@ -685,7 +685,11 @@ namespace Pelvotra.M1.Win.Client
             if (cboInactivityType.SelectedValue != null)
             {
                 StaticFields.InactivityType = int.Parse(cboInactivityType.SelectedValue.ToString());
-                StaticFields.InactivityValue = int.Parse(txtInactivityValue.Text);
+                int nInactivityValue;
+                if (int.TryParse(txtInactivityValue.Text, out nInactivityValue))
+                {
+                    StaticFields.InactivityValue = nInactivityValue;
+                }
             }
 
             if (cboFilterReportType.SelectedValue != null)
