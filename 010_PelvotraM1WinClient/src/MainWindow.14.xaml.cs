@@ -126,7 +126,25 @@ namespace Pelvotra.M1.Win.Client
         {
             if (genProgressDialog != null)
                 genProgressDialog.Close();
+            if (e.Error != null)
+            {
+                objMainLogging.Error("Error while computing trip: " + e.Error.Message + " " + e.Error.StackTrace);
+                MessageBox.Show(e.Error.Message);
+                return;
+            }
             BindChartNoTrips();
+        }
+
+        private static void CloseServiceClient(LocationReportServiceClient client)
+        {
+            try
+            {
+                client.Close();
+            }
+            catch (Exception)
+            {
+                client.Abort();
+            }
         }
         private void h_workerFleetSummary_DoWork(object sender, DoWorkEventArgs e)
         {
@@ -150,6 +168,8 @@ namespace Pelvotra.M1.Win.Client
             LocationReportServiceClient myTMLocationReportClient = new LocationReportServiceClient(myhttpWsBinding, objEndPardAddress);
 
             LocationReport[] tmSportM1LocationReport = null;
+            try
+            {
 
             objCurrentNoTripAssetValueChartDisplay = new List<AssetValueChartDisplay>();
 
@@ -269,6 +289,11 @@ namespace Pelvotra.M1.Win.Client
                 }
 
             }
+            }
+            finally
+            {
+                CloseServiceClient(myTMLocationReportClient);
+            }
         }
         #endregion
         
@@ -285,6 +310,8 @@ namespace Pelvotra.M1.Win.Client
             myhttpWsBinding.MaxReceivedMessageSize = int.MaxValue;
             LocationReportServiceClient myTMLocationReportClient = new LocationReportServiceClient(myhttpWsBinding, objEndPardAddress);
 
+            try
+            {
             this._idleTimeSummaries = new ObservableCollectionExt<SummaryIdleTimeDisplay>();
             int idleDays;
             if (!int.TryParse(idleFilterDays, out idleDays))
@@ -376,7 +403,7 @@ namespace Pelvotra.M1.Win.Client
                                 idleReportData.AddRange(tmpLocationReports);
 
                             }
-                            rowFrom += tmpLocationReports.Count();
+                            rowFrom += (tmpLocationReports != null) ? tmpLocationReports.Count() : 0;
                             setGeneralProgressDescription(FindResource("RetrievingReports").ToString() + " Device: " + iAssignedDisplayObject.Name + " " + rowFrom.ToString() + "/" + iTotalLocationReportFiltered.ToString(), rowFrom, iTotalLocationReportFiltered);
                         }
                         while (tmpLocationReports != null && tmpLocationReports.Count() > 0);
@@ -410,7 +437,7 @@ namespace Pelvotra.M1.Win.Client
                                 idleReportData.AddRange(tmpLocationReports);
 
                             }
-                            rowFrom += tmpLocationReports.Count();
+                            rowFrom += (tmpLocationReports != null) ? tmpLocationReports.Count() : 0;
                             setGeneralProgressDescription(FindResource("RetrievingReports").ToString() + " Device: " + iAssignedDisplayObject.Name + " " + rowFrom.ToString() + "/" + iTotalLocationReportFiltered.ToString(), rowFrom, iTotalLocationReportFiltered);
                         }
                         while (tmpLocationReports != null && tmpLocationReports.Count() > 0);
@@ -438,6 +465,11 @@ namespace Pelvotra.M1.Win.Client
                                             this.btnExportIdleTimeSummary.IsEnabled = true;
                                         }
                                     }));
+            }
+            finally
+            {
+                CloseServiceClient(myTMLocationReportClient);
+            }
         }
 
         private void GetOverSpeedingSummaryDataForDisplay()
@@ -451,6 +483,8 @@ namespace Pelvotra.M1.Win.Client
             myhttpWsBinding.MaxReceivedMessageSize = int.MaxValue;
             LocationReportServiceClient myTMLocationReportClient = new LocationReportServiceClient(myhttpWsBinding, objEndPardAddress);
 
+            try
+            {
             this._speedingSummaries = new ObservableCollectionExt<SummarySpeedingDisplay>();
 
 
@@ -523,7 +557,7 @@ namespace Pelvotra.M1.Win.Client
                                 speedingReports.AddRange(tmpLocationReports);
 
                             }
-                            rowFrom += tmpLocationReports.Count();
+                            rowFrom += (tmpLocationReports != null) ? tmpLocationReports.Count() : 0;
                             setGeneralProgressDescription(FindResource("RetrievingReports").ToString() + " Device: " + iAssignedDisplayObject.Name + " " + rowFrom.ToString() + "/" + iTotalLocationReportFiltered.ToString(), rowFrom, iTotalLocationReportFiltered);
                         }
                         while (tmpLocationReports != null && tmpLocationReports.Count() > 0);
@@ -570,7 +604,7 @@ namespace Pelvotra.M1.Win.Client
                                 speedingReports.AddRange(tmpLocationReports);
 
                             }
-                            rowFrom += tmpLocationReports.Count();
+                            rowFrom += (tmpLocationReports != null) ? tmpLocationReports.Count() : 0;
                             setGeneralProgressDescription(FindResource("RetrievingReports").ToString() + " Device: " + iAssignedDisplayObject.Name + " " + rowFrom.ToString() + "/" + iTotalLocationReportFiltered.ToString(), rowFrom, iTotalLocationReportFiltered);
                         }
                         while (tmpLocationReports != null && tmpLocationReports.Count() > 0);
@@ -599,6 +633,11 @@ namespace Pelvotra.M1.Win.Client
                                              btnExportOverSpeedingSummary.IsEnabled = true;
                                          }
                                      }));
+            }
+            finally
+            {
+                CloseServiceClient(myTMLocationReportClient);
+            }
         }
         
 
