@@ -106,7 +106,7 @@ namespace Pelvotra.M1.Win.Client
                             lrReports.AddRange(locReports);
                         }
 
-                        pagingCursor += locReports.Count();
+                        pagingCursor += (locReports != null) ? locReports.Count() : 0;
 
                         this.setGeneralProgressDescription(this.FindResource("RetrievingReports").ToString() + " Device: " + device.Name + " " + pagingCursor.ToString() + "/" + count.ToString(), pagingCursor, count);
 
@@ -120,6 +120,7 @@ namespace Pelvotra.M1.Win.Client
                     objMainLogging.Error("Error getting trip summary: " + exc.Message + " " + exc.StackTrace);
                 }
             }
+            try { coreLocationReportServiceClient.Close(); } catch { coreLocationReportServiceClient.Abort(); }
 
             //Do it on the UI thread
             System.Windows.Application.Current.Dispatcher.BeginInvoke(
@@ -217,7 +218,7 @@ namespace Pelvotra.M1.Win.Client
                             lrReports.AddRange(locReports);
                         }
 
-                        pagingCursor += locReports.Count();
+                        pagingCursor += (locReports != null) ? locReports.Count() : 0;
 
                         this.setGeneralProgressDescription(this.FindResource("RetrievingReports").ToString() + " Device: " + device.Name + " " + pagingCursor.ToString() + "/" + count.ToString(), pagingCursor, count);
 
@@ -231,6 +232,7 @@ namespace Pelvotra.M1.Win.Client
                     objMainLogging.Error("Error getting parked summary: " + exc.Message + " " + exc.StackTrace);
                 }
             }
+            try { coreLocationReportServiceClient.Close(); } catch { coreLocationReportServiceClient.Abort(); }
 
             //Do it on the UI thread
             System.Windows.Application.Current.Dispatcher.BeginInvoke(
@@ -310,6 +312,7 @@ namespace Pelvotra.M1.Win.Client
                     objMainLogging.Error("Error getting odometer summary: " + exc.Message + " " + exc.StackTrace);
                 }
             }
+            try { reportGenServiceClient.Close(); } catch { reportGenServiceClient.Abort(); }
 
             //Do it on the UI thread
             System.Windows.Application.Current.Dispatcher.BeginInvoke(
@@ -491,7 +494,7 @@ namespace Pelvotra.M1.Win.Client
                 }
             }
 
-            avs.SumDistance = ((Double)reportTripsObj.AsEnumerable().Where(t => t.Trip_Distance.HasValue).Sum(o => o.Trip_Distance.Value)) / 1000;
+            avs.SumDistance = ((Double)reportTripsObj.AsEnumerable().Where(t => t != null && t.Trip_Distance.HasValue).Sum(o => o.Trip_Distance.Value)) / 1000;
             if (avs.FuelConsumptionRate > 0)
             {
                 avs.FuelConsumed = (double)avs.SumDistance / avs.FuelConsumptionRate;
@@ -682,7 +685,8 @@ namespace Pelvotra.M1.Win.Client
                     }
                     catch (Exception exc)
                     {
-                        throw exc;
+                        objMainLogging.Error("An error occurred at MainWindow.h_btnDeleteGroup_Click. " + exc.Message + " " + exc.StackTrace);
+                        System.Windows.MessageBox.Show(this, exc.Message, FindResource("DeleteGroup").ToString(), MessageBoxButton.OK, MessageBoxImage.Error);
                     }
                 }
             }
@@ -709,8 +713,8 @@ namespace Pelvotra.M1.Win.Client
                     }
                     catch (Exception exc)
                     {
-                        objMainLogging.Error("An error occurred at MainWindow.h_btnDeleteGroup_Click. " + exc.Message);
-                        throw exc;
+                        objMainLogging.Error("An error occurred at MainWindow.h_btnDeleteGroup_Click. " + exc.Message + " " + exc.StackTrace);
+                        System.Windows.MessageBox.Show(this, exc.Message, FindResource("DeleteGroup").ToString(), MessageBoxButton.OK, MessageBoxImage.Error);
                     }
                 }
             }
