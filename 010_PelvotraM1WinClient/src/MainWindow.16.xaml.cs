@@ -389,6 +389,10 @@ namespace Pelvotra.M1.Win.Client
                     {
                         objMainLogging.Error("An error occurred at MainWindow.ShowAllCheckedItemAssignedDevice while processing device display: " + exBT.Message + exBT.StackTrace);
                     }
+                    finally
+                    {
+                        System.Threading.Thread.CurrentThread.CurrentCulture = StaticFields.OrigCultureInfo; //return to users culture info.
+                    }
                 }
                 //----- foreach end
 
@@ -403,6 +407,7 @@ namespace Pelvotra.M1.Win.Client
                         }
                         catch (Exception exInvoke)
                         {
+                            objMainLogging.Error("An error occurred at MainWindow.ShowAllCheckedItemAssignedDevice while zooming map: " + exInvoke.Message + exInvoke.StackTrace);
                         }
                         return;
                     }
