@@ -323,7 +323,9 @@ namespace Pelvotra.M1.Win.Client
                                         Thread.CurrentThread.CurrentCulture = StaticFields.EnglishCultureInfo;
 
                                         IEnumerable<GMapMarker> intersectedWithEndDestination = MainMap_LiveTrack.Markers.Where(
-                                            o=>o.Position.Lat == Double.Parse(tripReport.End_Latitude, StaticFields.EnglishCultureInfo));
+                                            o=>o.Shape != null && o.Shape.GetType() == typeof(CustomMarker) &&
+                                            ((CustomMarker)o.Shape).DeviceIdOwner == d.DeviceCore.ID &&
+                                            o.Position.Lat == Double.Parse(tripReport.End_Latitude, StaticFields.EnglishCultureInfo));
 
                                         Thread.CurrentThread.CurrentCulture = StaticFields.OrigCultureInfo;
 

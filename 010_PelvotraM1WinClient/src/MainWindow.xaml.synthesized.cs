@@ -202,7 +202,7 @@ namespace Pelvotra.M1.Win.Client {
                                     }
                                     System.Threading.Thread.CurrentThread.CurrentCulture = StaticFields.EnglishCultureInfo;
                                     IEnumerable<GMapMarker> markerSameAsStart = from o in this.MainMap_LiveTrack.Markers
-                                                                                where (o.Position.Lat == Double.Parse(tripReport.End_Latitude, StaticFields.EnglishCultureInfo))
+                                                                                where (o.Shape != null && o.Shape.GetType() == typeof(CustomMarker) && (o.Shape as CustomMarker).DeviceIdOwner == bst.DeviceCore.ID && o.Position.Lat == Double.Parse(tripReport.End_Latitude, StaticFields.EnglishCultureInfo))
                                                                                 select o;
                                     System.Threading.Thread.CurrentThread.CurrentCulture = StaticFields.OrigCultureInfo;
                                     if ((markerSameAsStart.Count() == 0))  {
