@@ -314,6 +314,8 @@ namespace Pelvotra.M1.Win.Client
 
         private void DisplayModemsConnection()
         {
+            MiveRio.RL_Modem_Device_ServiceClient client = null;
+            MiveRio.ServerComponentServiceClient scClient = null;
             try
             {
                 String sMessage = "";
@@ -337,10 +339,10 @@ namespace Pelvotra.M1.Win.Client
                 serviceBinding1.MaxBufferSize = Int32.MaxValue;
                 serviceBinding1.MaxReceivedMessageSize = Int32.MaxValue;
 
-                MiveRio.RL_Modem_Device_ServiceClient client = new MiveRio.RL_Modem_Device_ServiceClient(
+                client = new MiveRio.RL_Modem_Device_ServiceClient(
                     serviceBinding, objBusinessCore);
 
-                MiveRio.ServerComponentServiceClient scClient = new MiveRio.ServerComponentServiceClient(
+                scClient = new MiveRio.ServerComponentServiceClient(
                     serviceBinding, objBusinessCore);
 
                 ServerComponent[] sc = null;
@@ -480,6 +482,11 @@ namespace Pelvotra.M1.Win.Client
             catch (Exception ex)
             {
                 objMainLogging.Error("An error occurred at MainWindow.DisplayModemsConnection. " + ex.Message);
+            }
+            finally
+            {
+                if (client != null) client.Abort();
+                if (scClient != null) scClient.Abort();
             }
         }
         public int sqlSizeToMB(string strSize)
@@ -725,6 +732,8 @@ namespace Pelvotra.M1.Win.Client
 
         private void DisplayRecentMessageServerActivity()
         {
+            MiveRio.SystemServiceClient objSystemClient = null;
+            MiveRio.ServerComponentServiceClient objScClient = null;
             try
             {
                 EndpointAddress objBusinessCore = new EndpointAddress(StaticFields.ServiceCoreHostAddress);
@@ -750,10 +759,10 @@ namespace Pelvotra.M1.Win.Client
                 serviceBinding1.MaxBufferSize = Int32.MaxValue;
                 serviceBinding1.MaxReceivedMessageSize = Int32.MaxValue;
 
-                MiveRio.SystemServiceClient objSystemClient = new MiveRio.SystemServiceClient(
+                objSystemClient = new MiveRio.SystemServiceClient(
                     serviceBinding, objBusinessCore);
 
-                MiveRio.ServerComponentServiceClient objScClient = new MiveRio.ServerComponentServiceClient(
+                objScClient = new MiveRio.ServerComponentServiceClient(
                     serviceBinding, objBusinessCore);
 
               
@@ -803,6 +812,11 @@ namespace Pelvotra.M1.Win.Client
             {
                 this.objMainLogging.Error("An error occurred at MainWindow.DisplayRecentMessageServerActivity. " + ex.Message);
                 throw ex;
+            }
+            finally
+            {
+                if (objSystemClient != null) objSystemClient.Abort();
+                if (objScClient != null) objScClient.Abort();
             }
         }
 
