@@ -116,14 +116,14 @@ namespace Pelvotra.M1.Win.Client
                         break;
 
                     case SystemLogEventIDs.ReportRecvd:
-                        var parameters = lg.Parameters.Split(new[] { ':' }, StringSplitOptions.RemoveEmptyEntries);
+                        var parameters = (lg.Parameters ?? string.Empty).Split(new[] { ':' }, StringSplitOptions.RemoveEmptyEntries);
                         if (parameters.Length > 1)
                         {
                             sData = lg.EventDateTime.ToString() + " - " + lg.EventID.ToString() + ": " + sDate + "(" + parameters[1] + ")";
                         }
                         else
                         {
-                            sData = lg.EventDateTime.ToString() + " - " + lg.EventID.ToString() + ": " + sDate + "(" + parameters[0] + ")";
+                            sData = lg.EventDateTime.ToString() + " - " + lg.EventID.ToString() + ": " + sDate + "(" + parameters.FirstOrDefault() + ")";
                         }
                         break;
 
@@ -286,6 +286,8 @@ namespace Pelvotra.M1.Win.Client
 
             var client = new MiveRio.RL_Modem_Device_ServiceClient(_miveRioBasicHttpBinding, _miveRioEndPointAddress);
 
+            try
+            {
             string sAssigned;
             if (!bIsMultiple)
             {
@@ -427,6 +429,20 @@ namespace Pelvotra.M1.Win.Client
                                 User_ID = StaticFields.UserID
                             });
                         }
+                        else
+                        {
+                            if (onWarningOrError != null)
+                            {
+                                onWarningOrError();
+                            }
+                            if (!suppressDialog)
+                            {
+                                MessageBox.Show(FindResource("ModemAssignedReview").ToString(),
+                                FindResource("Warning").ToString(),
+                                MessageBoxButton.OK, MessageBoxImage.Warning);
+                            }
+                            return false;
+                        }
                     }
                 }
             }
@@ -477,7 +493,7 @@ namespace Pelvotra.M1.Win.Client
                         sAssigned = client.GetCurrentModemAssignment(
                             dev.DeviceCore.ID, StaticFields.UserID);
 
-                        if (sAssigned != null)
+                        if (sAssigned != null && sAssigned.Split(new char[] { ':' }, StringSplitOptions.RemoveEmptyEntries).Length > 1)
                         {
                             string sIMEI = sAssigned.Split(new char[] { ':' },
                                 StringSplitOptions.RemoveEmptyEntries)[1];
@@ -530,7 +546,7 @@ namespace Pelvotra.M1.Win.Client
                             sAssigned = client.GetCurrentModemAssignment(
                                 obj.DeviceCore.ID, StaticFields.UserID);
 
-                            if (sAssigned != null)
+                            if (sAssigned != null && sAssigned.Split(new char[] { ':' }, StringSplitOptions.RemoveEmptyEntries).Length > 1)
                             {
                                 string sIMEI = sAssigned.Split(new char[] { ':' },
                                     StringSplitOptions.RemoveEmptyEntries)[1];
@@ -561,6 +577,32 @@ namespace Pelvotra.M1.Win.Client
             }
 
             return true;
+            }
+            finally
+            {
+                CloseServiceClient(client);
+            }
+        }
+
+        private static void CloseServiceClient(ICommunicationObject client)
+        {
+            if (client.State == CommunicationState.Faulted)
+            {
+                client.Abort();
+                return;
+            }
+            try
+            {
+                client.Close();
+            }
+            catch (CommunicationException)
+            {
+                client.Abort();
+            }
+            catch (TimeoutException)
+            {
+                client.Abort();
+            }
         }
 
         private bool SendCommand(DeviceDisplay dev, string sMessage)
@@ -608,6 +650,8 @@ namespace Pelvotra.M1.Win.Client
 
             var client = new MiveRio.RL_Modem_Device_ServiceClient(_miveRioBasicHttpBinding, _miveRioEndPointAddress);
 
+            try
+            {
             string sAssigned;
             if (dev != null)
             {
@@ -658,7 +702,7 @@ namespace Pelvotra.M1.Win.Client
                 }
             }
 
-            if (devAssignedDisplayList.Count() == 0)
+            if (devAssignedDisplayList.Count() == 0 && devUnassignedDisplayList.Count() == 0)
             {
                 if (onWarningOrError != null)
                 {
@@ -677,7 +721,7 @@ namespace Pelvotra.M1.Win.Client
                         if (dev != dd)
                         {
                             sAssigned = client.GetCurrentModemAssignment(dd.DeviceCore.ID, StaticFields.UserID);
-                            if (sAssigned != null)
+                            if (sAssigned != null && sAssigned.Split(new char[] { ':' }, StringSplitOptions.RemoveEmptyEntries).Length > 1)
                             {
                                 string sIMEI = sAssigned.Split(new char[] { ':' }, StringSplitOptions.RemoveEmptyEntries)[1];
                                 bool isModemOrphan = true;
@@ -728,7 +772,7 @@ namespace Pelvotra.M1.Win.Client
                         if (dev != dd)
                         {
                             sAssigned = client.GetCurrentModemAssignment(dd.DeviceCore.ID, StaticFields.UserID);
-                            if (sAssigned != null)
+                            if (sAssigned != null && sAssigned.Split(new char[] { ':' }, StringSplitOptions.RemoveEmptyEntries).Length > 1)
                             {
                                 string sIMEI = sAssigned.Split(new char[] { ':' }, StringSplitOptions.RemoveEmptyEntries)[1];
                                 bool isModemOrphan = true;
@@ -776,6 +820,12 @@ namespace Pelvotra.M1.Win.Client
             if (onWarningOrError != null)
             {
                 onWarningOrError();
+            }
+
+            }
+            finally
+            {
+                CloseServiceClient(client);
             }
 
             return false;
