@@ -259,6 +259,7 @@ namespace Pelvotra.M1.Win.Client
         }
         private void h_bwGetServerTimeZone_DoWork(object sender, System.ComponentModel.DoWorkEventArgs e)
         {
+            MiveRio.ServerComponentServiceClient proxy = null;
             try
             {
                 EndpointAddress endpoint = new EndpointAddress(StaticFields.ServiceCoreHostAddress);
@@ -269,7 +270,7 @@ namespace Pelvotra.M1.Win.Client
                 basicHttpBinding.MaxBufferSize = int.MaxValue;
                 basicHttpBinding.MaxReceivedMessageSize = 2147483647L;
 
-                MiveRio.ServerComponentServiceClient proxy = new MiveRio.ServerComponentServiceClient(basicHttpBinding, endpoint);
+                proxy = new MiveRio.ServerComponentServiceClient(basicHttpBinding, endpoint);
                 string sServerTimeZone = proxy.GetServerTimeZoneInfo();
 
                 if (sServerTimeZone != null)
@@ -288,6 +289,23 @@ namespace Pelvotra.M1.Win.Client
             catch (Exception ex)
             {
                 objMainLogging.Debug("Time Zone Error: " + ex.Message);
+            }
+            finally
+            {
+                if (proxy != null)
+                {
+                    try
+                    {
+                        if (proxy.State == CommunicationState.Faulted)
+                            proxy.Abort();
+                        else
+                            proxy.Close();
+                    }
+                    catch
+                    {
+                        proxy.Abort();
+                    }
+                }
             }
         }
 
