@@ -70,6 +70,7 @@ namespace Pelvotra.M1.Win.Client
 			if (dev != null)
 			{
 				string smsModem = proxyModemDevice.GetCurrentModemAssignment(dev.DeviceCore.ID, StaticFields.UserID);
+				proxyModemDevice.Close();
 
 				if (smsModem != null)
 				{
@@ -221,6 +222,7 @@ namespace Pelvotra.M1.Win.Client
 					{
 						for (int i = 0; i < MainMap_LiveTrack.Markers.Count; i++)
 						{
+							if (MainMap_LiveTrack.Markers[i].Shape != null)
 							if ((MainMap_LiveTrack.Markers[i].Shape).GetType() == typeof(CustomMarker))
 								if (((CustomMarker)(MainMap_LiveTrack.Markers[i].Shape)).DeviceIdOwner == bsstSelected.AssetCore.ID)
 								{
@@ -259,6 +261,7 @@ namespace Pelvotra.M1.Win.Client
 
 				LocationReportServiceClient clientLR = new LocationReportServiceClient(bindingWithMtom, endpointCore);
 				clientLR.DeleteLocationReport(nReportID);
+				clientLR.Close();
 
 				bIsAutoRefresh = true;
 				h_btnRefreshLocationReport_Click(this, new RoutedEventArgs());
@@ -334,6 +337,8 @@ namespace Pelvotra.M1.Win.Client
 
 				StaticFields.LastKnownReports = clientLocationReport.GetAllLastReport(DateTime.Now).ToList();
 				StaticFields.LastKnownLocationReports = clientLocationReport.GetAllLastLocationReport(DateTime.Now).ToList();
+				clientLocationReport.Close();
+				clientReportGenerator.Close();
 
 				if (StaticFields.LastKnownReports.Count() <= 0)
 				{
@@ -414,7 +419,7 @@ namespace Pelvotra.M1.Win.Client
 
 							devAct.LastDetectedLocation = tld;
 
-							if (tld.Type != (int)ReportTypes.RFIDScan || tld.Type != (int)ReportTypes.Trip)
+							if (tld.Type != (int)ReportTypes.RFIDScan && tld.Type != (int)ReportTypes.Trip)
 							{
 								if (tld.MainReports.Count > 0)
 								{
@@ -569,7 +574,10 @@ namespace Pelvotra.M1.Win.Client
 
 		private void h_btnApplyInactivity_Click(object sender, RoutedEventArgs e)
 		{
-			nInactivityValue = int.Parse(txtInactivityValue.Text);
+			int nValue;
+			if (!int.TryParse(txtInactivityValue.Text, out nValue))
+				return;
+			nInactivityValue = nValue;
 			StaticFields.InactivityValue = nInactivityValue;
 			nInactivityType = (int)cboInactivityType.SelectedValue;
 			StaticFields.InactivityType = nInactivityType;
@@ -630,12 +638,12 @@ namespace Pelvotra.M1.Win.Client
 			if (MainMap.MapProvider != GMap.NET.MapProviders.GMapProviders.GoogleMap)
 			{
 				MainMap.MaxZoom = 18;
-				MainMap_LiveTrack.Zoom = 18;
+				MainMap_LiveTrack.MaxZoom = 18;
 			}
 			else
 			{
 				MainMap.MaxZoom = 20;
-				MainMap_LiveTrack.Zoom = 20;
+				MainMap_LiveTrack.MaxZoom = 20;
 			}
 
 			StaticFields.MapBaseProvider = MainMap.MapProvider;
