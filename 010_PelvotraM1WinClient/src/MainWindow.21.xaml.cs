@@ -68,6 +68,7 @@ namespace Pelvotra.M1.Win.Client
                         }
                     }
 
+                    deviceService.Close();
                     return;
                 }
                 else
@@ -78,6 +79,7 @@ namespace Pelvotra.M1.Win.Client
                 }
 
                 var idsAssetsWithAlerts = deviceService.AssetIDsWithAlerts(StaticFields.LoggedUser.User_ID);
+                deviceService.Close();
 
                 var devAlertedClear = this.devAlerteds.Where(devX => !idsAlerts.Contains(devX.DeviceCore.ID)).ToList();
                 var assAlertedClear = this.assAlerteds.Where(assX => !idsAssetsWithAlerts.Contains(assX.AssetCore.ID)).ToList();
@@ -159,6 +161,9 @@ namespace Pelvotra.M1.Win.Client
                     deviceService.ClearDeviceAlertsByUser(ID, StaticFields.UserID);
                 else
                     deviceService.ClearDeviceAlerts(ID);
+                deviceService.Close();
+                locationService.Close();
+                assetService.Close();
             }
             catch (Exception ex)
             {
@@ -194,6 +199,9 @@ namespace Pelvotra.M1.Win.Client
                     locationService.RemoveAlertFlagByUser(lr, StaticFields.UserID);
                 else
                     locationService.RemoveAlertFlag(lr);
+                deviceService.Close();
+                locationService.Close();
+                assetService.Close();
             }
             catch (Exception ex)
             {
