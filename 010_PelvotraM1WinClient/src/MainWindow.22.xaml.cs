@@ -37,12 +37,13 @@ namespace Pelvotra.M1.Win.Client
         private void ExportCheckedDevicesReports(string sFileName, DateTime dtXStart, DateTime dtXEnd, int[] DeviceIds,
             bool bIsAsset, int eFilterReportType, String sXLandmark, bool bIsAlertsOnly)
         {
+            System.IO.StreamWriter filename = null;
             try
             {
                 int nRetry = 0;
                 int nMaxRetry = 10;
 
-                System.IO.StreamWriter filename = new System.IO.StreamWriter(sFileName + ".csv", false, System.Text.Encoding.UTF8);
+                filename = new System.IO.StreamWriter(sFileName + ".csv", false, System.Text.Encoding.UTF8);
 
 
                 //Write Header for csv file
@@ -281,7 +282,7 @@ namespace Pelvotra.M1.Win.Client
                                     LocationReport[] objLocReport = objLrClient.GetLocationReportAsset(nDeviceID, nIndex + 1, nMaxUpdateCount, dtStartFilter, dtEndFilter);
                                     nIndex += objLocReport.Count();
 
-                                    if (nIndex == 0)
+                                    if (objLocReport.Count() == 0)
                                     {
                                         nIndex = nTotlaRecords;
                                     }
@@ -356,6 +357,11 @@ namespace Pelvotra.M1.Win.Client
                                     }
                                 }
                             }
+                            else
+                            {
+                                // export alerts in a filter 
+                                lstLocReportExport = objLrClient.GetAlertLocationReportDeviceInOtherFilter(nDeviceID, 0, 0, eFilterReportType, sXLandmark).ToList();
+                            }
                         }
                     }
                     #endregion
@@ -368,7 +374,7 @@ namespace Pelvotra.M1.Win.Client
                     {
                         try
                         {
-                            filename.Write(Utilities.EscapeForCSV(objDevice.Name));
+                            filename.Write(Utilities.EscapeForCSV(objDevice != null ? objDevice.Name : nDeviceID.ToString()));
                             filename.Write(",");
                             filename.Write(reportItem.Sequence);
                             filename.Write(",");
@@ -536,14 +542,25 @@ namespace Pelvotra.M1.Win.Client
                         }
                     }
                     #endregion
+                    objDevClient.Close();
+                    objDevGroupClient.Close();
+                    objLrClient.Close();
                 }
 
+                objZoneServiceClient.Close();
                 filename.Close();
             }
             catch (Exception ex)
             {
                 objMainLogging.Error("An error occurred at MainWindow.ExportCheckedDevicesReports. " + ex.Message);
                 throw ex;
+            }
+            finally
+            {
+                if (filename != null)
+                {
+                    filename.Close();
+                }
             }
         }       
     }

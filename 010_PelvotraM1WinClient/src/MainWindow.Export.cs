@@ -425,6 +425,10 @@ namespace Pelvotra.M1.Win.Client
                                 }
                             }
                         }
+                        else
+                        {
+                            MyLocationReportList = LocationReportServices.GetAlertLocationReportDeviceInOtherFilter(nDeviceID, 0, 0, eFilterReportType, sXLandmark).ToList<Pelvotra.M1.Core.LocationReport>();
+                        }
                     }
                 } 
                 #endregion
