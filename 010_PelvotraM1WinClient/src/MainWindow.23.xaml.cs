@@ -56,13 +56,15 @@ namespace Pelvotra.M1.Win.Client
         /// <param name="exportedDeviceData"></param>
         private void ExportIncrementalDevicesReports(string sFileName, ExportedDeviceData exportedDeviceData)
         {
+            StreamWriter sw = null;
+            Pelvotra.M1.Win.Client.MiveRio.ZoneServiceClient zoneClient = null;
             try
             {
                 // error counters to stop exporting after too many failed reports
                 int nMaxErrorCount = 0;
                 int nAllowedMaxErrorCount = 10;
 
-                StreamWriter sw = new StreamWriter(sFileName + ".csv", true, Encoding.UTF8);
+                sw = new StreamWriter(sFileName + ".csv", true, Encoding.UTF8);
 
                 // retrieve headers as well as location report data
                 List<string> exportArgsHeaderData = exportedDeviceData.Headers;
@@ -79,7 +81,7 @@ namespace Pelvotra.M1.Win.Client
                 zoneBasicHttpBinding.MaxBufferSize = 2147483647;
                 zoneBasicHttpBinding.MaxReceivedMessageSize = 2147483647;
 
-                Pelvotra.M1.Win.Client.MiveRio.ZoneServiceClient zoneClient = new Pelvotra.M1.Win.Client.MiveRio.ZoneServiceClient(zoneBasicHttpBinding, zoneEndpointAddress);
+                zoneClient = new Pelvotra.M1.Win.Client.MiveRio.ZoneServiceClient(zoneBasicHttpBinding, zoneEndpointAddress);
 
                 // write headers
                 foreach (string sHeader in exportArgsHeaderData)
@@ -170,7 +172,7 @@ namespace Pelvotra.M1.Win.Client
                             {
                                 Zone zoneCur = zoneList.Where(z => z.ID == zoneTrans.ZoneID).FirstOrDefault();
 
-                                sw.Write(Utilities.EscapeForCSV(lrCur.HeaderString + " (" + zoneCur.ZoneName + ") "));
+                                sw.Write(Utilities.EscapeForCSV(zoneCur != null ? lrCur.HeaderString + " (" + zoneCur.ZoneName + ") " : lrCur.HeaderString));
                             }
                             else
                             {
@@ -270,6 +272,10 @@ namespace Pelvotra.M1.Win.Client
                                     sw.Write(",,,,,,,,,,,,,,,");
                                     sw.WriteLine(Utilities.EscapeForCSV(infoRepDisp.InfoDetails.Replace("\r\n", "")));
                                 }
+                                else
+                                {
+                                    sw.WriteLine(string.Empty);
+                                }
 
                                 break;
                             // Other reports 
@@ -342,6 +348,10 @@ namespace Pelvotra.M1.Win.Client
                                     sw.WriteLine(string.Empty);
 
                                 }
+                                else
+                                {
+                                    sw.WriteLine(string.Empty);
+                                }
 
                                 break;
                         }
@@ -352,6 +362,7 @@ namespace Pelvotra.M1.Win.Client
                     {
                         objMainLogging.Error("An error occurred at MainWindow.ExportAssetDeviceReports Ex5. " + ex.Message);
                         nMaxErrorCount++;
+                        sw.WriteLine(string.Empty);
                     }
 
                     if (nMaxErrorCount >= nAllowedMaxErrorCount)
@@ -368,6 +379,25 @@ namespace Pelvotra.M1.Win.Client
             {
                 objMainLogging.Error("An error occurred at MainWindow.ExportIncrementalDevicesReports. " + ex.Message);
                 throw ex;
+            }
+            finally
+            {
+                if (sw != null)
+                {
+                    sw.Close();
+                }
+
+                if (zoneClient != null)
+                {
+                    try
+                    {
+                        zoneClient.Close();
+                    }
+                    catch (Exception)
+                    {
+                        zoneClient.Abort();
+                    }
+                }
             }
         }
 
@@ -420,7 +450,6 @@ namespace Pelvotra.M1.Win.Client
             {
                 ExcelPackage xlsPackage = new ExcelPackage();
                 CreateXLSXFromCSV(sCSVFileNameHeader, sCSVFileName, sXLSXFileName, sDeviceName, xlsPackage, isFirstRowHeader);
-                xlsPackage.SaveAs(new FileInfo(sXLSXFileName));
 
                 //created named-styles
                 var dateStyleName = xlsPackage.Workbook.Styles.CreateNamedStyle("TableDate");
@@ -428,6 +457,8 @@ namespace Pelvotra.M1.Win.Client
                 
                 var numberStyleName = xlsPackage.Workbook.Styles.CreateNamedStyle("TableNumber");
                 numberStyleName.Style.Numberformat.Format = "###0.00000";
+
+                xlsPackage.SaveAs(new FileInfo(sXLSXFileName));
             }
             catch (Exception ex)
             {
@@ -567,7 +598,7 @@ namespace Pelvotra.M1.Win.Client
                     {
                         var xlDatetime = (DateTime)itemData;
                         
-                        wsStatistics.Cells[strExcelColumnAddress].Formula = String.Format("=DATEVALUE(\"{0}\")", xlDatetime.ToString("yyyy-MM-dd HH:mm:ss"));
+                        wsStatistics.Cells[strExcelColumnAddress].Formula = String.Format("=DATEVALUE(\"{0}\")+TIMEVALUE(\"{0}\")", xlDatetime.ToString("yyyy-MM-dd HH:mm:ss"));
                         wsStatistics.Cells[strExcelColumnAddress].Style.Numberformat.Format = "yyyy-mm-dd hh:mm:ss";
                         iExcelColumn++;
                     }
@@ -646,7 +677,10 @@ namespace Pelvotra.M1.Win.Client
                         }
                     }
 
-                    genProgressDialog.ShowDialog();
+                    if (bIsTabPelvotraSelected == true || bsstSelected != null)
+                    {
+                        genProgressDialog.ShowDialog();
+                    }
                 }
 
             }
@@ -762,7 +796,7 @@ namespace Pelvotra.M1.Win.Client
                     {
                         ExportCheckedDevicesReports(sFileNameExport, dtStartFilter, dtEndFilter, idList, false, nSelectedReportTypeFilter, sLandmarkFilter, bFilterAlertedReportsOnly);
 
-                        CreateXLSXFromCSV(sFileNameExport + ".csv", sFileNameExport, DateTime.Now.ToShortDateString());
+                        CreateXLSXFromCSV(sFileNameExport + ".csv", sFileNameExport, DateTime.Now.ToShortDateString().Replace('/', '-'));
                         CreateXLSFromCSV(sFileNameExport + ".csv", sFileNameExport + ".xls", DateTime.Now.ToShortDateString());
 
 
@@ -771,6 +805,7 @@ namespace Pelvotra.M1.Win.Client
                 catch (Exception ex)
                 {
                     objMainLogging.Error("An error occurred at MainWindow.h_bwCheckedExportDevice_DoWork No Headers: " + ex.Message);
+                    throw;
                 }
 
                 return;
@@ -795,7 +830,7 @@ namespace Pelvotra.M1.Win.Client
 
                         CreateXLSXFromCSV(sFileNameExportHeaders + ".csv", sFileNameExportContent + ".csv", sFileNameExportHeaders, devDispCur.Name, xlsPackage);
 
-                        ExportIncrementalDevicesReports(sFileNameExport + ".csv", exportArgsDeviceData);
+                        ExportIncrementalDevicesReports(sFileNameExport, exportArgsDeviceData);
         
                     }
                     catch (Exception ex)
@@ -859,6 +894,13 @@ namespace Pelvotra.M1.Win.Client
             if (genProgressDialog != null)
             {
                 genProgressDialog.Close();
+            }
+
+            if (e.Error != null)
+            {
+                objMainLogging.Error("An error occurred at MainWindow.h_AssetbwExportDevice_RunWorkerCompleted " + e.Error.Message);
+                System.Windows.MessageBox.Show(e.Error.Message, this.Title, MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
             }
 
             if (File.Exists(sFileNameExport))
@@ -935,6 +977,13 @@ namespace Pelvotra.M1.Win.Client
             if (genProgressDialog != null)
             {
                 genProgressDialog.Close();
+            }
+
+            if (e.Error != null)
+            {
+                objMainLogging.Error("An error occurred at MainWindow.h_DevicebwExportDevice_RunWorkerCompleted " + e.Error.Message);
+                System.Windows.MessageBox.Show(e.Error.Message, this.Title, MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
             }
 
             if (File.Exists(sFileNameExport))
