@@ -250,6 +250,8 @@ namespace Pelvotra.M1.Tests
 
             var makati = _soap.Call<List<LocationReport>>(Core, "ILocationReportService", "GetLocationReportDeviceInBetweenDatesAndOtherFilter", "DevId", dev.ID, "nStartRow", 0, "nNumberOfRecords", 10, "dtStart", from, "dtEnd", to, "nReportFilter", -1, "sLandmark", "Makati", "reportFilters", "");
             Assert.Equal(3, makati.Count);
+            var pages = new[] { 0, 2 }.SelectMany(start => _soap.Call<List<LocationReport>>(Core, "ILocationReportService", "GetLocationReportDeviceInBetweenDatesAndOtherFilter", "DevId", dev.ID, "nStartRow", start, "nNumberOfRecords", 2, "dtStart", from, "dtEnd", to, "nReportFilter", -1, "sLandmark", "", "reportFilters", ""));
+            Assert.Equal(new[] { day.AddHours(4), day.AddHours(3), day.AddHours(2), day.AddHours(1) }, pages.Select(r => r.DateTime_Actual.Value).ToArray());
 
             var alerts = _soap.Call<List<LocationReport>>(Core, "ILocationReportService", "GetAlertLocationReportDevice", "DevID", dev.ID, "nStartRow", 0, "nNumberOfRecords", 10);
             Assert.Single(alerts);
@@ -258,6 +260,10 @@ namespace Pelvotra.M1.Tests
 
             _soap.Call(Core, "ILocationReportService", "MoveToOtherAsset", "lr", alerts[0], "nNewAssetID", 777);
             Assert.Equal(777, Convert.ToInt32(WebCommHost.Scalar("SELECT AssetId FROM LocationReport WHERE ID = @id", "@id", alerts[0].ID)));
+
+            WebCommHost.Scalar("UPDATE LocationReport SET AssetId = @a WHERE Device_ID = @d", "@a", dev.ID + 500000, "@d", dev.ID);
+            var assetAlerts = _soap.Call<List<LocationReport>>(Core, "ILocationReportService", "GetLocationReportAssetInBetweenDatesAndOtherFilter", "AssetId", dev.ID + 500000, "nStartRow", 0, "nNumberOfRecords", 10, "dtStart", from, "dtEnd", to, "nReportFilter", 0, "sLandmark", "", "reportFilters", "");
+            Assert.Equal(5, assetAlerts.Count);
         }
 
         // ---- zones and landmarks ----
