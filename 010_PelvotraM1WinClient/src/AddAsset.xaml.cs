@@ -359,7 +359,7 @@ namespace Pelvotra.M1.Win.Client
             }
             finally
             {
-                CloseClients(clntAssetGroup);
+                Utilities.CloseClients(clntAssetGroup);
             }
         }
 
@@ -544,7 +544,7 @@ namespace Pelvotra.M1.Win.Client
             }
             finally
             {
-                CloseClients(clntVehicle, clntPerson, clntOther);
+                Utilities.CloseClients(clntVehicle, clntPerson, clntOther);
             }
         }
         
@@ -725,7 +725,7 @@ namespace Pelvotra.M1.Win.Client
             }
             finally
             {
-                CloseClients(clntAsset, clntVehicle, clntPerson, clntOther);
+                Utilities.CloseClients(clntAsset, clntVehicle, clntPerson, clntOther);
             }
         }
         
@@ -777,7 +777,7 @@ namespace Pelvotra.M1.Win.Client
             }
             finally
             {
-                CloseClients(clntAsset, clntVehicle, clntPerson, clntOther);
+                Utilities.CloseClients(clntAsset, clntVehicle, clntPerson, clntOther);
             }
         }
 
@@ -925,31 +925,6 @@ namespace Pelvotra.M1.Win.Client
         #endregion Event Handling
 
         #region Functions
-        private static void CloseClients(params ICommunicationObject[] clients)
-        {
-            foreach (ICommunicationObject clnt in clients)
-            {
-                if (clnt == null)
-                {
-                    continue;
-                }
-                try
-                {
-                    if (clnt.State == CommunicationState.Faulted)
-                    {
-                        clnt.Abort();
-                    }
-                    else
-                    {
-                        clnt.Close();
-                    }
-                }
-                catch (Exception)
-                {
-                    clnt.Abort();
-                }
-            }
-        }
 
         #endregion
 

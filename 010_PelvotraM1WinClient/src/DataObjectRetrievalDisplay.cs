@@ -422,29 +422,7 @@ namespace Pelvotra.M1.Win.Client
             }
             finally
             {
-                CloseClient(tmCSDeviceServiceClient);
-                CloseClient(tmCSDeviceGroupServiceClient);
-                CloseClient(tmBSAssetServiceClient);
-                CloseClient(tmBSAssetGroupServiceClient);
-            }
-        }
-
-        private static void CloseClient(ICommunicationObject client)
-        {
-            try
-            {
-                if (client.State == CommunicationState.Faulted)
-                    client.Abort();
-                else
-                    client.Close();
-            }
-            catch (CommunicationException)
-            {
-                client.Abort();
-            }
-            catch (TimeoutException)
-            {
-                client.Abort();
+                Utilities.CloseClients(tmCSDeviceServiceClient, tmCSDeviceGroupServiceClient, tmBSAssetServiceClient, tmBSAssetGroupServiceClient);
             }
         }
     }

@@ -157,7 +157,7 @@ namespace Pelvotra.M1.Win.Client
                 }
                 finally
                 {
-                    CloseClient(client);
+                    Utilities.CloseClients(client);
                 }
                 ilUnassignedDevice = devc.ToList();
                 SetBindingListView(ilUnassignedDevice);
@@ -195,7 +195,7 @@ namespace Pelvotra.M1.Win.Client
                 }
                 finally
                 {
-                    CloseClient(client);
+                    Utilities.CloseClients(client);
                 }
                 if (nFilteredDeviceIDS == null)
                     ilUnassignedDevice = devc.ToList();
@@ -218,25 +218,6 @@ namespace Pelvotra.M1.Win.Client
                 throw ex;
             }
         }
-        private static void CloseClient(ICommunicationObject client)
-        {
-            try
-            {
-                if (client.State == CommunicationState.Faulted)
-                    client.Abort();
-                else
-                    client.Close();
-            }
-            catch (CommunicationException)
-            {
-                client.Abort();
-            }
-            catch (TimeoutException)
-            {
-                client.Abort();
-            }
-        }
-
         private void SetBindingListView(object binding)
         {
             System.Windows.Data.Binding bn = new System.Windows.Data.Binding();

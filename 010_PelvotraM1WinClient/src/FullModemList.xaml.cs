@@ -85,7 +85,7 @@ namespace Pelvotra.M1.Win.Client
                 }
                 finally
                 {
-                    CloseClient(objGSMClient);
+                    Utilities.CloseClients(objGSMClient);
                 }
 
 	            //Populate the ListView
@@ -242,7 +242,7 @@ namespace Pelvotra.M1.Win.Client
 	                }
 	                finally
 	                {
-	                    CloseClient(objClient);
+	                    Utilities.CloseClients(objClient);
 	                }
                 }
             }
@@ -322,8 +322,7 @@ namespace Pelvotra.M1.Win.Client
                 }
                 finally
                 {
-                    CloseClient(objClient);
-                    CloseClient(objCompclient);
+                    Utilities.CloseClients(objClient, objCompclient);
                 }
             }
         }
@@ -379,7 +378,7 @@ namespace Pelvotra.M1.Win.Client
                     }
                     finally
                     {
-                        CloseClient(objClient);
+                        Utilities.CloseClients(objClient);
                     }
                     sIMEI = string.Empty;
                     sModem = string.Empty;
@@ -424,28 +423,13 @@ namespace Pelvotra.M1.Win.Client
 				}
 				finally
 				{
-					CloseClient(objClient);
+					Utilities.CloseClients(objClient);
 				}
 
             }
             catch (Exception ex)
             {
                 throw ex;
-            }
-        }
-
-        private static void CloseClient(ICommunicationObject client)
-        {
-            try
-            {
-                if (client.State == CommunicationState.Faulted)
-                    client.Abort();
-                else
-                    client.Close();
-            }
-            catch (Exception)
-            {
-                client.Abort();
             }
         }
     }

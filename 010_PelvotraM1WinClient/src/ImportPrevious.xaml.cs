@@ -492,23 +492,7 @@ namespace Pelvotra.M1.Win.Client
             }
             finally
             {
-                CloseClients(dsc, dgsc, vsc, psc, asc, agsc, osc, radsc, rmdsc);
-            }
-        }
-
-        private static void CloseClients(params ICommunicationObject[] clients)
-        {
-            foreach (ICommunicationObject client in clients)
-            {
-                try
-                {
-                    if (client.State == CommunicationState.Faulted) client.Abort();
-                    else client.Close();
-                }
-                catch (Exception)
-                {
-                    client.Abort();
-                }
+                Utilities.CloseClients(dsc, dgsc, vsc, psc, asc, agsc, osc, radsc, rmdsc);
             }
         }
 
@@ -703,7 +687,7 @@ namespace Pelvotra.M1.Win.Client
                 }
                 finally
                 {
-                    CloseClients(dsc, asc, lrsc, msgsc);
+                    Utilities.CloseClients(dsc, asc, lrsc, msgsc);
                 }
             }
             catch

@@ -135,17 +135,6 @@ namespace Pelvotra.M1.Win.Client
             BindChartNoTrips();
         }
 
-        private static void CloseServiceClient(LocationReportServiceClient client)
-        {
-            try
-            {
-                client.Close();
-            }
-            catch (Exception)
-            {
-                client.Abort();
-            }
-        }
         private void h_workerFleetSummary_DoWork(object sender, DoWorkEventArgs e)
         {
             GetTripSummaryDataForDisplay();
@@ -292,7 +281,7 @@ namespace Pelvotra.M1.Win.Client
             }
             finally
             {
-                CloseServiceClient(myTMLocationReportClient);
+                Utilities.CloseClients(myTMLocationReportClient);
             }
         }
         #endregion
@@ -468,7 +457,7 @@ namespace Pelvotra.M1.Win.Client
             }
             finally
             {
-                CloseServiceClient(myTMLocationReportClient);
+                Utilities.CloseClients(myTMLocationReportClient);
             }
         }
 
@@ -636,7 +625,7 @@ namespace Pelvotra.M1.Win.Client
             }
             finally
             {
-                CloseServiceClient(myTMLocationReportClient);
+                Utilities.CloseClients(myTMLocationReportClient);
             }
         }
         

@@ -580,28 +580,7 @@ namespace Pelvotra.M1.Win.Client
             }
             finally
             {
-                CloseServiceClient(client);
-            }
-        }
-
-        private static void CloseServiceClient(ICommunicationObject client)
-        {
-            if (client.State == CommunicationState.Faulted)
-            {
-                client.Abort();
-                return;
-            }
-            try
-            {
-                client.Close();
-            }
-            catch (CommunicationException)
-            {
-                client.Abort();
-            }
-            catch (TimeoutException)
-            {
-                client.Abort();
+                Utilities.CloseClients(client);
             }
         }
 
@@ -825,7 +804,7 @@ namespace Pelvotra.M1.Win.Client
             }
             finally
             {
-                CloseServiceClient(client);
+                Utilities.CloseClients(client);
             }
 
             return false;

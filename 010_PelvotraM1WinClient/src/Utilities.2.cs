@@ -10,6 +10,36 @@ namespace Pelvotra.M1.Win.Client
     public static partial class Utilities
     {
         /// <summary>
+        /// Closes each service client given (null ones are skipped); a faulted client, or one whose Close
+        /// fails, is aborted instead.
+        /// </summary>
+        public static void CloseClients(params ICommunicationObject[] clients)
+        {
+            foreach (ICommunicationObject clnt in clients)
+            {
+                if (clnt == null)
+                {
+                    continue;
+                }
+                try
+                {
+                    if (clnt.State == CommunicationState.Faulted)
+                    {
+                        clnt.Abort();
+                    }
+                    else
+                    {
+                        clnt.Close();
+                    }
+                }
+                catch (Exception)
+                {
+                    clnt.Abort();
+                }
+            }
+        }
+
+        /// <summary>
         /// A value as one CSV field: a value holding a comma, a quote or a line break is put in quotes, its quotes
         /// doubled; null is an empty field.
         /// </summary>
