@@ -76,10 +76,13 @@ namespace Pelvotra.M1.Win.Client
                 catch (Exception exc)
                 {
                     this.objMainLogging.Error("An error occurred at MainWindow.h_DevicebwExportDevice_DoWork with Headers" + exc.Message + exc.StackTrace);
+                    throw;
                 }
-
-                if (System.IO.File.Exists(sTempFile + ".csv"))
-                    System.IO.File.Delete(sTempFile + ".csv");
+                finally
+                {
+                    if (System.IO.File.Exists(sTempFile + ".csv"))
+                        System.IO.File.Delete(sTempFile + ".csv");
+                }
             }
            
         }
@@ -93,7 +96,8 @@ namespace Pelvotra.M1.Win.Client
             if (objCurrentNoTripAssetValueChartDisplay != null && objCurrentNoTripAssetValueChartDisplay.Count > 0)
             {
                 // Write to CSV
-                StreamWriter sw = new StreamWriter(sFile);
+                using (StreamWriter sw = new StreamWriter(sFile))
+                {
                 sw.Write(this.FindResource("Name").ToString());
                 sw.Write(",");
                 sw.Write(this.FindResource("TotalNoOfTrips").ToString());
@@ -121,14 +125,8 @@ namespace Pelvotra.M1.Win.Client
                     sw.Write(",");
                     sw.Write(assetvalueDisplay.SumTripTime);
                     sw.Write(",");
-                    if ((double)assetvalueDisplay.SumIdleTime > 60)
-                    { sw.Write((double)assetvalueDisplay.SumIdleTime / 60);   // show in miniute
+                    sw.Write((double)assetvalueDisplay.SumIdleTime);   // in minutes, as the chart shows it
                     sw.Write(",");
-                    }
-                    else
-                    { sw.Write((double)assetvalueDisplay.SumIdleTime);
-                    sw.Write(",");
-                    }
                   
                     sw.Write(assetvalueDisplay.FuelConsumed);
                     sw.Write(",");
@@ -140,6 +138,7 @@ namespace Pelvotra.M1.Win.Client
 
                 }
                 sw.Close();
+                }
 
             }
             else
@@ -260,11 +259,12 @@ namespace Pelvotra.M1.Win.Client
         private void ExportIdleTimeSummary(string sFileName)
         {
 
+            StreamWriter sw = null;
             try
             {
                 string sFile = sFileName + ".csv";
 
-                StreamWriter sw = new StreamWriter(sFileName + ".csv", false, System.Text.Encoding.UTF8);
+                sw = new StreamWriter(sFileName + ".csv", false, System.Text.Encoding.UTF8);
 
                 if (this._idleTimeSummaries != null && this._idleTimeSummaries.Count > 0)
                 {
@@ -359,17 +359,23 @@ namespace Pelvotra.M1.Win.Client
                 this.objMainLogging.Error("An error occurred at MainWindow.ExportIdleTimeSummary: " + exc.Message + exc.StackTrace);
                 System.Windows.MessageBox.Show("An error occured while exporting. Please see the logs for more details.", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
             }
+            finally
+            {
+                if (sw != null)
+                    sw.Dispose();
+            }
         }
 
         private void ExportOverSpeedingSummary(string sFileName)
         {
            
 
+            StreamWriter sw = null;
             try
             {
                 string sFile = sFileName + ".csv";
 
-                StreamWriter sw = new StreamWriter(sFileName + ".csv", false, System.Text.Encoding.UTF8);
+                sw = new StreamWriter(sFileName + ".csv", false, System.Text.Encoding.UTF8);
 
                 if (this._speedingSummaries != null && this._speedingSummaries.Count > 0)
                 {
@@ -510,15 +516,21 @@ namespace Pelvotra.M1.Win.Client
                 this.objMainLogging.Error("An error occurred at MainWindow.ExportOverSpeedingSummary: " + exc.Message + exc.StackTrace);
                 System.Windows.MessageBox.Show("An error occured while exporting. Please see the logs for more details.", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
             }
+            finally
+            {
+                if (sw != null)
+                    sw.Dispose();
+            }
         }
 
         private void ExportTripMonitoringSummary(string sFileName)
         {
+            StreamWriter sw = null;
             try
             {
                 string sFile = sFileName + ".csv";
 
-                StreamWriter sw = new StreamWriter(sFileName + ".csv", false, System.Text.Encoding.UTF8);
+                sw = new StreamWriter(sFileName + ".csv", false, System.Text.Encoding.UTF8);
 
                 if (this._tripSummaries != null && this._tripSummaries.Count > 0)
                 {
@@ -635,6 +647,11 @@ namespace Pelvotra.M1.Win.Client
             {
                 this.objMainLogging.Error("An error occurred at MainWindow.ExportTripMonitoringSummary: " + exc.Message + exc.StackTrace);
                 System.Windows.MessageBox.Show("An error occured while exporting. Please see the logs for more details.", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+            }
+            finally
+            {
+                if (sw != null)
+                    sw.Dispose();
             }
         }
 
