@@ -111,9 +111,10 @@ namespace Pelvotra.M1.Win.Client
                     for (int i = 0; i < this.Resources.MergedDictionaries.Count; i++)
                     {
                         ResourceDictionary res = this.Resources.MergedDictionaries[i];
-                        if (res.Source.ToString().StartsWith("lang"))
+                        if (res.Source.ToString().StartsWith("lang") || res.Source.ToString().StartsWith("pack://siteoforigin:,,,/languages/"))
                         {
                             this.Resources.MergedDictionaries.Remove(res);
+                            i--;
                         }
                     }
 

@@ -87,7 +87,7 @@ namespace Pelvotra.M1.Win.Client
 
                     if (devSelected != null)
                     {
-                        objOutbox.DeviceToShow = bsstSelected.DeviceCore;
+                        objOutbox.DeviceToShow = devSelected.DeviceCore;
                     }
                     else if (bsstSelected != null)
                     {
@@ -150,7 +150,20 @@ namespace Pelvotra.M1.Win.Client
 
                 MiveRio.DeviceServiceClient _devcient = new DeviceServiceClient(basicHttpbinding, coreServiceAddress);
                 MiveRio.LocationReportServiceClient _locclient = new LocationReportServiceClient(basicHttpbinding, coreServiceAddress);
-                _locclient.MoveToOtherAsset(lr, nNewAssetID);
+                try
+                {
+                    _locclient.MoveToOtherAsset(lr, nNewAssetID);
+                    _locclient.Close();
+                }
+                catch
+                {
+                    _locclient.Abort();
+                    throw;
+                }
+                finally
+                {
+                    _devcient.Abort();
+                }
             }
             catch (Exception ex)
             {
@@ -263,9 +276,10 @@ namespace Pelvotra.M1.Win.Client
                     for (int i = 0; i < this.Resources.MergedDictionaries.Count; i++)
                     {
                         ResourceDictionary r = this.Resources.MergedDictionaries[i];
-                        if (r.Source.ToString().StartsWith("lang"))
+                        if (r.Source.ToString().StartsWith("lang") || r.Source.ToString().StartsWith("pack://siteoforigin:,,,/languages/"))
                         {
                             this.Resources.MergedDictionaries.Remove(r);
+                            i--;
                         }
                     }
                     this.Resources.MergedDictionaries.Add(rs);
@@ -282,9 +296,10 @@ namespace Pelvotra.M1.Win.Client
                     for (int i = 0; i < Application.Current.Resources.MergedDictionaries.Count; i++)
                     {
                         ResourceDictionary r = Application.Current.Resources.MergedDictionaries[i];
-                        if (r.Source.ToString().StartsWith("lang"))
+                        if (r.Source.ToString().StartsWith("lang") || r.Source.ToString().StartsWith("pack://siteoforigin:,,,/languages/"))
                         {
                             Application.Current.Resources.MergedDictionaries.Remove(r);
+                            i--;
                         }
                     }
                     Application.Current.Resources.MergedDictionaries.Add(rs);
@@ -329,7 +344,7 @@ namespace Pelvotra.M1.Win.Client
                     (StaticFields.MapBaseProvider as CustomLocalMapTileProvider).LocalFolderLocation = StaticFields.CustomMapLocationFolder;
                     if (StaticFields.WithBaseMap)
                     {
-                        (StaticFields.MapBaseProvider as CustomLocalMapTileProvider).OtherProvider = StaticFields.MapBaseProvider;
+                        (StaticFields.MapBaseProvider as CustomLocalMapTileProvider).OtherProvider = OpenStreetMapProvider.Instance;
                     }
                     else
                     {
@@ -375,8 +390,10 @@ namespace Pelvotra.M1.Win.Client
             cboInactivityType.SelectedValue = StaticFields.InactivityType;
             nInactivityType = (int)cboInactivityType.SelectedValue;
 
-            if (StaticFields.GPRSEnabled && StaticFields.SocketGprsServer == null)
+            if (StaticFields.GPRSEnabled && (StaticFields.SocketGprsServer == null || !StaticFields.SocketGprsServer.Connected))
             {
+                if (StaticFields.SocketGprsServer != null)
+                    StaticFields.SocketGprsServer.Close();
                 StaticFields.EPGprsServer = new IPEndPoint(IPAddress.Parse(StaticFields.IPAddressGPRSServer), StaticFields.PortGprs);
                 StaticFields.SocketGprsServer = new System.Net.Sockets.Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
                 try
@@ -384,7 +401,10 @@ namespace Pelvotra.M1.Win.Client
                     StaticFields.SocketGprsServer.Connect(StaticFields.EPGprsServer);
                     BeginRecievedFromGprsServer();
                 }
-                catch { }
+                catch (Exception ex)
+                {
+                    objMainLogging.Error("An error occurred at MainWindow connecting to the GPRS server. " + ex.Message);
+                }
             }
 
             InitDisplayRecorts();
@@ -684,6 +704,7 @@ namespace Pelvotra.M1.Win.Client
                 catch (Exception ex)
                 {
                     objMainLogging.Error("An error occurred at MainWindow.h_btnDeleteFuel_Click while getting fuel record: " + ex.Message + " " + ex.StackTrace);
+                    arrFuelRecords = new FuelRecord[0];
                 }
 
                 DisplayFuelPaging();
@@ -734,11 +755,11 @@ namespace Pelvotra.M1.Win.Client
 
         private void h_DateTimeFuel_SelectedDateChanged(object sender, SelectionChangedEventArgs e)
         {
-            if (sender == dtFuelStartSummaryData)
+            if (sender == dtFuelStartSummaryData && dtFuelStartSummaryData.SelectedDate.HasValue)
             {
                 dtStartFuelFilter = new DateTime(dtFuelStartSummaryData.SelectedDate.Value.Year, dtFuelStartSummaryData.SelectedDate.Value.Month, dtFuelStartSummaryData.SelectedDate.Value.Day, 0, 0, 0);
             }
-            else if (sender == dtFuelEndSummaryData)
+            else if (sender == dtFuelEndSummaryData && dtFuelEndSummaryData.SelectedDate.HasValue)
             {
                 dtEndFuelFilter = new DateTime(dtFuelEndSummaryData.SelectedDate.Value.Year, dtFuelEndSummaryData.SelectedDate.Value.Month, dtFuelEndSummaryData.SelectedDate.Value.Day, 23, 59, 0);
             }

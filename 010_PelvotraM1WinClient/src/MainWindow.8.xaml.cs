@@ -207,7 +207,7 @@ namespace Pelvotra.M1.Win.Client
             {
                 if (DateTime.Now.Hour == 0)
                 {
-                    if (DateTime.Now.Day != dtFilterEndDate.SelectedDate.Value.Day)
+                    if (dtFilterEndDate.SelectedDate.HasValue && DateTime.Now.Day != dtFilterEndDate.SelectedDate.Value.Day)
                     {
                         dtFilterEndDate.SelectedDate = DateTime.Now;
                         InitDisplayRecorts();
