@@ -277,7 +277,7 @@ namespace Pelvotra.M1.Win.Client
                     p.Add(new PointF(float.Parse(zpoint.Latitude.ToString()), float.Parse(zpoint.Longitude.ToString())));
 
                     polyObserve.Polygon.Add(pp);
-                    polyObserve.RegeneratePolygonShape(this.MainMap);
+                    polyObserve.RegeneratePolygonShape(this.MainMap_LiveTrack);
                 }
 
                 if (polyObserve.Shape != null)
@@ -428,6 +428,8 @@ namespace Pelvotra.M1.Win.Client
         #region Single call version
         private void FetchZoneData()
         {
+            ZoneServiceClient clientZone = null;
+            DeviceServiceClient clientDevice = null;
             try
             {
                 // Service connections
@@ -457,8 +459,8 @@ namespace Pelvotra.M1.Win.Client
                 bindingLarge.MaxReceivedMessageSize = Int32.MaxValue;
                 bindingLarge.ReaderQuotas.MaxArrayLength = Int32.MaxValue;
 
-                ZoneServiceClient clientZone = new ZoneServiceClient(basict, endpointCore);// host address of the ZoneServiceModel
-                DeviceServiceClient clientDevice = new DeviceServiceClient(basict, endpointCore); // host address of the DeviceServiceModel
+                clientZone = new ZoneServiceClient(basict, endpointCore);// host address of the ZoneServiceModel
+                clientDevice = new DeviceServiceClient(basict, endpointCore); // host address of the DeviceServiceModel
 
                 zoneListTemp = clientZone.GetZones(StaticFields.LoggedUser.User_ID).ToList();
                 zone_dev_list = clientZone.GetRLZoneDevice();
@@ -505,9 +507,13 @@ namespace Pelvotra.M1.Win.Client
                     zoneListTemp.RemoveAll(z => !idsZoneToRetain.Contains(z.ID));
 
                 zoneList = zoneListTemp.ToArray();
+                clientZone.Close();
+                clientDevice.Close();
             }
             catch (Exception ex)
             {
+                if (clientZone != null) clientZone.Abort();
+                if (clientDevice != null) clientDevice.Abort();
                 objMainLogging.Error("An error occurred at MainWindow.FetchZoneData. " + ex.Message);
                 throw ex;
             }
@@ -518,6 +524,7 @@ namespace Pelvotra.M1.Win.Client
         #region Paged data retrieval
         private void FetchLDData()
         {
+            CustomLandmarkClient clientLandmark = null;
             try
             {
                 // Service connections
@@ -540,7 +547,7 @@ namespace Pelvotra.M1.Win.Client
                 bindingLarge.MaxBufferSize = Int32.MaxValue;
                 bindingLarge.MaxReceivedMessageSize = Int32.MaxValue;
 
-                CustomLandmarkClient clientLandmark = new CustomLandmarkClient(basict, endpointCore); // host address of the CustomLandmarkServiceModel
+                clientLandmark = new CustomLandmarkClient(basict, endpointCore); // host address of the CustomLandmarkServiceModel
          
                 this.ldList = clientLandmark.GetCustomLandmarks();
                 List<int> lstIntDevIds = devAssignedDisplayList.Select(d => d.ID).ToList<int>();
@@ -566,9 +573,11 @@ namespace Pelvotra.M1.Win.Client
                 }                
                 lstIntAccessLD = lstIntAccessLD.Distinct().ToList();
                 nAccessibleLD = lstIntAccessLD.ToArray();
+                clientLandmark.Close();
             }
             catch (Exception ex)
             {
+                if (clientLandmark != null) clientLandmark.Abort();
                 objMainLogging.Error("An error occurred at MainWindow.FetchLDData. " + ex.Message);
                 throw ex;
             }
