@@ -88,7 +88,14 @@ namespace Pelvotra.M1.Win.Client
                             left join DeviceInitialOdometer di on di.InitialOdoID = b.InitialOdoReference 
                              where a.id = " + deviceID;
 
-            odo = serviceReport.GetReport(myQuery);
+            try
+            {
+                odo = serviceReport.GetReport(myQuery);
+            }
+            finally
+            {
+                Utilities.CloseClients(serviceReport);
+            }
 
             if (odo != null)
             {
@@ -98,7 +105,10 @@ namespace Pelvotra.M1.Win.Client
                 if (option != null)
                 {
                     object compOdo = option["ComputedOdo"];
-                    odometerValue = Convert.ToSingle(compOdo);
+                    if (compOdo == DBNull.Value)
+                        compOdo = option["InitialOdo"];
+                    if (compOdo != DBNull.Value)
+                        odometerValue = Convert.ToSingle(compOdo);
                 }
             }
             return odometerValue;
@@ -168,7 +178,14 @@ namespace Pelvotra.M1.Win.Client
                             as trip on trip.Device_ID = di.Device_ID where a.ID = {0}";
 
             string query = string.Format(myQuery, deviceID.ToString());
-            odo = serviceReport.GetReport(query);
+            try
+            {
+                odo = serviceReport.GetReport(query);
+            }
+            finally
+            {
+                Utilities.CloseClients(serviceReport);
+            }
 
             if (odo != null)
             {
@@ -178,7 +195,10 @@ namespace Pelvotra.M1.Win.Client
                 if (option != null)
                 {
                     object compOdo = option["ComputedTripOdo"];
-                    odometerValue = Convert.ToSingle(compOdo);
+                    if (compOdo == DBNull.Value)
+                        compOdo = option["InitialOdo"];
+                    if (compOdo != DBNull.Value)
+                        odometerValue = Convert.ToSingle(compOdo);
                 }
             }
             return odometerValue;
@@ -243,7 +263,14 @@ namespace Pelvotra.M1.Win.Client
                              TripReport.Trip_Distance AS Trip_Distance
                              from locationreport inner join tripreport on locationreport.id = tripreport.report_id WHERE Device_ID = " + deviceID + " ORDER BY DateTime_Actual DESC";
 
-            odo = serviceReport.GetReport(myQuery);
+            try
+            {
+                odo = serviceReport.GetReport(myQuery);
+            }
+            finally
+            {
+                Utilities.CloseClients(serviceReport);
+            }
 
             if (odo != null)
             {
