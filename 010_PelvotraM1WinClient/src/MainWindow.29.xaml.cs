@@ -355,6 +355,8 @@ namespace Pelvotra.M1.Win.Client
             deviceWSC = new DeviceServiceClient(binding, endpointAddress);
             deviceGroupWSC = new DeviceGroupServiceClient(binding, endpointAddress);
             locReportWSC = new LocationReportServiceClient(binding, endpointAddress);
+            try
+            {
 
             int batchCount = StaticFields.ExportMaxRetrieveCount;
             int totalRetrieved = 0;
@@ -372,8 +374,8 @@ namespace Pelvotra.M1.Win.Client
                 currLocationReports = locReportWSC.GetLocationReportDevice(nDeviceID, 
                     totalRetrieved, 
                     batchCount, 
-                    dtStartFilter, 
-                    dtEndFilter, 
+                    dtXStart, 
+                    dtXEnd, 
                     true);
                 if (currLocationReports.Count() == 0) //meaning no more reports left
                     totalRetrieved = count;
@@ -387,9 +389,15 @@ namespace Pelvotra.M1.Win.Client
                     queriedReports.Add(temp);
                 }
             }
+            }
+            finally
+            {
+                Utilities.CloseClients(deviceWSC, deviceGroupWSC, locReportWSC);
+            }
             #endregion
             return queriedReports;
         }
+
         #region OdometerReport
         private void btnViewOdometerReportDetails_Click(object sender, RoutedEventArgs e)
         {
@@ -562,7 +570,11 @@ namespace Pelvotra.M1.Win.Client
                 {
                     SummaryAnalogFuelDisplay item = _analogMonthlyFuelSummaries.Cast<SummaryAnalogFuelDisplay>().Where(s => s.DeviceCore == deviceToUpdate).ToList<SummaryAnalogFuelDisplay>().FirstOrDefault();
                     if (item != null)
+                    {
                         item.RecomputeVerifiedFuelReadings();
+                        item.TotalMonthlyFuelConsumption = Math.Round(DeviceAnalogMonthlyDetails.GetTotalFuelConsumedMonthly(item, analogMonthlyYearFilter),2);
+                        item.AverageMonthlyFuelConsumption = Math.Round(item.TotalMonthlyFuelConsumption / month, 2);
+                    }
                 }
                 //otherwise update all device summaries
                 else
