@@ -439,12 +439,14 @@ namespace Pelvotra.M1.Win.Client
             mnuEditPersonnel.Click += h_mnuEditPersonnel_Click;
             mnuDelPersonnel.Click += h_mnuDeleteAsset_Click;
             mnuAssignTMPersonnel.Click += h_AssignPelvotra_Click;
+            mnuUnassignTMPersonnel.Click += h_UnassignPelvotra_Click;
             AddItems(mnuPersonnel, mnuAddPersonnel, mnuEditPersonnel, mnuDelPersonnel, mnuAssignTMPersonnel, mnuUnassignTMPersonnel);
 
             mnuAddOtherAsset.Click += h_mnuAddOtherAsset_Click;
             mnuEditOtherAsset.Click += h_mnuEditOtherAsset_Click;
             mnuDelOtherAsset.Click += h_mnuDeleteAsset_Click;
             mnuAssignTMOtherAsset.Click += h_AssignPelvotra_Click;
+            mnuUnassignTMOtherAsset.Click += h_UnassignPelvotra_Click;
             AddItems(mnuOtherAsset, mnuAddOtherAsset, mnuEditOtherAsset, mnuDelOtherAsset, mnuAssignTMOtherAsset, mnuUnassignTMOtherAsset);
 
             AddItems(mnuRecords, mnuPelvotraRecord, mnuVehicle, mnuPersonnel, mnuOtherAsset);
