@@ -154,7 +154,7 @@ namespace Pelvotra.M1.Win.Client {
                         if(bTL) {
                             tmPelvotraList.trigger_btnSend_Click(this, null);
                         }
-                        else if(bTA) {
+                        if(bTA) {
                             tmPelvotraAlerted.trigger_btnSend_Click(this, null);
                         }
                     }

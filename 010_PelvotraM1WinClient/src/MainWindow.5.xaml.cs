@@ -101,11 +101,11 @@ namespace Pelvotra.M1.Win.Client
                         {
                             tmVehicleList.trigger_btnSend_Click(this, null);
                         }
-                        else if (bPersonnelHasChanges)
+                        if (bPersonnelHasChanges)
                         {
                             tmPersonnelList.trigger_btnSend_Click(this, null);
                         }
-                        else if (bOthersHasChanges)
+                        if (bOthersHasChanges)
                         {
                             tmOthersList.trigger_btnSend_Click(this, null);
                         }
