@@ -297,6 +297,7 @@ namespace Pelvotra.M1.Win.Client
                                     treect.ResetHasChanges();
                                 }
                             }
+                            sscService.Close();
 
                     }
                     
@@ -311,7 +312,7 @@ namespace Pelvotra.M1.Win.Client
                     {
                         tvAlertedAsset_reset();
                     }
-                    MessageBox.Show(this, devSelected.Name + ": " + (string)this.FindResource("InfoDeviceGPRSOnly"),
+                    MessageBox.Show(this, bsstSelected.DeviceCore.Name + ": " + (string)this.FindResource("InfoDeviceGPRSOnly"),
                         (string)this.FindResource("Warning"), MessageBoxButton.OK, MessageBoxImage.Exclamation);
                 }
                 
@@ -319,6 +320,7 @@ namespace Pelvotra.M1.Win.Client
         }
         private void UpdateDevice(Device dev)
         {
+            DeviceServiceClient dsCoreService = null;
             try
             {
                 EndpointAddress endpointAddressCore = new EndpointAddress(StaticFields.ServiceCoreHostAddress);
@@ -342,13 +344,21 @@ namespace Pelvotra.M1.Win.Client
                 bascoreBinding.MaxBufferSize = 655360;
                 bascoreBinding.MaxReceivedMessageSize = 655360;
 
-                DeviceServiceClient dsCoreService = new MiveRio.DeviceServiceClient(basbusinessBinding, endpointAddressCore);
+                dsCoreService = new MiveRio.DeviceServiceClient(basbusinessBinding, endpointAddressCore);
                 dsCoreService.UpdateDevice(dev);
+                dsCoreService.Close();
             }
             catch (Exception ex)
             {
                 string devStr = (dev != null) && (dev.Name != null) ? dev.Name : "";
                 objMainLogging.Error("Failed to update device " + devStr + ". " + ex.Message);
+            }
+            finally
+            {
+                if (dsCoreService != null && dsCoreService.State != CommunicationState.Closed)
+                {
+                    dsCoreService.Abort();
+                }
             }
         }
     }
