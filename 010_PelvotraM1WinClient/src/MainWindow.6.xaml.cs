@@ -54,7 +54,7 @@ namespace Pelvotra.M1.Win.Client
                         {
                             errList.Add(tm.DeviceCore.Name);
                         }
-                        else if (tm.DeviceCore.DeviceType.HasValue)
+                        else if (tm.DeviceCore.DeviceType.HasValue && tm.DeviceCore.IMEI.Length >= 8)
                         {
                             bool sendOk = SendToGprs(tm.DeviceCore.DeviceType == 4, tm.DeviceCore.IMEI.Substring(tm.DeviceCore.IMEI.Length - 8), e.Message);
 
@@ -149,7 +149,7 @@ namespace Pelvotra.M1.Win.Client
 
                                 if (tm.CommMedium == 1 || tm.CommMedium == 2) // GPRS / GPRS + SMS
                                 {
-                                    cmdOk = SendToGprs(tm.DeviceCore.DeviceType == 4, tm.IMEI.Substring(tm.IMEI.Length - 8), scmd);
+                                    cmdOk = tm.IMEI.Length >= 8 && SendToGprs(tm.DeviceCore.DeviceType == 4, tm.IMEI.Substring(tm.IMEI.Length - 8), scmd);
                                 }
                                 else if (tm.CommMedium == 0 || tm.CommMedium == 3) // SMS / SMS + GPRS
                                 {
@@ -158,9 +158,9 @@ namespace Pelvotra.M1.Win.Client
 
                                 if (!cmdOk)
                                 {
+                                    sendOk = false;
                                     if (!errList.Contains(tm.DeviceCore.Name))
                                     {
-                                        sendOk = false;
                                         errList.Add(tm.DeviceCore.Name);
                                     }
                                 }
@@ -210,7 +210,7 @@ namespace Pelvotra.M1.Win.Client
 
                                 if (tm.CommMedium == 1 || tm.CommMedium == 2) // GPRS / GPRS + SMS
                                 {
-                                    cmdOk = SendToGprs(tm.DeviceCore.DeviceType == 4, tm.IMEI.Substring(tm.IMEI.Length - 8), scmd);
+                                    cmdOk = tm.IMEI.Length >= 8 && SendToGprs(tm.DeviceCore.DeviceType == 4, tm.IMEI.Substring(tm.IMEI.Length - 8), scmd);
                                 }
                                 else if (tm.CommMedium == 0 || tm.CommMedium == 3) // SMS / SMS + GPRS
                                 {
@@ -219,9 +219,9 @@ namespace Pelvotra.M1.Win.Client
 
                                 if (!cmdOk)
                                 {
+                                    sendOk = false;
                                     if (!errList.Contains(tm.DeviceCore.Name))
                                     {
-                                        sendOk = false;
                                         errList.Add(tm.DeviceCore.Name);
                                     }
                                 }
@@ -242,6 +242,11 @@ namespace Pelvotra.M1.Win.Client
 
 
                 ProcessPelvotraList();  //refresh treeview just for progress animation
+
+                if (svr.State == CommunicationState.Faulted)
+                    svr.Abort();
+                else
+                    svr.Close();
             }
 
             {
@@ -281,7 +286,12 @@ namespace Pelvotra.M1.Win.Client
 
                 if (devSelected.IMEI.Length >= 8)
                 {
-                    SendToGprs(devSelected.DeviceCore.DeviceType == 4, devSelected.IMEI.Substring(devSelected.IMEI.Length - 8), e.Message);
+                    bool sendOk = SendToGprs(devSelected.DeviceCore.DeviceType == 4, devSelected.IMEI.Substring(devSelected.IMEI.Length - 8), e.Message);
+
+                    if (!sendOk)
+                    {
+                        MessageBox.Show("Cannot send to device: " + devSelected.DeviceCore.Name, "Warning", MessageBoxButton.OK, MessageBoxImage.Exclamation);
+                    }
 
                     if (devSelected.CommMedium == 3)
                     {
@@ -292,7 +302,7 @@ namespace Pelvotra.M1.Win.Client
                     bool hasChangesPelvotra = (sender is TMTreePelvotra) && ((TMTreePelvotra)sender).HasChanges;
                     bool hasChangesAlerted = (sender is TMTreeAlertedPelvotra) && ((TMTreeAlertedPelvotra)sender).HasChanges;
 
-                    if (hasChangesPelvotra || hasChangesAlerted)
+                    if (sendOk && (hasChangesPelvotra || hasChangesAlerted))
                     {
                         EndpointAddress endPt = new EndpointAddress(StaticFields.ServiceCoreHostAddress);
                         BasicHttpBinding basicHttpBinding = new BasicHttpBinding();
@@ -396,6 +406,7 @@ namespace Pelvotra.M1.Win.Client
                             ProcessPelvotraList();  //refresh treeview just for progress animation
                             treeT.ResetHasChanges();
                         }
+                        Utilities.CloseClients(svr);
                     }
                 }
                 else
