@@ -39,7 +39,7 @@ namespace Pelvotra.M1.Win.Client
                 cDev.Owner = this;
                 if (devSelected != null)
                     cDev.DeviceRecord = devSelected.DeviceCore;
-                if (cDev.ShowDialog().Value)
+                if (cDev.ShowDialog().Value && devSelected != null)
                 {
                     devSelected.DeviceCore.IMEI = cDev.DeviceRecord.IMEI;
                     DeviceDisplay d1 = devAssignedDisplayList.Where(d => d.DeviceCore.ID == devSelected.DeviceCore.ID).FirstOrDefault();
@@ -92,6 +92,11 @@ namespace Pelvotra.M1.Win.Client
                 IDeviceSettings dvSettings = getDeviceSettingsWindow();
                 dvSettings.Owner = this;
                 dvSettings.DeviceToUpdate = bsstSelected.DeviceCore;
+                if (dvSettings.ShowDialog().Value)
+                {
+                    ProcessPelvotraList();
+                    ProcessAssetList();
+                }
             }
         }
         void h_tmVehicleList_GroupSendCommandClick(object sender, SendCommandEventArgs e)
@@ -136,6 +141,8 @@ namespace Pelvotra.M1.Win.Client
                     bHttpBinding.MaxBufferSize = int.MaxValue;
                     bHttpBinding.MaxReceivedMessageSize = 2147483647;
                     SystemServiceClient proxy = new Pelvotra.M1.Win.Client.MiveRio.SystemServiceClient(bHttpBinding, eAddress);
+                    try
+                    {
 
                     GlobalSetting settCmd1 = StaticFields.QuickCommandButtonsSettings.Where(cx => cx.AppSettingsValue == 1).FirstOrDefault();
                     GlobalSetting settCmd2 = StaticFields.QuickCommandButtonsSettings.Where(cx => cx.AppSettingsValue == 2).FirstOrDefault();
@@ -205,6 +212,11 @@ namespace Pelvotra.M1.Win.Client
                             proxy.InsertRLDeviceGlobaSettings(bsstSelected.DeviceCore.ID, settCmd4.ID, aaTreeVeh.Command4State.ToString(), DateTime.Now);
                         ProcessAssetList();
                         aaTreeVeh.ResetHasChanges();
+                    }
+                    }
+                    finally
+                    {
+                        Utilities.CloseClients(proxy);
                     }
 
                 }
