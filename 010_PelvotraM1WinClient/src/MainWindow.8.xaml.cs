@@ -89,6 +89,8 @@ namespace Pelvotra.M1.Win.Client
                                           MaxReceivedMessageSize = 2147483647
                                       };
                     var tmService = new MiveRio.SystemServiceClient(binding, endpoint);
+                    try
+                    {
 
                     var command1 = StaticFields.QuickCommandButtonsSettings.Where(cx => cx.AppSettingsValue == (int)QuickCommandSettingIndex.OFF1).FirstOrDefault();
                     var command2 = StaticFields.QuickCommandButtonsSettings.Where(cx => cx.AppSettingsValue == (int)QuickCommandSettingIndex.OFF2).FirstOrDefault();
@@ -177,6 +179,14 @@ namespace Pelvotra.M1.Win.Client
 
                         ProcessPelvotraList();
                         quickCommand.ResetHasChanges();
+                    }
+                    }
+                    finally
+                    {
+                        if (tmService.State == CommunicationState.Faulted)
+                            tmService.Abort();
+                        else
+                            tmService.Close();
                     }
                 }
             }
