@@ -35,6 +35,10 @@ namespace Pelvotra.M1.Win.Client
 
         private void h_bwGetPelvotraDevices_DoWork(object sender, DoWorkEventArgs e)
         {
+            MiveRio.DeviceServiceClient devSClient = null;
+            MiveRio.DeviceGroupServiceClient dgSClient = null;
+            MelraVex.AssetServiceClient assetSClient = null;
+            MiveRio.SystemServiceClient systemSClient = null;
             try
             {
                 if (bShowZone)
@@ -64,10 +68,10 @@ namespace Pelvotra.M1.Win.Client
                 webServiceBinding.MaxBufferSize = Int32.MaxValue;
                 webServiceBinding.MaxReceivedMessageSize = Int32.MaxValue;
                 webServiceBinding.ReaderQuotas.MaxArrayLength = Int32.MaxValue;
-                var devSClient = new MiveRio.DeviceServiceClient(webServiceBinding, hostCoreAddr);
-                var dgSClient = new MiveRio.DeviceGroupServiceClient(webServiceBinding, hostCoreAddr);
-                var assetSClient = new MelraVex.AssetServiceClient(webServiceBinding, hostBusinessAddr);
-                var systemSClient = new MiveRio.SystemServiceClient(webServiceBinding, hostCoreAddr);
+                devSClient = new MiveRio.DeviceServiceClient(webServiceBinding, hostCoreAddr);
+                dgSClient = new MiveRio.DeviceGroupServiceClient(webServiceBinding, hostCoreAddr);
+                assetSClient = new MelraVex.AssetServiceClient(webServiceBinding, hostBusinessAddr);
+                systemSClient = new MiveRio.SystemServiceClient(webServiceBinding, hostCoreAddr);
 
                 StaticFields.QuickCommandButtonsSettings = systemSClient.GetGlobalSettings(3, DateTime.Now).ToList();
                 StaticFields.SMTPSettings = systemSClient.GetGlobalSettings(4, DateTime.Now).ToList();
@@ -85,47 +89,51 @@ namespace Pelvotra.M1.Win.Client
                     var qCmdBtn2 = StaticFields.QuickCommandButtonsSettings.Where(d => d.AppSettingsValue == 2).FirstOrDefault();
                     var qCmdBtn3 = StaticFields.QuickCommandButtonsSettings.Where(d => d.AppSettingsValue == 3).FirstOrDefault();
                     var qCmdBtn4 = StaticFields.QuickCommandButtonsSettings.Where(d => d.AppSettingsValue == 4).FirstOrDefault();
+                    string sCmd1Label = qCmdBtn1 != null ? qCmdBtn1.CurrentDescription : FindResource("DefCommandLabel") + "1";
+                    string sCmd2Label = qCmdBtn2 != null ? qCmdBtn2.CurrentDescription : FindResource("DefCommandLabel") + "2";
+                    string sCmd3Label = qCmdBtn3 != null ? qCmdBtn3.CurrentDescription : FindResource("DefCommandLabel") + "3";
+                    string sCmd4Label = qCmdBtn4 != null ? qCmdBtn4.CurrentDescription : FindResource("DefCommandLabel") + "4";
 
                     // For Pelvotra List
-                    tmPelvotraList.Command1Label = qCmdBtn1.CurrentDescription;
-                    tmPelvotraList.Command2Label = qCmdBtn2.CurrentDescription;
-                    tmPelvotraList.Command3Label = qCmdBtn3.CurrentDescription;
-                    tmPelvotraList.Command4Label = qCmdBtn4.CurrentDescription;
+                    tmPelvotraList.Command1Label = sCmd1Label;
+                    tmPelvotraList.Command2Label = sCmd2Label;
+                    tmPelvotraList.Command3Label = sCmd3Label;
+                    tmPelvotraList.Command4Label = sCmd4Label;
 
                     // For Vehicle List
                     if (tmVehicleList != null)
                     {
-                        tmVehicleList.Command1Label = qCmdBtn1.CurrentDescription;
-                        tmVehicleList.Command2Label = qCmdBtn2.CurrentDescription;
-                        tmVehicleList.Command3Label = qCmdBtn3.CurrentDescription;
-                        tmVehicleList.Command4Label = qCmdBtn4.CurrentDescription;
+                        tmVehicleList.Command1Label = sCmd1Label;
+                        tmVehicleList.Command2Label = sCmd2Label;
+                        tmVehicleList.Command3Label = sCmd3Label;
+                        tmVehicleList.Command4Label = sCmd4Label;
                     }
 
                     // For Personnel List
                     if (tmPersonnelList != null)
                     {
-                        tmPersonnelList.Command1Label = qCmdBtn1.CurrentDescription;
-                        tmPersonnelList.Command2Label = qCmdBtn2.CurrentDescription;
-                        tmPersonnelList.Command3Label = qCmdBtn3.CurrentDescription;
-                        tmPersonnelList.Command4Label = qCmdBtn4.CurrentDescription;
+                        tmPersonnelList.Command1Label = sCmd1Label;
+                        tmPersonnelList.Command2Label = sCmd2Label;
+                        tmPersonnelList.Command3Label = sCmd3Label;
+                        tmPersonnelList.Command4Label = sCmd4Label;
                     }
 
                     // For Others
                     if (tmOthersList != null)
                     {
-                        tmOthersList.Command1Label = qCmdBtn1.CurrentDescription;
-                        tmOthersList.Command2Label = qCmdBtn2.CurrentDescription;
-                        tmOthersList.Command3Label = qCmdBtn3.CurrentDescription;
-                        tmOthersList.Command4Label = qCmdBtn4.CurrentDescription;
+                        tmOthersList.Command1Label = sCmd1Label;
+                        tmOthersList.Command2Label = sCmd2Label;
+                        tmOthersList.Command3Label = sCmd3Label;
+                        tmOthersList.Command4Label = sCmd4Label;
                     }
 
                     // Alerted List
                     if (tmPelvotraAlerted != null)
                     {
-                        tmPelvotraAlerted.Command1Label = qCmdBtn1.CurrentDescription;
-                        tmPelvotraAlerted.Command2Label = qCmdBtn2.CurrentDescription;
-                        tmPelvotraAlerted.Command3Label = qCmdBtn3.CurrentDescription;
-                        tmPelvotraAlerted.Command4Label = qCmdBtn4.CurrentDescription;
+                        tmPelvotraAlerted.Command1Label = sCmd1Label;
+                        tmPelvotraAlerted.Command2Label = sCmd2Label;
+                        tmPelvotraAlerted.Command3Label = sCmd3Label;
+                        tmPelvotraAlerted.Command4Label = sCmd4Label;
                     }
                 }
 
@@ -270,6 +278,10 @@ namespace Pelvotra.M1.Win.Client
                     ex.Message + ex.StackTrace);
                 throw ex;
             }
+            finally
+            {
+                Utilities.CloseClients(devSClient, dgSClient, assetSClient, systemSClient);
+            }
 
             if (bwLiveTracking != null && bwLiveTracking.IsBusy == false)
             {
@@ -323,7 +335,7 @@ namespace Pelvotra.M1.Win.Client
 
                 if (StaticFields.WithBaseMap)
                 {
-                    ((GMap.NET.MapProviders.CustomLocalMapTileProvider)(object)StaticFields.MapBaseProvider).OtherProvider = StaticFields.MapBaseProvider;
+                    ((GMap.NET.MapProviders.CustomLocalMapTileProvider)(object)StaticFields.MapBaseProvider).OtherProvider = GMap.NET.MapProviders.OpenStreetMapProvider.Instance;
                 }
                 else
                 {
