@@ -3,6 +3,8 @@ using System.Linq;
 namespace Pelvotra.M1.Win.Client {
     public partial class MainWindow : System.Windows.Window, System.Windows.Markup.IComponentConnector, System.Windows.Markup.IStyleConnector {
 
+        private bool bFillRetry;
+
         private void FillUnassignedPelvotra() {
             try {
                 try {
@@ -22,6 +24,7 @@ namespace Pelvotra.M1.Win.Client {
                     objMainLogging.Error(("An error occurred at MainWindow.FillUnassignedPelvotra. " + ex.Message));
                 }
                 devGroupDisplayAssigned.Clear();
+                devGroupUnassigned.Clear();
                 if ((bFillDevice == true)) {
                     return;
                 }
@@ -53,10 +56,10 @@ namespace Pelvotra.M1.Win.Client {
                     tmPelvotraList.Command4Label = (this.FindResource("DefCommandLabel") + "4");
                 }
                 else {
-                    Pelvotra.M1.Core.GlobalSetting qb1Setting = StaticFields.QuickCommandButtonsSettings.Where(d => d.AppSettingsValue == 1).FirstOrDefault();
-                    Pelvotra.M1.Core.GlobalSetting qb2Setting = StaticFields.QuickCommandButtonsSettings.Where(d => d.AppSettingsValue == 2).FirstOrDefault();
-                    Pelvotra.M1.Core.GlobalSetting qb3Setting = StaticFields.QuickCommandButtonsSettings.Where(d => d.AppSettingsValue == 3).FirstOrDefault();
-                    Pelvotra.M1.Core.GlobalSetting qb4Setting = StaticFields.QuickCommandButtonsSettings.Where(d => d.AppSettingsValue == 4).FirstOrDefault();
+                    Pelvotra.M1.Core.GlobalSetting qb1Setting = StaticFields.QuickCommandButtonsSettings.Where(d => d.AppSettingsValue == 1).FirstOrDefault() ?? new Pelvotra.M1.Core.GlobalSetting { CurrentDescription = (this.FindResource("DefCommandLabel") + "1") };
+                    Pelvotra.M1.Core.GlobalSetting qb2Setting = StaticFields.QuickCommandButtonsSettings.Where(d => d.AppSettingsValue == 2).FirstOrDefault() ?? new Pelvotra.M1.Core.GlobalSetting { CurrentDescription = (this.FindResource("DefCommandLabel") + "2") };
+                    Pelvotra.M1.Core.GlobalSetting qb3Setting = StaticFields.QuickCommandButtonsSettings.Where(d => d.AppSettingsValue == 3).FirstOrDefault() ?? new Pelvotra.M1.Core.GlobalSetting { CurrentDescription = (this.FindResource("DefCommandLabel") + "3") };
+                    Pelvotra.M1.Core.GlobalSetting qb4Setting = StaticFields.QuickCommandButtonsSettings.Where(d => d.AppSettingsValue == 4).FirstOrDefault() ?? new Pelvotra.M1.Core.GlobalSetting { CurrentDescription = (this.FindResource("DefCommandLabel") + "4") };
                     tmPelvotraList.Command1Label = qb1Setting.CurrentDescription;
                     tmPelvotraList.Command2Label = qb2Setting.CurrentDescription;
                     tmPelvotraList.Command3Label = qb3Setting.CurrentDescription;
@@ -183,7 +186,14 @@ namespace Pelvotra.M1.Win.Client {
                 bFirstFill = false;
             } catch (System.NullReferenceException nullEx) {
                 bFillDevice = false;
-                FillUnassignedPelvotra();
+                if ((!bFillRetry)) {
+                    bFillRetry = true;
+                    try {
+                        FillUnassignedPelvotra();
+                    } finally {
+                        bFillRetry = false;
+                    }
+                }
                 objMainLogging.Error(("An null ref error occurred at MainWindow.FillUnassignedPelvotra(). " + nullEx.Message + nullEx.StackTrace));
             } catch (System.Exception ex) {
                 bFillDevice = false;
