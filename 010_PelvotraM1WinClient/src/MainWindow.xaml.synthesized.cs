@@ -28,6 +28,7 @@ namespace Pelvotra.M1.Win.Client {
                                 && (!(objMapMarkers[i].GetType() == typeof(TMZonePolygon)) 
                                 && !(objMapMarkers[i].Shape.GetType() == typeof(CircleZone))))))) {
                         this.Dispatcher.Invoke(new Action<GMapMarker>(this.RemoveLiveTrackMapMarker), objMapMarkers[i]);
+                        i = (i - 1);
                     }
                 }
                 System.Collections.Generic.IEnumerable<BusinessDisplayObject> objBusinessDisplayObjects = bussDisplayList.Where(d => d.IsChecked);
@@ -59,7 +60,7 @@ namespace Pelvotra.M1.Win.Client {
 
                     DeviceActivity objDevicelocation = alActivityDevice.Where(loc => (loc.DeviceCore.ID == bst.DeviceCore.ID)).FirstOrDefault();
 
-                    if ((objDevicelocation != null)) {
+                    if (((objDevicelocation != null) && (objDevicelocation.LastDetectedLocation != null))) {
                         Core.LocationReport report = objDevicelocation.LastDetectedLocation;
                         string strReport = string.Empty;
                         if ((report.Type == 1)) {
@@ -114,8 +115,10 @@ namespace Pelvotra.M1.Win.Client {
                                 try {
                                     this.Dispatcher.Invoke(new Action<string, GMapMarker, string, string, bool, bool>(this.CreateCustomMarker), obj_bitmapImage.UriSource.ToString(), marker_m2m, bst.DisplayString, strReport, false, true);
                                 }
-                                catch {
-                                    return;
+                                catch (Exception ex) {
+                                    this.objMainLogging.Error(("An error occurred at MainWindow.ShowAllCheckedItemsAsset. " + ex.Message));
+                                    System.Threading.Thread.CurrentThread.CurrentCulture = StaticFields.OrigCultureInfo;
+                                    continue;
                                 }                                
                                 (marker_m2m.Shape as CustomMarker).SecondaryImageSource = obj_bitmapImageSecondary;
                                 (marker_m2m.Shape as CustomMarker).SecondaryImageSourcePath = ("pack://siteoforigin:,,," + bst.IconFile);
@@ -156,8 +159,10 @@ namespace Pelvotra.M1.Win.Client {
                                 try {
                                     this.Dispatcher.Invoke(new Action<string, GMapMarker, string, string, bool, bool>(this.CreateCustomMarker), strPath, marker, bst.DisplayString, strReport, false, true);
                                 }
-                                catch {
-                                    return;
+                                catch (Exception ex) {
+                                    this.objMainLogging.Error(("An error occurred at MainWindow.ShowAllCheckedItemsAsset. " + ex.Message));
+                                    System.Threading.Thread.CurrentThread.CurrentCulture = StaticFields.OrigCultureInfo;
+                                    continue;
                                 }
                                 (marker.Shape as CustomMarker).SecondaryImageSource = bitmapImageSecondary;
                                 (marker.Shape as CustomMarker).SecondaryImageSourcePath = ("pack://siteoforigin:,,," + bst.IconFile);
