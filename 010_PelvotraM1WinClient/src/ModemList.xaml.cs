@@ -65,13 +65,20 @@ namespace Pelvotra.M1.Win.Client{
                 
                 var modemDeviceServiceClient = new RL_Modem_Device_ServiceClient(basicBindingEMC, addrEMC);
                 DataTable dtResult = new DataTable();
-                if (sExcludedIMEIList.Length > 0)
+                try
                 {
-                    dtResult = modemDeviceServiceClient.GetAllModems(StaticFields.LoggedUser.User_ID);
+                    if (sExcludedIMEIList.Length > 0)
+                    {
+                        dtResult = modemDeviceServiceClient.GetAllModems(StaticFields.LoggedUser.User_ID);
+                    }
+                    else
+                    {
+                        dtResult = modemDeviceServiceClient.GetModems(StaticFields.LoggedUser.User_ID);
+                    }
                 }
-                else
+                finally
                 {
-                    dtResult = modemDeviceServiceClient.GetModems(StaticFields.LoggedUser.User_ID);
+                    Utilities.CloseClients(modemDeviceServiceClient);
                 }
                 GridView myGridView = new GridView();
                 GridViewColumn modColrmnPortID = new GridViewColumn();
@@ -129,6 +136,7 @@ namespace Pelvotra.M1.Win.Client{
         }
 
         private void h_lvModem_SelectionChanged(object sender, SelectionChangedEventArgs e) {
+            if (e.AddedItems.Count == 0) return;
             sIMEI = (((DataRowView)e.AddedItems[0])["IMEI"]).ToString();
             sModem = (((DataRowView)e.AddedItems[0])["Modem"]).ToString();
             
