@@ -51,13 +51,14 @@ namespace Pelvotra.M1.Win.Client
 
                 StreamReader csvReader = new StreamReader(csvFilePath);
                 string strCsvLine = String.Empty;
+                bool bFirstLine = true;
 
                 try
                 {
                     do
                     {
                         strCsvLine = csvReader.ReadLine();
-                        if (!chkFirstRow.IsChecked.Value)
+                        if (!(chkFirstRow.IsChecked.Value && bFirstLine))
                             if (strCsvLine != null)
                             {
                                 string[] splitted = strCsvLine.Split(new char[] { ',' });
@@ -67,6 +68,7 @@ namespace Pelvotra.M1.Win.Client
                                 dev.Mobile_No = splitted[nMobileColumn];
                                 devToAdd.Add(dev);
                             }
+                        bFirstLine = false;
 
                     } while (strCsvLine != null && strCsvLine.Length > 0);
                 }
@@ -76,8 +78,9 @@ namespace Pelvotra.M1.Win.Client
                 }
 
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                MessageBox.Show("Cannot read csv file specified. " + ex.Message);
             }
         }
 
@@ -88,25 +91,30 @@ namespace Pelvotra.M1.Win.Client
         {
             try
             {
-                StreamReader csvReader = new StreamReader(csvFilePath);
-                string lineOne = csvReader.ReadLine();
-                string[] splittedStr = lineOne.Split(new char[] { ',' });
-                for (int i = 0; i < splittedStr.Length; i++)
+                using (StreamReader csvReader = new StreamReader(csvFilePath))
                 {
-                    cboNameColumnNo.Items.Add(i.ToString());
-                    cboNameColumnNo.SelectedIndex = 0;
-                    nNameColumn = 0;
+                    string lineOne = csvReader.ReadLine();
+                    string[] splittedStr = lineOne.Split(new char[] { ',' });
+                    cboNameColumnNo.Items.Clear();
+                    cboIMEIColumnNo.Items.Clear();
+                    cboMobileColumnNo.Items.Clear();
+                    for (int i = 0; i < splittedStr.Length; i++)
+                    {
+                        cboNameColumnNo.Items.Add(i.ToString());
+                        cboNameColumnNo.SelectedIndex = 0;
+                        nNameColumn = 0;
 
-                    cboIMEIColumnNo.Items.Add(i.ToString());
-                    cboIMEIColumnNo.SelectedIndex = 1;
-                    nIMEIColumn = 1;
+                        cboIMEIColumnNo.Items.Add(i.ToString());
+                        cboIMEIColumnNo.SelectedIndex = 1;
+                        nIMEIColumn = 1;
 
-                    cboMobileColumnNo.Items.Add(i.ToString());
-                    cboMobileColumnNo.SelectedIndex = 2;
-                    nMobileColumn = 2;
+                        cboMobileColumnNo.Items.Add(i.ToString());
+                        cboMobileColumnNo.SelectedIndex = 2;
+                        nMobileColumn = 2;
+                    }
+
+                    csvReader.Close();
                 }
-
-                csvReader.Close();
             }
             catch (Exception ex)
             {
@@ -116,17 +124,17 @@ namespace Pelvotra.M1.Win.Client
 
         private void cboMobileColumnNo_SelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
         {
-            nMobileColumn = int.Parse(cboMobileColumnNo.SelectedValue.ToString());
+            if (cboMobileColumnNo.SelectedValue != null) nMobileColumn = int.Parse(cboMobileColumnNo.SelectedValue.ToString());
         }
 
         private void cboIMEIColumnNo_SelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
         {
-            nIMEIColumn = int.Parse(cboIMEIColumnNo.SelectedValue.ToString());
+            if (cboIMEIColumnNo.SelectedValue != null) nIMEIColumn = int.Parse(cboIMEIColumnNo.SelectedValue.ToString());
         }
 
         private void cboNameColumnNo_SelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
         {
-            nNameColumn = int.Parse(cboNameColumnNo.SelectedValue.ToString());
+            if (cboNameColumnNo.SelectedValue != null) nNameColumn = int.Parse(cboNameColumnNo.SelectedValue.ToString());
         }
 
         private void ProcessAdd()
@@ -166,6 +174,15 @@ namespace Pelvotra.M1.Win.Client
                     nFailed++;
                     continue;
                 }
+            }
+
+            try
+            {
+                client.Close();
+            }
+            catch (Exception)
+            {
+                client.Abort();
             }
 
             MessageBox.Show("Successfully added: " + nSuccess.ToString() + " Failed: " + nFailed.ToString());
