@@ -30,6 +30,7 @@ using OfficeOpenXml.Style;
 using NPOI.SS.UserModel;
 using NPOI.HSSF.UserModel;
 using System.Windows.Documents;
+using System.Globalization;
 
 namespace Pelvotra.M1.Win.Client
 {
@@ -114,6 +115,7 @@ namespace Pelvotra.M1.Win.Client
                 sDevIds = sDevIds.Remove(sDevIds.Length - 1, 1);
             }
 
+            if (!string.IsNullOrEmpty(sDevIds))
             {
                 string sql = @"select a.id as DevID, a.name as DevName, b.DateTime, 
                             (Round(b.FixOdometerValue,0) / 1000) as FixOdometer, 
@@ -129,10 +131,18 @@ namespace Pelvotra.M1.Win.Client
                 dtAllOdo = client.GetReport(sql);
             }
 
+            Utilities.CloseClients(client);
         }
 
         private void h_bwGetOdos_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            if (e.Error != null)
+            {
+                objMainLogging.Error("An error occurred at OdometerByDevice while loading the odometer list " + e.Error.Message + e.Error.StackTrace);
+                MessageBox.Show("Unable to load odometer list.");
+                return;
+            }
+
             if (dtAllOdo != null)
             {
                 DataView viewOdos = dtAllOdo.AsDataView();
@@ -173,7 +183,7 @@ namespace Pelvotra.M1.Win.Client
                 BackgroundWorker bwDevTripOdo = new BackgroundWorker();
                 bwDevTripOdo.RunWorkerCompleted += new RunWorkerCompletedEventHandler(h_bwGetDevTripOdo_RunWorkerCompleted);
                 bwDevTripOdo.DoWork += new DoWorkEventHandler(h_bwGetDevTripOdo_DoWork);
-                bwDevTripOdo.RunWorkerAsync();
+                bwDevTripOdo.RunWorkerAsync(nSelectedDeviceId);
             }
         }
 
@@ -198,6 +208,7 @@ namespace Pelvotra.M1.Win.Client
                             where do.Device_ID = " + nSelectedDeviceId.ToString() + " Order by do.[DateTime] desc";
 
             dtDevOdoHistory = client.GetReport(sql);
+            Utilities.CloseClients(client);
         }
 
         private void h_bwGetDevOdos_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
@@ -213,6 +224,7 @@ namespace Pelvotra.M1.Win.Client
         #region Trip Odometer and current odo panel
         private void h_bwGetDevTripOdo_DoWork(object sender, DoWorkEventArgs e)
         {
+            int nDeviceId = (int)e.Argument;
             EndpointAddress endpoint = new EndpointAddress(StaticFields.ServiceReportHostAddress);
 
             BasicHttpBinding basicHTTPBinding = new BasicHttpBinding();
@@ -266,9 +278,11 @@ namespace Pelvotra.M1.Win.Client
                             )
                             as trip on trip.Device_ID = di.Device_ID where a.ID = {0}";
 
-            string sqlFormatted = string.Format(sql, nSelectedDeviceId.ToString());
+            string sqlFormatted = string.Format(sql, nDeviceId.ToString());
 
             dtDevTripOdo = client.GetReport(sqlFormatted);
+            Utilities.CloseClients(client);
+            e.Result = new object[] { nDeviceId, dtDevTripOdo };
         }
 
         private void h_bwGetDevTripOdo_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
@@ -280,9 +294,14 @@ namespace Pelvotra.M1.Win.Client
 
             string sNotApplicable = "---";
 
-            if (dtDevTripOdo != null && dtDevTripOdo.Rows.Count > 0)
+            object[] result = e.Error == null ? (object[])e.Result : null;
+            if (result != null && (int)result[0] != nSelectedDeviceId)
+                return;
+            DataTable dtTripOdo = result != null ? (DataTable)result[1] : null;
+
+            if (dtTripOdo != null && dtTripOdo.Rows.Count > 0)
             {
-                DataRow rItem = dtDevTripOdo.Rows[0];
+                DataRow rItem = dtTripOdo.Rows[0];
 
                 sTripOdo = rItem["TripOdo"].ToString();
                 sComputedTripOdo = rItem["ComputedTripOdo"].ToString();
@@ -311,9 +330,10 @@ namespace Pelvotra.M1.Win.Client
 
                     string sqlDeviceTripOdoEdit = "IF (NOT EXISTS(SELECT ID FROM DeviceTripOdometer WHERE Device_ID = {0})) BEGIN INSERT INTO DeviceTripOdometer (Device_ID, DateTime_TripReport, TotalOdometer) VALUES ({0}, '{1}', {2}) END ELSE BEGIN UPDATE DeviceTripOdometer SET DateTime_TripReport = '{1}', TotalOdometer = {2} WHERE Device_ID = {0} END ";
 
-                    string sqlDeviceTripOdoEditFormatted = string.Format(sqlDeviceTripOdoEdit, nSelectedDeviceId.ToString(), sDateTimeReportEnd, sTripOdo);
+                    string sqlDeviceTripOdoEditFormatted = string.Format(sqlDeviceTripOdoEdit, nSelectedDeviceId.ToString(), DateTime.Parse(sDateTimeReportEnd).ToString("yyyy-MM-ddTHH:mm:ss", CultureInfo.InvariantCulture), double.Parse(sTripOdo).ToString("R", CultureInfo.InvariantCulture));
 
                     client.GetReport(sqlDeviceTripOdoEditFormatted);
+                    Utilities.CloseClients(client);
                 }
                 catch (FaultException)
                 {
@@ -344,6 +364,7 @@ namespace Pelvotra.M1.Win.Client
                 DateTime dtStartEndDate = new DateTime(dtFilterStartDate.SelectedDate.Value.Year, dtFilterStartDate.SelectedDate.Value.Month, dtFilterStartDate.SelectedDate.Value.Day, tpckEnd.Value.Value.Hour, tpckEnd.Value.Value.Minute, tpckEnd.Value.Value.Second);
 
                 client.InsertInitialOdoReading(nSelectedDeviceId, float.Parse(txtInitOdo.Text) * 1000, dtStartEndDate);
+                Utilities.CloseClients(client);
 
                 MessageBox.Show("Initial odometer value has been set. The odometer values will be automatically computed.");
             }
@@ -357,7 +378,8 @@ namespace Pelvotra.M1.Win.Client
 
         private void h_txtOdo_KeyDown(object sender, KeyEventArgs e)
         {
-            if ("D1D2D3D4D5D6D7D8D9D0".Contains(e.Key.ToString()))
+            if ((e.Key >= Key.D0 && e.Key <= Key.D9) || (e.Key >= Key.NumPad0 && e.Key <= Key.NumPad9) || e.Key == Key.Back || e.Key == Key.Delete || e.Key == Key.Tab || e.Key == Key.Left || e.Key == Key.Right || e.Key == Key.Decimal
+                || (e.Key == Key.OemPeriod && CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator == ".") || (e.Key == Key.OemComma && CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator == ","))
                 e.Handled = false;
             else
                 e.Handled = true;
@@ -402,7 +424,7 @@ namespace Pelvotra.M1.Win.Client
 
             if (sfd.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
-                string fileName = sfd.FileName;
+                string fileName = Path.ChangeExtension(sfd.FileName, null);
                 ExportDeviceLatestOdometerList(fileName);
             }
         }
@@ -417,7 +439,7 @@ namespace Pelvotra.M1.Win.Client
 
             if (sfd.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
-                string fileName = sfd.FileName;
+                string fileName = Path.ChangeExtension(sfd.FileName, null);
                 ExportDeviceOdometer(fileName);
             }
         }
@@ -457,7 +479,7 @@ namespace Pelvotra.M1.Win.Client
                     List<string> cells = new List<string>();
 
                     cells.Add("\"" + row["DevID"].ToString() + "\"");
-                    cells.Add("\"" + row["DevName"].ToString() + "\"");
+                    cells.Add("\"" + row["DevName"].ToString().Replace("\"", "\"\"") + "\"");
                     cells.Add("\"" + row["DateTime"].ToString() + "\"");
                     cells.Add("\"" + row["Odometer"].ToString() + "\"");
                     cells.Add("\"" + row["InitialOdo"].ToString() + "\"");
@@ -580,6 +602,7 @@ namespace Pelvotra.M1.Win.Client
                 workSheet.Cells[workSheet.Dimension.Address].AutoFitColumns();
 
                 excelPackage.SaveAs(new System.IO.FileInfo(sXLSXFileName));
+                excelPackage.Dispose();
 
 
             }
