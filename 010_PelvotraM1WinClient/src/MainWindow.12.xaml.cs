@@ -77,7 +77,11 @@ namespace Pelvotra.M1.Win.Client {
                     return;
                 }
 
-                nCurrentPage = int.Parse(txtCurrentPage.Text);
+                int nParsedPage;
+                if (!int.TryParse(txtCurrentPage.Text, out nParsedPage)) {
+                    return;
+                }
+                nCurrentPage = nParsedPage;
 
                 if (nCurrentPage > int.Parse(txtMaxPage.Text)) {
                     txtCurrentPage.Text = txtMaxPage.Text;

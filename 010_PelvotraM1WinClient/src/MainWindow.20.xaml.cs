@@ -173,7 +173,7 @@ namespace Pelvotra.M1.Win.Client
 			}
 			else if (e.Key == Key.Down)
 			{
-				if (txtCurrentPage.Text.Length > 0 && txtCurrentPage.Text.All(Char.IsNumber) && txtCurrentPage.Text != "1")
+				if (txtCurrentPage.Text.Length > 0 && txtCurrentPage.Text.All(Char.IsNumber) && txtCurrentPage.Text != "1" && txtCurrentPage.Text != "0")
 				{
 					txtCurrentPage.Text = (int.Parse(txtCurrentPage.Text) - 1).ToString();
 				}

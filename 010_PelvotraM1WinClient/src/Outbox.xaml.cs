@@ -136,6 +136,10 @@ namespace Pelvotra.M1.Win.Client {
             }
             catch (Exception ex) {
                 objMainLogging.Error("An error occurred at Outbox.DisplayFuelRecord: " + ex.Message + " " + ex.StackTrace);
+                dtOutgoing = null;
+            }
+            finally {
+                Utilities.CloseClients(Serv);
             }
             
             Binding myBindingActivities = new Binding();
@@ -213,10 +217,10 @@ namespace Pelvotra.M1.Win.Client {
 
         private void h_DateTimefilte_SelectedDateChanged(object sender, SelectionChangedEventArgs e) {
             if (sender == dtFilterStartDate) {
-                dtStartFilter = (DateTime)dtFilterStartDate.SelectedDate;
+                dtStartFilter = dtFilterStartDate.SelectedDate ?? dtStartFilter;
             }
             if (sender == dtFilterEndDate) {
-                dtEndFilter = (DateTime)dtFilterEndDate.SelectedDate;
+                dtEndFilter = dtFilterEndDate.SelectedDate ?? dtEndFilter;
             }
         }
 
@@ -234,7 +238,11 @@ namespace Pelvotra.M1.Win.Client {
                 else {
                     return;
                 }
-                nCurrentPage = int.Parse(txtCurrentPage.Text);
+                int nParsedPage;
+                if (!int.TryParse(txtCurrentPage.Text, out nParsedPage)) {
+                    return;
+                }
+                nCurrentPage = nParsedPage;
                 if (nCurrentPage > int.Parse(txtMaxPage.Text)) {
                     txtCurrentPage.Text = txtMaxPage.Text;
                     return;
@@ -294,14 +302,14 @@ namespace Pelvotra.M1.Win.Client {
 
         private void h_Page_KeyUp(object sender, KeyEventArgs e) {
             if (e.Key == Key.Up) {
-                if (txtCurrentPage.Text.All(char.IsNumber) && txtCurrentPage.Text != txtMaxPage.Text) {
+                if (txtCurrentPage.Text.Length > 0 && txtCurrentPage.Text.All(char.IsNumber) && txtCurrentPage.Text != txtMaxPage.Text) {
                     txtCurrentPage.Text = (int.Parse(txtCurrentPage.Text) + 1).ToString();
                 }
             }
             else {
                 if (e.Key == Key.Down) {
-                    if (txtCurrentPage.Text.All(char.IsNumber)) {
-                        if (txtCurrentPage.Text != "1") {
+                    if (txtCurrentPage.Text.Length > 0 && txtCurrentPage.Text.All(char.IsNumber)) {
+                        if (txtCurrentPage.Text != "1" && txtCurrentPage.Text != "0") {
                             txtCurrentPage.Text = (int.Parse(txtCurrentPage.Text) - 1).ToString();
                         }
                     }
