@@ -20,6 +20,7 @@ namespace Pelvotra.M1.Win.Client
         private BackgroundWorker bwCheck;
 
         private bool bGPRSDisconn = false;
+        private bool bClosed = false;
 
         public Reconnecting()
         {
@@ -41,6 +42,7 @@ namespace Pelvotra.M1.Win.Client
        
         private void h_Reconnect_Loaded(object sender, RoutedEventArgs e)
         {
+            this.Closed += (s, a) => bClosed = true;
             bwCheck = new BackgroundWorker();
             bwCheck.DoWork += new DoWorkEventHandler(h_bwCheck_DoWork); 
             bwCheck.RunWorkerCompleted += new RunWorkerCompletedEventHandler(h_bwCheck_RunWorkerCompleted);
@@ -49,6 +51,9 @@ namespace Pelvotra.M1.Win.Client
 
         void h_bwCheck_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            if (bClosed)
+                return;
+
             if (!bSuccess)
             {
                 bwCheck.RunWorkerAsync();
@@ -115,11 +120,22 @@ namespace Pelvotra.M1.Win.Client
                 bool bCore = false;
                 int nCores = 0;
 
-                locC.GetFullStringMessage(out bCore, out nCores, 0);
+                try
+                {
+                    locC.GetFullStringMessage(out bCore, out nCores, 0);
+                    locC.Close();
+                }
+                catch
+                {
+                    locC.Abort();
+                    throw;
+                }
 
                 if (StaticFields.GPRSEnabled)
                 {
                     StaticFields.EPGprsServer = new IPEndPoint(IPAddress.Parse(StaticFields.IPAddressGPRSServer), StaticFields.PortGprs);
+                    if (StaticFields.SocketGprsServer != null)
+                        StaticFields.SocketGprsServer.Close();
                     StaticFields.SocketGprsServer = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
                     StaticFields.SocketGprsServer.Connect(StaticFields.EPGprsServer);
                 }                
