@@ -75,9 +75,9 @@ namespace Pelvotra.M1.Win.Client
         {
           try
           {
-            InitializeComponent();
-
             objMainLogging = TMClientSettings.Logger;
+
+            InitializeComponent();
           }
           catch (Exception ex)
           {
@@ -183,6 +183,7 @@ namespace Pelvotra.M1.Win.Client
 
                             if (bIsUpdateAvailable)
                             {
+                                Utilities.CloseClients(client, tm);
                                 return;
                             }
                         }
@@ -192,7 +193,18 @@ namespace Pelvotra.M1.Win.Client
                         objMainLogging.Error("Error on Splash.h_bwStartupChecks_DoWork 2: " + ex.Message + " " + ex.StackTrace);
                     }
 
-                    StaticFields.QuickCommandButtonsSettings = tm.GetGlobalSettings(3, DateTime.Now).ToList();
+                    try
+                    {
+                        StaticFields.QuickCommandButtonsSettings = tm.GetGlobalSettings(3, DateTime.Now).ToList();
+                    }
+                    catch (Exception ex)
+                    {
+                        objMainLogging.Error("Error on Splash.h_bwStartupChecks_DoWork 3: " + ex.Message + " " + ex.StackTrace);
+                    }
+                    finally
+                    {
+                        Utilities.CloseClients(client, tm);
+                    }
                 }
                 else
                 {
@@ -220,6 +232,7 @@ namespace Pelvotra.M1.Win.Client
             SplashScreenWorkCompleteEventArgs args = new SplashScreenWorkCompleteEventArgs(result);
 
             this.Hide();
+
 
             if (bIsUpdateAvailable && SplashScreenWorkCompleted != null)
             {
@@ -283,10 +296,10 @@ namespace Pelvotra.M1.Win.Client
                     ResourceDictionary locale = (ResourceDictionary)XamlReader.Load(
                     str.BaseStream);
                     locale.Source = new Uri(String.Format("pack://siteoforigin:,,,/languages/{0}", szActiveLocale));
-                    for (int i = 0; i < Application.Current.Resources.MergedDictionaries.Count; i++)
+                    for (int i = Application.Current.Resources.MergedDictionaries.Count - 1; i >= 0; i--)
                     {
                         ResourceDictionary loadedRD = Application.Current.Resources.MergedDictionaries[i];
-                        if (loadedRD.Source.ToString().StartsWith("lang"))
+                        if (loadedRD.Source != null && loadedRD.Source.ToString().StartsWith("pack://siteoforigin:,,,/languages/", StringComparison.OrdinalIgnoreCase))
                         {
                             Application.Current.Resources.MergedDictionaries.Remove(loadedRD);
                         }
