@@ -436,6 +436,10 @@ namespace Pelvotra.M1.Win.Client
 
                     // get cycle time 
                     TimeSpan idleTime = (TimeSpan)locRepDetail.GetDurationFromInfoDetails();
+                    if (idleTime > _maxIdleTime)
+                    {
+                        _maxIdleTime = idleTime;
+                    }
                     _totalIdleTime = _totalIdleTime.Add(idleTime);
 
                     _lastIdleTimeDuration = idleTime;
