@@ -260,6 +260,10 @@ namespace Pelvotra.M1.Win.Client
                     {
                         TimeSpan parkTime = (TimeSpan)parkReportEnd.ParkedTime;
                         _totalParkedTime = _totalParkedTime.Add(parkTime);
+                        if (parkTime > _maxParkedTime)
+                        {
+                            _maxParkedTime = parkTime;
+                        }
 
                         _lastParkedDuration = parkTime;
                         _lastParkedTime = parkReportEnd.DateTime_Actual;
