@@ -307,6 +307,7 @@ namespace Pelvotra.M1.Win.Client
 
                     _totalSpeedingTime = _totalSpeedingTime.Add(duration1);
                     _lastSpeedingTimeDuration = duration1;
+                    _maxSpeedingTime = duration1 > _maxSpeedingTime ? duration1 : _maxSpeedingTime;
                     _lastSpeedingTime = detailEnd.DateTime_Actual;
                     _lastSpeedingTimeLocationReport = detailEnd;
                 }
@@ -380,6 +381,7 @@ namespace Pelvotra.M1.Win.Client
                     TimeSpan finalSpeedingTime = (TimeSpan)detail.GetDurationFromInfoDetails();
                     _totalSpeedingTime = _totalSpeedingTime.Add(finalSpeedingTime);
                     _lastSpeedingTimeDuration = finalSpeedingTime;
+                    _maxSpeedingTime = finalSpeedingTime > _maxSpeedingTime ? finalSpeedingTime : _maxSpeedingTime;
                     _lastSpeedingTime = detail.DateTime_Actual;
                     _lastSpeedingTimeLocationReport = detail;
 
