@@ -182,6 +182,7 @@ namespace Pelvotra.M1.Win.Client
                 durationSpan = detail.TripTimeSpan;
 
                 _totalTripTime = _totalTripTime.Add(durationSpan);
+                if (durationSpan > _maxTripTime) _maxTripTime = durationSpan;
                 // The "last" values are overwritten on each pass, so they end up holding the final
                 // report in list order.
                 _lastTripTimeDuration = durationSpan;
