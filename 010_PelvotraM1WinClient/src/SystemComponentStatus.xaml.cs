@@ -31,6 +31,8 @@ namespace Pelvotra.M1.Win.Client
     int nCounter = 0;
     bool bCommInstallerLaunched = false;
     bool bmsgInstallerLaunched = false;
+    bool bCommLaunchErrorShown = false;
+    bool bMsgLaunchErrorShown = false;
 
     bool bUpdateTriggered = false;
     bool bUpdateSuccess = false;
@@ -194,6 +196,12 @@ namespace Pelvotra.M1.Win.Client
         }
       }
 
+      try
+      {
+        Directory.CreateDirectory(System.IO.Path.Combine(sBasePath, sUpdatePath, sDownLoadVersion));
+      }
+      catch { }
+
       string sFileName = System.IO.Path.GetFileName(sPath);
 
       if (sFileName.Length > 0)
@@ -224,6 +232,12 @@ namespace Pelvotra.M1.Win.Client
     {
       try
       {
+        if (e.Cancelled || e.Error != null)
+        {
+          ShowClientDownloadFailed();
+          return;
+        }
+
         string sBasePath = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
 
         string sLaunchFile = System.IO.Path.Combine(sBasePath, "launch.bat");
@@ -244,7 +258,18 @@ namespace Pelvotra.M1.Win.Client
       }
       catch (Exception)
       {
+        ShowClientDownloadFailed();
       }
+    }
+
+    private void ShowClientDownloadFailed()
+    {
+      this.Dispatcher.BeginInvoke((Action)(() =>
+      {
+        MessageBox.Show(this.FindResource("UpdateFailed").ToString() + " " + this.FindResource("ContactSupport").ToString(),
+                        this.FindResource("Error").ToString(),
+                        MessageBoxButton.OK, MessageBoxImage.Error);
+      }));
     }
 
     private void ShowCommCurrentStatus(int stat)
@@ -303,17 +328,19 @@ namespace Pelvotra.M1.Win.Client
 
           try
           {
-            Thread.Sleep(2000);
 
             string MSIRegKeyPath = "SOFTWARE\\" + Utilities.AssemblyCompanyName + "\\CommunicationServer";
 
-            RegistryKey rk = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(MSIRegKeyPath);
+            string sPath;
 
-            string[] RegValues = rk.GetValueNames();
+            using (RegistryKey rk = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(MSIRegKeyPath))
+            {
+              string[] RegValues = rk.GetValueNames();
 
-            string targetKey = RegValues.Where(o => o.ToUpper() == "INSTALLPATH").FirstOrDefault();
+              string targetKey = RegValues.Where(o => o.ToUpper() == "INSTALLPATH").FirstOrDefault();
 
-            string sPath = rk.GetValue(targetKey).ToString();
+              sPath = rk.GetValue(targetKey).ToString();
+            }
 
             string sUpdateMSIPath = Path.Combine(sPath, "updates", objUpdateStatus.CommServerUpdateVersion.ToString(), "Pelvotra.M1.Installers.CommunicationServer.msi");
 
@@ -329,10 +356,13 @@ namespace Pelvotra.M1.Win.Client
           }
           catch (Exception)
           {
-            MessageBox.Show(this.FindResource("UnableToLaunchUpdateInstallerCommunication").ToString(),
-                            this.FindResource("Updates").ToString(),
-                            MessageBoxButton.OK, MessageBoxImage.Error);
-
+            if (!bCommLaunchErrorShown)
+            {
+              bCommLaunchErrorShown = true;
+              MessageBox.Show(this.FindResource("UnableToLaunchUpdateInstallerCommunication").ToString(),
+                              this.FindResource("Updates").ToString(),
+                              MessageBoxButton.OK, MessageBoxImage.Error);
+            }
           }
         }
       }
@@ -429,17 +459,19 @@ namespace Pelvotra.M1.Win.Client
 
           try
           {
-            Thread.Sleep(2000);
 
             string MSIRegKeyPath = "SOFTWARE\\" + Utilities.AssemblyCompanyName + "\\MessageServer";
 
-            RegistryKey rk = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(MSIRegKeyPath);
+            string sPath;
 
-            string[] RegValues = rk.GetValueNames();
+            using (RegistryKey rk = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(MSIRegKeyPath))
+            {
+              string[] RegValues = rk.GetValueNames();
 
-            string targetKey = RegValues.Where(o => o.ToUpper() == "INSTALLPATH").FirstOrDefault();
+              string targetKey = RegValues.Where(o => o.ToUpper() == "INSTALLPATH").FirstOrDefault();
 
-            string sPath = rk.GetValue(targetKey).ToString();
+              sPath = rk.GetValue(targetKey).ToString();
+            }
 
             string sUpdateMSIPath = Path.Combine(sPath, "updates", objUpdateStatus.MsgServerUpdateVersion.ToString(), "Pelvotra.M1.Installers.MessageServer.msi");
 
@@ -455,10 +487,13 @@ namespace Pelvotra.M1.Win.Client
           }
           catch (Exception)
           {
-            MessageBox.Show(this.FindResource("UnableToLaunchUpdateInstallerMsg").ToString(),
-                             this.FindResource("Updates").ToString(),
-                             MessageBoxButton.OK, MessageBoxImage.Error);
-
+            if (!bMsgLaunchErrorShown)
+            {
+              bMsgLaunchErrorShown = true;
+              MessageBox.Show(this.FindResource("UnableToLaunchUpdateInstallerMsg").ToString(),
+                               this.FindResource("Updates").ToString(),
+                               MessageBoxButton.OK, MessageBoxImage.Error);
+            }
           }
         }
       }
@@ -528,7 +563,7 @@ namespace Pelvotra.M1.Win.Client
         svc.UpdateServerComponentStatus(compStatus);
         try
         {
-
+          this.bUpdateSuccess = false;
           WaitWhileWebCommUpdate((int)TMConstants.SystemServers.MessageServer);
 
           if (!bUpdateSuccess)
@@ -584,7 +619,7 @@ namespace Pelvotra.M1.Win.Client
 
     private void h_bwUpdate_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
     {
-      if (!bUpdateSuccess)
+      if (!bUpdateSuccess && (webDownloader == null || !webDownloader.IsBusy))
       {
         MessageBox.Show(this.FindResource("UpdateFailed").ToString() + " " + this.FindResource("ContactSupport").ToString(),
                         this.FindResource("Error").ToString(),
@@ -677,12 +712,14 @@ namespace Pelvotra.M1.Win.Client
                     && CommComp.SystemServerID == (int)TMConstants.SystemServers.WebCommunicationServer)
             {
               this.Dispatcher.Invoke(new Action<int>(ShowCommCurrentStatus), CommComp.CurrentStatus);
+              this.bUpdateSuccess = true;
             }
 
             else if (objUpdateStatus.MsgServerUpdateVersion != null && CommComp.CurrentVersion == objUpdateStatus.MsgServerUpdateVersion.ToString()
                      && CommComp.SystemServerID == (int)TMConstants.SystemServers.MessageServer)
             {
               this.Dispatcher.Invoke(new Action<int>(ShowMsgCurrentStatus), CommComp.CurrentStatus);
+              this.bUpdateSuccess = true;
             }
           }
 
