@@ -1188,7 +1188,7 @@ namespace Pelvotra.M1.Win.Client
             sfCmd2.Checked -= new RoutedEventHandler(h_switchCmd_Checked);
             sfCmd2.Unchecked -= new RoutedEventHandler(h_switchCmd_Checked);
             sfCmd2.IsChecked = (nCmd2State > 0) ? true : false;
-            sfCmd2.Visibility = (StaticFields.QuickCommandButtonsSettings.Count > 0 && StaticFields.QuickCommandButtonsSettings[1].AssocaiteOFFCommand != null &&
+            sfCmd2.Visibility = (StaticFields.QuickCommandButtonsSettings.Count > 1 && StaticFields.QuickCommandButtonsSettings[1].AssocaiteOFFCommand != null &&
                 StaticFields.QuickCommandButtonsSettings[1].AssocaiteOFFCommand.Length > 0) ? Visibility.Visible : Visibility.Hidden;
             sfCmd2.IsEnabled = StaticFields.SecToken.HasAccess(((int)Roles.QCB2).ToString());
             sfCmd2.Checked += new RoutedEventHandler(h_switchCmd_Checked);
@@ -1204,7 +1204,7 @@ namespace Pelvotra.M1.Win.Client
             sfCmd3.Checked -= new RoutedEventHandler(h_switchCmd_Checked);
             sfCmd3.Unchecked -= new RoutedEventHandler(h_switchCmd_Checked);
             sfCmd3.IsChecked = (nCmd3State > 0) ? true : false;
-            sfCmd3.Visibility = (StaticFields.QuickCommandButtonsSettings.Count > 0 && StaticFields.QuickCommandButtonsSettings[2].AssocaiteOFFCommand != null &&
+            sfCmd3.Visibility = (StaticFields.QuickCommandButtonsSettings.Count > 2 && StaticFields.QuickCommandButtonsSettings[2].AssocaiteOFFCommand != null &&
                 StaticFields.QuickCommandButtonsSettings[2].AssocaiteOFFCommand.Length > 0) ? Visibility.Visible : Visibility.Hidden;
             sfCmd3.IsEnabled = StaticFields.SecToken.HasAccess(((int)Roles.QCB3).ToString());
             sfCmd3.Checked += new RoutedEventHandler(h_switchCmd_Checked);
@@ -1221,7 +1221,7 @@ namespace Pelvotra.M1.Win.Client
             sfCmd4.Checked -= new RoutedEventHandler(h_switchCmd_Checked);
             sfCmd4.Unchecked -= new RoutedEventHandler(h_switchCmd_Checked);
             sfCmd4.IsChecked = (nCmd4State > 0) ? true : false;
-            sfCmd4.Visibility = (StaticFields.QuickCommandButtonsSettings.Count > 0 && StaticFields.QuickCommandButtonsSettings[2].AssocaiteOFFCommand != null &&
+            sfCmd4.Visibility = (StaticFields.QuickCommandButtonsSettings.Count > 2 && StaticFields.QuickCommandButtonsSettings[2].AssocaiteOFFCommand != null &&
                 StaticFields.QuickCommandButtonsSettings[2].AssocaiteOFFCommand.Length > 0) ? Visibility.Visible : Visibility.Hidden;
             sfCmd4.IsEnabled = StaticFields.SecToken.HasAccess(((int)Roles.ShowDiagnostics).ToString());
 

@@ -1204,7 +1204,7 @@ namespace Pelvotra.M1.Win.Client
             sfCmd2.Unchecked -= this.h_switchCmd_Checked;
 
             sfCmd2.IsChecked = nCmd2State > 0;
-            this.sfCmd2.Visibility = (((StaticFields.QuickCommandButtonsSettings.Count > 0) 
+            this.sfCmd2.Visibility = (((StaticFields.QuickCommandButtonsSettings.Count > 1) 
                                         && (StaticFields.QuickCommandButtonsSettings[1].AssocaiteOFFCommand != null)
                                         && (StaticFields.QuickCommandButtonsSettings[1].AssocaiteOFFCommand.Length > 0))
                                         ? Visibility.Visible : Visibility.Hidden);
@@ -1225,7 +1225,7 @@ namespace Pelvotra.M1.Win.Client
             sfCmd3.Unchecked -= this.h_switchCmd_Checked;
 
             sfCmd3.IsChecked = nCmd3State > 0;
-            this.sfCmd3.Visibility = (((StaticFields.QuickCommandButtonsSettings.Count > 0)
+            this.sfCmd3.Visibility = (((StaticFields.QuickCommandButtonsSettings.Count > 2)
                                         && (StaticFields.QuickCommandButtonsSettings[2].AssocaiteOFFCommand != null)
                                         && (StaticFields.QuickCommandButtonsSettings[2].AssocaiteOFFCommand.Length > 0))
                                         ? Visibility.Visible : Visibility.Hidden);
@@ -1246,7 +1246,7 @@ namespace Pelvotra.M1.Win.Client
             sfCmd4.Unchecked -= this.h_switchCmd_Checked;
 
             sfCmd4.IsChecked = nCmd4State > 0;
-            this.sfCmd4.Visibility = (((StaticFields.QuickCommandButtonsSettings.Count > 0)
+            this.sfCmd4.Visibility = (((StaticFields.QuickCommandButtonsSettings.Count > 3)
                                         && (StaticFields.QuickCommandButtonsSettings[3].AssocaiteOFFCommand != null)
                                         && (StaticFields.QuickCommandButtonsSettings[3].AssocaiteOFFCommand.Length > 0))
                                         ? Visibility.Visible : Visibility.Hidden);

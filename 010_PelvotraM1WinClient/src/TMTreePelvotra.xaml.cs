@@ -1329,7 +1329,7 @@ namespace Pelvotra.M1.Win.Client
 
             // Visible only when settings exist and the entry at this index has a non-empty OFF
             // command. For example, an empty OFF command at index 2 hides the third switch.
-            sfCmd.Visibility = StaticFields.QuickCommandButtonsSettings.Count > 0 
+            sfCmd.Visibility = StaticFields.QuickCommandButtonsSettings.Count > qbIndex 
                 && !string.IsNullOrEmpty(StaticFields.QuickCommandButtonsSettings[qbIndex].AssocaiteOFFCommand) 
                     ? Visibility.Visible : Visibility.Hidden;
 
