@@ -4,7 +4,7 @@
  * from templates, so each Loaded handler stores a reference to the new control and sets its
  * enabled state from the user's permission codes. The selection handler and the GPRS checkbox
  * handlers keep copies of the checkbox state in mirror fields, and the send paths read those
- * copies. Whichever send item the mouse last entered decides whether a command goes to the
+ * copies. Whichever send item was last entered or opened decides whether a command goes to the
  * selected device or to all ticked devices. Nothing is sent from here: sends are raised as events
  * carrying the message text.
  */
@@ -49,7 +49,8 @@ namespace Pelvotra.M1.Win.Client
         private bool bHasQBChanges;
 
         /// <summary>
-        /// Set to false or true when the mouse enters the single or the multiple send item.
+        /// Set to false or true when the mouse enters, or the submenu opens on, the single or the
+        /// multiple send item.
         /// h_btnSend_Click and GeneralSend read it to pick single or multiple routing. It is
         /// public, so the host can also set it.
         /// </summary>
@@ -1201,6 +1202,8 @@ namespace Pelvotra.M1.Win.Client
         private void h_mnuSndCommandContextMenu_Loaded(object sender, RoutedEventArgs e)
         {
             mnuSnd = sender as MenuItem;
+            mnuSnd.SubmenuOpened -= new RoutedEventHandler(h_mnuSndCommandContextMenu_SubmenuOpened);
+            mnuSnd.SubmenuOpened += new RoutedEventHandler(h_mnuSndCommandContextMenu_SubmenuOpened);
             mnuSnd.IsEnabled = StaticFields.SecToken.HasAccess(2001.ToString())
                 || StaticFields.SecToken.HasAccess(2015.ToString())
                 || StaticFields.SecToken.HasAccess(2016.ToString())
@@ -1209,12 +1212,24 @@ namespace Pelvotra.M1.Win.Client
         }
 
         /// <summary>
-        /// Mouse entry alone sets the mode, and the flag keeps its value until the other send item
-        /// is hovered.
+        /// Mouse entry or opening the item's submenu sets the mode, and the flag keeps its value
+        /// until the other send item is hovered or opened.
         /// </summary>
         private void h_mnuSndCommandContextMenu_Highlighted(object sender, System.Windows.Input.MouseEventArgs e)
         {
             bIsMultipleSend = false;
+        }
+
+        private void h_mnuSndCommandContextMenu_SubmenuOpened(object sender, RoutedEventArgs e)
+        {
+            if (e.OriginalSource == sender)
+                bIsMultipleSend = false;
+        }
+
+        private void h_mnuSndMultipleContextMenu_SubmenuOpened(object sender, RoutedEventArgs e)
+        {
+            if (e.OriginalSource == sender)
+                bIsMultipleSend = true;
         }
 
         private void h_mnuSndMultipleContextMenu_Highlighted(object sender, System.Windows.Input.MouseEventArgs e)
@@ -1241,6 +1256,8 @@ namespace Pelvotra.M1.Win.Client
         private void h_mnuSndMultiple_Loaded(object sender, RoutedEventArgs e)
         {
             mnuSndMultiple = sender as MenuItem;
+            mnuSndMultiple.SubmenuOpened -= new RoutedEventHandler(h_mnuSndMultipleContextMenu_SubmenuOpened);
+            mnuSndMultiple.SubmenuOpened += new RoutedEventHandler(h_mnuSndMultipleContextMenu_SubmenuOpened);
             mnuSndMultiple.IsEnabled = StaticFields.SecToken.HasAccess(2001.ToString());
         }
 
