@@ -683,7 +683,7 @@ namespace Pelvotra.M1.Win.Client
         /// </summary>
         private void h_txtGroupSendCommand_KeyDown(object sender, KeyEventArgs e)
         {
-            if (e.Key == Key.Return)
+            if (e.Key == Key.Return && this.GroupSendCommandClick != null)
             {
                 SendCommandEventArgs args = new SendCommandEventArgs();
 
