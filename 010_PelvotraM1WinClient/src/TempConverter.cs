@@ -10,7 +10,7 @@ namespace Pelvotra.M1.Win.Client
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
             int temp = 0;
-            if (Int32.TryParse(value.ToString(), out temp))
+            if (value != null && Int32.TryParse(value.ToString(), out temp))
                 return (float)(temp / 100f);
             return 0;
         }
