@@ -34,6 +34,8 @@ namespace Pelvotra.M1.Win.Client
         {
             get
             {
+                if (m_objTripReport.Start_Distance == null)
+                    return 0;
                 switch (StaticFields.MeasurementType)
                 {
                     case 0:
@@ -43,7 +45,7 @@ namespace Pelvotra.M1.Win.Client
                     case 2:
                         return m_objTripReport.Start_Distance.Value * 0.00062137119;
                     default:
-                        return double.Parse(m_objTripReport.Start_Distance.Value.ToString(), StaticFields.EnglishCultureInfo);
+                        return m_objTripReport.Start_Distance.Value;
 
                 }
             }
@@ -110,6 +112,8 @@ namespace Pelvotra.M1.Win.Client
         {
             get
             {
+                if (m_objTripReport.End_Distance == null)
+                    return 0;
                 switch (StaticFields.MeasurementType)
                 {
                     case 0:
@@ -119,7 +123,7 @@ namespace Pelvotra.M1.Win.Client
                     case 2:
                         return m_objTripReport.End_Distance.Value * 0.00062137119;
                     default:
-                        return double.Parse(m_objTripReport.End_Distance.Value.ToString(), StaticFields.EnglishCultureInfo);
+                        return m_objTripReport.End_Distance.Value;
                 }
             }
         }
@@ -179,7 +183,7 @@ namespace Pelvotra.M1.Win.Client
         {
             get
             {
-                if (m_objTripReport != null && m_objTripReport.Trip_Distance != null)
+                if (m_objTripReport != null && m_objTripReport.Avg_Speed != null)
                 {
                     switch (StaticFields.MeasurementType)
                     {
@@ -222,7 +226,7 @@ namespace Pelvotra.M1.Win.Client
         {
             get
             {
-                if (m_objTripReport != null)
+                if (m_objTripReport != null && m_objTripReport.Trip_Time != null)
                     return Utilities.TripTimeFormat(m_objTripReport.Trip_Time.Replace(".00", string.Empty));
 
 
@@ -235,7 +239,7 @@ namespace Pelvotra.M1.Win.Client
         {
             get
             {
-                if (m_objTripReport != null)
+                if (m_objTripReport != null && m_objTripReport.Idle_Time != null)
                     return Utilities.TripTimeFormat(m_objTripReport.Idle_Time.Replace(".00", string.Empty));
 
                 else
