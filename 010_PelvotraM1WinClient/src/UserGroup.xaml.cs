@@ -32,6 +32,7 @@ namespace Pelvotra.M1.Win.Client
         String sLastError = String.Empty;
         String sUGroupName = String.Empty;
         String sUGroupNotes = String.Empty;
+        bool bEditLoadFailed = false;
 
         public UserGroup()
         {
@@ -195,6 +196,7 @@ namespace Pelvotra.M1.Win.Client
                     usrPermissions = objMailProc.GetAvailablePermissions(StaticFields.LoggedUser.User_ID);
                 else
                     usrPermissions = objMailProc.GetAvailablePermissions(0);
+                objMailProc.Close();
 
                 var feature = from p in usrPermissions
                               where p.Access_Type == 3
@@ -258,6 +260,13 @@ namespace Pelvotra.M1.Win.Client
                         return;
                     }
 
+                    if (bEditLoadFailed)
+                    {
+                        MessageBox.Show("An error occurred. Please see the logs for more info.", "Warning", MessageBoxButton.OK, MessageBoxImage.Warning);
+                        return;
+                    }
+                    sUGroupName = _usrGroupToEdit.User_Group_Desc;
+                    sUGroupNotes = _usrGroupToEdit.User_Group_Notes;
                     _usrGroupToEdit.User_Group_Desc = txtName.Text;
                     _usrGroupToEdit.User_Group_Notes = txtNotes.Text;
                     BackgroundWorker bwedit = new BackgroundWorker();                    
@@ -277,7 +286,12 @@ namespace Pelvotra.M1.Win.Client
         {
             SetVisibilityProgress(false);
             if (sLastError != String.Empty)
+            {
+                _usrGroupToEdit.User_Group_Desc = sUGroupName;
+                _usrGroupToEdit.User_Group_Notes = sUGroupNotes;
+                MessageBox.Show("An error occurred. Please see the logs for more info.", "Warning", MessageBoxButton.OK, MessageBoxImage.Warning);
                 return;
+            }
 
             try
             {
@@ -303,7 +317,10 @@ namespace Pelvotra.M1.Win.Client
         {
             SetVisibilityProgress(false);
             if (sLastError != String.Empty)
+            {
+                MessageBox.Show("An error occurred. Please see the logs for more info.", "Warning", MessageBoxButton.OK, MessageBoxImage.Warning);
                 return;
+            }
 
             this.DialogResult = true;
             this.Close();
@@ -330,6 +347,7 @@ namespace Pelvotra.M1.Win.Client
 
         private void AddUserGroup(String sName, String sNotes)
         {
+            UserServiceClient objProc = null;
             try
             {
                 EndpointAddress _EndPointAdd = new EndpointAddress(StaticFields.ServiceSecurityHostAddress);
@@ -341,7 +359,7 @@ namespace Pelvotra.M1.Win.Client
                 objMailProcBinding.TextEncoding = System.Text.Encoding.UTF8;
                 objMailProcBinding.MaxBufferSize = Int32.MaxValue;
                 objMailProcBinding.MaxReceivedMessageSize = 2147483647;
-                var objProc = new UserServiceClient(objMailProcBinding, _EndPointAdd);
+                objProc = new UserServiceClient(objMailProcBinding, _EndPointAdd);
 
                 User_Group grp = new User_Group();
                 grp.User_Group_Desc = sName;
@@ -351,10 +369,13 @@ namespace Pelvotra.M1.Win.Client
                 User_Group usrGRp = objProc.AddUserGroup(grp);
 
                 SubmitPermissions(objProc, usrGRp);
+                objProc.Close();
             }
             catch (Exception exc)
             {
-
+                if (objProc != null)
+                    objProc.Abort();
+                objMainLogging.Error("An error occurred at UserGroup.AddUserGroup. " + exc.Message + " " + exc.StackTrace);
                 sLastError = exc.Message;
             }
 
@@ -387,6 +408,7 @@ namespace Pelvotra.M1.Win.Client
                 UserServiceClient objMailProc = new UserServiceClient(objMailProcBinding, _EndPointAdd);
 
                 RL_UserGroup_Permission[] grpPermsExisting = objMailProc.GetGroupPermissions(_usrGroupToEdit.User_Group_ID);
+                objMailProc.Close();
                 var access_ids = from d in grpPermsExisting 
                                  select d.Access_ID;
                 var pExDev_IDs = from p in usrPermissions 
@@ -450,8 +472,11 @@ namespace Pelvotra.M1.Win.Client
 
 
             }
-            catch (Exception)
+            catch (Exception exc)
             {
+                bEditLoadFailed = true;
+                objMainLogging.Error("An error occurred at UserGroup.DisplayEditMode. " + exc.Message + " " + exc.StackTrace);
+                MessageBox.Show("An error occurred. Please see the logs for more info.", "Warning", MessageBoxButton.OK, MessageBoxImage.Warning);
             }
 
 
@@ -537,6 +562,7 @@ namespace Pelvotra.M1.Win.Client
 
         private void UpdateUserGroup()
         {
+            UserServiceClient objProc = null;
             try
             {
                 EndpointAddress _EndPointAdd = new EndpointAddress(StaticFields.ServiceSecurityHostAddress);
@@ -548,7 +574,7 @@ namespace Pelvotra.M1.Win.Client
                 objMailProcBinding.TextEncoding = System.Text.Encoding.UTF8;
                 objMailProcBinding.MaxBufferSize = Int32.MaxValue;
                 objMailProcBinding.MaxReceivedMessageSize = 2147483647;
-                var objProc = new UserServiceClient(objMailProcBinding, _EndPointAdd);
+                objProc = new UserServiceClient(objMailProcBinding, _EndPointAdd);
 
                 if (_usrGroupToEdit.Account_ID.HasValue)
                 {
@@ -560,9 +586,13 @@ namespace Pelvotra.M1.Win.Client
                 objProc.DeleteAllUserGroupPermission(_usrGroupToEdit.User_Group_ID);
 
                 SubmitPermissions(objProc, _usrGroupToEdit);
+                objProc.Close();
             }
             catch (Exception exc)
             {
+                if (objProc != null)
+                    objProc.Abort();
+                objMainLogging.Error("An error occurred at UserGroup.UpdateUserGroup. " + exc.Message + " " + exc.StackTrace);
                 sLastError = exc.Message;
             }
         }
