@@ -454,7 +454,7 @@ namespace Pelvotra.M1.Win.Client
                                  where d.Device_GroupCore.ID == dvs.Group_ID
                                  select d).FirstOrDefault();
 
-                    if (dvGrp != null)
+                    if (dvGrp != null && dvGrp.HasAccess != true)
                     {
                         dvGrp.HasAccess = null;
                     }

@@ -59,7 +59,7 @@ namespace Pelvotra.M1.Win.Client
         /// <param name="e"></param>
         private void h_btnOk_Click(object sender, RoutedEventArgs e)
         {
-            if (eMode != ERecordMaintenaceMode.Add)
+            if (eMode == ERecordMaintenaceMode.Add)
             {
                 if (txtUserID.Text.Length == 0 || txtPwd.Password.Length == 0)
                 {
@@ -139,8 +139,13 @@ namespace Pelvotra.M1.Win.Client
         {
             this.Dispatcher.Invoke(new Action<bool>(this.SetVisibilityProgress), false);
 
+            sLastError = (e.Error != null) ? e.Error.ToString() : string.Empty;
             if (sLastError != string.Empty)
+            {
+                MessageBox.Show("An error occurred. Please see the logs for more info.", "Warning", MessageBoxButton.OK, MessageBoxImage.Warning);
+                objMainLogging.Error("An error occurred at UserMaintenance.h_bwEdit_RunWorkerCompleted. " + sLastError);
                 return;
+            }
 
             try
             {
@@ -176,8 +181,13 @@ namespace Pelvotra.M1.Win.Client
         {
             this.Dispatcher.Invoke(new Action<bool>(this.SetVisibilityProgress), false);
 
+            sLastError = (e.Error != null) ? e.Error.ToString() : string.Empty;
             if (sLastError != string.Empty)
+            {
+                MessageBox.Show("An error occurred. Please see the logs for more info.", "Warning", MessageBoxButton.OK, MessageBoxImage.Warning);
+                objMainLogging.Error("An error occurred at UserMaintenance.h_bwAdd_RunWorkerCompleted. " + sLastError);
                 return;
+            }
 
             this.DialogResult = true;
             this.Close();
@@ -216,6 +226,7 @@ namespace Pelvotra.M1.Win.Client
 
                 UserServiceClient objService = new UserServiceClient(binding, objAdd);
                 usrGroups = objService.GetAllUserGroups(StaticFields.LoggedUser.User_ID);
+                objService.Close();
 
                 foreach (User_Group grp in usrGroups)
                 {
@@ -299,6 +310,8 @@ namespace Pelvotra.M1.Win.Client
                     
                 }
 
+                objService.Close();
+
                 //FEature type =3
                 var feat = usrPermissions.Where(p => p.Access_Type == 3).ToList();
 
@@ -369,6 +382,7 @@ namespace Pelvotra.M1.Win.Client
 
                     UserServiceClient objService = new UserServiceClient(binding, objAdd);
                     RL_UserGroup_Permission[] usrPerms = objService.GetGroupPermissions(d.GroupID);
+                    objService.Close();
 
                     // get access IDs
                     var access_ids = usrPerms.Select(d1 => d1.Access_ID);
@@ -417,7 +431,7 @@ namespace Pelvotra.M1.Win.Client
                         // one nested subgroup will be selected, all super groups will be selected also
                         DeviceGroupDisplay grps = objDeviceItemSource.Where(d1 => d1.Device_GroupCore.ID == dvCore.Group_ID)
                                                                      .FirstOrDefault();
-                        if (grps != null)
+                        if (grps != null && grps.HasAccess != true)
                         {
                             grps.HasAccess = null;
                         }
@@ -505,11 +519,13 @@ namespace Pelvotra.M1.Win.Client
                 {
                     objService.InsertGroupOfUser(ugd.UserGroupCore.User_Group_ID, _objUser.User_ID);
                 }
+                objService.Close();
 
 
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                throw (ex);
             }
         }
 
@@ -565,6 +581,7 @@ namespace Pelvotra.M1.Win.Client
                 {
                     objService.InsertGroupOfUser(ugd.UserGroupCore.User_Group_ID, rs.User_ID);
                 }
+                objService.Close();
             }
             catch (Exception ex)
             {
@@ -676,6 +693,7 @@ namespace Pelvotra.M1.Win.Client
                 UserServiceClient objService = new UserServiceClient(binding, objAdd);
 
                 RL_User_UserGroup[] grps = objService.GetGroupOfUser(_objUser.User_ID);
+                objService.Close();
                 foreach (RL_User_UserGroup usrG in grps)
                 {
                     UserGroupDisplay grp = usrGroupsDisplay.Where(grpd => grpd.GroupID == usrG.UserGroup_ID).FirstOrDefault();
@@ -715,6 +733,7 @@ namespace Pelvotra.M1.Win.Client
                 UserServiceClient objService = new UserServiceClient(binding, objAdd);
 
                 User[] usrs = objService.GetAllUsers(StaticFields.LoggedUser.User_ID);
+                objService.Close();
 
                 User usr = null;
 
