@@ -41,7 +41,7 @@ namespace Pelvotra.M1.Win.Client
                 httpRequestMessage = httpRequestMessageObject as HttpRequestMessageProperty;
                 if (string.IsNullOrEmpty(httpRequestMessage.Headers[AUTHENTICATION_HTTP_HEADER]) && StaticFields.LoggedUser != null)
                 {
-                    string header = string.Concat(StaticFields.LoggedUser.User_ID, "_", StaticFields.LoggedUser.Session);
+                    string header = string.Concat(StaticFields.LoggedUser.User_ID, "_", StaticFields.LoggedUser.Username, "_", StaticFields.LoggedUser.Session);
                     httpRequestMessage.Headers[AUTHENTICATION_HTTP_HEADER] = header;
                 }
                 if (string.IsNullOrEmpty(httpRequestMessage.Headers[USER_AGENT_HTTP_HEADER]))
