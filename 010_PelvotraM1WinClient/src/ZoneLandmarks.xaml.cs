@@ -222,6 +222,13 @@ namespace Pelvotra.M1.Win.Client
 
         private void h_bwGetZones_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            if (e.Error != null)
+            {
+                objMainLogging.Error("Error occured on ZoneLandmarks.h_bwGetZones_RunWorkerCompleted: " + e.Error.Message + " " + e.Error.StackTrace);
+                MessageBox.Show("An error occured while loading zones. Please see logs for more details.", "Warning", MessageBoxButton.OK, MessageBoxImage.Warning);
+                return;
+            }
+
             if (zoneList == null)
                 return;
 
@@ -315,6 +322,10 @@ namespace Pelvotra.M1.Win.Client
                             if (coordspoly.Count > 0)
                                 coordspoly.RemoveAt(coordspoly.Count - 1);
                             polyToCreate.Remove(polyToCreate[polyToCreate.Count - 1]);
+                            if (ptfPolyPoint.Count > 0)
+                                ptfPolyPoint.RemoveAt(ptfPolyPoint.Count - 1);
+                            if (ptPoly.Count > 0)
+                                ptPoly.RemoveAt(ptPoly.Count - 1);
 
                             if (gmarkZone != null && gmarkZone.Polygon.Count > 0)
                             {
@@ -605,9 +616,10 @@ namespace Pelvotra.M1.Win.Client
                 int nOffset = 0;
                 do
                 {
-                    List<ZonePoint> zonePointsPage = objZoneServiceClient.GetZonePointsPaged(nOffset, nPageSize).ToList();
-                    if (zonePointsPage == null)
+                    var zonePointsResult = objZoneServiceClient.GetZonePointsPaged(nOffset, nPageSize);
+                    if (zonePointsResult == null)
                         break;
+                    List<ZonePoint> zonePointsPage = zonePointsResult.ToList();
 
                     nOffset += nPageSize;
                     nFetched = zonePointsPage.Count();
@@ -759,6 +771,7 @@ namespace Pelvotra.M1.Win.Client
             {
 
 
+                bool bWasEditZone = bIsEditZone;
                 if (lvZones.SelectedIndex < 0 || bIsButtonAddZPressed)
                 {
                     bIsAddZone = true;
@@ -811,10 +824,13 @@ namespace Pelvotra.M1.Win.Client
 
 
                     grpZone.IsEnabled = true;
-                    polyToCreate = new List<PointLatLng>();
-                    ptPoly = new List<System.Drawing.PointF>();
-                    ptfPolyPoint = new List<System.Drawing.PointF>();
-                    coordspoly = new List<double>();
+                    if (!bWasEditZone)
+                    {
+                        polyToCreate = new List<PointLatLng>();
+                        ptPoly = new List<System.Drawing.PointF>();
+                        ptfPolyPoint = new List<System.Drawing.PointF>();
+                        coordspoly = new List<double>();
+                    }
                     zoneToEdit = (Zone)(lvZones.SelectedItem);
 
                     gmarkZone = (TMZonePolygon)MainMap.Markers.Where(m => m.GetType() == typeof(TMZonePolygon) && ((TMZonePolygon)m).ZoneID == zoneToEdit.ID).FirstOrDefault();
@@ -828,6 +844,7 @@ namespace Pelvotra.M1.Win.Client
                     var zPointsList = zonePointsList.Where(zt => zt.ZoneID == zoneToEdit.ID).OrderBy(zz => zz.ZIndex);
 
 
+                    if (!bWasEditZone)
                     foreach (var zp in zPointsList)
                     {
                         PointLatLng zpoints = new PointLatLng(zp.Latitude.Value, zp.Longitude.Value);
@@ -911,6 +928,15 @@ namespace Pelvotra.M1.Win.Client
 
         private void h_bwSaveZone_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            if (e.Error != null)
+            {
+                objMainLogging.Error("Error occured on ZoneLandmarks.h_bwSaveZone_RunWorkerCompleted: " + e.Error.Message + " " + e.Error.StackTrace);
+                MessageBox.Show("An error occured while saving. Please see logs for more details.", "Warning", MessageBoxButton.OK, MessageBoxImage.Warning);
+                if (bIsDeleteZone || bIsDeleteMarker)
+                    ClearForm();
+                return;
+            }
+
             ClearForm();
 
             bwGetZones = new BackgroundWorker();
@@ -1251,9 +1277,13 @@ namespace Pelvotra.M1.Win.Client
                 {
 
 
-                    string[] sColor = zn.ZoneColor.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
+                    System.Windows.Media.Color myColor = System.Windows.Media.Colors.Red;
+                    if (zn.ZoneColor != null)
+                    {
+                        string[] sColor = zn.ZoneColor.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
 
-                    System.Windows.Media.Color myColor = System.Windows.Media.Color.FromRgb(byte.Parse(sColor[0]), byte.Parse(sColor[1]), byte.Parse(sColor[2]));
+                        myColor = System.Windows.Media.Color.FromRgb(byte.Parse(sColor[0]), byte.Parse(sColor[1]), byte.Parse(sColor[2]));
+                    }
 
                     List<System.Drawing.PointF> pf = new List<System.Drawing.PointF>();
                     List<PointLatLng> ptSort = new List<PointLatLng>();
@@ -1615,6 +1645,7 @@ namespace Pelvotra.M1.Win.Client
 
 
             bIsZoneMode = false;
+            bIsCustomLandmarkMode = false;
             bIsAddZone = false;
             bIsEditZone = false;
             bIsDeleteZone = false;
@@ -2052,6 +2083,13 @@ namespace Pelvotra.M1.Win.Client
             {
                 MainMap.Markers.Remove(poly[i]);
             }
+
+            var circleTemp = MainMap.Markers.ToList().Where(z => z.Shape.GetType() == typeof(CircleZone) && ((CircleZone)z.Shape).ZoneID > 0).ToList();
+            for (int k = 0; k < circleTemp.Count; k++)
+            {
+                circles.Remove((CircleZone)circleTemp[k].Shape);
+                MainMap.Markers.Remove(circleTemp[k]);
+            }
         }
 
         private void h_chkShowLD_Checked(object sender, RoutedEventArgs e)
@@ -2131,7 +2169,7 @@ namespace Pelvotra.M1.Win.Client
             {
                 try
                 {
-                    gmarkCircle.Bound = Utilities.ComputeZoneCircle(double.Parse(txtZoneRadius.Text), gmarkCircle.Center);
+                    gmarkCircle.Bound = Utilities.ComputeZoneCircle(double.Parse(txtZoneRadius.Text, CultureInfo.InvariantCulture), gmarkCircle.Center);
                     Utilities.UpdateCircle(gmarkCircle, MainMap);
                 }
                 catch
