@@ -33,6 +33,7 @@ namespace Pelvotra.M1.Win.Client
         private Device_Group            devGroupEdit;
         private AssetGroup              assGroupEdit;
         private int                     nGroupReferenceID;
+        private bool                    bSaveFailed;
 
         #region "Constructor: public AddGroup()"
         /// <summary>
@@ -331,6 +332,11 @@ namespace Pelvotra.M1.Win.Client
         /// </summary>
         private void AddGroupToDB()
         {
+            DeviceServiceClient serviceDevice = null;
+            DeviceGroupServiceClient serviceDeviceGrp = null;
+            SystemServiceClient serviceSystem = null;
+            UserServiceClient serviceUser = null;
+            AssetGroupServiceClient serviceAssetGrp = null;
             try
             {
                 switch (nTypeMode)
@@ -348,9 +354,9 @@ namespace Pelvotra.M1.Win.Client
                         binding.TextEncoding = System.Text.Encoding.UTF8;
                         binding.MaxBufferSize = 655360;
                         binding.MaxReceivedMessageSize = 655360;
-                        DeviceServiceClient serviceDevice = new DeviceServiceClient(binding, endpoint);
-                        DeviceGroupServiceClient serviceDeviceGrp = new DeviceGroupServiceClient(binding, endpoint);
-                        SystemServiceClient serviceSystem = new SystemServiceClient(binding, endpoint);
+                        serviceDevice = new DeviceServiceClient(binding, endpoint);
+                        serviceDeviceGrp = new DeviceGroupServiceClient(binding, endpoint);
+                        serviceSystem = new SystemServiceClient(binding, endpoint);
 
 
                         var endpoint1 = new EndpointAddress(StaticFields.ServiceSecurityHostAddress);
@@ -360,7 +366,7 @@ namespace Pelvotra.M1.Win.Client
                         binding1.TextEncoding = System.Text.Encoding.UTF8;
                         binding1.MaxBufferSize = 655360;
                         binding1.MaxReceivedMessageSize = 655360;
-                        UserServiceClient serviceUser = new UserServiceClient(binding1, endpoint1);
+                        serviceUser = new UserServiceClient(binding1, endpoint1);
                         Device_Group deviceGroup = new Device_Group();
 
                         deviceGroup.Name = txtGroupName.Text;
@@ -412,7 +418,7 @@ namespace Pelvotra.M1.Win.Client
                         binding2.TextEncoding = System.Text.Encoding.UTF8;
                         binding2.MaxBufferSize = 655360;
                         binding2.MaxReceivedMessageSize = 655360;
-                        AssetGroupServiceClient serviceAssetGrp = new AssetGroupServiceClient(binding2, endpoint2);
+                        serviceAssetGrp = new AssetGroupServiceClient(binding2, endpoint2);
 
                         AssetGroup assetGroup = new AssetGroup();
 
@@ -429,9 +435,14 @@ namespace Pelvotra.M1.Win.Client
                     #endregion
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                bSaveFailed = true;
+                MessageBox.Show(this, ex.Message, (string)this.FindResource("Error").ToString(), MessageBoxButton.OK, MessageBoxImage.Error);
+            }
+            finally
+            {
+                Utilities.CloseClients(serviceDevice, serviceDeviceGrp, serviceSystem, serviceUser, serviceAssetGrp);
             }
         }
         #endregion
@@ -443,6 +454,9 @@ namespace Pelvotra.M1.Win.Client
         /// </summary>
         private void EditGroupToDB()
         {
+            DeviceServiceClient serviceDevice = null;
+            DeviceGroupServiceClient serviceDeviceGrp = null;
+            AssetGroupServiceClient serviceAssetGrp = null;
             try
             {
                 switch (nTypeMode)
@@ -457,8 +471,8 @@ namespace Pelvotra.M1.Win.Client
                         binding.TextEncoding = System.Text.Encoding.UTF8;
                         binding.MaxBufferSize = 655360;
                         binding.MaxReceivedMessageSize = 655360;
-                        DeviceServiceClient serviceDevice = new DeviceServiceClient(binding, endpoint);
-                        DeviceGroupServiceClient serviceDeviceGrp = new DeviceGroupServiceClient(binding, endpoint);
+                        serviceDevice = new DeviceServiceClient(binding, endpoint);
+                        serviceDeviceGrp = new DeviceGroupServiceClient(binding, endpoint);
 
                         devGroupEdit.Name = txtGroupName.Text;
                         devGroupEdit.Description = txtGroupDesc.Text;
@@ -482,7 +496,7 @@ namespace Pelvotra.M1.Win.Client
                         binding1.TextEncoding = System.Text.Encoding.UTF8;
                         binding1.MaxBufferSize = 655360;
                         binding1.MaxReceivedMessageSize = 655360;
-                        AssetGroupServiceClient serviceAssetGrp = new AssetGroupServiceClient(binding1, endpoint1);
+                        serviceAssetGrp = new AssetGroupServiceClient(binding1, endpoint1);
 
                         assGroupEdit.Name = txtGroupName.Text;
                         assGroupEdit.Description = txtGroupDesc.Text;
@@ -494,9 +508,14 @@ namespace Pelvotra.M1.Win.Client
                         break;
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                bSaveFailed = true;
+                MessageBox.Show(this, ex.Message, (string)this.FindResource("Error").ToString(), MessageBoxButton.OK, MessageBoxImage.Error);
+            }
+            finally
+            {
+                Utilities.CloseClients(serviceDevice, serviceDeviceGrp, serviceAssetGrp);
             }
         }
         #endregion "Routine: private void EditGroupToDB()"
@@ -504,7 +523,10 @@ namespace Pelvotra.M1.Win.Client
         #region "Event Handler: private void h_btnOk_Click( object, RoutedEventArgs)"
         private void h_btnOk_Click(object sender, RoutedEventArgs e)
         {
+            bSaveFailed = false;
             SaveGroup();
+            if (bSaveFailed)
+                return;
 
             DialogResult = true;      
         }
