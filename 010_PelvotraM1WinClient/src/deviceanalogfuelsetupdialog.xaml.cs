@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.ServiceModel;
 using System.Text;
@@ -113,7 +114,16 @@ namespace Pelvotra.M1.Win.Client
         private void h_DeviceAnalogFuelSetupDialog_Loaded(object sender, RoutedEventArgs e)
         {
             MiveRio.DeviceAnalogFuelSetupClient client = getDeviceAnalogFuelSetupClient();
-            _deviceAnalogFuelSetup = client.GetDeviceAnalogFuelSetup(this._device.ID);
+            try
+            {
+                _deviceAnalogFuelSetup = client.GetDeviceAnalogFuelSetup(this._device.ID);
+                client.Close();
+            }
+            catch
+            {
+                client.Abort();
+                throw;
+            }
     
             if (_deviceAnalogFuelSetup != null)
             {
@@ -153,9 +163,10 @@ namespace Pelvotra.M1.Win.Client
 
         private void h_btnOk_Clicked(object sender, RoutedEventArgs e)
         {
+            MiveRio.DeviceAnalogFuelSetupClient client = null;
             try
             {
-                MiveRio.DeviceAnalogFuelSetupClient client = getDeviceAnalogFuelSetupClient();
+                client = getDeviceAnalogFuelSetupClient();
 
                 if (!isAnalogRangeValid())
                 {
@@ -181,6 +192,7 @@ namespace Pelvotra.M1.Win.Client
                 _deviceAnalogFuelSetup.AnalogRange = buildNewAnalogRange();
 
                 client.UpdateDeviceAnalogFuelSetup(_deviceAnalogFuelSetup);
+                client.Close();
 
                 if (OnSettingsUpdated != null)
                 {
@@ -193,7 +205,14 @@ namespace Pelvotra.M1.Win.Client
             { 
                 objMainLogging.Error("An error occurred while saving the fuel calibration data: " + ex.Message);
                 MessageBox.Show("An error occurred while saving the fuel calibration data. Please check for invalid entries.");
-            }    
+            }
+            finally
+            {
+                if (client != null && client.State != CommunicationState.Closed)
+                {
+                    client.Abort();
+                }
+            }
         }
 
         private string buildNewAnalogRange()
@@ -203,9 +222,9 @@ namespace Pelvotra.M1.Win.Client
                             select x).ToList()
              select r).Count() == 0)
             {
-                if (_deviceAnalogFuelSetup != null && !String.IsNullOrEmpty(_deviceAnalogFuelSetup.MinVoltage))
+                if (!String.IsNullOrEmpty(txtMinVoltage.Text))
                 {
-                    _analogRangeList.Add(new DeviceAnalogFuelSetupDialogAnalogRange(0, Double.Parse(_deviceAnalogFuelSetup.MinVoltage)));
+                    _analogRangeList.Add(new DeviceAnalogFuelSetupDialogAnalogRange(0, Double.Parse(txtMinVoltage.Text)));
                 }
             }
 
@@ -214,9 +233,9 @@ namespace Pelvotra.M1.Win.Client
                             select x).ToList()
                  select r).Count() == 0)
             {
-                if (_deviceAnalogFuelSetup != null && !String.IsNullOrEmpty(_deviceAnalogFuelSetup.MaxVoltage))
+                if (!String.IsNullOrEmpty(txtMaxVoltage.Text))
                 {
-                    _analogRangeList.Add(new DeviceAnalogFuelSetupDialogAnalogRange(100, Double.Parse(_deviceAnalogFuelSetup.MaxVoltage)));
+                    _analogRangeList.Add(new DeviceAnalogFuelSetupDialogAnalogRange(100, Double.Parse(txtMaxVoltage.Text)));
                 }
             }
 
@@ -310,7 +329,7 @@ namespace Pelvotra.M1.Win.Client
             isNew = _deviceAnalogFuelSetup == null;
 
             // Build up analog range string
-            if (_analogRangeList != null && _analogRangeList.Count > 0)
+            if (_analogRangeList != null)
             {
                 newRange = buildNewAnalogRange();
             }
@@ -384,7 +403,7 @@ namespace Pelvotra.M1.Win.Client
                 if (txtMinRangeHas) 
                 {
                     double minRange = Double.Parse(txtMinRange.Text);
-                    aCommands.Add(String.Format("analog,minrange,{0}", minRange));
+                    aCommands.Add(String.Format(CultureInfo.InvariantCulture, "analog,minrange,{0}", minRange));
                 }
             }
 
@@ -393,7 +412,7 @@ namespace Pelvotra.M1.Win.Client
                 if (txtMaxRangeHas) 
                 {
                     double maxRange = Double.Parse(txtMaxRange.Text);
-                    aCommands.Add(String.Format("analog,maxrange,{0}", maxRange));
+                    aCommands.Add(String.Format(CultureInfo.InvariantCulture, "analog,maxrange,{0}", maxRange));
                 }
             }
 
@@ -402,7 +421,7 @@ namespace Pelvotra.M1.Win.Client
                 if (txtMinVoltHas)
                 {
                     double minVoltage = Double.Parse(txtMinVoltage.Text);
-                    aCommands.Add(String.Format("analog,minvoltage,{0}", minVoltage));
+                    aCommands.Add(String.Format(CultureInfo.InvariantCulture, "analog,minvoltage,{0}", minVoltage));
                 }
             }
 
@@ -411,7 +430,7 @@ namespace Pelvotra.M1.Win.Client
                 if (txtMaxVoltHas)
                 {
                     double maxVoltage = Double.Parse(txtMaxVoltage.Text);
-                    aCommands.Add(String.Format("analog,maxvoltage,{0}", maxVoltage));
+                    aCommands.Add(String.Format(CultureInfo.InvariantCulture, "analog,maxvoltage,{0}", maxVoltage));
                 }
             }
 
@@ -431,7 +450,7 @@ namespace Pelvotra.M1.Win.Client
 
                     foreach (DeviceAnalogFuelSetupDialogAnalogRange r in _analogRangeList)
                     {
-                        aCommands.Add(String.Format("analog,add,{0},{1}", r.Percentage, r.Volt));
+                        aCommands.Add(String.Format(CultureInfo.InvariantCulture, "analog,add,{0},{1}", r.Percentage, r.Volt));
                     }
                 }
             }
