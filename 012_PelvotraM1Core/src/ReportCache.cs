@@ -74,7 +74,7 @@ namespace Pelvotra.M1.Core
                 {
                     LocationReport cachedLr = null;
                     this.TryGetValue(k, out cachedLr);
-                    if (cachedLr != null && (cachedLr.DateTime_Actual == null || lr.DateTime_Actual == null || lr.DateTime_Actual > cachedLr.DateTime_Actual))
+                    if (cachedLr == null || cachedLr.DateTime_Actual == null || (lr.DateTime_Actual != null && lr.DateTime_Actual > cachedLr.DateTime_Actual))
                         this[k] = lr;
 
                 }
