@@ -295,8 +295,9 @@ namespace Pelvotra.M1.Tests
                     Assert.True(GprsRun.Until(() => Equals(GprsRun.Scalar("SELECT HeaderString FROM LocationReport WHERE Type = 2002"), "Scheduled Driving Alert: On"), 10), run.MainLog);
                 }
 
-                // allowed 06:00-22:00 every day: a week of reports inside it on one connection raise nothing, 23:00 does
-                string daily = string.Join(",", Enumerable.Range(0, 7).Select(d => "{\"Start\":\"" + d + ".06:00:00\",\"End\":\"" + d + ".22:00:00\"}"));
+                // allowed 06:00-22:00 every day (given also as 06:00-09:00, the same start): a week of reports inside it on
+                // one connection raise nothing, 23:00 does
+                string daily = string.Join(",", Enumerable.Range(0, 7).Select(d => "{\"Start\":\"" + d + ".06:00:00\",\"End\":\"" + d + ".09:00:00\"},{\"Start\":\"" + d + ".06:00:00\",\"End\":\"" + d + ".22:00:00\"}"));
                 GprsRun.Exec("UPDATE Device SET OtherSettings = @p0", "{\"IsScheduledDrivingEnabled\":true,\"TimeRanges\":[" + daily + "]}");
                 using (var device = run.Device())
                 {

@@ -223,6 +223,7 @@ namespace Pelvotra.M1.Core
         {
             List<TimeRange> ret = new List<TimeRange>();
             List<TimeRange> ignored = new List<TimeRange>();
+            tr = tr.Select(t => new TimeRange(t.Start, t.End) { End = t.End }).ToList();
 
             // compare all ranges with any other range left in the list
             // that is disjoint in one range ends which exists in the other
@@ -243,7 +244,7 @@ namespace Pelvotra.M1.Core
                             // we have to ignore t2 as it's already in another range
                             ignored.Add(t2);
                         }
-                        else if (t2.Start > t1.Start && t2.Start < t1.End && t2.End > t1.End)
+                        else if (t2.Start >= t1.Start && t2.Start < t1.End && t2.End > t1.End)
                         {
                             // range t2 has a start which is between the end and the start
                             // of range t1 and therefore we'll extend t1 to the end of t2
