@@ -20,11 +20,13 @@ namespace Pelvotra.M1.Core
             {
                 String filemon = Path.Combine(sUpdaterPublishLoc, "m1fleetenteprise_release.xml");
                 HttpWebRequest webReq = (HttpWebRequest)WebRequest.Create(filemon);
-                HttpWebResponse webResp = (HttpWebResponse)webReq.GetResponse();
-
-                StreamReader sr = new StreamReader(webResp.GetResponseStream());
-                string vers = sr.ReadToEnd();
-                sr.Close();
+                string vers;
+                using (HttpWebResponse webResp = (HttpWebResponse)webReq.GetResponse())
+                using (StreamReader sr = new StreamReader(webResp.GetResponseStream()))
+                {
+                    vers = sr.ReadToEnd();
+                    sr.Close();
+                }
 
                 if (vers.Length > 0)
                 {
