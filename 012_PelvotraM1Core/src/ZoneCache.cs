@@ -99,7 +99,7 @@ namespace Pelvotra.M1.Core
                 for (j = j; j < _zones.Count; j++)
                 {
                     oldZone = _zones[j];
-                    if (newZone.ID == oldZone.ID)
+                    if (newZone.ID <= oldZone.ID)
                         break;
                 }
                 if (oldZone != null && newZone.ID == oldZone.ID)
@@ -126,7 +126,7 @@ namespace Pelvotra.M1.Core
                     if (newZone.ID <= oldZone.ID)
                         break;
                 }
-                if (oldZone != null && newZone.ID <= oldZone.ID)
+                if (j == _zones.Count || newZone.ID <= oldZone.ID)
                 {
                     _zones.Insert(j, newZone); j++;
                 }
@@ -143,7 +143,7 @@ namespace Pelvotra.M1.Core
                 for (j = j; j < _zones.Count; j++)
                 {
                     cachedZone = _zones[j];
-                    if (oldZone.ID == cachedZone.ID)
+                    if (oldZone.ID <= cachedZone.ID)
                         break;
                 }
                 if (cachedZone != null && oldZone.ID == cachedZone.ID)
