@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using System.ServiceProcess;
@@ -514,8 +515,8 @@ namespace Pelvotra.M1.Gateway.GPRSServer
             string result = description;
             if (latitude != 0 && longigute != 0)
             {
-                result += "<br/>Google Link: <a href=\"http://maps.google.com/maps?q=" + latitude.ToString() + "," + longigute.ToString() + "&z=15\">http://maps.google.com/maps?q=" + latitude.ToString() + "," + longigute.ToString() + "&z=15</a>";
-                result += "<br/> Openstreetmap Link: <a href=\"http://www.openstreetmap.org/?mlat=" + latitude.ToString() + "&mlon=" + longigute.ToString() + "&zoom=13\">http://www.openstreetmap.org/?mlat=" + latitude.ToString() + "&mlon=" + longigute.ToString() + "&zoom=13</a>";
+                result += "<br/>Google Link: <a href=\"http://maps.google.com/maps?q=" + latitude.ToString(CultureInfo.InvariantCulture) + "," + longigute.ToString(CultureInfo.InvariantCulture) + "&z=15\">http://maps.google.com/maps?q=" + latitude.ToString(CultureInfo.InvariantCulture) + "," + longigute.ToString(CultureInfo.InvariantCulture) + "&z=15</a>";
+                result += "<br/> Openstreetmap Link: <a href=\"http://www.openstreetmap.org/?mlat=" + latitude.ToString(CultureInfo.InvariantCulture) + "&mlon=" + longigute.ToString(CultureInfo.InvariantCulture) + "&zoom=13\">http://www.openstreetmap.org/?mlat=" + latitude.ToString(CultureInfo.InvariantCulture) + "&mlon=" + longigute.ToString(CultureInfo.InvariantCulture) + "&zoom=13</a>";
             }
             return result;
         }
@@ -523,10 +524,10 @@ namespace Pelvotra.M1.Gateway.GPRSServer
         string GenerateHTMLEmailAlert(string description1, string description2, float latitude1, float longigute1, float latitude2, float longitude2)
         {
             string result = description1;
-            result += "<br/>Google Link: <a href=\"http://maps.google.com/maps?q=" + latitude1.ToString() + "," + longigute1.ToString() + "&z=15\">http://maps.google.com/maps?q=" + latitude1.ToString() + "," + longigute1.ToString() + "&z=15</a>";
-            result += "<br/> Openstreetmap Link: <a href=\"http://www.openstreetmap.org/?mlat=" + latitude1.ToString() + "&mlon=" + longigute1.ToString() + "&zoom=13\">http://www.openstreetmap.org/?mlat=" + latitude1.ToString() + "&mlon=" + longigute1.ToString() + "&zoom=13</a>";
-            result += "<br/>" + description2 + "<br/>Google Link: <a href=\"http://maps.google.com/maps?q=" + latitude2.ToString() + "," + longitude2.ToString() + "&z=15\">http://maps.google.com/maps?q=" + latitude2.ToString() + "," + longitude2.ToString() + "&z=15</a>";
-            result += "<br/> Openstreetmap Link: <a href=\"http://www.openstreetmap.org/?mlat=" + latitude2.ToString() + "&mlon=" + longitude2.ToString() + "&zoom=13\">http://www.openstreetmap.org/?mlat=" + latitude2.ToString() + "&mlon=" + longitude2.ToString() + "&zoom=13</a>";
+            result += "<br/>Google Link: <a href=\"http://maps.google.com/maps?q=" + latitude1.ToString(CultureInfo.InvariantCulture) + "," + longigute1.ToString(CultureInfo.InvariantCulture) + "&z=15\">http://maps.google.com/maps?q=" + latitude1.ToString(CultureInfo.InvariantCulture) + "," + longigute1.ToString(CultureInfo.InvariantCulture) + "&z=15</a>";
+            result += "<br/> Openstreetmap Link: <a href=\"http://www.openstreetmap.org/?mlat=" + latitude1.ToString(CultureInfo.InvariantCulture) + "&mlon=" + longigute1.ToString(CultureInfo.InvariantCulture) + "&zoom=13\">http://www.openstreetmap.org/?mlat=" + latitude1.ToString(CultureInfo.InvariantCulture) + "&mlon=" + longigute1.ToString(CultureInfo.InvariantCulture) + "&zoom=13</a>";
+            result += "<br/>" + description2 + "<br/>Google Link: <a href=\"http://maps.google.com/maps?q=" + latitude2.ToString(CultureInfo.InvariantCulture) + "," + longitude2.ToString(CultureInfo.InvariantCulture) + "&z=15\">http://maps.google.com/maps?q=" + latitude2.ToString(CultureInfo.InvariantCulture) + "," + longitude2.ToString(CultureInfo.InvariantCulture) + "&z=15</a>";
+            result += "<br/> Openstreetmap Link: <a href=\"http://www.openstreetmap.org/?mlat=" + latitude2.ToString(CultureInfo.InvariantCulture) + "&mlon=" + longitude2.ToString(CultureInfo.InvariantCulture) + "&zoom=13\">http://www.openstreetmap.org/?mlat=" + latitude2.ToString(CultureInfo.InvariantCulture) + "&mlon=" + longitude2.ToString(CultureInfo.InvariantCulture) + "&zoom=13</a>";
             return result;
         }
 
