@@ -103,14 +103,15 @@ namespace Pelvotra.M1.Gateway.Service
                             ctrl.ModemFound += new DModemFound(h_TMGateway_ModemFound);
 
                             Modem m = DBcomm.Modems.Where(mdem => mdem.Port != "GPRS" && mdem.Port == arrComPorts[i]).FirstOrDefault();
+                            BaudRate portBaudRate = this.EDefBaudRate;
 
                             if (m != null)
                             {
                                 if (m.BaudRate != null)
-                                    this.EDefBaudRate = (BaudRate)m.BaudRate.Value;
+                                    portBaudRate = (BaudRate)m.BaudRate.Value;
                             }
 
-                            if (ctrl.InitializeModem(arrComPorts[i], this.EDefBaudRate, DataBits.Data8, StopBits.StopBits1, Parity.None, FlowControl.None))
+                            if (ctrl.InitializeModem(arrComPorts[i], portBaudRate, DataBits.Data8, StopBits.StopBits1, Parity.None, FlowControl.None))
                             {
                                 arrCommsController.Add(ctrl);
                             }
@@ -146,8 +147,9 @@ namespace Pelvotra.M1.Gateway.Service
                             }
                         }
                     }
-                    catch (System.Exception)
+                    catch (System.Exception exPort)
                     {
+                        objMainLogging.Error(string.Format("Error occured on initializing modem on port {0}. {1} - {2}", arrComPorts[i], exPort.Message, exPort.StackTrace));
                     }
                 }
 
@@ -405,22 +407,35 @@ namespace Pelvotra.M1.Gateway.Service
                         {
                             case 12:
                                 ApplyStatusInDB(13);
-                                CreateSysLog(1016, string.Empty, string.Empty);
-                                DetectModemAllComPorts();
-                                ApplyStatusInDB(2);
+                                try
+                                {
+                                    CreateSysLog(1016, string.Empty, string.Empty);
+                                    DetectModemAllComPorts();
+                                }
+                                finally
+                                {
+                                    ApplyStatusInDB(2);
+                                }
                                 break;
                             case 11:
                                 ApplyStatusInDB(13);
-                                CreateSysLog(1016, string.Empty, string.Empty);
-                                GetModemNoAndInitializeModemConnection();
-                                ApplyStatusInDB(2);
+                                try
+                                {
+                                    CreateSysLog(1016, string.Empty, string.Empty);
+                                    GetModemNoAndInitializeModemConnection();
+                                }
+                                finally
+                                {
+                                    ApplyStatusInDB(2);
+                                }
                                 break;
                         }
                     }
                 }
             }
-            catch
+            catch (Exception exDetect)
             {
+                objMainLogging.Error(string.Format("Error occured on modem detection. {0} - {1}", exDetect.Message, exDetect.StackTrace));
             }
 
             tmModemDetect.Enabled = true;
