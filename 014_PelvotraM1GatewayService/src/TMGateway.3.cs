@@ -46,13 +46,14 @@ namespace Pelvotra.M1.Gateway.Service
                 IEnumerable<string> conComPorts = (from s in DBcomm.Modems where s.Active == false select s.Port).Distinct().AsEnumerable();
                 arrPortNameDistinct = (from c in arrAllComs where conComPorts.Contains(c) == false select c).ToArray();
 
+                int nExistingCount = (arrCommsController != null) ? arrCommsController.Count : 0;
                 foreach (string sNewCom in arrPortNameDistinct)
                 {
                     // Scan first the existing COM connected devices, disconnect it so that when the communication controller tries
                     // to dispose or finalize the serial port it won't not try to release a serial port that is forcefwully removed.
                     if (arrCommsController != null && arrCommsController.Count > 0)
                     {
-                        for (nFixedScanCtr = 0; nFixedScanCtr < arrCommsController.Count; nFixedScanCtr++)
+                        for (nFixedScanCtr = 0; nFixedScanCtr < nExistingCount; nFixedScanCtr++)
                         {
                             arrCommsController[nFixedScanCtr].Disconnect();
                         }
@@ -72,6 +73,7 @@ namespace Pelvotra.M1.Gateway.Service
                             newModem.MessageSent += new DMessageSent(h_TMGateway_MessageSent);
                             newModem.ModemFound += new DModemFound(h_TMGateway_ModemFound);
                             //default modem settings
+                            mCore.BaudRate ePortBaudRate = EDefBaudRate;
                             Modem dModem = (from m in DBcomm.Modems 
                                             where m.Port != "GPRS"
                                             && m.Port == sNewCom 
@@ -81,11 +83,11 @@ namespace Pelvotra.M1.Gateway.Service
                                 DBcomm.Refresh(RefreshMode.OverwriteCurrentValues, dModem);
                                 if (dModem.BaudRate.HasValue)
                                 {
-                                    EDefBaudRate = (mCore.BaudRate)dModem.BaudRate.Value;
+                                    ePortBaudRate = (mCore.BaudRate)dModem.BaudRate.Value;
                                 }
                             }
 
-                            if (newModem.InitializeModem(sNewCom, EDefBaudRate, DataBits.EIGHTBITS, StopBits.ONE, Parity.NO_PARITY, FlowControl.None) != false)
+                            if (newModem.InitializeModem(sNewCom, ePortBaudRate, DataBits.EIGHTBITS, StopBits.ONE, Parity.NO_PARITY, FlowControl.None) != false)
                             {
                                 arrCommsController.Add(newModem);
                             }
@@ -304,7 +306,7 @@ namespace Pelvotra.M1.Gateway.Service
                         else
                         {
                             //v2
-                            V2CommController newModem = new V2CommController(sPort, (int)EDefBaudRate, 8, 300, 300);
+                            V2CommController newModem = new V2CommController(sPort, nBaudRate, 8, 300, 300);
                             newModem.ModemDetectionError += new DModemDetectionError(h_TMGateway_ModemDetectionError);
                             newModem.ModemDisconnectionError += new DModemDetectionError(h_TMGateway_ModemDetectionError);
                             newModem.LogEnabled = true;
