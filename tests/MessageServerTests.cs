@@ -229,13 +229,17 @@ namespace Pelvotra.M1.Tests
         [Fact]
         public void FutureReportIsDumpedWhenUseServerTimeIsOffAndFutureReportsAreNotSaved()
         {
-            using (var run = Started("futuretimestamp_useservertime", "0", "save_future_reports", "0", "userservertime_futuretimedays_allowance", "0"))
+            using (var run = Started("futuretimestamp_useservertime", "0", "save_future_reports", "0", "userservertime_futuretimedays_allowance", "0", "restart_on_continuous_dumped_count", "2"))
             {
                 int device = AddDevice(null);
                 string text = Report("Moving", DateTime.Now.AddHours(3));
                 run.Receive(DeviceMobile, text);
                 Assert.True(GatewayRun.Until(() => run.DumpLog.Contains(DeviceMobile + "|" + text), 60), run.MainLog);
                 Assert.Equal(0, Count("SELECT COUNT(*) FROM LocationReport WHERE Device_ID = @p0", device));
+
+                // the second dump in a row reaches the restart count: the server stops itself
+                run.Receive(DeviceMobile, Report("Moving", DateTime.Now.AddHours(4)));
+                Assert.True(GatewayRun.Until(() => Equals(GatewayRun.Scalar("SELECT CurrentStatus FROM ServerComponent WHERE SystemServerID = 1001"), 0), 60), run.MainLog);
             }
         }
 

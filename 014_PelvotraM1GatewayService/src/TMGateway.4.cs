@@ -46,6 +46,7 @@ namespace Pelvotra.M1.Gateway.Service
         private void h_TMGateway_NewMessageReceived(object sender, NewMessageEventArgs nwa)
         {
             bool bProcessSuccessful = false;
+            bool bFutureDumped = false;
             Asset assetInfo = null;
 
             try
@@ -216,7 +217,6 @@ namespace Pelvotra.M1.Gateway.Service
                                                 DBcore.SubmitChanges();
                                             }
                                         }
-                                        break;
                                     }
                                 }
 
@@ -399,6 +399,7 @@ namespace Pelvotra.M1.Gateway.Service
                                                     }
                                                     #endregion
 
+                                                    bFutureDumped = true;
                                                     return;
                                                 }
 
@@ -649,13 +650,15 @@ namespace Pelvotra.M1.Gateway.Service
 
 
 
-                                            SqlConnection sconSql = new SqlConnection(conBuilder.ConnectionString);
+                                            using (SqlConnection sconSql = new SqlConnection(conBuilder.ConnectionString))
+                                            {
                                             sconSql.Open();
                                             SqlCommand com = new SqlCommand(strQuery, sconSql);
                                             SqlDataAdapter sda = new SqlDataAdapter(com);
                                             sda.Fill(dtResultSet);
 
                                             sconSql.Close();
+                                            }
 
                                             StringBuilder sbRow = new StringBuilder();
 
@@ -807,7 +810,7 @@ namespace Pelvotra.M1.Gateway.Service
                         }
                     }
                 }
-                else
+                else if (!bFutureDumped)
                 {
                     dumpMessageCounter = 0;
                 }
