@@ -85,7 +85,7 @@ namespace Pelvotra.M1.Gateway.Service
                 string[] fixOdoParts = fixOdometer.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
                 string[] odoParts = odometer.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
 
-                if (fixOdoParts.Length > 0)
+                if (fixOdoParts.Length > 1)
                 {
                     if (fixOdoParts[1].ToLower().Contains("km"))
                     {
@@ -98,7 +98,7 @@ namespace Pelvotra.M1.Gateway.Service
                     }
                 }
 
-                if (odoParts.Length > 0)
+                if (odoParts.Length > 1)
                 {
                     if (odoParts[1].ToLower().Contains("km"))
                     {
@@ -451,7 +451,8 @@ namespace Pelvotra.M1.Gateway.Service
 
             dir = Path.GetDirectoryName(scriptPath);
 
-            Process process = new Process();
+            using (Process process = new Process())
+            {
             process.StartInfo.WorkingDirectory = dir;
             
             objMainLogging.Info("Args: " + stringArgs);
@@ -460,6 +461,7 @@ namespace Pelvotra.M1.Gateway.Service
             process.StartInfo.FileName = Path.Combine(scriptPath);
             
             process.Start();
+            }
 
             
         }
@@ -495,9 +497,10 @@ namespace Pelvotra.M1.Gateway.Service
                         if(ctrl != null)
                         {
 
-                            var DBcomm = new LINQ_SQL_CommunicationDataContext(sDBConnectionString);
-                            var DBcore = new LINQ_SQL_CoreDataContext(sDBConnectionString);
-                            var DBBus = new LINQ_SQL_BusinessDataContext(sDBConnectionString);
+                            using (var DBcomm = new LINQ_SQL_CommunicationDataContext(sDBConnectionString))
+                            using (var DBcore = new LINQ_SQL_CoreDataContext(sDBConnectionString))
+                            using (var DBBus = new LINQ_SQL_BusinessDataContext(sDBConnectionString))
+                            {
 
                             List<Modem> mdLst = DBcomm.GetTable<Modem>().Where(d => d.IMEI == ctrl.AttachedModem.IMEI).ToList();
                             foreach (Modem m in mdLst)
@@ -506,6 +509,7 @@ namespace Pelvotra.M1.Gateway.Service
                             }
 
                             DBcomm.SubmitChanges();
+                            }
                         }
                         
 
