@@ -107,14 +107,14 @@ namespace Pelvotra.M1.Gateway.Service
                                 //take the interval from last inactivity warning
                                 //from previous check and current check
                                modemInactiveInterval = new { 
-                                    dtCheckValue =this.dtLastCheckModemInactivity.Subtract(timeSpanDifferenceCheck) 
+                                    dtCheckValue = DateTime.Now 
                                };
                             }
                         }
                         var iCountMessages = (from insms in this.DBcomm.InboundSMS
                                               where
                                               insms.DateTimeReceived
-                                              >= DateTime.Now
+                                              >= this.dtLastCheckModemInactivity
                                               && insms.DateTimeReceived
                                               <= modemInactiveInterval.dtCheckValue
                                               &&
@@ -134,13 +134,13 @@ namespace Pelvotra.M1.Gateway.Service
                                     strModemAdditionalInfo),
                                 m_rmMainResxManager.GetString("Warning"));
                         }
-                        this.dtLastCheckModemInactivity = DateTime.Now;
                     }
                 }
+                this.dtLastCheckModemInactivity = DateTime.Now;
             }
             catch (Exception ex)
             {
-                NLog.Common.InternalLogger.Info(string.Format("Error checking modem inactivity. {0}",ex.Message));
+                objMainLogging.Error(string.Format("Error checking modem inactivity. {0}",ex.Message));
             }
         }
         #endregion
@@ -214,7 +214,7 @@ namespace Pelvotra.M1.Gateway.Service
                 }
 
             }
-            else if (elements[0].ToUpper() == "SN")
+            else if (elements[0].ToUpper() == "SN" && elements.Length >= 3)
             {
                 SendMessageToDevice(elements[1], elements[2]);
             }
