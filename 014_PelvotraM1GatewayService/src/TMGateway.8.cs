@@ -55,7 +55,7 @@ namespace Pelvotra.M1.Gateway.Service
                     Permission permPos;     
                     for (int i = 2001; i <= 2024; ++i)
                     {
-                        temp = listPerm.Where(p => p.Access_Value == i.ToString()).FirstOrDefault();
+                        temp = listPerm.Where(p => p.Access_Type == 3 && p.Access_Value == i.ToString()).FirstOrDefault();
                         if (temp == null)
                         {
                             permPos = new Permission();
@@ -72,7 +72,7 @@ namespace Pelvotra.M1.Gateway.Service
                     Permission permEvents;
                     for (int i = 3001; i <= 3001; i++)
                     {
-                        temp = listPerm.Where(p => p.Access_Value == i.ToString()).FirstOrDefault();
+                        temp = listPerm.Where(p => p.Access_Type == 3 && p.Access_Value == i.ToString()).FirstOrDefault();
                         if (temp == null)
                         {
                             permEvents = new Permission();
@@ -322,6 +322,7 @@ namespace Pelvotra.M1.Gateway.Service
                                 DeviceID = int.Parse(reader[0].ToString());
                             }
                         }
+                        reader.Close();
 
                         SqlCommand cmdLastReport = new SqlCommand("SELECT TOP 1 [ID] From LocationReport WHERE Device_ID = @DeviceID and [Type] != 0 ORDER BY [DateTime_Actual] DESC",cnn);
                         cmdLastReport.Parameters.AddWithValue("@DeviceID", i.ID);
@@ -351,6 +352,7 @@ namespace Pelvotra.M1.Gateway.Service
                                 lastReceivedID = int.Parse(reader[0].ToString());
                             }
                         }
+                        reader.Close();
 
                         if (DeviceID != 0)
                         {
@@ -380,17 +382,18 @@ namespace Pelvotra.M1.Gateway.Service
                             
                         }
                     }
-                    catch(Exception)
+                    catch(Exception ex)
                     {
-
+                        objMainLogging.Error("Error updating latest report for device " + i.ID + ": " + ex.Message);
                     }
                 }
                 
                 if (cnn.State != System.Data.ConnectionState.Closed)
                     cnn.Close();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                objMainLogging.Error("Error accessing database: " + ex.Message);
             }
         }
     }
