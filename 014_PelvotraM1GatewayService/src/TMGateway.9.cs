@@ -313,8 +313,9 @@ namespace Pelvotra.M1.Gateway.Service
 
                 reportCache = new ReportCache();
 
-                LINQ_SQL_CommunicationDataContext dbComLoc = new LINQ_SQL_CommunicationDataContext(sDBConnectionString);
-                LINQ_SQL_CommunicationDataContext dbComSMS = new LINQ_SQL_CommunicationDataContext(sDBConnectionString);
+                using (LINQ_SQL_CommunicationDataContext dbComLoc = new LINQ_SQL_CommunicationDataContext(sDBConnectionString))
+                using (LINQ_SQL_CommunicationDataContext dbComSMS = new LINQ_SQL_CommunicationDataContext(sDBConnectionString))
+                {
 
                 List<LocationReport> locationCurLoc = dbComLoc.ExecuteQuery<LocationReport>("SELECT a.* FROM LocationReport a INNER JOIN DeviceLatestReport b on a.[ID] = b.LastLocationReportID").ToList();
                 List<LocationReport> locationCurRep = dbComLoc.ExecuteQuery<LocationReport>("SELECT a.* FROM LocationReport a INNER JOIN DeviceLatestReport b on a.[ID] = b.LastReportReceivedID").ToList();
@@ -326,6 +327,7 @@ namespace Pelvotra.M1.Gateway.Service
                 smsReportCurrent = dbComSMS.ExecuteQuery<InboundSMS>("SELECT b.* FROM DeviceLatestReport c " + 
                                                                                 "\tinner join LocationReport a on c.LastReportReceivedID = a.ID " +
                                                                                 "\tinner join InboundSMS b on a.SMSId = b.Msg_ID;").ToList();
+                }
             }
             catch (Exception ex)
             {
@@ -514,26 +516,32 @@ namespace Pelvotra.M1.Gateway.Service
 
                     foreach (string emailMul in arrEmails)
                     {
-                        MailMessage objMail = new MailMessage(smtpUser, emailMul);
-                        objMail.Body = Body;
-                        objMail.Subject = Subject;
+                        using (MailMessage objMail = new MailMessage(smtpUser, emailMul))
+                        using (SmtpClient objSMTP = new SmtpClient(smtpAddress, int.Parse(smtpPort)))
+                        {
+                            objMail.Body = Body;
+                            objMail.IsBodyHtml = true;
+                            objMail.Subject = Subject;
 
-                        SmtpClient objSMTP = new SmtpClient(smtpAddress, int.Parse(smtpPort));
-                        objSMTP.Credentials = new NetworkCredential(smtpUser, smtpPassword);
-                        objSMTP.EnableSsl = bUseSSL;
-                        objSMTP.Send(objMail);
+                            objSMTP.Credentials = new NetworkCredential(smtpUser, smtpPassword);
+                            objSMTP.EnableSsl = bUseSSL;
+                            objSMTP.Send(objMail);
+                        }
                     }
                 }
                 else
                 {
-                    MailMessage objMail = new MailMessage(smtpUser, sEmail);
-                    objMail.Body = Body;
-                    objMail.Subject = Subject;
+                    using (MailMessage objMail = new MailMessage(smtpUser, sEmail))
+                    using (SmtpClient objSMTP = new SmtpClient(smtpAddress, int.Parse(smtpPort)))
+                    {
+                        objMail.Body = Body;
+                        objMail.IsBodyHtml = true;
+                        objMail.Subject = Subject;
 
-                    SmtpClient objSMTP = new SmtpClient(smtpAddress, int.Parse(smtpPort));
-                    objSMTP.Credentials = new NetworkCredential(smtpUser, smtpPassword);
-                    objSMTP.EnableSsl = bUseSSL;
-                    objSMTP.Send(objMail);
+                        objSMTP.Credentials = new NetworkCredential(smtpUser, smtpPassword);
+                        objSMTP.EnableSsl = bUseSSL;
+                        objSMTP.Send(objMail);
+                    }
                 }                
             }
             catch (Exception ex)
