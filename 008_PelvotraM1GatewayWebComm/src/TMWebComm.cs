@@ -309,6 +309,8 @@ namespace Pelvotra.M1.Gateway.WebComm
             string sDownloadFilename = Path.GetFileName(sPath);
             if (sDownloadFilename.Length > 0)
             {
+                try { Directory.CreateDirectory(Path.Combine(sFolder, sExtractDir, sFinalVersion)); }
+                catch { }
                 return (Path.Combine(sFolder, sExtractDir, sFinalVersion, sDownloadFilename));
             }
             else

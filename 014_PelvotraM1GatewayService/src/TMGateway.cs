@@ -226,7 +226,12 @@ namespace Pelvotra.M1.Gateway.Service
             }
             
             string executablePath = Path.GetFileName(sPath);
-            if (executablePath.Length > 0) { return Path.Combine(locPath, update, folder, executablePath); }
+            if (executablePath.Length > 0)
+            {
+                try { Directory.CreateDirectory(Path.Combine(locPath, update, folder)); }
+                catch { }
+                return Path.Combine(locPath, update, folder, executablePath);
+            }
 
             return string.Empty;
         }
@@ -321,6 +326,7 @@ namespace Pelvotra.M1.Gateway.Service
                 {
                     InternalLogger.LogFile = Path.Combine(Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location), "logs\\gatewayservice_logger.nlog");
                     InternalLogger.Fatal("Unable to load service settings. {0} - {1}", ex.Message, ex.StackTrace);
+                    throw;
                 }
                 InternalLogger.LogFile = tmServConfig.LogDirectory + "\\gatewayservice_logger.nlog";
                 //init logging
