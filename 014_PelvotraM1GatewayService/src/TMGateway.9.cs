@@ -510,28 +510,11 @@ namespace Pelvotra.M1.Gateway.Service
         {
             try
             {
-                if (sEmail.Contains(';'))
-                {
-                    string [] arrEmails = sEmail.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries  );
+                string [] arrEmails = sEmail.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries  );
 
-                    foreach (string emailMul in arrEmails)
-                    {
-                        using (MailMessage objMail = new MailMessage(smtpUser, emailMul))
-                        using (SmtpClient objSMTP = new SmtpClient(smtpAddress, int.Parse(smtpPort)))
-                        {
-                            objMail.Body = Body;
-                            objMail.IsBodyHtml = true;
-                            objMail.Subject = Subject;
-
-                            objSMTP.Credentials = new NetworkCredential(smtpUser, smtpPassword);
-                            objSMTP.EnableSsl = bUseSSL;
-                            objSMTP.Send(objMail);
-                        }
-                    }
-                }
-                else
+                foreach (string emailMul in arrEmails)
                 {
-                    using (MailMessage objMail = new MailMessage(smtpUser, sEmail))
+                    using (MailMessage objMail = new MailMessage(smtpUser, emailMul))
                     using (SmtpClient objSMTP = new SmtpClient(smtpAddress, int.Parse(smtpPort)))
                     {
                         objMail.Body = Body;
@@ -542,7 +525,7 @@ namespace Pelvotra.M1.Gateway.Service
                         objSMTP.EnableSsl = bUseSSL;
                         objSMTP.Send(objMail);
                     }
-                }                
+                }
             }
             catch (Exception ex)
             {
