@@ -2,7 +2,7 @@ namespace Pelvotra.M1.Win.Client
 {
     /// <summary>
     /// The IComponentConnector/IStyleConnector members MainWindow declares. Its layout is built in code
-    /// (MainWindow.30.xaml.cs), which wires its own handlers, so no compiled markup hands connection ids here.
+    /// (MainWindow.Layout.cs), which wires its own handlers, so no compiled markup hands connection ids here.
     /// </summary>
     public partial class MainWindow
     {

@@ -1,5 +1,5 @@
 namespace Pelvotra.M1.Win.Client
 {
-    /// <summary>The live tracking and export permissions under the names MainWindow.13 uses (the same buttons as Privilege).</summary>
+    /// <summary>The live tracking and export permissions under the names MainWindow.TabsAndFilters.cs uses (the same buttons as Privilege).</summary>
     public enum eAccessPrivilege { StartLiveTrackingResume = Privilege.LivetrackingView, ExportData = Privilege.DeviceExport }
 }

@@ -1,4 +1,4 @@
-// Data contracts that MiveRio/Device.cs, Reference.cs and Reference.2.cs name and no file held, in the generated form beside them.
+// Data contracts that MiveRio/Device.cs, Reference.cs and Reference.LocationReports.cs name and no file held, in the generated form beside them.
 namespace Pelvotra.M1.Win.Client.MiveRio {
     
     /// <remarks/>

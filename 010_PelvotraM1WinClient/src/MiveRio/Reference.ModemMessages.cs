@@ -1,4 +1,4 @@
-// Message contracts of IRL_Modem_Device_Service (Reference.6.cs) that Reference.3.cs uses and no file held, in the generated form.
+// Message contracts of IRL_Modem_Device_Service (Reference.ModemZoneContracts.cs) that Reference.ModemZoneClients.cs uses and no file held, in the generated form.
 namespace Pelvotra.M1.Win.Client.MiveRio {
     using System.ServiceModel;
     using System.Data;

@@ -1,4 +1,4 @@
-// WCF client classes for IDeviceService and IDeviceGroupService (Reference.5.cs), in the form of the generated proxies beside them.
+// WCF client classes for IDeviceService and IDeviceGroupService (Reference.DeviceReportContracts.cs), in the form of the generated proxies beside them.
 namespace Pelvotra.M1.Win.Client.MiveRio {
     using System;
     
