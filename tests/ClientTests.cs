@@ -16,7 +16,7 @@ using Xunit;
 namespace Pelvotra.M1.Tests
 {
     /// <summary>
-    /// The desktop client's (010) own WCF clients against the communication server (008) under
+    /// The desktop client's own WCF clients against the communication server under
     /// mono-service, over a binding Mono's client can send (see XopTextEncodingBindingElement).
     /// </summary>
     public class ClientTests
@@ -69,7 +69,7 @@ namespace Pelvotra.M1.Tests
         [Fact]
         public void ShippedReleaseFileGivesTheReleaseTheSplashReads()
         {
-            string file = Path.Combine(Programs.Root, "010_PelvotraM1WinClient", "bin", "Debug", "m1fleetenteprise_release.xml");
+            string file = Path.Combine(Programs.Root, "Pelvotra.M1.Win.Client", "bin", "Debug", "m1fleetenteprise_release.xml");
             AppRelease[] releases = AppRelease.ArrayFromXML(File.ReadAllText(file));
 
             AppRelease release = Assert.Single(releases);

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Pelvotra.M1.Tests
 {
-    /// <summary>The rules the message server's notifications rest on (011 ServiceNotifications, sent by 003 TMEmailNotification).</summary>
+    /// <summary>The rules the message server's notifications rest on (ServiceNotifications, sent by TMEmailNotification).</summary>
     public class CommunicationTests
     {
         [Fact]

@@ -9,7 +9,7 @@ using Xunit;
 namespace Pelvotra.M1.Tests
 {
     /// <summary>
-    /// The GPRS server (006) run with mono-service against the SQL Server stand-in, driven over TCP
+    /// The GPRS server run with mono-service against the SQL Server stand-in, driven over TCP
     /// as devices and the fleet monitor drive it: its jobs, then the packet rules they rest on.
     /// </summary>
     public class GprsServerTests

@@ -14,7 +14,7 @@ using Xunit;
 namespace Pelvotra.M1.Tests
 {
     /// <summary>
-    /// The service manager (013): its window run as its Program runs it, beside a message-server
+    /// The service manager: its window run as its Program runs it, beside a message-server
     /// config, against the SQL Server stand-in.
     /// </summary>
     public class ManagerTests

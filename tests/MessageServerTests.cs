@@ -10,7 +10,7 @@ using Xunit;
 namespace Pelvotra.M1.Tests
 {
     /// <summary>
-    /// The message server (014) run with mono-service against the stand-in GSM modem and the SQL
+    /// The message server run with mono-service against the stand-in GSM modem and the SQL
     /// Server stand-in: its jobs, then the rules they rest on.
     /// </summary>
     public class MessageServerTests

@@ -15,9 +15,9 @@ namespace Pelvotra.M1.Tests
     {
         public static readonly string Root = FindRoot();
 
-        public static string Cli { get { return Path.Combine(Root, "005_PelvotraM1CLITools", "bin", "Debug", "Pelvotra.M1.CLITools.exe"); } }
+        public static string Cli { get { return Path.Combine(Root, "Pelvotra.M1.CLITools", "bin", "Debug", "Pelvotra.M1.CLITools.exe"); } }
 
-        public static string Watchdog { get { return Path.Combine(Root, "007_PelvotraM1GatewayGprsServerWatch", "bin", "Debug", "Pelvotra.M1.Gateway.GprsServerWatchdog.exe"); } }
+        public static string Watchdog { get { return Path.Combine(Root, "Pelvotra.M1.Gateway.GprsServerWatchdog", "bin", "Debug", "Pelvotra.M1.Gateway.GprsServerWatchdog.exe"); } }
 
         /// <summary>The SQL Server stand-in that .ci/test starts.</summary>
         public static readonly string SaPassword = Environment.GetEnvironmentVariable("M1_SA_PASSWORD") ?? "M1-stand-in#1";

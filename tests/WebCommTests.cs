@@ -16,7 +16,7 @@ using Xunit;
 namespace Pelvotra.M1.Tests
 {
     /// <summary>
-    /// The communication server (008) under mono-service against the SQL Server stand-in, each job
+    /// The communication server under mono-service against the SQL Server stand-in, each job
     /// driven as the desktop client drives it: MTOM SOAP calls over HTTP to the four services.
     /// </summary>
     public class WebCommTests : IClassFixture<WebCommHost>

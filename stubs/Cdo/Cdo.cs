@@ -1,5 +1,5 @@
 // Stand-in for the CDO / ADODB COM interop (Windows e-mail, not available here): only the members
-// the project calls (003 TMEmailNotification), own code; Message.Send delivers through
+// the project calls (TMEmailNotification), own code; Message.Send delivers through
 // System.Net.Mail.SmtpClient using the cdo/configuration fields set on Message.Configuration.
 using System;
 using System.Collections.Generic;

@@ -1,5 +1,5 @@
 // Stand-in for the commercial mCore SMS library (not available here): own code written from the
-// project's callers (011 CommController, 014 TMGateway), only the members they use. It talks to a
+// project's callers (CommController, TMGateway), only the members they use. It talks to a
 // GSM modem with plain text-mode AT commands over System.IO.Ports.SerialPort.
 //
 // AT commands sent (each terminated by CR "\r"), and the replies expected (lines ending CR LF;

@@ -13,7 +13,7 @@ using System.Xml;
 namespace Pelvotra.M1.Tests.GprsServer
 {
     /// <summary>
-    /// One run of the GPRS server (006) under mono-service, from a copy of its build folder with its
+    /// One run of the GPRS server under mono-service, from a copy of its build folder with its
     /// own config and ports, against the SQL Server stand-in (database M1FleetV3, made by the CLI's
     /// RunDbMigrations where it is missing; the test classes run one after another).
     /// </summary>
@@ -33,7 +33,7 @@ namespace Pelvotra.M1.Tests.GprsServer
 
         public string ServiceDir { get { return Path.Combine(Dir, "svc"); } }
 
-        public static string BuildDir { get { return Path.Combine(Programs.Root, "006_PelvotraM1GatewayGPRSServer", "bin", "Debug"); } }
+        public static string BuildDir { get { return Path.Combine(Programs.Root, "Pelvotra.M1.Gateway.GPRSServer", "bin", "Debug"); } }
 
 
         private static object Migrate()

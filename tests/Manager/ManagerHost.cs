@@ -12,7 +12,7 @@ using System.Windows.Forms;
 namespace Pelvotra.M1.Tests
 {
     /// <summary>
-    /// Runs the service manager's window (013) in this process as its Program does: from a copy of
+    /// Runs the service manager's window in this process as its Program does: from a copy of
     /// its build folder laid out as the message server's folder (service config, LF, logs), on its
     /// own UI thread, under the X display of DISPLAY or an Xvfb started here. Dialogs the window
     /// opens (message boxes, the archive viewer) are recorded and closed.
@@ -33,7 +33,7 @@ namespace Pelvotra.M1.Tests
         static ManagerHost()
         {
             EnsureDisplay();
-            string build = Path.Combine(Programs.Root, "013_PelvotraM1GatewayManager", "bin", "Debug");
+            string build = Path.Combine(Programs.Root, "Pelvotra.M1.Gateway.Manager", "bin", "Debug");
             Folder = Path.Combine(Path.GetTempPath(), "m1mgr-" + Path.GetRandomFileName());
             Directory.CreateDirectory(Folder);
             foreach (string file in Directory.GetFiles(build))

@@ -13,7 +13,7 @@ using System.Xml;
 namespace Pelvotra.M1.Tests.MessageServer
 {
     /// <summary>
-    /// One run of the message server (014) under mono-service, from a copy of its build folder with
+    /// One run of the message server under mono-service, from a copy of its build folder with
     /// its own config, against the stand-in GSM modem (stubs/GsmModem) and the SQL Server stand-in.
     /// </summary>
     public sealed class GatewayRun : ServiceRun, IDisposable
@@ -35,7 +35,7 @@ namespace Pelvotra.M1.Tests.MessageServer
         private readonly List<Process> _modems = new List<Process>();
         private Process _service;
 
-        public static string BuildDir { get { return Path.Combine(Programs.Root, "014_PelvotraM1GatewayService", "bin", "Debug"); } }
+        public static string BuildDir { get { return Path.Combine(Programs.Root, "Pelvotra.M1.Gateway.Service", "bin", "Debug"); } }
 
         /// <summary>Copies the build, writes its config (settings given override the defaults here) and starts the modem.</summary>
         public GatewayRun(params string[] settings)

@@ -28,7 +28,7 @@ namespace Pelvotra.M1.Tests.WebComm
             Programs.EnsureM1FleetV3();
 
             Dir = Path.Combine(Path.GetTempPath(), "webcomm-" + Guid.NewGuid().ToString("N").Substring(0, 8));
-            string build = Path.Combine(Programs.Root, "008_PelvotraM1GatewayWebComm", "bin", "Debug");
+            string build = Path.Combine(Programs.Root, "Pelvotra.M1.Gateway.WebComm", "bin", "Debug");
             ServiceRun.CopyDir(build, Dir);
 
             XDocument config = XDocument.Load(Path.Combine(build, Exe + ".config"));
