@@ -95,15 +95,15 @@ namespace Pelvotra.M1.Gateway.GPRSServer
 				return true;
 			}
 
-			string gcsreString = gprsClientSender.ConnectedSocket.RemoteEndPoint.ToString();
+			string remoteEndPoint = gprsClientSender.ConnectedSocket.RemoteEndPoint.ToString();
 
-			objMainLogging.Info("Checking incomplete packets for: " + gcsreString);
+			objMainLogging.Info("Checking incomplete packets for: " + remoteEndPoint);
 
-			EAGprsClientDataReceivedEventArgs impacket = null;
+			EAGprsClientDataReceivedEventArgs incompletePacket = null;
 
-			Boolean foundIncompletePacket = _dictIncompletePackets.TryGetValue(gcsreString, out impacket);
+			Boolean foundIncompletePacket = _dictIncompletePackets.TryGetValue(remoteEndPoint, out incompletePacket);
 
-			if (gcsreString == M1GprsClientConnection.UNKNOWN_REMOTE_ENDPOINT)
+			if (remoteEndPoint == M1GprsClientConnection.UNKNOWN_REMOTE_ENDPOINT)
 			{
 				newEdr = edr;
 				return false;
@@ -113,25 +113,25 @@ namespace Pelvotra.M1.Gateway.GPRSServer
 			{
 				if (mdata.IsValidHeader && !mdata.IsValidPacketLength)
 				{
-					objMainLogging.Info("New INCOMPLETE packet for " + gcsreString + ": " + BitConverter.ToString(edr.Data));
-					_dictIncompletePackets.AddOrUpdate(gcsreString, edr);
+					objMainLogging.Info("New INCOMPLETE packet for " + remoteEndPoint + ": " + BitConverter.ToString(edr.Data));
+					_dictIncompletePackets.AddOrUpdate(remoteEndPoint, edr);
 					newEdr = null;
 					return false;
 				}
 				else if (!mdata.IsValidHeader)
 				{
-					objMainLogging.Info("Appending INCOMPLETE packet for " + gcsreString + ": " + BitConverter.ToString(edr.Data));
+					objMainLogging.Info("Appending INCOMPLETE packet for " + remoteEndPoint + ": " + BitConverter.ToString(edr.Data));
 					//if possibly the start of a new packet, check it before appending
 					//new start
 					if (mdata.IsValidProtocol
 						&& ( (!foundIncompletePacket)
 							|| (foundIncompletePacket 
-							&& ((TimeSpan)impacket.GetAbsoluteDiff(edr.Created)).TotalSeconds > _waitPacketPartsSeconds )
+							&& incompletePacket.GetAbsoluteDiff(edr.Created).TotalSeconds > _waitPacketPartsSeconds )
 						)
 					)
 					{
-						objMainLogging.Info("New INCOMPLETE packet for " + gcsreString + ": " + BitConverter.ToString(edr.Data));
-						_dictIncompletePackets.AddOrUpdate(gcsreString, edr);
+						objMainLogging.Info("New INCOMPLETE packet for " + remoteEndPoint + ": " + BitConverter.ToString(edr.Data));
+						_dictIncompletePackets.AddOrUpdate(remoteEndPoint, edr);
 						newEdr = null;
 						return false;
 					}
@@ -141,18 +141,18 @@ namespace Pelvotra.M1.Gateway.GPRSServer
 					{
 						//packets arrive too late or incorrect, remove the incomplete packet
 						//and use the new one
-						if (impacket.GetAbsoluteDiff(edr.Created).TotalSeconds > _waitPacketPartsSeconds)
+						if (incompletePacket.GetAbsoluteDiff(edr.Created).TotalSeconds > _waitPacketPartsSeconds)
 						{
-							clearCachedPacket(gcsreString);
+							clearCachedPacket(remoteEndPoint);
 							newEdr = edr;
 							return true;
 						}
 						else
 						{
-							if (impacket != null)
-								impacket.Concat(edr.Data);
-							newEdr = impacket;
-							objMainLogging.Info("Appended INCOMPLETE packet for " + gcsreString + ": " + BitConverter.ToString(newEdr.Data));
+							if (incompletePacket != null)
+								incompletePacket.Concat(edr.Data);
+							newEdr = incompletePacket;
+							objMainLogging.Info("Appended INCOMPLETE packet for " + remoteEndPoint + ": " + BitConverter.ToString(newEdr.Data));
 							return true;
 						}
 					}
@@ -209,12 +209,12 @@ namespace Pelvotra.M1.Gateway.GPRSServer
 			{
 				return false;
 			}
-			EAGprsClientDataReceivedEventArgs impacket = null;
-			if (_dictIncompletePackets.TryGetValue(remoteEndPointString, out impacket))
+			EAGprsClientDataReceivedEventArgs incompletePacket = null;
+			if (_dictIncompletePackets.TryGetValue(remoteEndPointString, out incompletePacket))
 			{
-				if (impacket != null && impacket.Data != null && impacket.Data.Length > 0)
+				if (incompletePacket != null && incompletePacket.Data != null && incompletePacket.Data.Length > 0)
 				{
-					Boolean isM2Mv2 = M2Mv2.IsM2Mv2(impacket.Data);
+					Boolean isM2Mv2 = M2Mv2.IsM2Mv2(incompletePacket.Data);
 
 					return !isM2Mv2;
 				}
@@ -228,12 +228,12 @@ namespace Pelvotra.M1.Gateway.GPRSServer
 			{
 				return false;
 			}
-			EAGprsClientDataReceivedEventArgs impacket = null;
-			Boolean exists = _dictIncompletePackets.TryGetValue(remoteEndPointString, out impacket);
+			EAGprsClientDataReceivedEventArgs incompletePacket = null;
+			Boolean exists = _dictIncompletePackets.TryGetValue(remoteEndPointString, out incompletePacket);
 
-			if (exists && impacket != null && impacket.Data != null && impacket.Data.Length > 0)
+			if (exists && incompletePacket != null && incompletePacket.Data != null && incompletePacket.Data.Length > 0)
 			{
-				M2Mv2 m2mv2 = new M2Mv2(impacket.Data);
+				M2Mv2 m2mv2 = new M2Mv2(incompletePacket.Data);
 				Boolean isValid = m2mv2.IsValidProtocol;
 
 				return isValid;
@@ -249,15 +249,15 @@ namespace Pelvotra.M1.Gateway.GPRSServer
 				return true;
 			}
 
-			string gcsreString = gprsClientSender.ConnectedSocket.RemoteEndPoint.ToString();
+			string remoteEndPoint = gprsClientSender.ConnectedSocket.RemoteEndPoint.ToString();
 
-			objMainLogging.Info("Checking incomplete packets for: " + gcsreString);
+			objMainLogging.Info("Checking incomplete packets for: " + remoteEndPoint);
 
-            EAGprsClientDataReceivedEventArgs impacket = null;
+            EAGprsClientDataReceivedEventArgs incompletePacket = null;
 
-            Boolean foundIncompletePacket = _dictIncompletePackets.TryGetValue(gcsreString, out impacket);
+            Boolean foundIncompletePacket = _dictIncompletePackets.TryGetValue(remoteEndPoint, out incompletePacket);
 
-			if (gcsreString == M1GprsClientConnection.UNKNOWN_REMOTE_ENDPOINT)
+			if (remoteEndPoint == M1GprsClientConnection.UNKNOWN_REMOTE_ENDPOINT)
 			{
 				newEdr = edr; //do not append
 				return false;
@@ -270,24 +270,24 @@ namespace Pelvotra.M1.Gateway.GPRSServer
 				if (m2mv2.IsValidHeader && !m2mv2.IsValidPacketLength)
 				{
 					//incomplete packet
-					objMainLogging.Info("New INCOMPLETE packet for " + gcsreString + ": " + BitConverter.ToString(edr.Data));
-					_dictIncompletePackets.AddOrUpdate(gcsreString, edr);
+					objMainLogging.Info("New INCOMPLETE packet for " + remoteEndPoint + ": " + BitConverter.ToString(edr.Data));
+					_dictIncompletePackets.AddOrUpdate(remoteEndPoint, edr);
 					newEdr = null; //do not append
 					return false;
 				}
 				//and doesnt have the header
 				else if (!m2mv2.IsValidHeader)
 				{
-					objMainLogging.Info("Appending INCOMPLETE packet for " + gcsreString + ": " + BitConverter.ToString(edr.Data));
+					objMainLogging.Info("Appending INCOMPLETE packet for " + remoteEndPoint + ": " + BitConverter.ToString(edr.Data));
 					//if possibly the start of a new packet, check it before appending
 					if (m2mv2.IsValidProtocol
 						&& ((!foundIncompletePacket) ||
-							(foundIncompletePacket && impacket.GetAbsoluteDiff(edr.Created).TotalSeconds > _waitPacketPartsSeconds)
+							(foundIncompletePacket && incompletePacket.GetAbsoluteDiff(edr.Created).TotalSeconds > _waitPacketPartsSeconds)
 							)
 						)
 					{
-						objMainLogging.Info("New INCOMPLETE packet for " + gcsreString + ": " + BitConverter.ToString(edr.Data));
-						_dictIncompletePackets.AddOrUpdate(gcsreString, edr);
+						objMainLogging.Info("New INCOMPLETE packet for " + remoteEndPoint + ": " + BitConverter.ToString(edr.Data));
+						_dictIncompletePackets.AddOrUpdate(remoteEndPoint, edr);
 						newEdr = null; //do not append
 						return false;
 					}
@@ -295,18 +295,18 @@ namespace Pelvotra.M1.Gateway.GPRSServer
 					{
 						//packets arrive too late or incorrect, remove the incomplete packet
 						//and use the new one
-						if (impacket.GetAbsoluteDiff(edr.Created).TotalSeconds > _waitPacketPartsSeconds)
+						if (incompletePacket.GetAbsoluteDiff(edr.Created).TotalSeconds > _waitPacketPartsSeconds)
 						{
-							clearCachedPacket(gcsreString);
+							clearCachedPacket(remoteEndPoint);
 							newEdr = edr; //do not append
 							return true;
 						}
 						else
 						{
-							if (impacket != null)
-								impacket.Concat(edr.Data);
-							newEdr = impacket;
-							objMainLogging.Info("Appended INCOMPLETE packet for " + gcsreString + ": " + BitConverter.ToString(newEdr.Data));
+							if (incompletePacket != null)
+								incompletePacket.Concat(edr.Data);
+							newEdr = incompletePacket;
+							objMainLogging.Info("Appended INCOMPLETE packet for " + remoteEndPoint + ": " + BitConverter.ToString(newEdr.Data));
 							return true;
 						}
 					}

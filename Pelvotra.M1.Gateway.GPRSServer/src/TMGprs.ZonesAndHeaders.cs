@@ -130,18 +130,18 @@ namespace Pelvotra.M1.Gateway.GPRSServer {
                             }
 
                             //save newly changed zone
-                            RL_Zone_LocationReport_Transaction rzlrt = new RL_Zone_LocationReport_Transaction();
-                            rzlrt.ZoneID = iZ;
-                            rzlrt.DevID = dev.ID;
-                            rzlrt.ZoneType = bContains ? (int)ConstLibrary.ZoneType.ENTRIESIN : (int)ConstLibrary.ZoneType.EXITSOUT;
-                            rzlrt.TransactionDateTime = System.DateTime.Now;
+                            RL_Zone_LocationReport_Transaction zoneTransaction = new RL_Zone_LocationReport_Transaction();
+                            zoneTransaction.ZoneID = iZ;
+                            zoneTransaction.DevID = dev.ID;
+                            zoneTransaction.ZoneType = bContains ? (int)ConstLibrary.ZoneType.ENTRIESIN : (int)ConstLibrary.ZoneType.EXITSOUT;
+                            zoneTransaction.TransactionDateTime = System.DateTime.Now;
 
                             if (ConfigurationManager.AppSettings["generate_only_latest_zones"] == "1") {
-                                rzlrt.TransactionDateTime = lrReference.DateTime_Actual;
+                                zoneTransaction.TransactionDateTime = lrReference.DateTime_Actual;
 
                             }
 
-                            DBcore_Local.RL_Zone_LocationReport_Transactions.InsertOnSubmit(rzlrt);
+                            DBcore_Local.RL_Zone_LocationReport_Transactions.InsertOnSubmit(zoneTransaction);
                             DBcore_Local.SubmitChanges();
 
                             //Process the result of the Zone Crossing
@@ -236,7 +236,7 @@ namespace Pelvotra.M1.Gateway.GPRSServer {
                                     }
                                 }
                                 // Update the transaction
-                                rzlrt.ReportID = newLocationReport.ID;
+                                zoneTransaction.ReportID = newLocationReport.ID;
 
 
                                 DBcore_Local.SubmitChanges();

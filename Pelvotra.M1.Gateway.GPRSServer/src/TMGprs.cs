@@ -656,33 +656,33 @@ namespace Pelvotra.M1.Gateway.GPRSServer
                     bool bProceed = false;
                     if (dev != null)
                     {
-                        LocationReport rep1 = reportCache.GetReport(dev.ID, ReportCache.CURRENT_LOCATION_KEY_SUFFIX);
-                        LocationReport rep2 = reportCache.GetReport(dev.ID, ReportCache.CURRENT_REP_KEY_SUFFIX);
-                        LocationReport rep3 = reportCache.GetReport(dev.ID, ReportCache.CURRENT_STAT_KEY_SUFFIX);
+                        LocationReport currentLocationReport = reportCache.GetReport(dev.ID, ReportCache.CURRENT_LOCATION_KEY_SUFFIX);
+                        LocationReport currentReport = reportCache.GetReport(dev.ID, ReportCache.CURRENT_REP_KEY_SUFFIX);
+                        LocationReport currentStatusReport = reportCache.GetReport(dev.ID, ReportCache.CURRENT_STAT_KEY_SUFFIX);
 
-                        if ((rep1 != null) && (rep1.DateTime_Received >= lastDT))
+                        if ((currentLocationReport != null) && (currentLocationReport.DateTime_Received >= lastDT))
                         {
                             bProceed = true;
                         }
-                        if ((rep2 != null) && (rep2.DateTime_Received >= lastDT))
+                        if ((currentReport != null) && (currentReport.DateTime_Received >= lastDT))
                         {
                             bProceed = true;
                         }
-                        if ((rep3 != null) && (rep3.DateTime_Received >= lastDT))
+                        if ((currentStatusReport != null) && (currentStatusReport.DateTime_Received >= lastDT))
                         {
                             bProceed = true;
                         }
 
                         if (bProceed == true)
                         {
-                            string colName1 = (rep1 == null) ? "NULL" : rep1.ID.ToString();
-                            string colName2 = (rep2 == null) ? "NULL" : rep2.ID.ToString();
-                            string colName3 = (rep3 == null) ? "NULL" : rep3.ID.ToString();
+                            string currentLocationReportId = (currentLocationReport == null) ? "NULL" : currentLocationReport.ID.ToString();
+                            string currentReportId = (currentReport == null) ? "NULL" : currentReport.ID.ToString();
+                            string currentStatusReportId = (currentStatusReport == null) ? "NULL" : currentStatusReport.ID.ToString();
 
-                            SqlCommand command = new SqlCommand(String.Format(strUpdate, dev.ID, colName1, colName2, colName3), sqlConn);
+                            SqlCommand command = new SqlCommand(String.Format(strUpdate, dev.ID, currentLocationReportId, currentReportId, currentStatusReportId), sqlConn);
                             if (command.ExecuteNonQuery() == 0)
                             {
-                                SqlCommand command2 = new SqlCommand(String.Format(strInsert, dev.ID, colName1, colName2, colName3), sqlConn);
+                                SqlCommand command2 = new SqlCommand(String.Format(strInsert, dev.ID, currentLocationReportId, currentReportId, currentStatusReportId), sqlConn);
                                 command2.ExecuteNonQuery();
                             }
                         }
