@@ -567,7 +567,7 @@ namespace Pelvotra.M1.Gateway.Service
                                 string[] smtpArr = smtpGlobal.CurrentValue.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
 
                                 float lat = 0;
-                                float lag = 0;
+                                float lng = 0;
 
                                 if (lr.M2M_ReportCompacts.Count >= 1)
                                     lat = float.Parse(lr.M2M_ReportCompacts[0].Latitude.Value.ToString());
@@ -576,12 +576,12 @@ namespace Pelvotra.M1.Gateway.Service
                                     lat = float.Parse(lr.MainReports[0].Latitude);
 
                                 if (lr.M2M_ReportCompacts.Count >= 1)
-                                    lag = float.Parse(lr.M2M_ReportCompacts[0].Longitude.Value.ToString());
+                                    lng = float.Parse(lr.M2M_ReportCompacts[0].Longitude.Value.ToString());
 
                                 if (lr.MainReports.Count >= 1)
-                                    lag = float.Parse(lr.MainReports[0].Longitude);
+                                    lng = float.Parse(lr.MainReports[0].Longitude);
 
-                                string sBody = GenerateHTMLEmailAlert(sMessage, lat, lag);
+                                string sBody = GenerateHTMLEmailAlert(sMessage, lat, lng);
 
                                 if (smtpArr.Length >= 5)
                                     SendEmailAlert(Subject, sBody, sEmail, smtpArr[0], smtpArr[1], smtpArr[2], smtpArr[3], bool.Parse(smtpArr[4]));

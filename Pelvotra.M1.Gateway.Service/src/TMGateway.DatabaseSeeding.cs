@@ -90,12 +90,12 @@ namespace Pelvotra.M1.Gateway.Service
 
                         #region Devices
 
-                        List<Device> temp1 = DBcore.Devices.ToList();
+                        List<Device> allDevices = DBcore.Devices.ToList();
 
-                        foreach (var d in temp1)
+                        foreach (var d in allDevices)
                         {
-                            var temp2 = listPerm.Where(p => p.Access_Type == 4 && p.Access_Value == d.ID.ToString()).FirstOrDefault();
-                            if (temp2 == null)
+                            var devicePermission = listPerm.Where(p => p.Access_Type == 4 && p.Access_Value == d.ID.ToString()).FirstOrDefault();
+                            if (devicePermission == null)
                             {
                                 Permission perm = new Permission();
                                 perm.Access_Type = 4;
@@ -110,12 +110,12 @@ namespace Pelvotra.M1.Gateway.Service
 
                         #region Device groups
 
-                        List<Device_Group> temp3 = DBcore.Device_Groups.ToList();
+                        List<Device_Group> allDeviceGroups = DBcore.Device_Groups.ToList();
 
-                        foreach (var dg in temp3)
+                        foreach (var dg in allDeviceGroups)
                         {
-                            var temp4 = listPerm.Where(p => p.Access_Type == 5 && p.Access_Value == dg.ID.ToString()).FirstOrDefault();
-                            if (temp4 == null)
+                            var groupPermission = listPerm.Where(p => p.Access_Type == 5 && p.Access_Value == dg.ID.ToString()).FirstOrDefault();
+                            if (groupPermission == null)
                             {
                                 Permission perm = new Permission();
                                 perm.Access_Type = 5;
@@ -130,8 +130,8 @@ namespace Pelvotra.M1.Gateway.Service
                         #region Unassigned devices
 
 
-                        Permission temp5 = listPerm.Where(p => p.Access_Type == 5 && p.Access_Value == "0").FirstOrDefault();
-                        if (temp5 == null)
+                        Permission unassignedPermission = listPerm.Where(p => p.Access_Type == 5 && p.Access_Value == "0").FirstOrDefault();
+                        if (unassignedPermission == null)
                         {
                             Permission perm = new Permission();
                             perm.Access_Type = 5;
@@ -184,10 +184,10 @@ namespace Pelvotra.M1.Gateway.Service
                             newUser.Enabled = true;
                             newUser.Flag = true;
 
-                            string mystr = "adminadmin";
+                            string passwordAndSalt = "adminadmin";
                             MD5CryptoServiceProvider md5 = new MD5CryptoServiceProvider();
-                            byte[] mydata = md5.ComputeHash(System.Text.Encoding.UTF8.GetBytes(mystr));
-                            string h = BitConverter.ToString(mydata).Replace("-", string.Empty).ToLower();
+                            byte[] hashBytes = md5.ComputeHash(System.Text.Encoding.UTF8.GetBytes(passwordAndSalt));
+                            string h = BitConverter.ToString(hashBytes).Replace("-", string.Empty).ToLower();
 
                             newUser.Password = h + ":" + "admin";
                             _objLnkSecDataAccess.Users.InsertOnSubmit(newUser);
