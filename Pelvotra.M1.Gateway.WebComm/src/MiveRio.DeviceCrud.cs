@@ -124,70 +124,70 @@ namespace Pelvotra.M1.Gateway.WebComm
             try
             {
                 InitializeDataAccess();
-                Device dev2 = (from dv in _objLnkDataAccess.GetTable<Device>()
+                Device storedDevice = (from dv in _objLnkDataAccess.GetTable<Device>()
                                where dv.ID == dev.ID
                                select dv).FirstOrDefault<Device>();
-                if (dev2 == null)
+                if (storedDevice == null)
                     return bSuccess;
-                dev2.Accel_Force = dev.Accel_Force;
-                dev2.Name = dev.Name;
-                dev2.IMEI = dev.IMEI;
-                dev2.DateTimeLastModified = DateTime.Now;
-                dev2.Decel_Force = dev.Decel_Force;
-                dev2.Firmware = dev.Firmware;
+                storedDevice.Accel_Force = dev.Accel_Force;
+                storedDevice.Name = dev.Name;
+                storedDevice.IMEI = dev.IMEI;
+                storedDevice.DateTimeLastModified = DateTime.Now;
+                storedDevice.Decel_Force = dev.Decel_Force;
+                storedDevice.Firmware = dev.Firmware;
                 if (dev.Group_ID == -1)
-                    dev2.Group_ID = null;
+                    storedDevice.Group_ID = null;
                 else
-                    dev2.Group_ID = dev.Group_ID;
+                    storedDevice.Group_ID = dev.Group_ID;
                 if (dev.TimeZone != null)
-                    dev2.TimeZone = dev.TimeZone;
-                dev2.IsAcceleration = dev.IsAcceleration;
-                dev2.IsDeceleration = dev.IsDeceleration;
-                dev2.IsIgnition = dev.IsIgnition;
-                dev2.IsMotionAlarm = dev.IsMotionAlarm;
-                dev2.IsPeriodicFind = dev.IsPeriodicFind;
-                dev2.IsPeriodicM2M = dev.IsPeriodicM2M;
-                dev2.IsPower = dev.IsPower;
-                dev2.IsSensorOff = dev.IsSensorOff;
-                dev2.IsSensorOn = dev.IsSensorOn;
-                dev2.IsSpeed = dev.IsSpeed;
+                    storedDevice.TimeZone = dev.TimeZone;
+                storedDevice.IsAcceleration = dev.IsAcceleration;
+                storedDevice.IsDeceleration = dev.IsDeceleration;
+                storedDevice.IsIgnition = dev.IsIgnition;
+                storedDevice.IsMotionAlarm = dev.IsMotionAlarm;
+                storedDevice.IsPeriodicFind = dev.IsPeriodicFind;
+                storedDevice.IsPeriodicM2M = dev.IsPeriodicM2M;
+                storedDevice.IsPower = dev.IsPower;
+                storedDevice.IsSensorOff = dev.IsSensorOff;
+                storedDevice.IsSensorOn = dev.IsSensorOn;
+                storedDevice.IsSpeed = dev.IsSpeed;
                 if (dev.IsSpeedEnd != null)
-                    dev2.IsSpeedEnd = dev.IsSpeedEnd;
+                    storedDevice.IsSpeedEnd = dev.IsSpeedEnd;
                 if (dev.Speed_TimeValue != null)
-                    dev2.Speed_TimeValue = dev.Speed_TimeValue;
-                dev2.IsTripReport = dev.IsTripReport;
-                dev2.IsTripStart = dev.IsTripStart;
-                dev2.IsZone = dev.IsZone;
-                dev2.LD_Name = dev.LD_Name;
-                dev2.LD_Version = dev.LD_Version;
-                dev2.LF_Name = dev.LF_Name;
-                dev2.LF_Version = dev.LF_Version;
-                dev2.Mobile_No = dev.Mobile_No;
-                dev2.Password = dev.Password;
-                dev2.PF_Distance = dev.PF_Distance;
-                dev2.PF_TimeValue = dev.PF_TimeValue;
-                dev2.M2M_Distance = dev.M2M_Distance;
-                dev2.M2M_TimeValue = dev.M2M_TimeValue;
+                    storedDevice.Speed_TimeValue = dev.Speed_TimeValue;
+                storedDevice.IsTripReport = dev.IsTripReport;
+                storedDevice.IsTripStart = dev.IsTripStart;
+                storedDevice.IsZone = dev.IsZone;
+                storedDevice.LD_Name = dev.LD_Name;
+                storedDevice.LD_Version = dev.LD_Version;
+                storedDevice.LF_Name = dev.LF_Name;
+                storedDevice.LF_Version = dev.LF_Version;
+                storedDevice.Mobile_No = dev.Mobile_No;
+                storedDevice.Password = dev.Password;
+                storedDevice.PF_Distance = dev.PF_Distance;
+                storedDevice.PF_TimeValue = dev.PF_TimeValue;
+                storedDevice.M2M_Distance = dev.M2M_Distance;
+                storedDevice.M2M_TimeValue = dev.M2M_TimeValue;
                 if (dev.IsIdleStart != null)
-                    dev2.IsIdleStart = dev.IsIdleStart;
+                    storedDevice.IsIdleStart = dev.IsIdleStart;
                 if (dev.IsIdleEnd != null)
-                    dev2.IsIdleEnd = dev.IsIdleEnd;
+                    storedDevice.IsIdleEnd = dev.IsIdleEnd;
                 if (dev.Idle_TimeValue != null)
-                    dev2.Idle_TimeValue = dev.Idle_TimeValue;
-                dev2.Speed_MaxValue = dev.Speed_MaxValue;
-                dev2.Zone_DistanceValue = dev.Zone_DistanceValue;
-                dev2.Zone_Name = dev.Zone_Name;
-                dev2.Alerts = dev.Alerts;
-                dev2.Flag = dev.Flag;
-                dev2.APN = dev.APN;
-                dev2.CustomInfo = dev.CustomInfo;
-                dev2.CommMedium = dev.CommMedium;
-                dev2.DeviceType = dev.DeviceType;
-                dev2.Account_ID = dev.Account_ID;
+                    storedDevice.Idle_TimeValue = dev.Idle_TimeValue;
+                storedDevice.Speed_MaxValue = dev.Speed_MaxValue;
+                storedDevice.Zone_DistanceValue = dev.Zone_DistanceValue;
+                storedDevice.Zone_Name = dev.Zone_Name;
+                storedDevice.Alerts = dev.Alerts;
+                storedDevice.Flag = dev.Flag;
+                storedDevice.APN = dev.APN;
+                storedDevice.CustomInfo = dev.CustomInfo;
+                storedDevice.CommMedium = dev.CommMedium;
+                storedDevice.DeviceType = dev.DeviceType;
+                storedDevice.Account_ID = dev.Account_ID;
 
                 if (dev.OtherSettings != null)
                 {
-                    dev2.OtherSettings = global::Pelvotra.M1.Core.DeviceExtraSettings.UpdateSettings(dev.OtherSettings, dev2.OtherSettings);
+                    storedDevice.OtherSettings = global::Pelvotra.M1.Core.DeviceExtraSettings.UpdateSettings(dev.OtherSettings, storedDevice.OtherSettings);
                 }
 
                 _objLnkDataAccess.SubmitChanges();
