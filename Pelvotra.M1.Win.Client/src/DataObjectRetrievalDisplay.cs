@@ -216,9 +216,9 @@ namespace Pelvotra.M1.Win.Client
 
                                     bds.AssetCore = asst;
 
-                                    foreach (Personnel vehi in asst.Personnels)
+                                    foreach (Personnel person in asst.Personnels)
                                     {
-                                        bds.PersonnelCore = vehi;
+                                        bds.PersonnelCore = person;
 
                                         Core.Device dev = availableDevice.Where(dv => dv.ID == asst.CurrentAssignedDeviceId).FirstOrDefault();
                                         if (dev != null)
@@ -253,9 +253,9 @@ namespace Pelvotra.M1.Win.Client
 
                                     bds.AssetCore = asst;
 
-                                    foreach (OtherAsset vehi in asst.OtherAssets)
+                                    foreach (OtherAsset otherAsset in asst.OtherAssets)
                                     {
-                                        bds.OtherAssetCore = vehi;
+                                        bds.OtherAssetCore = otherAsset;
 
                                         Core.Device dev = availableDevice.Where(dv => dv.ID == asst.CurrentAssignedDeviceId).FirstOrDefault();
                                         if (dev != null)
@@ -352,9 +352,9 @@ namespace Pelvotra.M1.Win.Client
                         bds.DeviceCore = dev;
                     }
 
-                    foreach (Personnel vehi in astt.Personnels)
+                    foreach (Personnel person in astt.Personnels)
                     {
-                        bds.PersonnelCore = vehi;
+                        bds.PersonnelCore = person;
                     }
                     personellist.Add(bds);
                     this.bussAssetObject.Add(bds);
@@ -398,9 +398,9 @@ namespace Pelvotra.M1.Win.Client
                         bds.DeviceCore = dev;
                     }
 
-                    foreach (OtherAsset vehi in astt.OtherAssets)
+                    foreach (OtherAsset otherAsset in astt.OtherAssets)
                     {
-                        bds.OtherAssetCore = vehi;
+                        bds.OtherAssetCore = otherAsset;
                     }
                     vehiclelist.Add(bds);
                     this.bussAssetObject.Add(bds);

@@ -31,10 +31,10 @@ namespace Pelvotra.M1.Win.Client
                 int nQBId3 = (from dvgs in StaticFields.QuickCommandButtonsSettings where dvgs.AppSettingsValue == 3 select dvgs.ID).FirstOrDefault();
                 int nQBId4 = (from dvgs in StaticFields.QuickCommandButtonsSettings where dvgs.AppSettingsValue == 4 select dvgs.ID).FirstOrDefault();
 
-                RL_Device_GlobalSetting dvgbl1 = (from dvgbl in bsstSelected.QuickButtonSettings where dvgbl.SettingsID == nQBId1 select dvgbl).FirstOrDefault();
-                RL_Device_GlobalSetting dvgbl2 = (from dvgbl in bsstSelected.QuickButtonSettings where dvgbl.SettingsID == nQBId2 select dvgbl).FirstOrDefault();
-                RL_Device_GlobalSetting dvgbl3 = (from dvgbl in bsstSelected.QuickButtonSettings where dvgbl.SettingsID == nQBId3 select dvgbl).FirstOrDefault();
-                RL_Device_GlobalSetting dvgbl4 = (from dvgbl in bsstSelected.QuickButtonSettings where dvgbl.SettingsID == nQBId4 select dvgbl).FirstOrDefault();
+                RL_Device_GlobalSetting dvgbl1 = (from dvgbl in selectedTreeItem.QuickButtonSettings where dvgbl.SettingsID == nQBId1 select dvgbl).FirstOrDefault();
+                RL_Device_GlobalSetting dvgbl2 = (from dvgbl in selectedTreeItem.QuickButtonSettings where dvgbl.SettingsID == nQBId2 select dvgbl).FirstOrDefault();
+                RL_Device_GlobalSetting dvgbl3 = (from dvgbl in selectedTreeItem.QuickButtonSettings where dvgbl.SettingsID == nQBId3 select dvgbl).FirstOrDefault();
+                RL_Device_GlobalSetting dvgbl4 = (from dvgbl in selectedTreeItem.QuickButtonSettings where dvgbl.SettingsID == nQBId4 select dvgbl).FirstOrDefault();
 
                 if (dvgbl1 != null)
                 {
@@ -174,16 +174,16 @@ namespace Pelvotra.M1.Win.Client
         /* Event handler on h_tmVehicleList_SendGPRSClick */
         private void h_tmVehicleList_SendGPRSClick(object sender, SendCommandEventArgs e)
         {
-            if (bsstSelected != null && bsstSelected.DeviceCore != null)
+            if (selectedTreeItem != null && selectedTreeItem.DeviceCore != null)
             {
-                if (!bsstSelected.DeviceCore.DeviceType.HasValue)
+                if (!selectedTreeItem.DeviceCore.DeviceType.HasValue)
                 {
-                    System.Windows.MessageBox.Show("Cannot send a command. Please set a device type for: " + bsstSelected.DeviceCore.Name, "Warning", MessageBoxButton.OK, MessageBoxImage.Warning);
+                    System.Windows.MessageBox.Show("Cannot send a command. Please set a device type for: " + selectedTreeItem.DeviceCore.Name, "Warning", MessageBoxButton.OK, MessageBoxImage.Warning);
                     return;
                 }
-                if (bsstSelected.DeviceCore.IMEI.Length >= 8)
+                if (selectedTreeItem.DeviceCore.IMEI.Length >= 8)
                 {
-                    SendToGprs(bsstSelected.DeviceCore.DeviceType == 4, bsstSelected.DeviceCore.IMEI.Substring(bsstSelected.DeviceCore.IMEI.Length - 8), e.Message);
+                    SendToGprs(selectedTreeItem.DeviceCore.DeviceType == 4, selectedTreeItem.DeviceCore.IMEI.Substring(selectedTreeItem.DeviceCore.IMEI.Length - 8), e.Message);
 
                     //Save DVGS states Only in case of the Quick command buttons for stationary states.
                     bool bTripActive = sender is TMTreeVehicles && ((TMTreeVehicles)sender).HasChanges;
@@ -204,10 +204,10 @@ namespace Pelvotra.M1.Win.Client
                             GlobalSetting gs2 = (from cx in StaticFields.QuickCommandButtonsSettings where cx.AppSettingsValue == 2 select cx).FirstOrDefault();
                             GlobalSetting gs3 = (from cx in StaticFields.QuickCommandButtonsSettings where cx.AppSettingsValue == 3 select cx).FirstOrDefault();
                             GlobalSetting gs4 = (from cx in StaticFields.QuickCommandButtonsSettings where cx.AppSettingsValue == 4 select cx).FirstOrDefault();
-                            RL_Device_GlobalSetting dvgs1 = (from dx in bsstSelected.QuickButtonSettings where dx.SettingsID == gs1.ID select dx).FirstOrDefault();
-                            RL_Device_GlobalSetting dvgs2 = (from dx in bsstSelected.QuickButtonSettings where dx.SettingsID == gs2.ID select dx).FirstOrDefault();
-                            RL_Device_GlobalSetting dvgs3 = (from dx in bsstSelected.QuickButtonSettings where dx.SettingsID == gs3.ID select dx).FirstOrDefault();
-                            RL_Device_GlobalSetting dvgs4 = (from dx in bsstSelected.QuickButtonSettings where dx.SettingsID == gs4.ID select dx).FirstOrDefault();
+                            RL_Device_GlobalSetting dvgs1 = (from dx in selectedTreeItem.QuickButtonSettings where dx.SettingsID == gs1.ID select dx).FirstOrDefault();
+                            RL_Device_GlobalSetting dvgs2 = (from dx in selectedTreeItem.QuickButtonSettings where dx.SettingsID == gs2.ID select dx).FirstOrDefault();
+                            RL_Device_GlobalSetting dvgs3 = (from dx in selectedTreeItem.QuickButtonSettings where dx.SettingsID == gs3.ID select dx).FirstOrDefault();
+                            RL_Device_GlobalSetting dvgs4 = (from dx in selectedTreeItem.QuickButtonSettings where dx.SettingsID == gs4.ID select dx).FirstOrDefault();
                             List<string> cmdList = new List<string>();
 
                             if (sender is TMTreeVehicles)
@@ -243,12 +243,12 @@ namespace Pelvotra.M1.Win.Client
                                 }
                                 foreach (string cmd in cmdList)
                                 {
-                                    SendToGprs(bsstSelected.DeviceCore.DeviceType == 4, bsstSelected.DeviceCore.IMEI.Substring(bsstSelected.DeviceCore.IMEI.Length - 8), cmd);
+                                    SendToGprs(selectedTreeItem.DeviceCore.DeviceType == 4, selectedTreeItem.DeviceCore.IMEI.Substring(selectedTreeItem.DeviceCore.IMEI.Length - 8), cmd);
                                 }
-                                sscService.InsertRLDeviceGlobaSettings(bsstSelected.DeviceCore.ID, gs1.ID, treebtn.Command1State.ToString(), DateTime.Now);
-                                sscService.InsertRLDeviceGlobaSettings(bsstSelected.DeviceCore.ID, gs2.ID, treebtn.Command2State.ToString(), DateTime.Now);
-                                sscService.InsertRLDeviceGlobaSettings(bsstSelected.DeviceCore.ID, gs3.ID, treebtn.Command3State.ToString(), DateTime.Now);
-                                sscService.InsertRLDeviceGlobaSettings(bsstSelected.DeviceCore.ID, gs4.ID, treebtn.Command4State.ToString(), DateTime.Now);
+                                sscService.InsertRLDeviceGlobaSettings(selectedTreeItem.DeviceCore.ID, gs1.ID, treebtn.Command1State.ToString(), DateTime.Now);
+                                sscService.InsertRLDeviceGlobaSettings(selectedTreeItem.DeviceCore.ID, gs2.ID, treebtn.Command2State.ToString(), DateTime.Now);
+                                sscService.InsertRLDeviceGlobaSettings(selectedTreeItem.DeviceCore.ID, gs3.ID, treebtn.Command3State.ToString(), DateTime.Now);
+                                sscService.InsertRLDeviceGlobaSettings(selectedTreeItem.DeviceCore.ID, gs4.ID, treebtn.Command4State.ToString(), DateTime.Now);
                                 ProcessAssetList();
                                 treebtn.ResetHasChanges();
                             }
@@ -287,12 +287,12 @@ namespace Pelvotra.M1.Win.Client
                                     }
                                     foreach (string cmd in cmdList)
                                     {
-                                        SendToGprs(bsstSelected.DeviceCore.DeviceType == 4, bsstSelected.DeviceCore.IMEI.Substring(bsstSelected.DeviceCore.IMEI.Length - 8), cmd);
+                                        SendToGprs(selectedTreeItem.DeviceCore.DeviceType == 4, selectedTreeItem.DeviceCore.IMEI.Substring(selectedTreeItem.DeviceCore.IMEI.Length - 8), cmd);
                                     }
-                                    sscService.InsertRLDeviceGlobaSettings(bsstSelected.DeviceCore.ID, gs1.ID, treect.Command1State.ToString(), DateTime.Now);
-                                    sscService.InsertRLDeviceGlobaSettings(bsstSelected.DeviceCore.ID, gs2.ID, treect.Command2State.ToString(), DateTime.Now);
-                                    sscService.InsertRLDeviceGlobaSettings(bsstSelected.DeviceCore.ID, gs3.ID, treect.Command3State.ToString(), DateTime.Now);
-                                    sscService.InsertRLDeviceGlobaSettings(bsstSelected.DeviceCore.ID, gs4.ID, treect.Command4State.ToString(), DateTime.Now);
+                                    sscService.InsertRLDeviceGlobaSettings(selectedTreeItem.DeviceCore.ID, gs1.ID, treect.Command1State.ToString(), DateTime.Now);
+                                    sscService.InsertRLDeviceGlobaSettings(selectedTreeItem.DeviceCore.ID, gs2.ID, treect.Command2State.ToString(), DateTime.Now);
+                                    sscService.InsertRLDeviceGlobaSettings(selectedTreeItem.DeviceCore.ID, gs3.ID, treect.Command3State.ToString(), DateTime.Now);
+                                    sscService.InsertRLDeviceGlobaSettings(selectedTreeItem.DeviceCore.ID, gs4.ID, treect.Command4State.ToString(), DateTime.Now);
                                     ProcessAssetList();
                                     treect.ResetHasChanges();
                                 }
@@ -312,7 +312,7 @@ namespace Pelvotra.M1.Win.Client
                     {
                         tvAlertedAsset_reset();
                     }
-                    MessageBox.Show(this, bsstSelected.DeviceCore.Name + ": " + (string)this.FindResource("InfoDeviceGPRSOnly"),
+                    MessageBox.Show(this, selectedTreeItem.DeviceCore.Name + ": " + (string)this.FindResource("InfoDeviceGPRSOnly"),
                         (string)this.FindResource("Warning"), MessageBoxButton.OK, MessageBoxImage.Exclamation);
                 }
                 

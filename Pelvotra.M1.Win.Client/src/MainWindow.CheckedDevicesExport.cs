@@ -156,7 +156,7 @@ namespace Pelvotra.M1.Win.Client
                     {
                         if (bIsAsset)
                         {
-                            if (bsstSelected == null) { return; }
+                            if (selectedTreeItem == null) { return; }
 
                             if (bIsAlertsOnly == false)
                             {
@@ -256,7 +256,7 @@ namespace Pelvotra.M1.Win.Client
                     {
                         if (bIsAsset)
                         {
-                            if (bsstSelected == null) { return; }
+                            if (selectedTreeItem == null) { return; }
 
                             int nTotlaRecords = objLrClient.GetTotalRecordsLocationReportsDevice(nDeviceID, dtXStart, dtXEnd);
                             int nIndex = 0;

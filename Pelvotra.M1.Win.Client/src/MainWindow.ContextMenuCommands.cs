@@ -65,20 +65,20 @@ namespace Pelvotra.M1.Win.Client
         }
         void h_tmVehicleList_AlertsClick(object sender, RoutedEventArgs e)
         {
-            if (bsstSelected != null)
+            if (selectedTreeItem != null)
             {
 
                 DeviceAlerts alerts = new DeviceAlerts();
                 alerts.Owner = this;
-                alerts.DeviceCore = bsstSelected.DeviceCore;
+                alerts.DeviceCore = selectedTreeItem.DeviceCore;
                 alerts.ShowDialog();
             }
         }
         void h_tmVehicleList_ClearAlertsClick(object sender, RoutedEventArgs e)
         {
-            if (bsstSelected != null)
+            if (selectedTreeItem != null)
             {
-                ClearAssetDeviceAlerts(bsstSelected.DeviceCore.ID, false);
+                ClearAssetDeviceAlerts(selectedTreeItem.DeviceCore.ID, false);
                 if (assAlerteds.Count <= 0)
                 {
                     tbVehicleList.IsSelected = true;
@@ -87,11 +87,11 @@ namespace Pelvotra.M1.Win.Client
         }
         void h_tmVehicleList_ControlCenterClick(object sender, RoutedEventArgs e)
         {
-            if (bsstSelected != null)
+            if (selectedTreeItem != null)
             {
                 IDeviceSettings dvSettings = getDeviceSettingsWindow();
                 dvSettings.Owner = this;
-                dvSettings.DeviceToUpdate = bsstSelected.DeviceCore;
+                dvSettings.DeviceToUpdate = selectedTreeItem.DeviceCore;
                 if (dvSettings.ShowDialog().Value)
                 {
                     ProcessPelvotraList();
@@ -111,11 +111,11 @@ namespace Pelvotra.M1.Win.Client
         }
         void h_tmVehicleList_SendCommandClick(object sender, SendCommandEventArgs e)
         {
-            if (bsstSelected != null)
+            if (selectedTreeItem != null)
             {
                 if (e.Message.Length > 0)
                 {
-                    if (!SendCommand(bsstSelected, e.Message, () =>
+                    if (!SendCommand(selectedTreeItem, e.Message, () =>
                     {
                         if (sender is TMTreeVehicles)
                             tmAssetList_reset((TMTreeVehicles)sender);
@@ -124,10 +124,10 @@ namespace Pelvotra.M1.Win.Client
                     }))
                         return;
                 }
-                if (bsstSelected.CommMedium == 2)
+                if (selectedTreeItem.CommMedium == 2)
                 {
-                    bsstSelected.CommMedium = 3;
-                    UpdateDevice(bsstSelected.DeviceCore);
+                    selectedTreeItem.CommMedium = 3;
+                    UpdateDevice(selectedTreeItem.DeviceCore);
                 }
                 bool bChanges = sender is TMTreeVehicles && ((TMTreeVehicles)sender).HasChanges;
                 bool bChangesAA = sender is TMTreeAlertedAsset && ((TMTreeAlertedAsset)sender).HasChanges;
@@ -148,12 +148,12 @@ namespace Pelvotra.M1.Win.Client
                     GlobalSetting settCmd2 = StaticFields.QuickCommandButtonsSettings.Where(cx => cx.AppSettingsValue == 2).FirstOrDefault();
                     GlobalSetting settCmd3 = StaticFields.QuickCommandButtonsSettings.Where(cx => cx.AppSettingsValue == 3).FirstOrDefault();
                     GlobalSetting settCmd4 = StaticFields.QuickCommandButtonsSettings.Where(cx => cx.AppSettingsValue == 4).FirstOrDefault();
-                    RL_Device_GlobalSetting cmdState1 = bsstSelected.QuickButtonSettings.Where(dx => dx.SettingsID == settCmd1.ID).FirstOrDefault();
-                    RL_Device_GlobalSetting cmdState2 = bsstSelected.QuickButtonSettings.Where(dx => dx.SettingsID == settCmd2.ID).FirstOrDefault();
-                    RL_Device_GlobalSetting cmdState3 = bsstSelected.QuickButtonSettings.Where(dx => dx.SettingsID == settCmd3.ID).FirstOrDefault();
+                    RL_Device_GlobalSetting cmdState1 = selectedTreeItem.QuickButtonSettings.Where(dx => dx.SettingsID == settCmd1.ID).FirstOrDefault();
+                    RL_Device_GlobalSetting cmdState2 = selectedTreeItem.QuickButtonSettings.Where(dx => dx.SettingsID == settCmd2.ID).FirstOrDefault();
+                    RL_Device_GlobalSetting cmdState3 = selectedTreeItem.QuickButtonSettings.Where(dx => dx.SettingsID == settCmd3.ID).FirstOrDefault();
                     RL_Device_GlobalSetting cmdState4 = null;
                     if (settCmd4 != null)
-                        cmdState4 = bsstSelected.QuickButtonSettings.Where(dx => dx.SettingsID == settCmd4.ID).FirstOrDefault();
+                        cmdState4 = selectedTreeItem.QuickButtonSettings.Where(dx => dx.SettingsID == settCmd4.ID).FirstOrDefault();
                     List<string> lstDeviceAssoc = new List<string>();
                     if (sender is TMTreeVehicles)
                     {
@@ -176,11 +176,11 @@ namespace Pelvotra.M1.Win.Client
                                 tmAssetList_reset((TMTreeVehicles)sender);
                             });
 
-                        proxy.InsertRLDeviceGlobaSettings(bsstSelected.DeviceCore.ID, settCmd1.ID, trVeh.Command1State.ToString(), DateTime.Now);
-                        proxy.InsertRLDeviceGlobaSettings(bsstSelected.DeviceCore.ID, settCmd2.ID, trVeh.Command2State.ToString(), DateTime.Now);
-                        proxy.InsertRLDeviceGlobaSettings(bsstSelected.DeviceCore.ID, settCmd3.ID, trVeh.Command3State.ToString(), DateTime.Now);
+                        proxy.InsertRLDeviceGlobaSettings(selectedTreeItem.DeviceCore.ID, settCmd1.ID, trVeh.Command1State.ToString(), DateTime.Now);
+                        proxy.InsertRLDeviceGlobaSettings(selectedTreeItem.DeviceCore.ID, settCmd2.ID, trVeh.Command2State.ToString(), DateTime.Now);
+                        proxy.InsertRLDeviceGlobaSettings(selectedTreeItem.DeviceCore.ID, settCmd3.ID, trVeh.Command3State.ToString(), DateTime.Now);
                         if (settCmd4 != null)
-                            proxy.InsertRLDeviceGlobaSettings(bsstSelected.DeviceCore.ID, settCmd4.ID, trVeh.Command4State.ToString(), DateTime.Now);
+                            proxy.InsertRLDeviceGlobaSettings(selectedTreeItem.DeviceCore.ID, settCmd4.ID, trVeh.Command4State.ToString(), DateTime.Now);
                         ProcessAssetList();
                         trVeh.ResetHasChanges();
                     }
@@ -205,11 +205,11 @@ namespace Pelvotra.M1.Win.Client
                                 tvAlertedAsset_reset();
                             });
 
-                        proxy.InsertRLDeviceGlobaSettings(bsstSelected.DeviceCore.ID, settCmd1.ID, aaTreeVeh.Command1State.ToString(), DateTime.Now);
-                        proxy.InsertRLDeviceGlobaSettings(bsstSelected.DeviceCore.ID, settCmd2.ID, aaTreeVeh.Command2State.ToString(), DateTime.Now);
-                        proxy.InsertRLDeviceGlobaSettings(bsstSelected.DeviceCore.ID, settCmd3.ID, aaTreeVeh.Command3State.ToString(), DateTime.Now);
+                        proxy.InsertRLDeviceGlobaSettings(selectedTreeItem.DeviceCore.ID, settCmd1.ID, aaTreeVeh.Command1State.ToString(), DateTime.Now);
+                        proxy.InsertRLDeviceGlobaSettings(selectedTreeItem.DeviceCore.ID, settCmd2.ID, aaTreeVeh.Command2State.ToString(), DateTime.Now);
+                        proxy.InsertRLDeviceGlobaSettings(selectedTreeItem.DeviceCore.ID, settCmd3.ID, aaTreeVeh.Command3State.ToString(), DateTime.Now);
                         if (settCmd4 != null)
-                            proxy.InsertRLDeviceGlobaSettings(bsstSelected.DeviceCore.ID, settCmd4.ID, aaTreeVeh.Command4State.ToString(), DateTime.Now);
+                            proxy.InsertRLDeviceGlobaSettings(selectedTreeItem.DeviceCore.ID, settCmd4.ID, aaTreeVeh.Command4State.ToString(), DateTime.Now);
                         ProcessAssetList();
                         aaTreeVeh.ResetHasChanges();
                     }
@@ -234,7 +234,7 @@ namespace Pelvotra.M1.Win.Client
         }
         void h_tmVehicleList_FindClick(object sender, RoutedEventArgs e)
         {
-            if (bsstSelected != null)
+            if (selectedTreeItem != null)
                 SendCommand("Find", false);
         }
 
@@ -376,12 +376,12 @@ namespace Pelvotra.M1.Win.Client
             {
                 if (bAutoZoom)
                     this.Dispatcher.Invoke(new Action(ZoomAndCenterMarkers), null);
-                if (bCenterSelectedDevice && bsstSelected != null)
+                if (bCenterSelectedDevice && selectedTreeItem != null)
                 {
                     var markerAsset = MainMap_LiveTrack.Markers.Where(dm => dm.Shape.GetType() == typeof(CustomMarker));
                     foreach (GMapMarker marker in markerAsset)
                     {
-                        if (marker.Shape.GetType() == typeof(CustomMarker) && ((CustomMarker)(marker.Shape)).DeviceIdOwner == bsstSelected.AssetCore.ID)
+                        if (marker.Shape.GetType() == typeof(CustomMarker) && ((CustomMarker)(marker.Shape)).DeviceIdOwner == selectedTreeItem.AssetCore.ID)
                         {
                             PointLatLng ptCenter = marker.Position;
                             this.Dispatcher.Invoke(new Action<PointLatLng>(SetPositionMap), ptCenter);

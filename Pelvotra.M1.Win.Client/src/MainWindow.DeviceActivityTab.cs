@@ -218,13 +218,13 @@ namespace Pelvotra.M1.Win.Client
 				}
 				else
 				{
-					if (bsstSelected != null && bCenterSelectedDevice)
+					if (selectedTreeItem != null && bCenterSelectedDevice)
 					{
 						for (int i = 0; i < MainMap_LiveTrack.Markers.Count; i++)
 						{
 							if (MainMap_LiveTrack.Markers[i].Shape != null)
 							if ((MainMap_LiveTrack.Markers[i].Shape).GetType() == typeof(CustomMarker))
-								if (((CustomMarker)(MainMap_LiveTrack.Markers[i].Shape)).DeviceIdOwner == bsstSelected.AssetCore.ID)
+								if (((CustomMarker)(MainMap_LiveTrack.Markers[i].Shape)).DeviceIdOwner == selectedTreeItem.AssetCore.ID)
 								{
 									MainMap_LiveTrack.Position = MainMap_LiveTrack.Markers[i].Position;
 								}
@@ -658,9 +658,9 @@ namespace Pelvotra.M1.Win.Client
 			RectLatLng area = MainMap.SelectedArea;
 			if (!area.IsEmpty)
 			{
-				TilePrefetcher mergeControl = new TilePrefetcher();
-				mergeControl.ShowCompleteMessage = true;
-				mergeControl.Start(area, int.Parse(Math.Round(MainMap.Zoom).ToString()), MainMap.MaxZoom, MainMap.MapProvider, 0);
+				TilePrefetcher tilePrefetcher = new TilePrefetcher();
+				tilePrefetcher.ShowCompleteMessage = true;
+				tilePrefetcher.Start(area, int.Parse(Math.Round(MainMap.Zoom).ToString()), MainMap.MaxZoom, MainMap.MapProvider, 0);
 			}
 			else
 			{

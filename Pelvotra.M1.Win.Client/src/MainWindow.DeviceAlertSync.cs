@@ -29,7 +29,7 @@ namespace Pelvotra.M1.Win.Client
     /// </summary>
     public partial class MainWindow : Window
     {
-        #region antigo
+        #region Alerted devices
         private void ShowAlertedDevices()
         {
             try

@@ -208,7 +208,7 @@ namespace Pelvotra.M1.Win.Client
                 // send the list of all the device ids that are shown in the live tracking window to the service
                 // to get the list of all assets assigned to a device
                 int[] showDevIds = unassignedDev.Select(d => d.ID).ToArray();
-                Asset[] asesss = clAsset.GetAssignedAssetFromDeviceList(showDevIds, m_nUserId);
+                Asset[] assignedAssets = clAsset.GetAssignedAssetFromDeviceList(showDevIds, m_nUserId);
                 clDevice.Close();
                 clDevGrp.Close();
                 clAsset.Close();
@@ -247,11 +247,11 @@ namespace Pelvotra.M1.Win.Client
                     display.ActivityChanged -= h_dvc_ActivityChanged;
                     display.ActivityChanged += h_dvc_ActivityChanged;
 
-                    Asset assetc = asesss.Where(a => a.CurrentAssignedDeviceId == dvAss.ID).FirstOrDefault();
+                    Asset assignedAsset = assignedAssets.Where(a => a.CurrentAssignedDeviceId == dvAss.ID).FirstOrDefault();
 
-                    display.AssetCoreAssigned = assetc;
+                    display.AssetCoreAssigned = assignedAsset;
 
-                    if (assetc == null)
+                    if (assignedAsset == null)
                     {
                         display.AssignedString = this.FindResource("Unassigned").ToString();
                     }

@@ -174,13 +174,13 @@ namespace Pelvotra.M1.Win.Client
                     Dispatcher.Invoke(new Action<DeviceDisplay>(StartDisplayDeviceRecords), new object[] { devSelected });
                 }
             }
-            else if (bsstSelected != null && bsstSelected.DeviceCore != null)
+            else if (selectedTreeItem != null && selectedTreeItem.DeviceCore != null)
             {
-                if (bsstSelected.DeviceCore.Mobile_No.EndsWith(sNumber) ||
-                    (bsstSelected.DeviceCore.IMEI.Length > 8 && bsstSelected.DeviceCore.IMEI.Substring(bsstSelected.DeviceCore.IMEI.Length - 8, 8) == sNumber))
+                if (selectedTreeItem.DeviceCore.Mobile_No.EndsWith(sNumber) ||
+                    (selectedTreeItem.DeviceCore.IMEI.Length > 8 && selectedTreeItem.DeviceCore.IMEI.Substring(selectedTreeItem.DeviceCore.IMEI.Length - 8, 8) == sNumber))
                 {
                     bMessageReceived = true;
-                    Dispatcher.Invoke(new Action<BusinessDisplayObject>(StartDisplayDeviceRecords), new object[] { bsstSelected });
+                    Dispatcher.Invoke(new Action<BusinessDisplayObject>(StartDisplayDeviceRecords), new object[] { selectedTreeItem });
                 }
             }
 
@@ -373,10 +373,10 @@ namespace Pelvotra.M1.Win.Client
                 }
                 else
                 {
-                    if (bsstSelected != null)
+                    if (selectedTreeItem != null)
                     {
-                        if (bsstSelected.DeviceCore.Mobile_No == null || bsstSelected.DeviceCore.Mobile_No.Trim().Length == 0 ||
-                            bsstSelected.DeviceCore.Mobile_No.Trim().ToLower() == "unknown")
+                        if (selectedTreeItem.DeviceCore.Mobile_No == null || selectedTreeItem.DeviceCore.Mobile_No.Trim().Length == 0 ||
+                            selectedTreeItem.DeviceCore.Mobile_No.Trim().ToLower() == "unknown")
                         {
                             if (onWarningOrError != null)
                             {
@@ -389,7 +389,7 @@ namespace Pelvotra.M1.Win.Client
                             }
                             return false;
                         }
-                        sAssigned = client.GetCurrentModemAssignment(bsstSelected.DeviceCore.ID, StaticFields.LoggedUser.User_ID);
+                        sAssigned = client.GetCurrentModemAssignment(selectedTreeItem.DeviceCore.ID, StaticFields.LoggedUser.User_ID);
 
                         if (sAssigned != null)
                         {
@@ -423,7 +423,7 @@ namespace Pelvotra.M1.Win.Client
                                 DateCreated = DateTime.Now,
                                 Sender = sIMEI,
                                 MessageText = sMessage,
-                                Destination = bsstSelected.DeviceCore.Mobile_No,
+                                Destination = selectedTreeItem.DeviceCore.Mobile_No,
                                 RetryNo = 0,
                                 Status = 0,
                                 User_ID = StaticFields.UserID
@@ -541,7 +541,7 @@ namespace Pelvotra.M1.Win.Client
 
                     foreach (BusinessDisplayObject obj in selctedBusness)
                     {
-                        if (bsstSelected != obj)
+                        if (selectedTreeItem != obj)
                         {
                             sAssigned = client.GetCurrentModemAssignment(
                                 obj.DeviceCore.ID, StaticFields.UserID);

@@ -669,7 +669,7 @@ namespace Pelvotra.M1.Win.Client
                     }
                     else
                     {
-                        if (bsstSelected != null)
+                        if (selectedTreeItem != null)
                         {
                             bwExportDevice.DoWork += new DoWorkEventHandler(h_AssetbwExportDevice_DoWork);
                             bwExportDevice.RunWorkerCompleted += new RunWorkerCompletedEventHandler(h_AssetbwExportDevice_RunWorkerCompleted);
@@ -677,7 +677,7 @@ namespace Pelvotra.M1.Win.Client
                         }
                     }
 
-                    if (bIsTabPelvotraSelected == true || bsstSelected != null)
+                    if (bIsTabPelvotraSelected == true || selectedTreeItem != null)
                     {
                         genProgressDialog.ShowDialog();
                     }
@@ -940,18 +940,18 @@ namespace Pelvotra.M1.Win.Client
             if (_newMethodexport == false)
             {
 
-                ExportAssetDeviceReports(sFileNameExport, dtStartFilter, dtEndFilter, bsstSelected.AssetCore.ID, true, nSelectedReportTypeFilter, sLandmarkFilter, bFilterAlertedReportsOnly);
-                CreateXLSXFromCSV(sFileNameExport + ".csv", sFileNameExport, bsstSelected.DisplayString);
-                CreateXLSFromCSV(sFileNameExport + ".csv", sFileNameExport + ".xls", bsstSelected.DisplayString);
+                ExportAssetDeviceReports(sFileNameExport, dtStartFilter, dtEndFilter, selectedTreeItem.AssetCore.ID, true, nSelectedReportTypeFilter, sLandmarkFilter, bFilterAlertedReportsOnly);
+                CreateXLSXFromCSV(sFileNameExport + ".csv", sFileNameExport, selectedTreeItem.DisplayString);
+                CreateXLSFromCSV(sFileNameExport + ".csv", sFileNameExport + ".xls", selectedTreeItem.DisplayString);
 
                 return;
             }
 
             String sFileNameExportContent = sFileNameExport + "_temp";
 
-            ExportAssetDeviceReports(sFileNameExport, sFileNameExportContent, dtStartFilter, dtEndFilter, bsstSelected.AssetCore.ID, true, nSelectedReportTypeFilter, sLandmarkFilter, bFilterAlertedReportsOnly);
+            ExportAssetDeviceReports(sFileNameExport, sFileNameExportContent, dtStartFilter, dtEndFilter, selectedTreeItem.AssetCore.ID, true, nSelectedReportTypeFilter, sLandmarkFilter, bFilterAlertedReportsOnly);
 
-            CreateXLSXFromCSV(sFileNameExport + ".csv", sFileNameExportContent + ".csv", sFileNameExport, bsstSelected.DisplayString);
+            CreateXLSXFromCSV(sFileNameExport + ".csv", sFileNameExportContent + ".csv", sFileNameExport, selectedTreeItem.DisplayString);
 
 
             // Combine both files without the BOM file format twice.

@@ -27,8 +27,8 @@ namespace Pelvotra.M1.Win.Client
                     swFileHeader = new System.IO.StreamWriter(sFileNameHeader + ".csv", false, System.Text.Encoding.UTF8);
                     int nDeviceIDTemp = nDeviceID;
 
-                    if (bIsAsset && bsstSelected != null && bsstSelected.DeviceCore != null)
-                        nDeviceIDTemp = bsstSelected.DeviceCore.ID;
+                    if (bIsAsset && selectedTreeItem != null && selectedTreeItem.DeviceCore != null)
+                        nDeviceIDTemp = selectedTreeItem.DeviceCore.ID;
 
                     string sDeviceName = "";
                     string sAssetPlateNo = "";
@@ -52,13 +52,13 @@ namespace Pelvotra.M1.Win.Client
                             MyDevice = deviceDisplay.DeviceCore;
                         }
                     }
-                    else if (bIsAsset && bsstSelected != null && bsstSelected.DeviceCore != null)
+                    else if (bIsAsset && selectedTreeItem != null && selectedTreeItem.DeviceCore != null)
                     {
                         assetDisplay = (from BusinessDisplayObject asset in bussDisplayList where asset.AssetCore.ID == nDeviceID select asset).ToList<BusinessDisplayObject>().FirstOrDefault<BusinessDisplayObject>();
                         if (assetDisplay != null)
                         {
-                            sDeviceName = bsstSelected.DeviceCore.Name;
-                            MyDevice = bsstSelected.DeviceCore;
+                            sDeviceName = selectedTreeItem.DeviceCore.Name;
+                            MyDevice = selectedTreeItem.DeviceCore;
                         }
                     }
 
@@ -69,9 +69,9 @@ namespace Pelvotra.M1.Win.Client
                         if (defaultSelectedVehicle != null)
                             sAssetPlateNo = Utilities.EscapeForCSV(defaultSelectedVehicle.PlateNo);
                     }
-                    else if (bIsAsset && bsstSelected != null && bsstSelected.AssetCore != null)
+                    else if (bIsAsset && selectedTreeItem != null && selectedTreeItem.AssetCore != null)
                     {
-                        defaultSelectedVehicle = bsstSelected.AssetCore.Vehicles.FirstOrDefault<Pelvotra.M1.Business.Vehicle>();
+                        defaultSelectedVehicle = selectedTreeItem.AssetCore.Vehicles.FirstOrDefault<Pelvotra.M1.Business.Vehicle>();
                         if (defaultSelectedVehicle != null)
                             sAssetPlateNo = Utilities.EscapeForCSV(defaultSelectedVehicle.PlateNo);
                     }
@@ -81,19 +81,19 @@ namespace Pelvotra.M1.Win.Client
                         Pelvotra.M1.Core.Device_Group deviceGroupCore = (from Pelvotra.M1.Core.Device_Group grp in StaticFields.CacheKnownDevGroups where grp.ID == deviceDisplay.Group_ID select grp).FirstOrDefault<Pelvotra.M1.Core.Device_Group>();
                         sCompanyName = Utilities.EscapeForCSV(deviceGroupCore.Name);
                     }
-                    else if (bIsAsset && bsstSelected != null && bsstSelected.DeviceCore != null)
+                    else if (bIsAsset && selectedTreeItem != null && selectedTreeItem.DeviceCore != null)
                     { 
-                        if (bsstSelected.DeviceCore.Group_ID > 0 && bsstSelected.DeviceCore.Group_ID != null)
+                        if (selectedTreeItem.DeviceCore.Group_ID > 0 && selectedTreeItem.DeviceCore.Group_ID != null)
                         {
-                            Pelvotra.M1.Core.Device_Group deviceGroupCore = (from Pelvotra.M1.Core.Device_Group grp in StaticFields.CacheKnownDevGroups where grp.ID == bsstSelected.DeviceCore.Group_ID select grp).FirstOrDefault<Pelvotra.M1.Core.Device_Group>();
+                            Pelvotra.M1.Core.Device_Group deviceGroupCore = (from Pelvotra.M1.Core.Device_Group grp in StaticFields.CacheKnownDevGroups where grp.ID == selectedTreeItem.DeviceCore.Group_ID select grp).FirstOrDefault<Pelvotra.M1.Core.Device_Group>();
                             sCompanyName = Utilities.EscapeForCSV(deviceGroupCore.Name);
                         }
                     }
 
                     if (!bIsAsset && deviceDisplay != null && !System.String.IsNullOrEmpty(deviceDisplay.DeviceCore.CustomInfo))
                         sAssigneeInformation = deviceDisplay.DeviceCore.CustomInfo;
-                    else if (bIsAsset && bsstSelected != null && bsstSelected.DeviceCore != null && !System.String.IsNullOrEmpty(bsstSelected.DeviceCore.CustomInfo))
-                        sAssigneeInformation = bsstSelected.DeviceCore.CustomInfo;
+                    else if (bIsAsset && selectedTreeItem != null && selectedTreeItem.DeviceCore != null && !System.String.IsNullOrEmpty(selectedTreeItem.DeviceCore.CustomInfo))
+                        sAssigneeInformation = selectedTreeItem.DeviceCore.CustomInfo;
                     #endregion
 
                     sOdometerInformation = "Device Odo: " + tOdometer + ", Current Trip Odo: " + tTripOdometer;
@@ -224,7 +224,7 @@ namespace Pelvotra.M1.Win.Client
                 {
                     if (bIsAsset)
                     {
-                        if (bsstSelected == null)
+                        if (selectedTreeItem == null)
                         {
                             swFileContent.Close();
                             return CurrentExportedDeviceData;
@@ -330,7 +330,7 @@ namespace Pelvotra.M1.Win.Client
                 {
                     if (bIsAsset)
                     {
-                        if (bsstSelected == null)
+                        if (selectedTreeItem == null)
                         {
                             swFileContent.Close();
                             return CurrentExportedDeviceData;

@@ -60,10 +60,10 @@ namespace Pelvotra.M1.Win.Client
                 }
                 else
                 {
-                    if (bsstSelected != null)
+                    if (selectedTreeItem != null)
                     {
-                        if (bsstSelected.AssetCore.Type == 0)
-                            nID = bsstSelected.AssetCore.ID;
+                        if (selectedTreeItem.AssetCore.Type == 0)
+                            nID = selectedTreeItem.AssetCore.ID;
                         else
                             return;
                     }
@@ -195,10 +195,10 @@ namespace Pelvotra.M1.Win.Client
                 }
                 else
                 {
-                    if (bsstSelected != null)
+                    if (selectedTreeItem != null)
                     {
-                        if (bsstSelected.AssetCore.Type == 0)
-                            nID = bsstSelected.AssetCore.ID;
+                        if (selectedTreeItem.AssetCore.Type == 0)
+                            nID = selectedTreeItem.AssetCore.ID;
                         else
                             return;
                     }
@@ -438,11 +438,11 @@ namespace Pelvotra.M1.Win.Client
         {
             if (!bIsTabPelvotraSelected)
             {
-                if (bsstSelected != null)
+                if (selectedTreeItem != null)
                 {
                     IDeviceSettings track = getDeviceSettingsWindow();
                     track.Owner = this;
-                    track.DeviceToUpdate = bsstSelected.DeviceCore;
+                    track.DeviceToUpdate = selectedTreeItem.DeviceCore;
                     bool? isupdated = track.ShowDialog();
                     if (isupdated.Value)
                     {

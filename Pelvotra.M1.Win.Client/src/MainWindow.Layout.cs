@@ -77,7 +77,7 @@ namespace Pelvotra.M1.Win.Client
         internal ComboBox cboViewDeviceFilter = new ComboBox();
         internal TMTreePelvotra tmPelvotraList = new TMTreePelvotra();
         internal TextBlock lblVehicleCount = new TextBlock();
-        internal TextBlock lblVersion_Copy1 = new TextBlock();
+        internal TextBlock lblRefreshDevices = new TextBlock();
         internal CheckBox chkChekAll = new CheckBox();
         internal TabItem tbVehicleList = new TabItem();
         internal TMTreeVehicles tmVehicleList = new TMTreeVehicles();
@@ -181,7 +181,7 @@ namespace Pelvotra.M1.Win.Client
         internal ComboBox cboClearMarkerType = new ComboBox();
         internal Button btnPrefetchMapCache = new Button();
         internal Button btnZoomToArea = new Button();
-        internal Button btnZoomToArea2 = new Button();
+        internal Button btnCaptureMap = new Button();
         internal Label lblMouseCoordinates = new Label();
         internal Label lblZoomSeparate = new Label();
         internal Label lblZoom = new Label();
@@ -504,13 +504,13 @@ namespace Pelvotra.M1.Win.Client
 
             Hyperlink lnkRefreshDevice = new Hyperlink();
             lnkRefreshDevice.Click += h_btnRefreshDevice_Click;
-            lblVersion_Copy1.Inlines.Add(lnkRefreshDevice);
+            lblRefreshDevices.Inlines.Add(lnkRefreshDevice);
 
             chkChekAll.Checked += h_chkChekAll_Checked;
             chkChekAll.Unchecked += h_chkChekAll_Unchecked;
 
             tbPelvotraList.Content = Stack(Orientation.Vertical, tmSubTabPelvotra, cboViewDeviceFilter, tmPelvotraList,
-                lblVehicleCount, lblVersion_Copy1, chkChekAll);
+                lblVehicleCount, lblRefreshDevices, chkChekAll);
 
             tbVehicleList.Content = tmVehicleList;
             tbPersonnelList.Content = tmPersonnelList;
@@ -654,7 +654,7 @@ namespace Pelvotra.M1.Win.Client
             btnClearMarkers.Click += h_btnClearMarkers_Click;
             btnPrefetchMapCache.Click += h_btnPrefetchMapCache_Click;
             btnZoomToArea.Click += btnZoomToArea_Click;
-            btnZoomToArea2.Click += btnCapture_Click;
+            btnCaptureMap.Click += btnCapture_Click;
             cboMapModeType_Copy.SelectionChanged += h_cboMapMode_SelectionChanged;
 
             Grid grid = new Grid();
@@ -669,7 +669,7 @@ namespace Pelvotra.M1.Win.Client
                 dtFilterEndDate, tpckEnd, cboFilterReportType, txtFilterLandmark, btnExportDeviceReport, btnOutbox,
                 btnOutboxMulti, btnRefreshLocationReport, btnControlCenter, btnExportCheckedDevice, btnTrip), 0, 0);
             AddToGrid(grid, Stack(Orientation.Horizontal, cboMapType, btnClearMarkers, cboClearMarkerType,
-                btnPrefetchMapCache, btnZoomToArea, btnZoomToArea2, lblMouseCoordinates, lblZoomSeparate, lblZoom,
+                btnPrefetchMapCache, btnZoomToArea, btnCaptureMap, lblMouseCoordinates, lblZoomSeparate, lblZoom,
                 cboMapModeType_Copy, txtAutoRefresh), 1, 0);
             AddToGrid(grid, mapgroup, 2, 0);
             AddToGrid(grid, grdsplitMap, 3, 0);

@@ -148,8 +148,8 @@ namespace Pelvotra.M1.Win.Client
             frmAddAsset.IsFromAddDevice = false;
             frmAddAsset.RecordMaintenanceMode = ERecordMaintenaceMode.Edit;
             frmAddAsset.InitialSelectedAssetType = (int)EAssetType.Vehicle;
-            frmAddAsset.DeviceRecord = this.bsstSelected.DeviceCore;
-            frmAddAsset.AssetRecord = this.bsstSelected.AssetCore;
+            frmAddAsset.DeviceRecord = this.selectedTreeItem.DeviceCore;
+            frmAddAsset.AssetRecord = this.selectedTreeItem.AssetCore;
 
             if (frmAddAsset.ShowDialog().GetValueOrDefault())
             {
@@ -168,8 +168,8 @@ namespace Pelvotra.M1.Win.Client
             frmAddAsset.IsFromAddDevice = false;
             frmAddAsset.RecordMaintenanceMode = ERecordMaintenaceMode.Edit;
             frmAddAsset.InitialSelectedAssetType = (int)EAssetType.Person;
-            frmAddAsset.DeviceRecord = this.bsstSelected.DeviceCore;
-            frmAddAsset.AssetRecord = this.bsstSelected.AssetCore;
+            frmAddAsset.DeviceRecord = this.selectedTreeItem.DeviceCore;
+            frmAddAsset.AssetRecord = this.selectedTreeItem.AssetCore;
 
             if (frmAddAsset.ShowDialog().GetValueOrDefault())
             {
@@ -187,8 +187,8 @@ namespace Pelvotra.M1.Win.Client
             frmAddAsset.IsFromAddDevice = false;
             frmAddAsset.RecordMaintenanceMode = ERecordMaintenaceMode.Edit;
             frmAddAsset.InitialSelectedAssetType = (int)EAssetType.Other;
-            frmAddAsset.DeviceRecord = this.bsstSelected.DeviceCore;
-            frmAddAsset.AssetRecord = this.bsstSelected.AssetCore;
+            frmAddAsset.DeviceRecord = this.selectedTreeItem.DeviceCore;
+            frmAddAsset.AssetRecord = this.selectedTreeItem.AssetCore;
 
             if (frmAddAsset.ShowDialog().GetValueOrDefault())
             {
@@ -209,8 +209,8 @@ namespace Pelvotra.M1.Win.Client
                     frmAddAsset.IsFromAddDevice = false;
                     frmAddAsset.RecordMaintenanceMode = ERecordMaintenaceMode.Edit;
                     frmAddAsset.InitialSelectedAssetType = (int)EAssetType.Vehicle;
-                    frmAddAsset.DeviceRecord = this.bsstSelected.DeviceCore;
-                    frmAddAsset.AssetRecord = this.bsstSelected.AssetCore;
+                    frmAddAsset.DeviceRecord = this.selectedTreeItem.DeviceCore;
+                    frmAddAsset.AssetRecord = this.selectedTreeItem.AssetCore;
                 }
                 else if (this.mnuEditPersonnel.IsEnabled)
                 {
@@ -218,8 +218,8 @@ namespace Pelvotra.M1.Win.Client
                     frmAddAsset.IsFromAddDevice = false;
                     frmAddAsset.RecordMaintenanceMode = ERecordMaintenaceMode.Edit;
                     frmAddAsset.InitialSelectedAssetType = (int)EAssetType.Person;
-                    frmAddAsset.DeviceRecord = this.bsstSelected.DeviceCore;
-                    frmAddAsset.AssetRecord = this.bsstSelected.AssetCore;
+                    frmAddAsset.DeviceRecord = this.selectedTreeItem.DeviceCore;
+                    frmAddAsset.AssetRecord = this.selectedTreeItem.AssetCore;
                 }
                 else if (this.mnuEditOtherAsset.IsEnabled)
                 {
@@ -227,8 +227,8 @@ namespace Pelvotra.M1.Win.Client
                     frmAddAsset.IsFromAddDevice = false;
                     frmAddAsset.RecordMaintenanceMode = ERecordMaintenaceMode.Edit;
                     frmAddAsset.InitialSelectedAssetType = (int)EAssetType.Other;
-                    frmAddAsset.DeviceRecord = this.bsstSelected.DeviceCore;
-                    frmAddAsset.AssetRecord = this.bsstSelected.AssetCore;
+                    frmAddAsset.DeviceRecord = this.selectedTreeItem.DeviceCore;
+                    frmAddAsset.AssetRecord = this.selectedTreeItem.AssetCore;
                 }
 
                 if (frmAddAsset.ShowDialog().GetValueOrDefault())

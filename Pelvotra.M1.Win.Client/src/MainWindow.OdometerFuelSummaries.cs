@@ -560,14 +560,14 @@ namespace Pelvotra.M1.Win.Client
                 {
                     lbMainReports.ShowHideLoading(false);
 
-                    bsstSelected = (BusinessDisplayObject)tmTreeVehicle.NewSelectedObject;
-                    StartDisplayDeviceRecords(bsstSelected);
+                    selectedTreeItem = (BusinessDisplayObject)tmTreeVehicle.NewSelectedObject;
+                    StartDisplayDeviceRecords(selectedTreeItem);
 
                     for (int i = 0; i < MainMap.Markers.Count; i++)
                     {
                         if (MainMap.Markers[i].Shape.GetType() == typeof(CustomMarker))
                         {
-                            if (((CustomMarker)MainMap.Markers[i].Shape).DeviceIdOwner != bsstSelected.AssetCore.ID)
+                            if (((CustomMarker)MainMap.Markers[i].Shape).DeviceIdOwner != selectedTreeItem.AssetCore.ID)
                             {
                                 ((CustomMarker)MainMap.Markers[i].Shape).IsDeviceSelected = false;
                             }

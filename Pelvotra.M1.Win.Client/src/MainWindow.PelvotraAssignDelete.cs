@@ -43,9 +43,9 @@ namespace Pelvotra.M1.Win.Client
                     {
                         objOutbox.DeviceToShow = devSelected.DeviceCore;                       
                     }
-                    else if (bsstSelected != null)
+                    else if (selectedTreeItem != null)
                     {
-                        objOutbox.DeviceToShow = bsstSelected.DeviceCore;                        
+                        objOutbox.DeviceToShow = selectedTreeItem.DeviceCore;                        
                     }
 
                     if(objOutbox.DeviceToShow != null)                  
@@ -89,9 +89,9 @@ namespace Pelvotra.M1.Win.Client
                     {
                         objOutbox.DeviceToShow = devSelected.DeviceCore;
                     }
-                    else if (bsstSelected != null)
+                    else if (selectedTreeItem != null)
                     {
-                        objOutbox.DeviceToShow = bsstSelected.DeviceCore;
+                        objOutbox.DeviceToShow = selectedTreeItem.DeviceCore;
                     }
 
                     if(objOutbox.DeviceToShow!=null)
@@ -431,7 +431,7 @@ namespace Pelvotra.M1.Win.Client
 
         private void AssignPelvotraToSelectedAsset(Device devicecore)
         {
-            if (bsstSelected == null)
+            if (selectedTreeItem == null)
                 return;
 
             try
@@ -454,7 +454,7 @@ namespace Pelvotra.M1.Win.Client
                 httpBindingBusiness.MaxReceivedMessageSize = 655360;
 
                 MelraVex.RL_Asset_DeviceClient _aaddclient = new RL_Asset_DeviceClient(httpBindingBusiness, businessServiceAddress);
-                _aaddclient.AddAssetDeviceAssignment(bsstSelected.AssetCore, devicecore);
+                _aaddclient.AddAssetDeviceAssignment(selectedTreeItem.AssetCore, devicecore);
             }
             catch (Exception ex)
             {
@@ -469,17 +469,17 @@ namespace Pelvotra.M1.Win.Client
 
         private void h_UnassignPelvotra_Click(object sender, RoutedEventArgs e)
         {
-            if (bsstSelected == null)
+            if (selectedTreeItem == null)
                 return;
 
-            UnassignPelvotra(bsstSelected.AssetCore, bsstSelected.DeviceCore);
+            UnassignPelvotra(selectedTreeItem.AssetCore, selectedTreeItem.DeviceCore);
             ProcessPelvotraList();
             ProcessAssetList();
         }
 
         private void UnassignPelvotra(Asset assetcore, Device devicecore)
         {
-            if (bsstSelected == null)
+            if (selectedTreeItem == null)
                 return;
 
             try
@@ -609,7 +609,7 @@ namespace Pelvotra.M1.Win.Client
             MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No)
             == MessageBoxResult.Yes)
             {
-                DeleteAsset(bsstSelected);
+                DeleteAsset(selectedTreeItem);
                 ProcessPelvotraList();
                 ProcessAssetList();
             }
@@ -636,7 +636,7 @@ namespace Pelvotra.M1.Win.Client
             MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No)
             == MessageBoxResult.Yes)
                 {
-                    DeleteAsset(bsstSelected);
+                    DeleteAsset(selectedTreeItem);
                     ProcessPelvotraList(true);
                     ProcessAssetList();
                 }
@@ -686,11 +686,11 @@ namespace Pelvotra.M1.Win.Client
                 }
                 else
                 {
-                    if (bsstSelected != null)
+                    if (selectedTreeItem != null)
                     {
-                        if (bsstSelected.AssetCore.Type == 0)
+                        if (selectedTreeItem.AssetCore.Type == 0)
                         {
-                            nAssetIDToGet = bsstSelected.AssetCore.ID;
+                            nAssetIDToGet = selectedTreeItem.AssetCore.ID;
                         }
                         else
                             return;

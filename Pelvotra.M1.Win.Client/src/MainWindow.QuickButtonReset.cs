@@ -274,10 +274,10 @@ namespace Pelvotra.M1.Win.Client {
                 int nQBId3 = StaticFields.QuickCommandButtonsSettings.Where(p => p.AppSettingsValue == 3).Select(p => p.ID).FirstOrDefault();
                 int nQBId4 = StaticFields.QuickCommandButtonsSettings.Where(p => p.AppSettingsValue == 4).Select(p => p.ID).FirstOrDefault();
 
-                dvgs1 = bsstSelected.QuickButtonSettings.Where(dvgbl => dvgbl.SettingsID == nQBId1).FirstOrDefault();
-                dvgs2 = bsstSelected.QuickButtonSettings.Where(dvgbl => dvgbl.SettingsID == nQBId2).FirstOrDefault();
-                dvgs3 = bsstSelected.QuickButtonSettings.Where(dvgbl => dvgbl.SettingsID == nQBId3).FirstOrDefault();
-                dvgs4 = bsstSelected.QuickButtonSettings.Where(dvgbl => dvgbl.SettingsID == nQBId4).FirstOrDefault();
+                dvgs1 = selectedTreeItem.QuickButtonSettings.Where(dvgbl => dvgbl.SettingsID == nQBId1).FirstOrDefault();
+                dvgs2 = selectedTreeItem.QuickButtonSettings.Where(dvgbl => dvgbl.SettingsID == nQBId2).FirstOrDefault();
+                dvgs3 = selectedTreeItem.QuickButtonSettings.Where(dvgbl => dvgbl.SettingsID == nQBId3).FirstOrDefault();
+                dvgs4 = selectedTreeItem.QuickButtonSettings.Where(dvgbl => dvgbl.SettingsID == nQBId4).FirstOrDefault();
                 if(dvgs1 != null) {
                     tmList.Command1State = int.Parse(dvgs1.State);
                 }

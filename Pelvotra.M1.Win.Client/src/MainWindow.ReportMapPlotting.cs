@@ -100,7 +100,7 @@ namespace Pelvotra.M1.Win.Client {
                     return;
                 }
 
-                StartDisplayDeviceRecords(bsstSelected);
+                StartDisplayDeviceRecords(selectedTreeItem);
             }
             
         }
@@ -129,7 +129,7 @@ namespace Pelvotra.M1.Win.Client {
             if (lbMainReports.SelectedValue == null)
                 return;
 
-            if (devSelected == null && bsstSelected == null)
+            if (devSelected == null && selectedTreeItem == null)
                 return;
 
             string sIconFile = string.Empty;
@@ -144,9 +144,9 @@ namespace Pelvotra.M1.Win.Client {
                 sDeviceName = devSelected.Name;
                 bIsAsset = false;
             } else {
-                sIconFile = bsstSelected.IconFile;
-                nSelectedID = bsstSelected.AssetCore.ID;
-                sDeviceName = bsstSelected.DisplayString;
+                sIconFile = selectedTreeItem.IconFile;
+                nSelectedID = selectedTreeItem.AssetCore.ID;
+                sDeviceName = selectedTreeItem.DisplayString;
                 bIsAsset = true;
             }
 
@@ -465,9 +465,9 @@ namespace Pelvotra.M1.Win.Client {
                     sDeviceName = devSelected.Name;
                     bIsAsset = false;
                 } else {
-                    sIconFile = bsstSelected.IconFile;
-                    nSelectedID = bsstSelected.AssetCore.ID;
-                    sDeviceName = bsstSelected.DisplayString;
+                    sIconFile = selectedTreeItem.IconFile;
+                    nSelectedID = selectedTreeItem.AssetCore.ID;
+                    sDeviceName = selectedTreeItem.DisplayString;
                     bIsAsset = true;
                 }
 

@@ -337,14 +337,14 @@ namespace Pelvotra.M1.Win.Client
                 {
                     lbMainReports.ShowHideLoading(false);
 
-                    bsstSelected = (BusinessDisplayObject)objTMTree.NewSelectedObject;
-                    StartDisplayDeviceRecords(bsstSelected);
+                    selectedTreeItem = (BusinessDisplayObject)objTMTree.NewSelectedObject;
+                    StartDisplayDeviceRecords(selectedTreeItem);
 
                     for (int i = 0; i < MainMap.Markers.Count; i++)
                     {
                         if (MainMap.Markers[i].Shape.GetType() == typeof(CustomMarker))
                         {
-                            if (((CustomMarker)MainMap.Markers[i].Shape).DeviceIdOwner != bsstSelected.AssetCore.ID)
+                            if (((CustomMarker)MainMap.Markers[i].Shape).DeviceIdOwner != selectedTreeItem.AssetCore.ID)
                             {
                                 ((CustomMarker)MainMap.Markers[i].Shape).IsDeviceSelected = false;
                             }
@@ -393,13 +393,13 @@ namespace Pelvotra.M1.Win.Client
                     {
                         if (tvAlertedAsset.NewSelectedObject == null)
                         {
-                            bsstSelected = (BusinessDisplayObject)tvAlertedAsset.OldSelectedObject;
+                            selectedTreeItem = (BusinessDisplayObject)tvAlertedAsset.OldSelectedObject;
                         }
                         else
                         {
-                            bsstSelected = (BusinessDisplayObject)tvAlertedAsset.NewSelectedObject;
+                            selectedTreeItem = (BusinessDisplayObject)tvAlertedAsset.NewSelectedObject;
                         }
-                        StartDisplayDeviceRecords(bsstSelected);
+                        StartDisplayDeviceRecords(selectedTreeItem);
                     }
                     
                     for (int i = 0; i < MainMap.Markers.Count; i++)
@@ -744,14 +744,14 @@ namespace Pelvotra.M1.Win.Client
                         {
                             lbMainReports.ShowHideLoading(false);
 
-                            bsstSelected = (BusinessDisplayObject)objTMTree.NewSelectedObject;
-                            StartDisplayDeviceRecords(bsstSelected);
+                            selectedTreeItem = (BusinessDisplayObject)objTMTree.NewSelectedObject;
+                            StartDisplayDeviceRecords(selectedTreeItem);
 
                             for (int i = 0; i < MainMap.Markers.Count; i++)
                             {
                                 if (MainMap.Markers[i].Shape.GetType() == typeof(CustomMarker))
                                 {
-                                    if (((CustomMarker)MainMap.Markers[i].Shape).DeviceIdOwner != bsstSelected.AssetCore.ID)
+                                    if (((CustomMarker)MainMap.Markers[i].Shape).DeviceIdOwner != selectedTreeItem.AssetCore.ID)
                                     {
                                         ((CustomMarker)MainMap.Markers[i].Shape).IsDeviceSelected = false;
                                     }

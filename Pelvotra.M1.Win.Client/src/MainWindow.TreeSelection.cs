@@ -89,7 +89,7 @@ namespace Pelvotra.M1.Win.Client {
 
                 assGroupSelected = (AssetGroupDisplay)e.NewValue;
                 devSelected = null;
-                bsstSelected = null;
+                selectedTreeItem = null;
                 if(assGroupSelected.AssetGroupCore.ID > 0) {
                     this.btnEditGroup.IsEnabled = StaticFields.SecToken.HasAccess(((int)SecTokenValue.UseEditGroup_AssetControl).ToString());
                     this.btnDeleteGroup.IsEnabled = StaticFields.SecToken.HasAccess(((int)SecTokenValue.UseEditGroup_AssetControl).ToString());
@@ -120,15 +120,15 @@ namespace Pelvotra.M1.Win.Client {
 
                 lbMainReports.ShowHideLoading(false);
 
-                bsstSelected = (BusinessDisplayObject)e.NewValue;
+                selectedTreeItem = (BusinessDisplayObject)e.NewValue;
                 this.btnOutbox.IsEnabled = true;
                 this.btnExportDeviceReport.IsEnabled = StaticFields.SecToken.HasAccess(((int)SecTokenValue.ExportDeviceReports).ToString());
                 
 
                 this.btnControlCenter.IsEnabled = StaticFields.SecToken.HasAccess(((int)SecTokenValue.UseControlCenter).ToString());
-                StartDisplayDeviceRecords(bsstSelected);
+                StartDisplayDeviceRecords(selectedTreeItem);
 
-                if(bsstSelected.AssetCore.Type == 0) {
+                if(selectedTreeItem.AssetCore.Type == 0) {
                     GetFuelRecords();
                     this.tbFuel.IsEnabled = true;
                 } else {
@@ -138,7 +138,7 @@ namespace Pelvotra.M1.Win.Client {
                     }
                 }
 
-                if(bsstSelected.DeviceCore != null) {
+                if(selectedTreeItem.DeviceCore != null) {
                     btnControlCenter.IsEnabled = StaticFields.SecToken.HasAccess(((int)SecTokenValue.UseControlCenter).ToString());
                 } else {
                     btnControlCenter.IsEnabled = false;
@@ -149,23 +149,23 @@ namespace Pelvotra.M1.Win.Client {
                 } else if(sender is TMTreeAlertedAsset) {
                     tvAlertedAsset_reset();
                 }
-                for(int xmap = 0; xmap < MainMap.Markers.Count; xmap++) {
-                    if(MainMap.Markers[xmap].Shape.GetType() == typeof(CustomMarker)) {
-                        if(((CustomMarker)MainMap.Markers[xmap].Shape).DeviceIdOwner != bsstSelected.AssetCore.ID) {
-                            ((CustomMarker)MainMap.Markers[xmap].Shape).BlinkSelected = StaticFields.BlinkSelected;
-                            ((CustomMarker)MainMap.Markers[xmap].Shape).IsDeviceSelected = false;
+                for(int markerIndex = 0; markerIndex < MainMap.Markers.Count; markerIndex++) {
+                    if(MainMap.Markers[markerIndex].Shape.GetType() == typeof(CustomMarker)) {
+                        if(((CustomMarker)MainMap.Markers[markerIndex].Shape).DeviceIdOwner != selectedTreeItem.AssetCore.ID) {
+                            ((CustomMarker)MainMap.Markers[markerIndex].Shape).BlinkSelected = StaticFields.BlinkSelected;
+                            ((CustomMarker)MainMap.Markers[markerIndex].Shape).IsDeviceSelected = false;
                         } else {
-                            ((CustomMarker)MainMap.Markers[xmap].Shape).BlinkSelected = StaticFields.BlinkSelected;
-                            ((CustomMarker)MainMap.Markers[xmap].Shape).IsDeviceSelected = true;
+                            ((CustomMarker)MainMap.Markers[markerIndex].Shape).BlinkSelected = StaticFields.BlinkSelected;
+                            ((CustomMarker)MainMap.Markers[markerIndex].Shape).IsDeviceSelected = true;
                         }
                     }
                 }
 
                 if(bCenterSelectedDevice) {
                     // Center map on selected device
-                    for(int xmap = 0; xmap < MainMap_LiveTrack.Markers.Count; xmap++) {
-                        if(MainMap_LiveTrack.Markers[xmap].Shape.GetType() == typeof(CustomMarker) && ((CustomMarker)MainMap_LiveTrack.Markers[xmap].Shape).DeviceIdOwner == bsstSelected.AssetCore.ID) {
-                            MainMap_LiveTrack.Position = MainMap_LiveTrack.Markers[xmap].Position;
+                    for(int markerIndex = 0; markerIndex < MainMap_LiveTrack.Markers.Count; markerIndex++) {
+                        if(MainMap_LiveTrack.Markers[markerIndex].Shape.GetType() == typeof(CustomMarker) && ((CustomMarker)MainMap_LiveTrack.Markers[markerIndex].Shape).DeviceIdOwner == selectedTreeItem.AssetCore.ID) {
+                            MainMap_LiveTrack.Position = MainMap_LiveTrack.Markers[markerIndex].Position;
                         }
                     }
                 }
@@ -179,7 +179,7 @@ namespace Pelvotra.M1.Win.Client {
 
                 devGroupSelected = (DeviceGroupDisplay)e.NewValue;
                 devSelected = null;
-                bsstSelected = null;
+                selectedTreeItem = null;
 
                 nLastDevGroupIdSelected = devGroupSelected.ID;
                 if(devGroupSelected.Device_GroupCore.ID > 0 &&
@@ -245,13 +245,13 @@ namespace Pelvotra.M1.Win.Client {
                     }
                 }
 
-                for(int xmap = 0; xmap < MainMap.Markers.Count; xmap++) {
-                    if(MainMap.Markers[xmap].Shape != null &&
-                       MainMap.Markers[xmap].Shape.GetType() == typeof(CustomMarker)) {
-                        if(((CustomMarker)MainMap.Markers[xmap].Shape).DeviceIdOwner != devSelected.DeviceCore.ID) {
-                            ((CustomMarker)MainMap.Markers[xmap].Shape).IsDeviceSelected = false;
+                for(int markerIndex = 0; markerIndex < MainMap.Markers.Count; markerIndex++) {
+                    if(MainMap.Markers[markerIndex].Shape != null &&
+                       MainMap.Markers[markerIndex].Shape.GetType() == typeof(CustomMarker)) {
+                        if(((CustomMarker)MainMap.Markers[markerIndex].Shape).DeviceIdOwner != devSelected.DeviceCore.ID) {
+                            ((CustomMarker)MainMap.Markers[markerIndex].Shape).IsDeviceSelected = false;
                         } else {
-                            ((CustomMarker)MainMap.Markers[xmap].Shape).IsDeviceSelected = true;
+                            ((CustomMarker)MainMap.Markers[markerIndex].Shape).IsDeviceSelected = true;
                         }
                     }
                 }
@@ -265,18 +265,18 @@ namespace Pelvotra.M1.Win.Client {
             if(bCenterSelectedDevice) {
                 if(tbPelvotraList.IsSelected) {
                     if(devSelected != null && bCenterSelectedDevice) {
-                        for(int xmap = 0; xmap < MainMap_LiveTrack.Markers.Count; xmap++) {
-                            if(MainMap_LiveTrack.Markers[xmap].Shape != null &&
-                               MainMap_LiveTrack.Markers[xmap].Shape.GetType() == typeof(CustomMarker) &&
-                               ((CustomMarker)MainMap_LiveTrack.Markers[xmap].Shape).DeviceIdOwner == devSelected.DeviceCore.ID) {
-                                MainMap_LiveTrack.Position = MainMap_LiveTrack.Markers[xmap].Position;
+                        for(int markerIndex = 0; markerIndex < MainMap_LiveTrack.Markers.Count; markerIndex++) {
+                            if(MainMap_LiveTrack.Markers[markerIndex].Shape != null &&
+                               MainMap_LiveTrack.Markers[markerIndex].Shape.GetType() == typeof(CustomMarker) &&
+                               ((CustomMarker)MainMap_LiveTrack.Markers[markerIndex].Shape).DeviceIdOwner == devSelected.DeviceCore.ID) {
+                                MainMap_LiveTrack.Position = MainMap_LiveTrack.Markers[markerIndex].Position;
                             }
                         }
                     }
-                } else if(bsstSelected != null && bCenterSelectedDevice) {
-                    for(int xmap = 0; xmap < MainMap_LiveTrack.Markers.Count; xmap++) {
-                        if(MainMap_LiveTrack.Markers[xmap].Shape.GetType() == typeof(CustomMarker) && ((CustomMarker)MainMap_LiveTrack.Markers[xmap].Shape).DeviceIdOwner == bsstSelected.AssetCore.ID) {
-                            MainMap_LiveTrack.Position = MainMap_LiveTrack.Markers[xmap].Position;
+                } else if(selectedTreeItem != null && bCenterSelectedDevice) {
+                    for(int markerIndex = 0; markerIndex < MainMap_LiveTrack.Markers.Count; markerIndex++) {
+                        if(MainMap_LiveTrack.Markers[markerIndex].Shape.GetType() == typeof(CustomMarker) && ((CustomMarker)MainMap_LiveTrack.Markers[markerIndex].Shape).DeviceIdOwner == selectedTreeItem.AssetCore.ID) {
+                            MainMap_LiveTrack.Position = MainMap_LiveTrack.Markers[markerIndex].Position;
                         }
                     }
                 }

@@ -510,9 +510,9 @@ namespace Pelvotra.M1.Win.Client
 
             if (tbVehicleList.IsSelected)
             {
-                if (bsstSelected != null)
+                if (selectedTreeItem != null)
                 {
-                    if (bsstSelected.AssetCore.Type == 0)
+                    if (selectedTreeItem.AssetCore.Type == 0)
                     {
                         mnuEditVehicle.IsEnabled = StaticFields.SecToken.HasAccess(2003.ToString());
                         mnuDelVehicle.IsEnabled = StaticFields.SecToken.HasAccess(2003.ToString());
@@ -520,7 +520,7 @@ namespace Pelvotra.M1.Win.Client
                         btnEditDevAsset.IsEnabled = StaticFields.SecToken.HasAccess(2003.ToString());
                         btnDelDevAsset.IsEnabled = StaticFields.SecToken.HasAccess(2003.ToString());
 
-                        if (bsstSelected.DeviceCore != null)
+                        if (selectedTreeItem.DeviceCore != null)
                         {
                             mnuUnassignTMVehicle.IsEnabled = StaticFields.SecToken.HasAccess(2003.ToString());
                             mnuAssignTMVehicle.IsEnabled = false;
@@ -558,9 +558,9 @@ namespace Pelvotra.M1.Win.Client
 
             if (tbPersonnelList.IsSelected)
             {
-                if (bsstSelected != null)
+                if (selectedTreeItem != null)
                 {
-                    if (bsstSelected.AssetCore.Type == 1)
+                    if (selectedTreeItem.AssetCore.Type == 1)
                     {
                         mnuEditPersonnel.IsEnabled = StaticFields.SecToken.HasAccess(2003.ToString());
                         mnuDelPersonnel.IsEnabled = StaticFields.SecToken.HasAccess(2003.ToString());
@@ -568,7 +568,7 @@ namespace Pelvotra.M1.Win.Client
                         btnEditDevAsset.IsEnabled = StaticFields.SecToken.HasAccess(2003.ToString());
                         btnDelDevAsset.IsEnabled = StaticFields.SecToken.HasAccess(2003.ToString());
 
-                        if (bsstSelected.DeviceCore != null)
+                        if (selectedTreeItem.DeviceCore != null)
                         {
                             mnuUnassignTMPersonnel.IsEnabled = StaticFields.SecToken.HasAccess(2003.ToString());
                             mnuAssignTMPersonnel.IsEnabled = false;
@@ -606,9 +606,9 @@ namespace Pelvotra.M1.Win.Client
 
             if (tbOtherList.IsSelected)
             {
-                if (bsstSelected != null)
+                if (selectedTreeItem != null)
                 {
-                    if (bsstSelected.AssetCore.Type == 2)
+                    if (selectedTreeItem.AssetCore.Type == 2)
                     {
                         mnuEditOtherAsset.IsEnabled = StaticFields.SecToken.HasAccess(2003.ToString());
                         mnuDelOtherAsset.IsEnabled = StaticFields.SecToken.HasAccess(2003.ToString());
@@ -616,7 +616,7 @@ namespace Pelvotra.M1.Win.Client
                         btnEditDevAsset.IsEnabled = StaticFields.SecToken.HasAccess(2003.ToString());
                         btnDelDevAsset.IsEnabled = StaticFields.SecToken.HasAccess(2003.ToString());
 
-                        if (bsstSelected.DeviceCore != null)
+                        if (selectedTreeItem.DeviceCore != null)
                         {
                             mnuUnassignTMOtherAsset.IsEnabled = StaticFields.SecToken.HasAccess(2003.ToString());
                             mnuAssignTMOtherAsset.IsEnabled = false;

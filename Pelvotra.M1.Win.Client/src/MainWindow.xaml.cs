@@ -57,7 +57,7 @@ namespace Pelvotra.M1.Win.Client
 
         private int nCurrentFuelPage = 1;
 
-        private BusinessDisplayObject bsstSelected = null;
+        private BusinessDisplayObject selectedTreeItem = null;
 
         private DeviceDisplay devSelected = null;
 

@@ -261,15 +261,15 @@ namespace Pelvotra.M1.Win.Client {
                     }
                     if (((this.bCenterSelectedDevice == true) 
                                 || (objBusinessDisplayObjects.Count() == 0)))  {
-                        if ((this.bsstSelected 
+                        if ((this.selectedTreeItem 
                                     != null))  {
                             IEnumerable<GMapMarker> dictMarkers = from dm in this.MainMap_LiveTrack.Markers
                                                                   where (dm.Shape.GetType() == typeof(CustomMarker))
                                                                   select dm;
                             foreach (GMapMarker kv in dictMarkers) {
                                 if (((kv.Shape.GetType() == typeof(CustomMarker)) 
-                                            && (((this.bsstSelected.DeviceCore != null) 
-                                            && ((kv.Shape as CustomMarker).DeviceIdOwner == this.bsstSelected.DeviceCore.ID))))) {
+                                            && (((this.selectedTreeItem.DeviceCore != null) 
+                                            && ((kv.Shape as CustomMarker).DeviceIdOwner == this.selectedTreeItem.DeviceCore.ID))))) {
                                     GMap.NET.PointLatLng pos = kv.Position;
                                     this.Dispatcher.Invoke(new Action<GMap.NET.PointLatLng>(this.SetPositionMap), pos);
                                     break;
