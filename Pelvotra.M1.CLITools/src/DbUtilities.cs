@@ -1625,7 +1625,7 @@ namespace Pelvotra.M1.CLITools
         {
             try
             {
-                string dbWillbeDeleted = null;
+                string olderDb = null;
                 string currentDb = null;
 
                 //get existing dbs
@@ -1668,11 +1668,11 @@ namespace Pelvotra.M1.CLITools
                     //normalize each db against the next older one
                     //ex. db1 - newest, db2 , db3 - oldest
                     //proceed in normalizing db1 and db2, then db2 and db3
-                    dbWillbeDeleted = db;
-                    NormalizeArchiveDbs(currentDb, dbWillbeDeleted);
+                    olderDb = db;
+                    NormalizeArchiveDbs(currentDb, olderDb);
 
                     //select the next db set
-                    currentDb = dbWillbeDeleted;
+                    currentDb = olderDb;
                 }
                 
             }
