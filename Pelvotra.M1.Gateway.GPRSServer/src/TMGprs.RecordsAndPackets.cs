@@ -174,33 +174,12 @@ namespace Pelvotra.M1.Gateway.GPRSServer
         {
             try
             {
-                if (sEmail.Contains(';'))
-                {
-                    string[] emails = sEmail.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
-                    int iCount = emails.Length;
+                string[] emails = sEmail.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
+                int iCount = emails.Length;
 
-                    for (int i = 0; i < iCount; i++)
-                    {
-                        using (System.Net.Mail.MailMessage message = new System.Net.Mail.MailMessage(smtpUser, emails[i]))
-                        {
-                        message.IsBodyHtml = true;
-                        message.Body = Body;
-                        message.Subject = Subject;
-
-                        using (System.Net.Mail.SmtpClient client = new System.Net.Mail.SmtpClient(smtpAddress, int.Parse(smtpPort)))
-                        {
-                        client.Timeout = 30000;
-                        client.EnableSsl = bUseSSL;
-                        client.UseDefaultCredentials = false;
-                        client.Credentials = new System.Net.NetworkCredential(smtpUser, smtpPassword);
-                        client.Send(message);
-                        }
-                        }
-                    }
-                }
-                else
+                for (int i = 0; i < iCount; i++)
                 {
-                    using (System.Net.Mail.MailMessage message = new System.Net.Mail.MailMessage(smtpUser, sEmail))
+                    using (System.Net.Mail.MailMessage message = new System.Net.Mail.MailMessage(smtpUser, emails[i]))
                     {
                     message.IsBodyHtml = true;
                     message.Body = Body;
