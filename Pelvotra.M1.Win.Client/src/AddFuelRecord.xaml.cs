@@ -99,18 +99,7 @@ namespace Pelvotra.M1.Win.Client
             }
             finally
             {
-                if (objService != null)
-                {
-                    try
-                    {
-                        if (objService.State == CommunicationState.Faulted) { objService.Abort(); }
-                        else { objService.Close(); }
-                    }
-                    catch (Exception)
-                    {
-                        objService.Abort();
-                    }
-                }
+                Utilities.CloseClients(objService);
             }
         }
 

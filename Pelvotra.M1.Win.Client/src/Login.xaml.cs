@@ -216,17 +216,7 @@ namespace Pelvotra.M1.Win.Client
             }
             finally
             {
-                if (gatewayClient != null)
-                {
-                    try
-                    {
-                        gatewayClient.Close();
-                    }
-                    catch
-                    {
-                        gatewayClient.Abort();
-                    }
-                }
+                Utilities.CloseClients(gatewayClient);
             }
         }
 
@@ -275,14 +265,7 @@ namespace Pelvotra.M1.Win.Client
 
                     if (this.LogonFinished != null)
                     {
-                        if ((bool)this.chkRemember.IsChecked)
-                        {
-                            this.SaveToCookie();
-                        }
-                        else
-                        {
-                            this.SaveToCookie();
-                        }
+                        this.SaveToCookie();
                         
                         this.LogonFinished(true);
                     }

@@ -387,17 +387,7 @@ namespace Pelvotra.M1.Win.Client
                     sw.Close();
                 }
 
-                if (zoneClient != null)
-                {
-                    try
-                    {
-                        zoneClient.Close();
-                    }
-                    catch (Exception)
-                    {
-                        zoneClient.Abort();
-                    }
-                }
+                Utilities.CloseClients(zoneClient);
             }
         }
 

@@ -292,20 +292,7 @@ namespace Pelvotra.M1.Win.Client
             }
             finally
             {
-                if (proxy != null)
-                {
-                    try
-                    {
-                        if (proxy.State == CommunicationState.Faulted)
-                            proxy.Abort();
-                        else
-                            proxy.Close();
-                    }
-                    catch
-                    {
-                        proxy.Abort();
-                    }
-                }
+                Utilities.CloseClients(proxy);
             }
         }
 

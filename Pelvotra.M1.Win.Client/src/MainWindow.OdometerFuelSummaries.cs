@@ -120,7 +120,7 @@ namespace Pelvotra.M1.Win.Client
                     objMainLogging.Error("Error getting trip summary: " + exc.Message + " " + exc.StackTrace);
                 }
             }
-            try { coreLocationReportServiceClient.Close(); } catch { coreLocationReportServiceClient.Abort(); }
+            Utilities.CloseClients(coreLocationReportServiceClient);
 
             //Do it on the UI thread
             System.Windows.Application.Current.Dispatcher.BeginInvoke(
@@ -232,7 +232,7 @@ namespace Pelvotra.M1.Win.Client
                     objMainLogging.Error("Error getting parked summary: " + exc.Message + " " + exc.StackTrace);
                 }
             }
-            try { coreLocationReportServiceClient.Close(); } catch { coreLocationReportServiceClient.Abort(); }
+            Utilities.CloseClients(coreLocationReportServiceClient);
 
             //Do it on the UI thread
             System.Windows.Application.Current.Dispatcher.BeginInvoke(
@@ -312,7 +312,7 @@ namespace Pelvotra.M1.Win.Client
                     objMainLogging.Error("Error getting odometer summary: " + exc.Message + " " + exc.StackTrace);
                 }
             }
-            try { reportGenServiceClient.Close(); } catch { reportGenServiceClient.Abort(); }
+            Utilities.CloseClients(reportGenServiceClient);
 
             //Do it on the UI thread
             System.Windows.Application.Current.Dispatcher.BeginInvoke(

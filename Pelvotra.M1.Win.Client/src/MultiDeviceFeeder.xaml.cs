@@ -176,14 +176,7 @@ namespace Pelvotra.M1.Win.Client
                 }
             }
 
-            try
-            {
-                client.Close();
-            }
-            catch (Exception)
-            {
-                client.Abort();
-            }
+            Utilities.CloseClients(client);
 
             MessageBox.Show("Successfully added: " + nSuccess.ToString() + " Failed: " + nFailed.ToString());
         }
