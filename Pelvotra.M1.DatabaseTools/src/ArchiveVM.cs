@@ -467,25 +467,20 @@ namespace Pelvotra.M1.DatabaseTools
 
         public void InitDbUtilities()
         {
-            if (null != _dbUtilities)
+            if (null == _dbUtilities)
             {
-                _dbUtilities.SQLServerName = _sSelectedSQLServerName;
-                _dbUtilities.DbPassword = sPassword;
-                _dbUtilities.UseWindowsAuthentication = String.IsNullOrEmpty(sPassword);
-                OnInitDbUtilities();
-                return;
+                _dbUtilities = Program.GetDbUtilities();
+                _dbUtilities.UserName = "sa";
+                _dbUtilities.ConnectionTimeout = 0;
+                _dbUtilities.CommandTimeout = 0;
+                Program.InitializeLogging();
+                Program.SetDbUtilities(_dbUtilities);
+
+                Program.OnLogCallback += new Program.LogCallback(log);
             }
-            _dbUtilities = Program.GetDbUtilities();
             _dbUtilities.SQLServerName = _sSelectedSQLServerName;
             _dbUtilities.DbPassword = sPassword;
-            _dbUtilities.UserName = "sa";
-            _dbUtilities.ConnectionTimeout = 0;
-            _dbUtilities.CommandTimeout = 0;
             _dbUtilities.UseWindowsAuthentication = String.IsNullOrEmpty(sPassword);
-            Program.InitializeLogging();
-            Program.SetDbUtilities(_dbUtilities);
-
-            Program.OnLogCallback += new Program.LogCallback(log);
 
             OnInitDbUtilities();
         }
