@@ -85,55 +85,51 @@ namespace Pelvotra.M1.Win.Client
                 }
                 else
                 {
-                    var qCmdBtn1 = StaticFields.QuickCommandButtonsSettings.Where(d => d.AppSettingsValue == 1).FirstOrDefault();
-                    var qCmdBtn2 = StaticFields.QuickCommandButtonsSettings.Where(d => d.AppSettingsValue == 2).FirstOrDefault();
-                    var qCmdBtn3 = StaticFields.QuickCommandButtonsSettings.Where(d => d.AppSettingsValue == 3).FirstOrDefault();
-                    var qCmdBtn4 = StaticFields.QuickCommandButtonsSettings.Where(d => d.AppSettingsValue == 4).FirstOrDefault();
-                    string sCmd1Label = qCmdBtn1 != null ? qCmdBtn1.CurrentDescription : FindResource("DefCommandLabel") + "1";
-                    string sCmd2Label = qCmdBtn2 != null ? qCmdBtn2.CurrentDescription : FindResource("DefCommandLabel") + "2";
-                    string sCmd3Label = qCmdBtn3 != null ? qCmdBtn3.CurrentDescription : FindResource("DefCommandLabel") + "3";
-                    string sCmd4Label = qCmdBtn4 != null ? qCmdBtn4.CurrentDescription : FindResource("DefCommandLabel") + "4";
+                    var qCmdBtn1 = StaticFields.QuickCommandButtonsSettings.Where(d => d.AppSettingsValue == 1).FirstOrDefault() ?? new Pelvotra.M1.Core.GlobalSetting { CurrentDescription = FindResource("DefCommandLabel") + "1" };
+                    var qCmdBtn2 = StaticFields.QuickCommandButtonsSettings.Where(d => d.AppSettingsValue == 2).FirstOrDefault() ?? new Pelvotra.M1.Core.GlobalSetting { CurrentDescription = FindResource("DefCommandLabel") + "2" };
+                    var qCmdBtn3 = StaticFields.QuickCommandButtonsSettings.Where(d => d.AppSettingsValue == 3).FirstOrDefault() ?? new Pelvotra.M1.Core.GlobalSetting { CurrentDescription = FindResource("DefCommandLabel") + "3" };
+                    var qCmdBtn4 = StaticFields.QuickCommandButtonsSettings.Where(d => d.AppSettingsValue == 4).FirstOrDefault() ?? new Pelvotra.M1.Core.GlobalSetting { CurrentDescription = FindResource("DefCommandLabel") + "4" };
 
                     // For Pelvotra List
-                    tmPelvotraList.Command1Label = sCmd1Label;
-                    tmPelvotraList.Command2Label = sCmd2Label;
-                    tmPelvotraList.Command3Label = sCmd3Label;
-                    tmPelvotraList.Command4Label = sCmd4Label;
+                    tmPelvotraList.Command1Label = qCmdBtn1.CurrentDescription;
+                    tmPelvotraList.Command2Label = qCmdBtn2.CurrentDescription;
+                    tmPelvotraList.Command3Label = qCmdBtn3.CurrentDescription;
+                    tmPelvotraList.Command4Label = qCmdBtn4.CurrentDescription;
 
                     // For Vehicle List
                     if (tmVehicleList != null)
                     {
-                        tmVehicleList.Command1Label = sCmd1Label;
-                        tmVehicleList.Command2Label = sCmd2Label;
-                        tmVehicleList.Command3Label = sCmd3Label;
-                        tmVehicleList.Command4Label = sCmd4Label;
+                        tmVehicleList.Command1Label = qCmdBtn1.CurrentDescription;
+                        tmVehicleList.Command2Label = qCmdBtn2.CurrentDescription;
+                        tmVehicleList.Command3Label = qCmdBtn3.CurrentDescription;
+                        tmVehicleList.Command4Label = qCmdBtn4.CurrentDescription;
                     }
 
                     // For Personnel List
                     if (tmPersonnelList != null)
                     {
-                        tmPersonnelList.Command1Label = sCmd1Label;
-                        tmPersonnelList.Command2Label = sCmd2Label;
-                        tmPersonnelList.Command3Label = sCmd3Label;
-                        tmPersonnelList.Command4Label = sCmd4Label;
+                        tmPersonnelList.Command1Label = qCmdBtn1.CurrentDescription;
+                        tmPersonnelList.Command2Label = qCmdBtn2.CurrentDescription;
+                        tmPersonnelList.Command3Label = qCmdBtn3.CurrentDescription;
+                        tmPersonnelList.Command4Label = qCmdBtn4.CurrentDescription;
                     }
 
                     // For Others
                     if (tmOthersList != null)
                     {
-                        tmOthersList.Command1Label = sCmd1Label;
-                        tmOthersList.Command2Label = sCmd2Label;
-                        tmOthersList.Command3Label = sCmd3Label;
-                        tmOthersList.Command4Label = sCmd4Label;
+                        tmOthersList.Command1Label = qCmdBtn1.CurrentDescription;
+                        tmOthersList.Command2Label = qCmdBtn2.CurrentDescription;
+                        tmOthersList.Command3Label = qCmdBtn3.CurrentDescription;
+                        tmOthersList.Command4Label = qCmdBtn4.CurrentDescription;
                     }
 
                     // Alerted List
                     if (tmPelvotraAlerted != null)
                     {
-                        tmPelvotraAlerted.Command1Label = sCmd1Label;
-                        tmPelvotraAlerted.Command2Label = sCmd2Label;
-                        tmPelvotraAlerted.Command3Label = sCmd3Label;
-                        tmPelvotraAlerted.Command4Label = sCmd4Label;
+                        tmPelvotraAlerted.Command1Label = qCmdBtn1.CurrentDescription;
+                        tmPelvotraAlerted.Command2Label = qCmdBtn2.CurrentDescription;
+                        tmPelvotraAlerted.Command3Label = qCmdBtn3.CurrentDescription;
+                        tmPelvotraAlerted.Command4Label = qCmdBtn4.CurrentDescription;
                     }
                 }
 
