@@ -144,6 +144,7 @@ namespace Pelvotra.M1.Gateway.WebComm
                                                                  (lrs.DeleteFlag == null || lrs.DeleteFlag == false)
                                                                  ).OrderByDescending(o => o.DateTime_Actual).ThenByDescending(o => o.DateTime_Received);
 
+                List<LocationReport> lstReports = new List<LocationReport>();
                 foreach (LocationReport rpt in lrsQuery)
                 {
                     EReportType enumReportType = (EReportType)rpt.Type;
@@ -172,9 +173,10 @@ namespace Pelvotra.M1.Gateway.WebComm
                             }
                             break;
                     }
+                    lstReports.Add(rpt);
                 }
 
-                return lrsQuery.OrderByDescending(o => o.DateTime_Actual).ToList<LocationReport>();
+                return lstReports;
             }
             catch (Exception E)
             {
