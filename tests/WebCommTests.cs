@@ -83,6 +83,13 @@ namespace Pelvotra.M1.Tests
         [Fact]
         public void StopSetsTheComponentStatusBack()
         {
+            // Update polling goes on past a status it does not act on, then marks a requested update as begun.
+            WebCommHost.Scalar("UPDATE ServerComponent SET CurrentStatus = NULL WHERE SystemServerID = 1002");
+            System.Threading.Thread.Sleep(12000);
+            WebCommHost.Scalar("UPDATE ServerComponent SET CurrentStatus = 3 WHERE SystemServerID = 1002");
+            for (int i = 0; i < 60 && Convert.ToInt32(WebCommHost.Scalar("SELECT CurrentStatus FROM ServerComponent WHERE SystemServerID = 1002")) != 5; i++) System.Threading.Thread.Sleep(250);
+            Assert.Equal(5, Convert.ToInt32(WebCommHost.Scalar("SELECT CurrentStatus FROM ServerComponent WHERE SystemServerID = 1002")));
+
             _host.Stop();
             try
             {
@@ -264,6 +271,11 @@ namespace Pelvotra.M1.Tests
             WebCommHost.Scalar("UPDATE LocationReport SET AssetId = @a WHERE Device_ID = @d", "@a", dev.ID + 500000, "@d", dev.ID);
             var assetAlerts = _soap.Call<List<LocationReport>>(Core, "ILocationReportService", "GetLocationReportAssetInBetweenDatesAndOtherFilter", "AssetId", dev.ID + 500000, "nStartRow", 0, "nNumberOfRecords", 10, "dtStart", from, "dtEnd", to, "nReportFilter", 0, "sLandmark", "", "reportFilters", "");
             Assert.Equal(5, assetAlerts.Count);
+
+            // A report without its main report is left out of the unpaged list.
+            WebCommHost.Scalar("INSERT INTO LocationReport (Device_ID, [Type], DateTime_Received, DateTime_Actual, IsOldPositionFlag) VALUES (@d, 12, @t, @t, 0)", "@d", dev.ID, "@t", day.AddHours(5));
+            var unpaged = _soap.Call<List<LocationReport>>(Core, "ILocationReportService", "GetLocationReportDeviceNoPaging", "AssetID", dev.ID, "dtStart", from, "dtEnd", to, "bIncludeAssetReport", false);
+            Assert.Equal(Enumerable.Range(0, 5).Reverse().Select(h => day.AddHours(h)).ToArray(), unpaged.Select(r => r.DateTime_Actual.Value).ToArray());
         }
 
         // ---- zones and landmarks ----

@@ -37,6 +37,7 @@ namespace Pelvotra.M1.Gateway.WebComm
         private static Logger objMainLogging = null;
         private System.Timers.Timer tmUpdatesProcessor;
         private System.Timers.Timer tmRefreshArchiveDatabase;
+        private readonly object dataAccessLock = new object();
 
         #region archive db thread safe access members
 
@@ -190,6 +191,8 @@ namespace Pelvotra.M1.Gateway.WebComm
         /// <param name="e"></param>
         private void h_tmUpdatesProcessor_Elapsed(object sender, ElapsedEventArgs e)
         {
+            tmUpdatesProcessor.Enabled = true;
+            lock (dataAccessLock)
             if (_objLnkDataAccess != null)
             {
                 _objLnkDataAccess.Refresh(RefreshMode.KeepChanges, _objLnkDataAccess.ServerComponents);
@@ -219,6 +222,7 @@ namespace Pelvotra.M1.Gateway.WebComm
         {
             if (objMainLogging != null) objMainLogging.Info("Refresh archive database elapsed.");
             if (tmRefreshArchiveDatabase != null) tmRefreshArchiveDatabase.Enabled = false;
+            lock (dataAccessLock)
             try
             {
                 this.InitializeDataAccess();
