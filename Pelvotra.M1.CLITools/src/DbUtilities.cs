@@ -1234,9 +1234,9 @@ namespace Pelvotra.M1.CLITools
             SqlDataReader sosReader = cmd.ExecuteReader();
 
             DataTable objTable = new DataTable();
-            // Neither the reader nor the connection is closed here. The connection stays open
-            // until garbage collection.
             objTable.Load(sosReader);
+            sosReader.Close();
+            conn.Close();
 
             return objTable;
         }
