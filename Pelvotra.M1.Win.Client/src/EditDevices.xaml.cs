@@ -207,7 +207,7 @@ namespace Pelvotra.M1.Win.Client
             binding.MaxReceivedMessageSize = 655360;
             var proxy = new DeviceGroupServiceClient(binding, address);
 
-            int customerID = 2;
+            int customerID = StaticFields.UserID;
             var list = proxy.GetAllDeviceGroups(customerID).ToList();
             proxy.Close();
             // Appends an entry with ID -1, named from the "Ungroup" resource, so a device whose

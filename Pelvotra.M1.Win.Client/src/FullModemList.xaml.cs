@@ -310,6 +310,10 @@ namespace Pelvotra.M1.Win.Client
                             MessageBoxButton.OK,MessageBoxImage.Exclamation);
                     }
                 }
+                catch (System.ServiceModel.FaultException ex)
+                {
+                    objMainLogging.Error("Error at FullModemList.btnAdd_Click: " + ex.Message + " " + ex.StackTrace);
+                }
                 //refresh the list in the modem manager
 	            Core.ServerComponent[] arComp = objCompclient.GetServerComponentStatus();
 				var toLaunch = arComp.Where(idx => idx.SystemServerID == 1001).FirstOrDefault();

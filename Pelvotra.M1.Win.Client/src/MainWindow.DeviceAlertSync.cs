@@ -157,7 +157,9 @@ namespace Pelvotra.M1.Win.Client
                 AssetServiceClient assetService = new AssetServiceClient(bindingBusiness, serviceBusinessAddress);
 
                 #endregion
-                if (Utilities.HasCommServerAlertByUser())
+                if (bIsAsset)
+                    deviceService.ClearAssetAlerts(ID);
+                else if (Utilities.HasCommServerAlertByUser())
                     deviceService.ClearDeviceAlertsByUser(ID, StaticFields.UserID);
                 else
                     deviceService.ClearDeviceAlerts(ID);

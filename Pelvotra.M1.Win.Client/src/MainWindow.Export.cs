@@ -337,7 +337,7 @@ namespace Pelvotra.M1.Win.Client
                         }
                         else
                         {
-                            int nCountReportTemp = LocationReportServices.GetTotalRecordsLocationReportsDevice(nDeviceID, dtXStart, dtXEnd);
+                            int nCountReportTemp = LocationReportServices.GetTotalRecordsLocationReportsAsset(nDeviceID, dtXStart, dtXEnd);
                             
                             int nCurrentCount = 0;
                             if (genProgressDialog != null)
