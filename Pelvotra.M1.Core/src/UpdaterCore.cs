@@ -55,6 +55,7 @@ namespace Pelvotra.M1.Core
  
                     if(DateTime.TryParse(r_date,  out release_date))
                         upd_release.ReleaseDate = release_date;
+                    return upd_release.UpdateVersion > current.UpdateVersion;
                 }
             }
             catch (Exception e)
