@@ -371,7 +371,7 @@ namespace Pelvotra.M1.DatabaseTools
             string password = this.sPassword;
             bool useWindowsAuthentication = String.IsNullOrEmpty(this.sPassword);
 
-            string userStr = string.Format("-u {0} -p {1}", user, password);
+            string userStr = string.Format("-u {0} -p \"{1}\"", user, password);
             if (useWindowsAuthentication)
             {
                 userStr = "--windowsauth";
