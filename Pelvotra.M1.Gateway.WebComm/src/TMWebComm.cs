@@ -207,10 +207,6 @@ namespace Pelvotra.M1.Gateway.WebComm
                         _objLnkDataAccess.SubmitChanges();
                         return;
                     }
-                    else if(cr.CurrentStatus < 3 && cr.CurrentStatus != null)
-                    {
-                        tmUpdatesProcessor.Enabled = true;
-                    }
                 }
             }
         }

@@ -207,8 +207,7 @@ namespace Pelvotra.M1.Win.Client
             binding.MaxReceivedMessageSize = 655360;
             var proxy = new DeviceGroupServiceClient(binding, address);
 
-            int customerID = StaticFields.UserID;
-            var list = proxy.GetAllDeviceGroups(customerID).ToList();
+            var list = proxy.GetAllDeviceGroups(StaticFields.UserID).ToList();
             proxy.Close();
             // Appends an entry with ID -1, named from the "Ungroup" resource, so a device whose
             // Device_Group_ID is -1 has a matching item in the group combo.
