@@ -125,14 +125,17 @@ namespace Pelvotra.M1.Tests
             }
         }
 
-        [Fact]
-        public void ReportSmsIsStoredWithItsRowsAndAnAlertIsMailed()
+        /// <summary>The SMTP setting with a user, and without one (a server without authentication).</summary>
+        [Theory]
+        [InlineData("127.0.0.1;alerts@localhost;secret;{0};False")]
+        [InlineData("127.0.0.1;;;{0};False")]
+        public void ReportSmsIsStoredWithItsRowsAndAnAlertIsMailed(string smtp)
         {
             int device = 0;
             using (var run = Started(r =>
             {
                 device = AddDevice("12|fleet@localhost");
-                GatewayRun.Exec("INSERT INTO GlobalSettings (AppSettingsType, AppSettingsValue, CurrentValue) VALUES (4, 1, @p0)", "127.0.0.1;alerts@localhost;secret;" + r.Smtp.Port + ";False");
+                GatewayRun.Exec("INSERT INTO GlobalSettings (AppSettingsType, AppSettingsValue, CurrentValue) VALUES (4, 1, @p0)", string.Format(smtp, r.Smtp.Port));
             }))
             {
                 run.Receive(DeviceMobile, Report("Moving", DateTime.Now));
@@ -144,6 +147,24 @@ namespace Pelvotra.M1.Tests
                 Assert.True(GatewayRun.Until(() => Count("SELECT COUNT(*) FROM DeviceLatestReport WHERE Device_ID = @p0 AND LastLocationReportID = @p1", device, report[0]) == 1, 10));
                 Assert.Equal(true, report[3]);
                 Assert.True(GatewayRun.Until(() => run.Smtp.All.Contains("Alert: Van 7"), 20), run.Smtp.All);
+            }
+        }
+
+        [Fact]
+        public void TripAndDisableReportsAreStoredWithTheirTimesAndTypes()
+        {
+            int device = 0;
+            using (var run = Started(r => device = AddDevice("")))
+            {
+                string at = DateTime.Now.ToString("HH:mm:ss MMM d", System.Globalization.CultureInfo.InvariantCulture);
+                run.Receive(DeviceMobile, "Van 7: Trip report, 08:00 Main Street, Springfield, 40.712800,-74.006000, 09:30 Elm Road, Springfield, 40.750000,-74.000000, 1:30, 12.5 km, 80 km/h, 40 km/h, 0:05, " + at);
+                run.Receive(DeviceMobile, Report("Disable, Enabled", DateTime.Now));
+
+                Assert.True(GatewayRun.Until(() => Count("SELECT COUNT(*) FROM LocationReport WHERE Device_ID = @p0", device) == 2, 60), run.MainLog);
+                var trip = GatewayRun.Rows("SELECT Trip_Time, Idle_Time FROM TripReport t JOIN LocationReport l ON l.ID = t.Report_ID WHERE l.Device_ID = @p0", device).Single();
+                Assert.Equal("01:30", trip[0]);
+                Assert.Equal("00:05", trip[1]);
+                Assert.Equal(1, Count("SELECT COUNT(*) FROM LocationReport WHERE Device_ID = @p0 AND Type = @p1", device, (int)Pelvotra.M1.Core.EReportType.DisableOff));
             }
         }
 

@@ -179,7 +179,8 @@ namespace Pelvotra.M1.Gateway.GPRSServer
 
                 for (int i = 0; i < iCount; i++)
                 {
-                    using (System.Net.Mail.MailMessage message = new System.Net.Mail.MailMessage(smtpUser, emails[i]))
+                    // A server without authentication has no user; the recipient then stands as the sender.
+                    using (System.Net.Mail.MailMessage message = new System.Net.Mail.MailMessage(smtpUser.Length > 0 ? smtpUser : emails[i], emails[i]))
                     {
                     message.IsBodyHtml = true;
                     message.Body = Body;

@@ -514,7 +514,8 @@ namespace Pelvotra.M1.Gateway.Service
 
                 foreach (string emailMul in arrEmails)
                 {
-                    using (MailMessage objMail = new MailMessage(smtpUser, emailMul))
+                    // A server without authentication has no user; the recipient then stands as the sender.
+                    using (MailMessage objMail = new MailMessage(smtpUser.Length > 0 ? smtpUser : emailMul, emailMul))
                     using (SmtpClient objSMTP = new SmtpClient(smtpAddress, int.Parse(smtpPort)))
                     {
                         objMail.Body = Body;

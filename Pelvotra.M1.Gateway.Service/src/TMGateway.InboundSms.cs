@@ -226,7 +226,10 @@ namespace Pelvotra.M1.Gateway.Service
                                     if (sendTo.Length > 0 && smtpGlobal != null)
                                     {
                                         string[] setup = smtpGlobal.CurrentValue.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
-                                        SendEmailAlert("Alert: " + sender_dev.Name, strMessageText, sendTo, setup[0], setup[1], setup[2], setup[3], Boolean.Parse(setup[4]));
+                                        if (setup.Length >= 5)
+                                            SendEmailAlert("Alert: " + sender_dev.Name, strMessageText, sendTo, setup[0], setup[1], setup[2], setup[3], Boolean.Parse(setup[4]));
+                                        else
+                                            SendEmailAlert("Alert: " + sender_dev.Name, strMessageText, sendTo, setup[0], "", "", setup[1], Boolean.Parse(setup[2]));
                                     }
                                 }
 
@@ -576,7 +579,10 @@ namespace Pelvotra.M1.Gateway.Service
                                                                 if (sendTo.Length > 0 && smtpGlobal != null)
                                                                 {
                                                                     string[] setup = smtpGlobal.CurrentValue.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
-                                                                    SendEmailAlert("Alert: " + sender_dev.Name, strMessageText, sendTo, setup[0], setup[1], setup[2], setup[3], Boolean.Parse(setup[4]));
+                                                                    if (setup.Length >= 5)
+                                                                        SendEmailAlert("Alert: " + sender_dev.Name, strMessageText, sendTo, setup[0], setup[1], setup[2], setup[3], Boolean.Parse(setup[4]));
+                                                                    else
+                                                                        SendEmailAlert("Alert: " + sender_dev.Name, strMessageText, sendTo, setup[0], "", "", setup[1], Boolean.Parse(setup[2]));
                                                                 }
                                                             }
 
