@@ -1038,7 +1038,7 @@ namespace Pelvotra.M1.Core
                     {
                         return EReportType.DisableOn;
                     }
-                    else if (sSecondPartComma.ToLower().Contains(_htLanguageFile.Entries[78].ToLower()))
+                    else if (sSecondPartComma.ToLower().Contains(_htLanguageFile.Entries[81].ToLower()))
                     {
                         return EReportType.DisableOff;
                     }
@@ -1191,9 +1191,9 @@ namespace Pelvotra.M1.Core
                 if (splittedtripTimes.Length == 2)
                 {
                     TimetoConv = new TimeSpan(int.Parse(splittedtripTimes[0]), int.Parse(splittedtripTimes[1]), 0);
-                    string sDay = TimetoConv.Days != 0 ? TimetoConv.Days.ToString("N2") + ":" : "";
-                    string sHour = TimetoConv.Hours.ToString("N2") + ":";
-                    string sMin = TimetoConv.Minutes.ToString("N2");
+                    string sDay = TimetoConv.Days != 0 ? TimetoConv.Days.ToString("D2") + ":" : "";
+                    string sHour = TimetoConv.Hours.ToString("D2") + ":";
+                    string sMin = TimetoConv.Minutes.ToString("D2");
                     lrTripLocationReport.Trip_Time = sDay + sHour + sMin;
                 }
             }
@@ -1205,9 +1205,9 @@ namespace Pelvotra.M1.Core
                 if (splittedidleTimes.Length == 2)
                 {
                     TimetoConv = new TimeSpan(int.Parse(splittedidleTimes[0]), int.Parse(splittedidleTimes[1]), 0);
-                    string sDay = TimetoConv.Days != 0 ? TimetoConv.Days.ToString("N2") + ":" : "";
-                    string sHour = TimetoConv.Hours.ToString("N2") + ":";
-                    string sMin = TimetoConv.Minutes.ToString("N2");
+                    string sDay = TimetoConv.Days != 0 ? TimetoConv.Days.ToString("D2") + ":" : "";
+                    string sHour = TimetoConv.Hours.ToString("D2") + ":";
+                    string sMin = TimetoConv.Minutes.ToString("D2");
                     lrTripLocationReport.Idle_Time = sDay + sHour + sMin;
                 }
             }
