@@ -253,6 +253,37 @@ namespace Pelvotra.M1.Tests
         // ---- rules the jobs rest on ----
 
         [Fact]
+        public void RefreshWithAFailingServerDiscoveryClosesTheWaitDialog()
+        {
+            string config = Path.Combine(ManagerHost.Folder, "Pelvotra.M1.Gateway.Manager.exe.config");
+            string original = File.ReadAllText(config);
+            File.WriteAllText(config, original.Replace("key=\"sqlbrowseraddress\" value=\"127.0.0.1\"", "key=\"sqlbrowseraddress\" value=\"no address\""));
+            try
+            {
+                using (var m = new ManagerHost())
+                {
+                    IAsyncResult refresh = m.Click("btnRefreshServer_Click");
+                    Assert.True(refresh.AsyncWaitHandle.WaitOne(20000), "the wait dialog stayed open");
+                }
+            }
+            finally
+            {
+                File.WriteAllText(config, original);
+            }
+        }
+
+        [Fact]
+        public void ModemReadIntervalAndLogPortAreSavedWithTheOtherSettings()
+        {
+            TMServiceSettings settings = Saved();
+            settings.ReadModemInterval = 45000;
+            settings.LogPortBroadcast = 7171;
+            settings.Save(ManagerHost.ServiceExe);
+            Assert.Equal(45000, Saved().ReadModemInterval);
+            Assert.Equal(7171, Saved().LogPortBroadcast);
+        }
+
+        [Fact]
         public void SavedSettingsLoadUnchangedNotificationFlagsIncluded()
         {
             using (var m = new ManagerHost())

@@ -560,6 +560,10 @@ namespace Pelvotra.M1.Configuration
                 #endregion
                 cfg.AppSettings.Settings.Remove("resendno");
                 cfg.AppSettings.Settings.Add("resendno", nResendNo.ToString());
+                cfg.AppSettings.Settings.Remove("modeminboxread");
+                cfg.AppSettings.Settings.Add("modeminboxread", nReadModemInterval.ToString());
+                cfg.AppSettings.Settings.Remove("portlogbroadcast");
+                cfg.AppSettings.Settings.Add("portlogbroadcast", nPortLogBroadcast.ToString());
                 
                 cfg.Save();
             }

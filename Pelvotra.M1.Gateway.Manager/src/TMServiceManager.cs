@@ -1227,6 +1227,13 @@ namespace Pelvotra.M1.Gateway.Manager
                         cboServers.Items.Add(sServerName);
                     }
                 }
+            }
+            catch (Exception)
+            {
+            }
+            finally
+            {
+                // A failed discovery closes the wait dialog too, so the window is not left blocked.
                 if (tmWaitDialog != null)
                 {
                     if (tmWaitDialog.InvokeRequired)
@@ -1243,9 +1250,6 @@ namespace Pelvotra.M1.Gateway.Manager
                         tmWaitDialog.Close();
                     }
                 }
-            }
-            catch (Exception)
-            {
             }
         }
 
