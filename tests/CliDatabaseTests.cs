@@ -57,6 +57,23 @@ namespace Pelvotra.M1.Tests
         }
 
         [Fact]
+        public void ScriptWithAFailingBatchRunsTheOthersAndReportsTheFailure()
+        {
+            string name = NewDatabase();
+            var db = Db(name);
+            db.InitialCatalog = name;
+            Assert.False(db.ExecuteSqlCommand("CREATE TABLE First (ID int)\nGO\nINSERT INTO NoSuchTable (ID) VALUES (1)\nGO\nCREATE TABLE Last (ID int)"));
+            using (var command = db.GetSqlCommand("SELECT COUNT(*) FROM First"))
+            {
+                Assert.Equal(0, command.ExecuteScalar());
+            }
+            using (var command = db.GetSqlCommand("SELECT COUNT(*) FROM Last"))
+            {
+                Assert.Equal(0, command.ExecuteScalar());
+            }
+        }
+
+        [Fact]
         public void ResetFleetGatewayDbUserRecreatesTheLogin()
         {
             Programs.EnsureM1FleetV3();

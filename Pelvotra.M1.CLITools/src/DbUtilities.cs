@@ -993,6 +993,7 @@ namespace Pelvotra.M1.CLITools
 
         public bool ExecuteSqlCommands(string[] commands, SqlConnection sqlConn, bool isLogged)
         {
+            bool bRet = true;
             foreach (string strCommand in commands)
             {
                 // Empty pieces, such as text before a leading GO, are skipped. Pieces that contain
@@ -1005,7 +1006,7 @@ namespace Pelvotra.M1.CLITools
                     // logging forced on, ignoring isLogged.
                     if (cmds.Length > 1)
                     {
-                        ExecuteSqlCommands(cmds, sqlConn);
+                        bRet = ExecuteSqlCommands(cmds, sqlConn) && bRet;
                         continue;
                     }
 
@@ -1040,12 +1041,13 @@ namespace Pelvotra.M1.CLITools
                         catch (Exception ex)
                         {
                             log(String.Format("Error during command execution: {0}. {1}", ex.Message, ex.StackTrace));
+                            bRet = false;
                         }
                     }
                 }
             }
 
-            return true;
+            return bRet;
         }
 
         public string ResolveCommandsSource(string source)
@@ -1311,6 +1313,7 @@ namespace Pelvotra.M1.CLITools
 
             string strSQL = String.Format("USE {0} EXEC sp_spaceused", QuoteIdentifier(dbName));
             using (SqlCommand cmd = GetSqlCommand(strSQL))
+            using (cmd.Connection)
             {
                 DataSet ds = new DataSet();
                 var sda = new SqlDataAdapter(cmd);
