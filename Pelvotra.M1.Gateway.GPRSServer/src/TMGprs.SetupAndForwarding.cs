@@ -191,7 +191,8 @@ namespace Pelvotra.M1.Gateway.GPRSServer
             }
             catch (Exception ex)
             {
-                throw ex;
+                // Thrown on from this callback, the failure would end the service.
+                objMainLogging.Error("Error accepting a data forward connection: " + ex.Message);
             }
         }
         private void OnDataForward(IAsyncResult ar)

@@ -271,13 +271,15 @@ namespace Pelvotra.M1.Gateway.Service
                             }
                             catch (SqlException exSQL)
                             {
-                                if (exSQL.ErrorCode == -2146232060) continue; // Table already exists
+                                if (exSQL.Number == 2714) continue; // Table already exists
+                                throw;
                             }
                         }
                     }
                 }
                 catch (Exception)
                 {
+                    throw;
                 }
             }
 

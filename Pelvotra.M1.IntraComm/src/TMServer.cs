@@ -106,7 +106,16 @@ namespace Pelvotra.M1.IntraComm
                 _socket.BeginReceiveFrom(byteData, 0, byteData.Length, SocketFlags.None, ref eClient, new AsyncCallback(OnReceive), eClient);
             }
             catch (Exception)
-            {                
+            {
+                // A failed receive or handler still starts the next receive, so the server keeps listening.
+                try
+                {
+                    EndPoint eClient = new IPEndPoint(IPAddress.Any, 0);
+                    _socket.BeginReceiveFrom(byteData, 0, byteData.Length, SocketFlags.None, ref eClient, new AsyncCallback(OnReceive), eClient);
+                }
+                catch (Exception)
+                {
+                }
             }
         }
         #endregion
