@@ -77,5 +77,21 @@ namespace Pelvotra.M1.Tests
             Assert.Equal(new DateTime(2026, 12, 19), release.ReleaseDate);
             Assert.NotEmpty(release.ReleaseInfo);
         }
+
+        [Fact]
+        public void XlsExportTakesADeviceNameLongerThanASheetName()
+        {
+            string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".xls");
+            var lines = new[] { new[] { "DateTime", "Odometer (km)" }, new[] { "2026-12-19 08:00", "1200.5" } };
+            try
+            {
+                Assert.True(Pelvotra.M1.Win.Client.NPOIUtilities.ConvertWithNPOI(file, "Delivery Van Number 12 Latest Odometer", lines));
+                Assert.True(new FileInfo(file).Length > 0);
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
     }
 }

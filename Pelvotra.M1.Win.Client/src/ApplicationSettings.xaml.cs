@@ -678,8 +678,9 @@ namespace Pelvotra.M1.Win.Client
                 StaticFields.SMTPSettings = systemService.GetGlobalSettings((int)SettingsApplicationType.SMTPSettings, DateTime.Now).ToList();
 
             }
-            catch
+            catch (Exception ex)
             {
+                MessageBox.Show("Unable to save the SMTP settings. " + ex.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
 

@@ -1076,6 +1076,12 @@ namespace Pelvotra.M1.Win.Client
                     });
                 }
             }
+            else
+            {
+                // No modem is assigned: nothing is sent, so the device is not saved as if it were.
+                this.bSendFailed = true;
+                MessageBox.Show(this.FindResource("NoModemFound").ToString(), this.Title, MessageBoxButton.OK, MessageBoxImage.Warning);
+            }
         }
 
         private void UpdateDevice()

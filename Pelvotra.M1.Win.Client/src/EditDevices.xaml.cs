@@ -343,12 +343,12 @@ namespace Pelvotra.M1.Win.Client
 
             string password = source.Password;
             // The PasswordBox has no binding, so this handler is the only way a password reaches
-            // the Device. An empty value or one containing a hyphen is ignored and the previous
-            // Password stays, and OK then rejects a device whose Password is still empty.
-            if (string.IsNullOrEmpty(password) || password.Contains("-"))
+            // the Device. An empty value is ignored and the previous Password stays; one containing
+            // a hyphen clears it, and OK then rejects a device whose Password is empty.
+            if (string.IsNullOrEmpty(password))
                 return;
 
-            device.Password = password;
+            device.Password = password.Contains("-") ? string.Empty : password;
         }
     }
 }

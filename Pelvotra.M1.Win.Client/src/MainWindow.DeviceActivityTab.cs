@@ -622,7 +622,7 @@ namespace Pelvotra.M1.Win.Client
 
 				if (StaticFields.WithBaseMap)
 				{
-					((GMap.NET.MapProviders.CustomLocalMapTileProvider)cboMapType.SelectedItem).OtherProvider = StaticFields.MapBaseProvider;
+					((GMap.NET.MapProviders.CustomLocalMapTileProvider)cboMapType.SelectedItem).OtherProvider = StaticFields.MapBaseProvider is GMap.NET.MapProviders.CustomLocalMapTileProvider ? GMap.NET.MapProviders.OpenStreetMapProvider.Instance : StaticFields.MapBaseProvider;
 				}
 				else
 				{

@@ -554,6 +554,10 @@ namespace Pelvotra.M1.Win.Client
                                         else
                                             swFileContent.WriteLine(",");
                                     }
+                                    else
+                                    {
+                                        swFileContent.WriteLine(System.String.Empty);
+                                    }
                                     break;
                                 }
                             default:

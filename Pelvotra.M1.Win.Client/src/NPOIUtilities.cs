@@ -59,6 +59,9 @@ namespace Pelvotra.M1.Win.Client
             if (csvLines == null || csvLines.Count() == 0)
                 return false;
             worksheetName = worksheetName.Replace('\\', ' ').Replace('/', ' ').Replace('*', ' ').Replace(':', ' ').Replace('?', ' ').Replace('[', ' ').Replace(']', ' ');
+            // A sheet name holds at most 31 characters; a longer one makes CreateSheet throw.
+            if (worksheetName.Length > 31)
+                worksheetName = worksheetName.Substring(0, 31);
 
             int intRowIndex = 0;
             int intColumnIndex = 0;
