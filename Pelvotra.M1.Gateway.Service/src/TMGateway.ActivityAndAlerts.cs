@@ -504,6 +504,18 @@ namespace Pelvotra.M1.Gateway.Service
         }
 
         /// <summary>
+        /// Sends an alert e-mail with the parts of the SMTP setting: "server;user;password;port;ssl",
+        /// or "server;port;ssl" for a server without authentication.
+        /// </summary>
+        private void SendEmailAlert(string Subject, string Body, string sEmail, string[] smtpArr)
+        {
+            if (smtpArr.Length >= 5)
+                SendEmailAlert(Subject, Body, sEmail, smtpArr[0], smtpArr[1], smtpArr[2], smtpArr[3], bool.Parse(smtpArr[4]));
+            else
+                SendEmailAlert(Subject, Body, sEmail, smtpArr[0], "", "", smtpArr[1], bool.Parse(smtpArr[2]));
+        }
+
+        /// <summary>
         /// Sends an alert e-mail to one or more ';'-separated recipients.
         /// </summary>
         private void SendEmailAlert(string Subject, string Body, string sEmail, string smtpAddress, string smtpUser, string smtpPassword, string smtpPort, bool bUseSSL)
@@ -584,10 +596,7 @@ namespace Pelvotra.M1.Gateway.Service
 
                                 string sBody = GenerateHTMLEmailAlert(sMessage, lat, lng);
 
-                                if (smtpArr.Length >= 5)
-                                    SendEmailAlert(Subject, sBody, sEmail, smtpArr[0], smtpArr[1], smtpArr[2], smtpArr[3], bool.Parse(smtpArr[4]));
-                                else
-                                    SendEmailAlert(Subject, sBody, sEmail, smtpArr[0], "", "", smtpArr[1], bool.Parse(smtpArr[2]));                                
+                                SendEmailAlert(Subject, sBody, sEmail, smtpArr);
                             }
                         }
                         return true;

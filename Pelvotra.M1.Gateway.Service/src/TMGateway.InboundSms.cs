@@ -226,10 +226,7 @@ namespace Pelvotra.M1.Gateway.Service
                                     if (sendTo.Length > 0 && smtpGlobal != null)
                                     {
                                         string[] setup = smtpGlobal.CurrentValue.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
-                                        if (setup.Length >= 5)
-                                            SendEmailAlert("Alert: " + sender_dev.Name, strMessageText, sendTo, setup[0], setup[1], setup[2], setup[3], Boolean.Parse(setup[4]));
-                                        else
-                                            SendEmailAlert("Alert: " + sender_dev.Name, strMessageText, sendTo, setup[0], "", "", setup[1], Boolean.Parse(setup[2]));
+                                        SendEmailAlert("Alert: " + sender_dev.Name, strMessageText, sendTo, setup);
                                     }
                                 }
 
@@ -579,10 +576,7 @@ namespace Pelvotra.M1.Gateway.Service
                                                                 if (sendTo.Length > 0 && smtpGlobal != null)
                                                                 {
                                                                     string[] setup = smtpGlobal.CurrentValue.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
-                                                                    if (setup.Length >= 5)
-                                                                        SendEmailAlert("Alert: " + sender_dev.Name, strMessageText, sendTo, setup[0], setup[1], setup[2], setup[3], Boolean.Parse(setup[4]));
-                                                                    else
-                                                                        SendEmailAlert("Alert: " + sender_dev.Name, strMessageText, sendTo, setup[0], "", "", setup[1], Boolean.Parse(setup[2]));
+                                                                    SendEmailAlert("Alert: " + sender_dev.Name, strMessageText, sendTo, setup);
                                                                 }
                                                             }
 
